@@ -1,0 +1,73 @@
+using System;
+using System.Diagnostics;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Navigation;
+
+namespace App.Shell
+{
+    /// <summary>
+    /// Interaction logic for HelpDialogWindow.xaml
+    /// </summary>
+    public sealed partial class HelpDialogWindow : Window
+    {
+        public HelpDialogWindow()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Only the last character is checked, so earlier non-digits in a multi-character input get
+        /// through.
+        /// </summary>
+        private void NumaricUpDown_PreviewTextInput(object sender, TextCompositionEventArgs e)
+        {
+            string s = e.Text;
+
+            // If e.Text is empty, Length - 1 is -1 and char.IsDigit throws
+            // ArgumentOutOfRangeException.
+            if (char.IsDigit(s, e.Text.Length - 1) == false)
+            {
+                e.Handled = true;
+            }
+        }
+
+        private void LinkButton_Click(object sender, RoutedEventArgs e)
+        {
+            var psi = new ProcessStartInfo
+            {
+                FileName = "https://app.example/help",
+                UseShellExecute = true
+            };
+            var proc = System.Diagnostics.Process.Start(psi);
+        }
+
+        /// <summary>
+        /// Opens any link in the dialog with the default browser. This handler does not set
+        /// e.Handled, so the Hyperlink may also try to navigate on its own.
+        /// </summary>
+        private void HyperlinkClick(object sender, RequestNavigateEventArgs e)
+        {
+            var startInfo = new ProcessStartInfo();
+            startInfo.FileName = e.Uri.AbsoluteUri;
+            startInfo.UseShellExecute = true;
+            var proc = Process.Start(startInfo);
+        }
+
+        private void ContactButton_Click(object sender, RoutedEventArgs e)
+        {
+            var psi = new ProcessStartInfo
+            {
+                FileName = "https://www.microsoft.com/ja-jp/download/details.aspx?id=8328",
+                UseShellExecute = true
+            };
+            var proc = System.Diagnostics.Process.Start(psi);
+        }
+
+        private void OkButton_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+    }
+}

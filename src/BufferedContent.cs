@@ -1,0 +1,298 @@
+#nullable enable
+using System;
+using System.IO;
+using System.Text;
+using System.Threading.Tasks;
+
+/// <summary>
+/// Base for a buffered message body: holds the body bytes and a header collection, and derives
+/// length, text and encoding state from those headers.
+/// </summary>
+public abstract class BufferedContent {
+    private string? cachedText;
+    internal Task? readTask;
+    internal MemoryStream? buffer;
+    internal bool isReady;
+    internal long? knownLength;
+    internal TaskCompletionSource<bool>? readCompletion;
+    internal TaskCompletionSource<bool>? writeCompletion;
+
+    private bool completed;
+    private long sizeHint;
+    private bool encoded;
+    private bool cached;
+    private bool prepared;
+    private bool transferred;
+    private bool cloned;
+    private bool synced;
+    private Version formatVersion = Header3.aeim();
+    private readonly NamedItemCollection headers = new NamedItemCollection();
+
+    public abstract string Describe();
+    public abstract bool HasContent();
+    internal abstract void PrepareContent(bool force);
+
+    protected BufferedContent() {
+    }
+
+    protected byte[]? Bytes { get; private set; }
+
+    internal string? CachedFileName { get; set; }
+
+    internal bool IsCompleted() {
+        return completed;
+    }
+
+    internal void SetCompleted(bool value) {
+        completed = value;
+    }
+
+    internal long GetSizeHint() {
+        return sizeHint;
+    }
+
+    internal void SetSizeHint(long value) {
+        sizeHint = value;
+    }
+
+    internal bool IsEncoded() {
+        return encoded;
+    }
+
+    internal void SetEncoded(bool value) {
+        encoded = value;
+    }
+
+    public bool IsCached() {
+        return cached;
+    }
+
+    public void SetCached(bool value) {
+        cached = value;
+    }
+
+    public Version GetFormatVersion() {
+        return formatVersion;
+    }
+
+    public void SetFormatVersion(Version value) {
+        formatVersion = value;
+    }
+
+    public NamedItemCollection Headers() {
+        return headers;
+    }
+
+    /// <summary>
+    /// Returns -1 when the header is absent, not a number, or negative, so callers can treat -1 as
+    /// "no known length".
+    /// </summary>
+    public long GetContentLength() {
+        string? value = Headers().GetValue(ConfigKeys.huq);
+        if (value == null) {
+            return -1L;
+        }
+        if (long.TryParse(value, out long length) && length >= 0L) {
+            return length;
+        }
+        return -1L;
+    }
+
+    /// <summary>
+    /// A negative length removes the header. A non-negative length is written under ConfigKeys.hur
+    /// once the format version reaches Header3.aeip(), otherwise under ConfigKeys.huq, and then
+    /// clears the formatted flag.
+    /// </summary>
+    public void SetContentLength(long length) {
+        if (length >= 0L) {
+            Headers().SetValue(GetFormatVersion() >= Header3.aeip() ? ConfigKeys.hur : ConfigKeys.huq, length.ToString());
+            SetFormatted(false);
+        } else {
+            // Only the ConfigKeys.huq header is removed here, so a length stored under
+            // ConfigKeys.hur stays.
+            Headers().Remove(ConfigKeys.huq);
+        }
+    }
+
+    public string? FileName {
+        get {
+            string? value = Headers().GetValue(ConfigKeys.hvg);
+            return value?.Trim();
+        }
+    }
+
+    public Encoding GetEncoding() {
+        return aif.neq(ContentType);
+    }
+
+    public string? ContentType {
+        get {
+            return Headers().GetValue(ConfigKeys.hus);
+        }
+        set {
+            Headers().SetValue(ConfigKeys.hus, value);
+        }
+    }
+
+    public bool IsFormatted() {
+        string? value = Headers().GetValue(ConfigKeys.hvm);
+        return value != null && ByteFormatter.wcg(value, ConfigKeys.hvn.adev);
+    }
+
+    /// <summary>
+    /// Turning the flag on also removes the length header, since a formatted body has no fixed
+    /// length; turning it off leaves the length header untouched.
+    /// </summary>
+    public void SetFormatted(bool value) {
+        if (value) {
+            Headers().SetValue(ConfigKeys.hvm, ConfigKeys.hvn);
+            SetContentLength(-1L);
+        } else {
+            Headers().Remove(ConfigKeys.hvm);
+        }
+    }
+
+    public byte[]? GetBytes() {
+        PrepareContent(true);
+        return Bytes;
+    }
+
+    /// <summary>
+    /// Clearing the cached text makes the next GetText decode the new bytes; the length header is
+    /// then recomputed.
+    /// </summary>
+    internal void SetBytes(byte[]? bytes) {
+        Bytes = bytes;
+        cachedText = null;
+        UpdateLength();
+    }
+
+    public string GetText() {
+        // The decoded text is cached, so a later ContentType change does not re-decode until
+        // SetBytes or ResetIfNotCached clears it.
+        if (cachedText == null) {
+            cachedText = GetEncoding().GetString(GetBytes() ?? Array.Empty<byte>());
+        }
+        return cachedText;
+    }
+
+    public bool IsPrepared() {
+        return prepared;
+    }
+
+    internal void SetPrepared(bool value) {
+        prepared = value;
+    }
+
+    internal bool IsTransferred() {
+        return transferred;
+    }
+
+    internal void SetTransferred(bool value) {
+        transferred = value;
+    }
+
+    internal bool HasBytes() {
+        return Bytes != null;
+    }
+
+    internal bool IsCloned() {
+        return cloned;
+    }
+
+    internal void SetCloned(bool value) {
+        cloned = value;
+    }
+
+    internal bool IsSynced() {
+        return synced;
+    }
+
+    internal void SetSynced(bool value) {
+        synced = value;
+    }
+
+    internal byte[] EncodeWith(ContentEncoding encoding, byte[] data) {
+        using (MemoryStream output = new MemoryStream()) {
+            // The final true argument is passed to diw.agfj alongside the output stream, which is
+            // still read after this using block ends.
+            using (Stream stream = diw.agfj(encoding, output, true)) {
+                stream.Write(data, 0, data.Length);
+            }
+            return output.ToArray();
+        }
+    }
+
+    /// <summary>
+    /// Returns null when nothing has been prepared or buffered. An empty body sets the length to 0
+    /// and also returns null.
+    /// </summary>
+    internal byte[]? BuildBody() {
+        if (!IsPrepared() && Bytes == null) {
+            return null;
+        }
+        bool formatted = IsFormatted();
+        // Both the formatted flag and the file name are read before HasContent and GetBytes run,
+        // since those calls may change the headers.
+        string? fileName = FileName;
+        if (!HasContent()) {
+            SetContentLength(0L);
+            return null;
+        }
+        byte[]? data = GetBytes();
+        if (fileName != null && data != null) {
+            data = EncodeWith(KeyProvider2.jiz(fileName), data);
+            // A formatted body keeps no length header, so only an unformatted one gets the encoded
+            // size, for example 4096 bytes becoming 1200.
+            if (!formatted) {
+                SetContentLength(data.Length);
+            } else {
+                SetContentLength(-1L);
+            }
+        }
+        return data;
+    }
+
+    internal void UpdateLength() {
+        int length;
+        if (!IsFormatted()) {
+            byte[]? bytes = Bytes;
+            length = bytes == null ? 0 : bytes.Length;
+        } else {
+            length = -1;
+        }
+        SetContentLength(length);
+    }
+
+    /// <summary>
+    /// Snapshots the header-derived state into fields so CopyFrom can pass it on without reading
+    /// headers.
+    /// </summary>
+    internal void Refresh() {
+        SetCompleted(HasContent());
+        SetSizeHint(GetContentLength());
+        SetEncoded(IsFormatted());
+        CachedFileName = FileName;
+    }
+
+    internal void CopyFrom(BufferedContent other) {
+        SetCompleted(other.IsCompleted());
+        SetSizeHint(other.GetSizeHint());
+        SetEncoded(other.IsEncoded());
+        CachedFileName = other.CachedFileName;
+    }
+
+    /// <summary>
+    /// Bytes and text are dropped only when the body is not marked cached.
+    /// </summary>
+    internal void ResetIfNotCached() {
+        if (!IsCached()) {
+            Bytes = null;
+            cachedText = null;
+        }
+    }
+
+    public override string ToString() {
+        return Describe();
+    }
+}

@@ -1,0 +1,196 @@
+using System.Collections;
+using System.Threading.Tasks;
+using System.Windows;
+using App.Shell;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+
+public sealed partial class CaptureViewModel : ObservableObject
+{
+    #region Snackbar 제어
+    [ObservableProperty]
+    private bool isSnackbarActive;
+
+    [ObservableProperty]
+    private string messageText;
+    #endregion
+
+    #region 자동 다운로드 제어
+    [ObservableProperty]
+    private PolicyManager autoDownloadConfig;
+
+    /// <summary>
+    /// Backing field for IsAutoDownloadEnabled; SetProperty raises the change notification only
+    /// when the value actually differs.
+    /// </summary>
+    private bool isDetailVisible;
+    public bool IsAutoDownloadEnabled
+    {
+        get => isDetailVisible;
+        set => SetProperty(ref isDetailVisible, value);
+    }
+
+    private ProxyMode sortOrder;
+    public ProxyMode AutoDownloadMode
+    {
+        get => sortOrder;
+        set => SetProperty(ref sortOrder, value);
+    }
+    #endregion
+
+    #region 우측 컨텐츠 제어
+    [ObservableProperty]
+    private string filterText;
+    #endregion
+
+    private void ResetInvalidPort(int value)
+    {
+        // Accepted range is 8000 to 65535 inclusive; a value such as 7999 or 70000 is replaced by
+        // 8000 before the error box is shown.
+        if (value < 8000 || value > 65535)
+        {
+            // Setting Port here re-enters any Port change handling with 8000, which lies in range,
+            // so the reset does not loop.
+            Port = 8000;
+            MessageBox.Show(StringTable.las(928549627), StringTable.las(928535566), MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+    }
+
+    private void StopCaptureOnChange(int oldValue, int newValue)
+    {
+        // The returned task is discarded, so this handler does not wait for it and exceptions from
+        // it are not observed here.
+        _ = StartCaptureAsync();
+    }
+
+    private void OnStartButtonStateChanged(int value)
+    {
+        // Nothing is started while the start button is enabled; only the disabled state triggers
+        // StartSelectedCapture.
+        if (IsStartButtonEnabled)
+        {
+            return;
+        }
+        StartSelectedCapture();
+    }
+
+    private void UpdateOverviewText(NetworkData value)
+    {
+        // Without a valid license the overview text and session view are left untouched.
+        if (licenseManager.LicenseStatus != LicenseStatus.Valid)
+        {
+            return;
+        }
+        if (value != null)
+        {
+            // Other NetworkData kinds keep the previous overview text instead of clearing it.
+            if (value is RequestRecord || value is FullUrlItem)
+            {
+                OverviewText = value.ToString();
+            }
+        }
+        else
+        {
+            // A null selection clears the text before the session view refresh.
+            OverviewText = string.Empty;
+        }
+        UpdateSelectedSessionView();
+    }
+
+    private void RefreshFilteredList(int value) => ApplyFilter();
+
+    private void OnDoubleClickOptionChanged(int value)
+    {
+        // The setting is written only when agio exists; otherwise the new value is dropped and
+        // nothing is saved.
+        if (agio != null)
+        {
+            agio.DoubleClickOption = value;
+            SettingsProvider.kmz(agio);
+        }
+    }
+
+    private void OnSwitchPlayerOptionChanged(int value)
+    {
+        if (agio != null)
+        {
+            agio.SwitchPlayerOption = value;
+            SettingsProvider.kmz(agio);
+        }
+    }
+
+    partial void OnFilterTextChanged(string value) => ApplyFilter();
+
+    #region 제어
+     
+
+    [RelayCommand]
+    private Task StopCapture() => StartCaptureAsync();
+
+    [RelayCommand]
+    private void StartCapture() => StartSelectedCapture();
+
+    [RelayCommand]
+    private async Task RestartCapture() => await StopProxyAsync();
+
+    [RelayCommand]
+    private void ClearDataList() => ClearEntries();
+
+    [RelayCommand]
+    private void FilterDataList() => ApplyContentTypeFilter();
+
+    [RelayCommand]
+    private async Task CopyFullUrl(IList selectedItems) => await ProcessSelectedAsync(selectedItems);
+
+    private RelayCommand<NetworkData>? OpenDetailCommand;
+    /// <summary>
+    /// Created on first access and reused afterwards, so bindings always see the same command
+    /// instance.
+    /// </summary>
+    public IRelayCommand<NetworkData> OpenInBrowserCommand => OpenDetailCommand ??= new RelayCommand<NetworkData>(OpenInBrowser);
+
+    [RelayCommand]
+    private void OpenInPlayer(NetworkData visitedItem) => PlayEntry(visitedItem);
+
+    [RelayCommand]
+    private void GenerateQRCode(NetworkData visitedItem) => ShowQrCode(visitedItem);
+
+    [RelayCommand]
+    private void URLDetails(NetworkData visitedItem) => OnEntrySelected(visitedItem);
+
+    [RelayCommand]
+    private void OpenAdvancedFilter() => RestartProxy();
+
+    [RelayCommand]
+    private void ExcludeCurrentHost(NetworkData visitedItem) => RemoveHostFilter(visitedItem);
+
+    [RelayCommand]
+    private void OnlyIncludCurrentHost(NetworkData visitedItem) => SetHostFilter(visitedItem);
+
+    [RelayCommand]
+    private void AppendCurrentHost(NetworkData visitedItem) => AddHostFilter(visitedItem);
+
+    [RelayCommand]
+    private void OnlyludCurrentOnlyFullUrl(NetworkData visitedItem) => AddUrlFilter(visitedItem);
+
+    [RelayCommand]
+    private async Task InvokeDownloaderCurrentFullUrl(NetworkData visitedItem) => await HandleDoubleClickAsync(visitedItem);
+
+    [RelayCommand]
+    private void OpenPcapFile() => RefreshInterface();
+
+    private RelayCommand? ShowAboutCommand;
+    public IRelayCommand ExportToExcelCommand => ShowAboutCommand ??= new RelayCommand(ExportToExcel);
+
+    [RelayCommand]
+    private void ExportToTxt() => ExportToCsv();
+
+    private RelayCommand? ClearFilterCommand;
+    public IRelayCommand ExportToJsonCommand => ClearFilterCommand ??= new RelayCommand(ExportToJson);
+
+
+    [RelayCommand]
+    private void StreamlinkToFacebookFullUrl(NetworkData visitedItem) => OpenPlayerLink(visitedItem);
+
+    #endregion
+}

@@ -1,0 +1,779 @@
+using AutoUpdaterDotNET;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using ClosedXML.Excel;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.DependencyInjection;
+using Serilog;
+using System;
+using System.Collections;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Data;
+using QRCoder;
+using System.Net.NetworkInformation;
+using System.Net.Http;
+using System.Reflection.Metadata.Ecma335;
+using System.Windows.Media.Media3D;
+using System.Windows.Threading;
+
+/// <summary>
+/// The main view model class that manages the application's user interface and network capture functionality.
+/// Implements the MVVM pattern and handles network proxy server operations, user interface updates and data management.
+/// </summary>
+public sealed partial class CaptureViewModel : ObservableObject
+{
+    #region FIELDS
+    private readonly object stateLock = new object();
+    private readonly object collectionLock = new object();
+    [ObservableProperty] private int listenPort = 8000;
+    [ObservableProperty] private string proxyHost = StringTable.Get(928547267);
+    private AndroidProxy proxyServer;
+    private ProxyServiceHost serviceHost;
+    private ObservableCollection<NetworkData> networkDatas;
+    private ICollectionView unifiedView;
+    private System.Action<NetworkData> networkDataListeners;
+    [ObservableProperty] public NetworkMonitorViewModel networkMonitor;
+    private readonly NavigationService navigationService;
+    private LicenseViewModel licenseManager;
+    private ConfigurationSettings configurationSettings;
+    private ConfigurationReader configurationReader;
+    [ObservableProperty] private StreamManagerViewModel streamManager;
+    [ObservableProperty] private int pendingCount = 0;
+    private bool isProxyRunning = false;
+    private System.Collections.IList selectedItems;
+    [ObservableProperty] private string statusText;
+    [ObservableProperty] private string requestSummary;
+    [ObservableProperty] private string responseSummary;
+    [ObservableProperty] private NetworkData selectedNetworkData;
+    [ObservableProperty] private bool isBusy;
+    [ObservableProperty] private bool isAutoScrollEnabled = true;
+    [ObservableProperty] private bool isPaused;
+    [ObservableProperty] private bool isSearchVisible = false;
+    [ObservableProperty] private bool isListVisible = true;
+    [ObservableProperty] private bool isLoading;
+    private FilterExpression advancedFilter;
+    [ObservableProperty] private string searchKeyword;
+    [ObservableProperty] private string filterKeyword = string.Empty;
+    [ObservableProperty] 
+    private GridLength rightPanelWidth;
+    [ObservableProperty] private int selectedTabIndex;
+    private AppSettings appSettings;
+    private bool isDataSourceApiEnabled = false;
+    private string apiPath;
+    private bool isHtml = false;
+    private bool isJson = false;
+    private bool includeAllResults = false;
+    private int latestCount;
+    [ObservableProperty]
+    private int totalCount;
+    [ObservableProperty]
+    private int captureMode = 0;
+    [ObservableProperty]
+    private string statusMessage = string.Empty;
+    [ObservableProperty]
+    private bool isExporting = false;
+    [ObservableProperty]
+    private PolicyManager currentPolicy;
+    [ObservableProperty]
+    private bool isDetailVisible;
+    [ObservableProperty]
+    private ProxyMode sortOrder;
+    private bool hasHostFilters = false;
+    private readonly HashSet<string> recordedUrls = new HashSet<string>();
+    [ObservableProperty] 
+    private string currentUrl;
+    #endregion
+    #region INTERFACE PROPERTIES
+    public ObservableCollection<NetworkData> NetworkDatas
+    {
+        get { return networkDatas; }
+        set { networkDatas = value; }
+    }
+
+    public ICollectionView UnifiedView
+    {
+        get => unifiedView;
+        private set => unifiedView = value;
+    }
+
+    public bool IsDataEmpty => NetworkDatas == null || NetworkDatas.Count == 0;
+
+    public void AddNetworkDataListener(Action<NetworkData> listener)
+    {
+        networkDataListeners += listener;
+    }
+
+    public void RemoveNetworkDataListener(Action<NetworkData> listener)
+    {
+        networkDataListeners -= listener;
+    }
+
+    public bool ProxyServerIsRunning
+    {
+        get => isProxyRunning;
+        set => isProxyRunning = value;
+    }
+    
+    public System.Collections.IList SelectedItems
+    {
+        get => selectedItems;
+        set => SetProperty(ref selectedItems, value);
+    }
+    #endregion
+    #region CONSTRUCTORS
+    /// <summary>
+    /// Initializes a new instance of the CaptureViewModel class and sets up the fundamental structure of the application.
+    /// Creates default view models, configures data collections and establishes event handlers for network data monitoring.
+    /// Prepares the application for UI rendering and proxy server operation.
+    /// </summary>
+    public CaptureViewModel(
+        LicenseViewModel licenseViewModel, ProxyServiceHost host, NetworkMonitorViewModel networkMonitorViewModel, NavigationService navigation, ConfigurationReader reader, ConfigurationSettings settings, StreamManagerViewModel streamManagerViewModel, 
+        AndroidProxy androidProxy)
+    {
+        NetworkDatas = new ObservableCollection<NetworkData>();
+        UnifiedView = CollectionViewSource.GetDefaultView(NetworkDatas);
+
+        navigationService = navigation;
+        SetServiceHost(host);
+
+        proxyServer = androidProxy;
+
+        InterfaceViewModel = networkMonitorViewModel;
+        InterfaceViewModel.SendNetworkDatas(NetworkDatas, collectionLock);
+        InterfaceViewModel.ApplyPacketFilter(IsUrlRecorded, RecordUrl);
+        networkMonitorViewModel.AddStartedHandler((started) =>
+        {
+            IsStartButtonEnabled = !started;
+            IsStopButtonEnabled = started;
+        });
+
+        NetworkDatas.CollectionChanged += OnNetworkDataChanged;
+
+        licenseManager = licenseViewModel;
+        configurationSettings = settings;
+        configurationReader = reader;
+        streamManager = streamManagerViewModel;
+
+        appSettings = SettingsProvider.Load();
+        RightContentWidth = new GridLength(appSettings.RightContentWidth);
+        advancedFilter = appSettings.AdvFilterExpression ?? new FilterExpression();
+        hasHostFilters = appSettings.EnableUrlDuplicateFilter;
+        if (hasHostFilters)
+        {
+            RebuildUrlFilterSet();
+        }
+        
+        LoadSettings();
+        InitializeView();
+    }
+    
+    private ProxyServiceHost GetServiceHost()
+    {
+        return serviceHost;
+    }
+
+    private void SetServiceHost(ProxyServiceHost host)
+    {
+        serviceHost = host;
+    }
+    #endregion
+    #region SNACKBAR
+    /// <summary>
+    /// Displays a snackbar message that auto-dismisses after the specified timeout.
+    /// </summary>
+    /// <param name="message">The message text to display</param>
+    /// <param name="timeoutMs">Timeout in milliseconds</param>
+    private void ShowSnackbar(string message, int timeoutMs)
+    {
+        // Messages are dropped when snackbar notices are disabled or no settings have been loaded.
+        if (appSettings?.ShowSnackbarMessages == true)
+        {
+            this.MessageText = message;
+            IsSnackbarActive = true;
+            
+            // The continuation runs on a thread-pool thread, and the clearing method has to
+            // marshal back to the UI. A newer message can be cleared early by an older message's
+            // timer.
+            Task.Delay(timeoutMs).ContinueWith(ClearSnackbarOnUiThread);
+        }
+    }
+
+    /// <summary>
+    /// Displays a snackbar message for the specified time.
+    /// </summary>
+    /// <param name="message">The message text to display</param>
+    /// <param name="timeoutMs">Timeout in milliseconds</param>
+    private async Task ShowSnackbarAsync(string message, int timeoutMs)
+    {
+        ShowSnackbar(message, timeoutMs);
+    }
+
+    public void SaveRightPanelWidth()
+    {
+        appSettings.RightContentWidth = RightContentWidth.Value;
+        SettingsProvider.Save(appSettings);
+    }
+
+    #endregion
+    
+    #region EVENT HANDLERS
+    /// <summary>
+    /// Processes collection change events when new network sessions are captured and added to the collection.
+    /// Handles each added session and triggers data source synchronization.
+    /// </summary>
+    private void OnNetworkDataChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+    {
+        // The handler runs synchronously on the UI thread, so it blocks the thread that changed
+        // the collection until every added item is handled. Only Add actions are forwarded;
+        // remove, replace, move and reset are ignored here.
+        Application.Current.Dispatcher.Invoke(() =>
+        {
+            if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add)
+            {
+                foreach (NetworkData item in e.NewItems)
+                {
+                    OnNetworkDataAdded(item);
+                }
+            }
+        });
+
+        // The certificate refresh runs on every collection change, of any kind and whatever the
+        // license state, because it comes before the license check.
+        Task.Run(() => RefreshCertificateState());
+        // Without a valid license the data source reload is skipped, but added items have already
+        // been handled above.
+        if (licenseManager.LicenseStatus != App.Shell.LicenseStatus.Valid)
+        {
+            return;
+        }
+        if (isDataSourceApiEnabled == true)
+        {
+            // The reload runs on a thread-pool task and is not awaited, so several changes in
+            // quick succession can start overlapping reloads.
+            Task.Run(() => ReloadNetworkDatas());
+            Log.Debug("RecentReportsUpdated event was invoked.");
+        }
+    }
+
+    private void RefreshOnDispatcher()
+    {
+        Application.Current.Dispatcher.Invoke(TrimNetworkDatas);
+    }
+
+    /// <summary>
+    /// Ids are reassigned from 1 in current collection order. Any Id held elsewhere becomes stale
+    /// after a removal.
+    /// </summary>
+    private void RenumberNetworkData()
+    {
+        int id = 1;
+        foreach (var networkData in NetworkDatas)
+        {
+            networkData.Id = id++;
+        }
+    }
+
+    private void LoadSettings()
+    {
+        try
+        {
+            isDataSourceApiEnabled = appSettings.IsDataSourceApiEnabled;
+            apiPath = appSettings?.ApiPath ?? string.Empty;
+            isHtml = appSettings?.IsHtml ?? false;
+            isJson = appSettings?.IsJson ?? false;
+            includeAllResults = appSettings?.IsIncludeAllResults ?? false;
+            // If appSettings is null, these fallbacks supply defaults: 100 latest results and port
+            // 8080. The first line reads appSettings without a null check, though, so a null
+            // settings object throws there and lands in the catch, leaving every field unchanged.
+            latestCount = appSettings?.LatestResultsCount ?? 100;
+            Port = appSettings?.DefaultPort ?? 8080;
+            SelectedCaptureMode = appSettings?.DefaultModel ?? 0;
+            SwitchDoubleClickOption = appSettings?.DoubleClickOption ?? 0;
+            SwitchPlayerOption = appSettings?.SwitchPlayerOption ?? 0;
+        }
+        catch (Exception ex)
+        {
+            Log.Error(ex.Message, "The method CaptureViewModel.LoadSettings caused an exception. "
+                                       + "The message was shown to the user.");
+        }
+    }
+
+    private async Task OnResponseReceivedAsync(object sender, ConnectionRequest e)
+    {
+        // Handle null responses gracefully (expired sessions)
+        SessionFlow session = GetServiceHost().FindSession(e.HttpClient.Request.Url);
+        if (e.HttpClient.Response == null)
+        {
+            Log.Debug("ResponseReceived: Session {Url} - Response is null (likely expired). Skipping.", e.HttpClient.Request.Url);
+            return;
+        }
+
+        session.NetworkData.Response = new ResponseData
+        {
+            StatusCode = e.HttpClient.Response.Status.ToString(),
+            HeaderCollection = e.HttpClient.Response.Headers.Select(h => $"{h.Name}: {h.Value}").ToList(),
+            BodyCollection = new List<string> { e.HttpClient.Response.Body?.AsString ?? string.Empty }
+        };
+
+        // BodyLength is the character count of the raw body string, taken before any
+        // decompression. It is null when the response has no body.
+        session.NetworkData.Response.BodyLength = e.HttpClient.Response.Body?.AsString?.Length;
+
+        // Add metadata for non-text content types (images, gzip, actual file size)
+        try
+        {
+            var contentTypeHeader = e.HttpClient.Response.Headers?.FirstOrDefault(h =>
+                h.Name.Equals(StringTable.Get(92298345), StringComparison.OrdinalIgnoreCase))?.Value ?? string.Empty;
+
+            bool isTextContent = IsTextContent(contentTypeHeader);
+
+            // Check if body needs decompression first
+            string processedBody = null;
+            bool wasDecompressed = false;
+
+            // Decompression is tried only for non-text content types. A failure is logged at debug
+            // level and the raw body is used instead, so a bad stream never stops the response
+            // from being recorded.
+            if (!isTextContent && e.HttpClient.Response.Body != null)
+            {
+                try
+                {
+                    var decompressedResult = ContentFormatter.Decompress(e.HttpClient.Response.Body, contentTypeHeader);
+                    if (decompressedResult.WasDecompressed && decompressedResult.DecompressedBody != null)
+                    {
+                        processedBody = decompressedResult.DecompressedBody;
+                        wasDecompressed = true;
+                        Log.Debug("Successfully decompressed response body for {Url}", e.HttpClient.Request.Url);
+                    }
+                }
+                catch (Exception decompressionEx)
+                {
+                    Log.Debug(decompressionEx, "Failed to decompress response body for {Url}", e.HttpClient.Request.Url);
+                }
+            }
+
+            // Store the processed body for later use
+            if (wasDecompressed && processedBody != null)
+            {
+                // The compressed form is kept in BodyBeforeDecompression before BodyCollection is
+                // replaced, so both forms stay on the response. This happens only when Decompress
+                // reports success and returns a body.
+                session.NetworkData.Response.BodyBeforeDecompression = session.NetworkData.Response.BodyCollection;
+                session.NetworkData.Response.BodyCollection = new List<string> { processedBody };
+            }
+
+            var finalBody = processedBody ?? e.HttpClient.Response.Body?.AsString ?? string.Empty;
+            double actualFileSize = MediaInspector.GetFileSizeKb(finalBody);
+            var fileSizeDisplay = MediaInspector.GetFileSizeDisplay(finalBody);
+
+            Log.Debug(StringTable.Get(92298360), actualFileSize);
+
+
+            // Only non-text bodies above 100 kB, as measured on the decompressed body when there
+            // is one, go through image detection. Smaller binary bodies still get the "Binary
+            // content" line below, but never image format or dimensions.
+            bool shouldProcessAsImage = !isTextContent && actualFileSize > 100;
+            
+            if (shouldProcessAsImage)
+            {
+                var bodyString = finalBody;
+                
+                try
+                {
+                    // Detect image type and dimensions
+                    var (imageDetected, imageFormat, width, height) = MediaInspector.DetectImage(bodyString);
+                    
+                    if (imageDetected)
+                    {
+                        session.NetworkData.Response.ImageFormat = imageFormat;
+                        session.NetworkData.Response.ImageWidth = width;
+                        session.NetworkData.Response.ImageHeight = height;
+                        
+                        double fileSizeKB = actualFileSize;
+                        
+                        // Debug log the file size
+                        Log.Debug(StringTable.Get(92298355), 
+                            fileSizeKB, fileSizeDisplay, e.HttpClient.Response.Body?.AsString?.Length ?? 0, e.HttpClient.Request.Url);
+                        
+                        // Store actual file size in information field
+                        session.NetworkData.Information = $"Image size: {fileSizeDisplay} kB, {imageFormat}, {width} x {height}";
+                        
+                        // Mark as blob type
+                        session.NetworkData.Response.ResourceType = StringTable.Get(92211257);
+                    }
+                    else
+                    {
+                        session.NetworkData.Information = $"Binary content: {e.HttpClient.Response.ContentType}";
+                    }
+                }
+                catch (Exception imageEx)
+                {
+                    Log.Debug(imageEx, StringTable.Get(92298370), e.HttpClient.Request.Url);
+                    session.NetworkData.Information = $"Binary content: {e.HttpClient.Response.ContentType}";
+                }
+            }
+            else if (!isTextContent)
+            {
+                session.NetworkData.Information = $"Binary content: {e.HttpClient.Response.ContentType}";
+            }
+        }
+        catch (Exception ex)
+        {
+            Log.Debug(ex, StringTable.Get(92298402), 
+                e.HttpClient.Request.Url);
+        }
+        
+        // The detail panes are refreshed only when the session that just got its response is the
+        // one on screen. Other sessions show their data when selected.
+        if (SelectedSession == session)
+        {
+            TextBoxRequest = session.HeaderText;
+            TextBoxResponse = session.HeaderText;
+            if (session.ResponseBody != null)
+            {
+                try
+                {
+                    TextJsonResponse = ContentFormatter.FormatJson(session.ResponseBody);
+                }
+                catch (JsonException ex)
+                {
+                    Log.Error(ex, "Invalid JSON found in body.");
+                    // If formatting fails, display the original content
+                    TextJsonResponse = session.ResponseBody;
+                }
+            }
+        }
+    }
+
+    // Helper method to determine if content type is text-based
+    private bool IsTextContent(string contentType)
+    {
+        // A missing or empty Content-Type counts as text. Such responses skip decompression and
+        // image detection and get no Information line.
+        if (string.IsNullOrEmpty(contentType))
+            return true; // Default to text if no content type
+            
+        // The header is lowercased once, so every marker below is matched as a lowercase substring
+        // anywhere in the value, parameters included.
+        var lowerContentType = contentType.ToLower();
+        return lowerContentType.Contains(StringTable.Get(928780258)) ||
+               lowerContentType.Contains(StringTable.Get(928352066)) ||
+               lowerContentType.Contains(StringTable.Get(928569360)) ||
+               lowerContentType.Contains(StringTable.Get(928747282)) ||
+               lowerContentType.Contains(StringTable.Get(928747257)) ||
+               lowerContentType.Contains(StringTable.Get(928745242)) ||
+               lowerContentType.Contains(StringTable.Get(928126123)) ||
+               lowerContentType.Contains(StringTable.Get(928780272)) ||
+               lowerContentType.Contains(StringTable.Get(928126877)) ||
+               lowerContentType.Contains(StringTable.Get(928747289));
+    }
+
+    [RelayCommand]
+    public void StartSelectedCapture()
+    {
+        try
+        {
+            switch (SelectedCaptureMode)
+            {
+                case 0:
+                    StartProxy();
+                    break;
+                case 1:
+                    RunApiServerAsync();
+                    break;
+                // Mode 2 runs both start paths. Both call the same StartCapture and return early
+                // once capture has started, so the second call does nothing after a successful
+                // first. The status text is then overwritten only when the service host also
+                // initializes.
+                case 2:
+                    StartProxy();
+                    RunApiServerAsync();
+                    if (InterfaceViewModel.Started && GetServiceHost().Initialize())
+                    {
+                        ServerStatus = StringTable.Get(928547220);
+                    }
+                    break;
+            }
+        }
+        catch (Exception ex)
+        {
+            Log.Error(ex, StringTable.Get(928547261));
+        }
+    }
+
+    /// <summary>
+    /// async void means callers cannot await this method or see its exceptions. The catch below is
+    /// the only place failures are handled.
+    /// </summary>
+    private async void RunApiServerAsync()
+    {
+        try
+        {
+            if (InterfaceViewModel.Started) return;
+
+            InterfaceViewModel.StartCapture();
+            // StartCapture can return without starting capture and without throwing. In that case
+            // the buttons and status are left as they were, and no error is shown.
+            if (InterfaceViewModel.Started == false) return;
+            InterfaceViewModel.StartRefreshTimer();
+
+            IsStartButtonEnabled = false;
+            IsStopButtonEnabled = true;
+            ServerStatus = StringTable.Get(92835202);
+        }
+        catch (Exception ex)
+        {
+            IsStartButtonEnabled = true;
+            IsStopButtonEnabled = false;
+            Log.Error(ex, StringTable.Get(92842970));
+            ServerStatus = StringTable.Get(931888513) + ex.Message;
+            System.Windows.MessageBox.Show(StringTable.Get(931886450) + ex.Message, StringTable.Get(931891854), MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+    }
+
+    private void StartProxy()
+    {
+        try
+        {
+            if (InterfaceViewModel.Started) return;
+
+            InterfaceViewModel.StartCapture();
+            if (InterfaceViewModel.Started == false) return;
+            InterfaceViewModel.StartRefreshTimer();
+
+            IsStartButtonEnabled = false;
+            IsStopButtonEnabled = true;
+            ServerStatus = StringTable.Get(928546886);
+        }
+        catch (Exception ex)
+        {
+            IsStartButtonEnabled = true;
+            IsStopButtonEnabled = false;
+            Log.Error(ex, StringTable.Get(928546897));
+            ServerStatus = StringTable.Get(928547350) + ex.Message;
+            System.Windows.MessageBox.Show(StringTable.Get(928546934) + ex.Message, StringTable.Get(928547552), MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+    }
+
+    /// <summary>
+    /// Updates the application settings with new values from the user interface.
+    /// Refreshes the current settings object and reloads all application configuration parameters.
+    /// Ensures the application operates according to the updated user preferences.
+    /// </summary>
+    public void ApplySettings(AppSettings settings)
+    {
+        appSettings = settings;
+        if (appSettings.AdvFilterExpression != null)
+        {
+            SetAdvancedFilter(appSettings.AdvFilterExpression);
+        }
+        LoadSettings();
+        // The previous flag is kept so that the URL set is rebuilt only when de-duplication is
+        // switched on, and emptied only when it is switched off. While it stays on, known URLs are
+        // kept.
+        var wasEnabled = hasHostFilters;
+        hasHostFilters = appSettings.EnableUrlDuplicateFilter;
+        if (!wasEnabled && hasHostFilters)
+        {
+            RebuildUrlFilterSet();
+        }
+        else if (wasEnabled && !hasHostFilters)
+        {
+            recordedUrls.Clear();
+        }
+    }
+
+    /// <summary>
+    /// The set is seeded from every URL already captured, so that after de-duplication is enabled,
+    /// repeats of already listed URLs are caught. Empty or null URLs are skipped, and duplicates
+    /// collapse in the set.
+    /// </summary>
+    private void RebuildUrlFilterSet()
+    {
+        recordedUrls.Clear();
+        foreach (var networkData in NetworkDatas)
+        {
+            if (string.IsNullOrEmpty(networkData.Url))
+            {
+                continue;
+            }
+
+            recordedUrls.Add(networkData.Url);
+        }
+    }
+    /// <summary>
+    /// With de-duplication off, or for an empty URL, this always returns false, so nothing is
+    /// filtered out.
+    /// </summary>
+    private bool IsUrlRecorded(string url)
+    {
+        if (hasHostFilters == false || string.IsNullOrEmpty(url))
+        {
+            return false;
+        }
+
+        return recordedUrls.Contains(url);
+    }
+
+    /// <summary>
+    /// These two methods are handed to the network monitor as its packet filter, so they may run on
+    /// its capture thread. recordedUrls is a plain HashSet with no lock here.
+    /// </summary>
+    private void RecordUrl(string url)
+    {
+        if (hasHostFilters == false || string.IsNullOrEmpty(url))
+        {
+            return;
+        }
+
+        recordedUrls.Add(url);
+    }
+
+    private void SetAdvancedFilter(FilterExpression filter)
+    {
+        advancedFilter = filter ?? new FilterExpression();
+        ApplyFilter();
+    }
+
+    private void ApplyUnifiedFilter()
+    {
+        try
+        {
+            UnifiedView.Filter = MatchesFilter;
+        }
+        catch (Exception ex)
+        {
+            string message = StringTable.Get(928546841);
+            
+                Log.Error(ex, message);
+            
+            return;
+        }
+    }
+
+    private bool MatchesAnyPattern(string url, IEnumerable<string> patterns)
+    {
+        // Each pattern is matched case-insensitively as a regular expression. An invalid pattern
+        // throws out of Any, and an empty pattern list returns false.
+        return patterns.Any(pattern => 
+           Regex.IsMatch(url, pattern, RegexOptions.IgnoreCase));
+    }
+
+    private string ToRegexPattern(string text)
+    {
+        string pattern = default;
+
+        try
+        {
+            // Escaped spaces become ".*" and commas start a new lookahead. For example, "a b,c"
+            // becomes ^(?=.*\ba.*b\b)(?=.*c\b).*$, which requires "a" followed by "b", and
+            // separately "c", anywhere in the text.
+            string built = $@"^(?=.*\b{Regex.Escape(text).Replace(@"\ ", @".*").Replace(@",", @")(?=.*")}\b).*$";
+            pattern = built;
+        }
+        catch (Exception ex)
+        {
+            string message = StringTable.Get(928546874) + ex;
+            Log.Error(message);
+            return string.Empty;
+        }
+
+        return pattern;
+    }
+    #endregion
+    #region LIBCORE
+    /// <summary>
+    /// Initializes the network capture system by preparing the proxy service and attaching
+    /// its request and response handlers.
+    /// </summary>
+    public void InitializeProxy()
+    {
+        // The service host is initialized and the interface capture is stopped before handlers are
+        // attached. Started then shows the actual device state rather than an assumed one.
+        GetServiceHost().Initialize();
+
+        InterfaceViewModel.StopCapture();
+        Started = InterfaceViewModel.SelectedNetworkInterface.Device.IsRunning();
+
+        // Handlers are added on every call. Calling this method twice registers each handler
+        // twice, unless AddResponseHandler ignores duplicates.
+        GetServiceHost().AddResponseHandler(OnResponseReceivedAsync);
+        GetServiceHost().AddRequestHandler(OnRequestReceivedAsync);
+        GetServiceHost().Subscribe();
+
+        navigationService.Refresh();
+        ServerStatus = StringTable.Get(928547087);
+        ProxyServerInfo = string.Empty;
+    }
+
+    /// <summary>
+    /// Updates the UI display to show the connection details of the selected session.
+    /// Displays request headers and response content, including special formatting for JSON responses.
+    /// Safely handles null session cases by clearing the display fields.
+    /// </summary>
+    private void UpdateSelectedSessionView()
+    {
+        if (SelectedSession == null)
+        {
+            TextBoxRequest = string.Empty;
+            TextBoxResponse = string.Empty;
+            return;
+        }
+
+        try
+        {
+            // A record with no HttpClient has its header text and body cleared, so stale content
+            // from an earlier state is never shown for it.
+            if (SelectedSession is RequestRecord record)
+            {
+                if (record.HttpClient == null)
+                {
+                    record.HeaderText = string.Empty;
+                    record.ResponseBody = string.Empty;
+                    TextBoxRequest = record?.HeaderText ?? string.Empty;
+                    TextBoxResponse = record?.HeaderText ?? string.Empty;
+                }
+                else
+                {
+                    TextBoxRequest = record?.HttpClient.Request.ToHeaderText() ?? string.Empty;
+                    TextBoxResponse = record?.HttpClient.Response?.ToHeaderText() ?? string.Empty;
+                    if (record?.ResponseBody != null)
+                    {
+                        try
+                        {
+                            TextJsonResponse = ContentFormatter.FormatJson(record.ResponseBody);
+                        }
+                        catch (JsonException ex)
+                        {
+                            Log.Error(ex, StringTable.Get(928547031));
+                            // If formatting fails, display the original content
+                            TextJsonResponse = record.ResponseBody;
+                        }
+
+                    }
+                }
+            }
+            else if (SelectedSession is FullUrlItem urlItem)
+            {
+                TextBoxRequest = urlItem.HeaderText;
+                TextBoxResponse = string.Empty;
+                TextJsonResponse = string.Empty;
+            }
+
+        }
+        catch (Exception ex)
+        {
+            Log.Error(ex, StringTable.Get(928547070));
+        }
+    }
+    #endregion
+}

@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using CommunityToolkit.Mvvm.ComponentModel;
+using PacketDotNet;
+using Serilog;
+
+public sealed partial class DeviceViewModel : ObservableObject
+{
+    [ObservableProperty]
+    private string _URL;
+
+    [ObservableProperty]
+    private long _packetCount;
+
+    [ObservableProperty]
+    private long _previousPacketCount;
+
+    public string Name { get; set; }
+
+    public string FriendlyName { get; set; }
+
+    public string Description { get; set; }
+
+    public string PacketStr { get; set; }
+
+    public LinkLayers LinkLayerType { get; set; }
+
+    public long ReceivedBytes { get; set; }
+
+    public long TransmittedBytes { get; set; }
+
+    public bool SupportsPromiscuousMode { get; set; }
+
+    public CaptureDevice2 Device { get; private set; }
+
+    public void OpenDevice()
+    {
+        // Opens the device in promiscuous mode with a 1000 value, the same call
+        // CheckPromiscuousSupport uses as its probe.
+        DeviceControl.xym(Device, CaptureOperation.Promiscuous, 1000);
+    }
+
+    public void ReleaseDevice()
+    {
+        Device.__nc023f19a47a0bc0c6a8648af();
+    }
+
+    private string GetFriendlyName(string text)
+    {
+        ParseFields(text).TryGetValue(StringTable.las(928560558), out string value);
+        return value;
+    }
+
+    private Dictionary<string, string> ParseFields(string text)
+    {
+        var fields = new Dictionary<string, string>();
+        // A line without a colon is skipped; a repeated key keeps the last value seen.
+        foreach (string line in text.Split(new string[] { StringTable.las(928525296), StringTable.las(928536691), StringTable.las(928715018) }, StringSplitOptions.None))
+        {
+            int separator = line.IndexOf(':');
+            if (separator > -1)
+            {
+                string key = line.Substring(0, separator).Trim();
+                string value = line.Substring(separator + 1).Trim();
+                fields[key] = value;
+            }
+        }
+        return fields;
+    }
+
+    public void Initialize(CaptureDevice2 device)
+    {
+        Device = device;
+        Name = device.Name;
+        Description = device.Description;
+        FriendlyName = GetFriendlyName(device.ToString());
+        // Falls back to the description when the parsed text holds no usable friendly name.
+        if (string.IsNullOrWhiteSpace(FriendlyName))
+        {
+            FriendlyName = Description;
+        }
+        // The device is opened only if not already open, so the link type can be read from it.
+        if (!device.__n4865b9d24aadb0fe9349ff1c())
+        {
+            DeviceControl.xym(device, CaptureOperation.None, 1000);
+        }
+        LinkLayerType = device.__n5edf757bf5ba49320cce85cc();
+        ReceivedBytes = 0L;
+        TransmittedBytes = 0L;
+        // The generated property is used so bound views see the reset count.
+        PacketCount = 0L;
+        SupportsPromiscuousMode = CheckPromiscuousSupport(device);
+        // The device is left closed after initialization; OpenDevice reopens it for capture.
+        device.__nc023f19a47a0bc0c6a8648af();
+    }
+
+    private bool CheckPromiscuousSupport(CaptureDevice2 device)
+    {
+        // A promiscuous open that throws is taken to mean the mode is not supported.
+        try
+        {
+            DeviceControl.xym(device, CaptureOperation.Promiscuous, 1000);
+            device.__nc023f19a47a0bc0c6a8648af();
+            return true;
+        }
+        catch
+        {
+            return false;
+        }
+    }
+
+    public void UpdatePacketCount()
+    {
+        try
+        {
+            uint received = Device.__n9dca89cb7dd25d4254cbcab3().__n8607af6a66ecb8047765da42();
+            // The delta since the last read is added, so PacketCount keeps a running total; with
+            // 500 received and 480 before, 20 is added.
+            long delta = received - _previousPacketCount;
+            // The backing field is written directly, so no change notification is raised for it.
+            _previousPacketCount = received;
+            PacketCount += delta;
+        }
+        catch (Exception ex)
+        {
+            Log.Error(ex, StringTable.las(928560571));
+        }
+    }
+}

@@ -1,0 +1,129 @@
+using System;
+using System.ComponentModel;
+using System.Globalization;
+
+[TypeConverter(typeof(ExpandableObjectConverter))]
+public class HeaderStore : BufferedContent
+{
+    private string detail;
+    private string message = string.Empty;
+
+    public HeaderStore()
+    {
+    }
+
+    public HeaderStore(byte[] bytes)
+    {
+        SetBytes(bytes);
+    }
+
+    public int StatusCode { get; set; }
+
+    public string GetMessage()
+    {
+        return message;
+    }
+
+    public void SetMessage(string value)
+    {
+        message = value;
+    }
+
+    internal string GetDetail()
+    {
+        return detail;
+    }
+
+    internal void SetDetail(string value)
+    {
+        detail = value;
+    }
+
+    /// <summary>
+    /// A zero length always means no body. A positive length, a formatted message or a
+    /// non-transient one always means a body.
+    /// </summary>
+    public override bool HasContent()
+    {
+        if (GetDetail() == StringTable.GetString(928632638))
+            return false;
+
+        long length = GetContentLength();
+        if (length == 0L)
+            return false;
+
+        if (IsFormatted() || length > 0L || !IsTransient())
+            return true;
+
+        // Reaching here means the length is negative (unknown), the message is not formatted and
+        // it is transient.
+        if (GetContentLength() == -1L && GetFormatVersion() == Header3.GetLegacyVersion())
+            return true;
+
+        return IsTransient() && GetFormatVersion() == Header3.GetCurrentVersion();
+    }
+
+    public bool IsTransient()
+    {
+        string value = Headers().GetValue(ConfigKeys.Known01);
+        if (value != null && ByteFormatter.EqualsIgnoreCase(value, ConfigKeys.Known02.Value))
+            return false;
+        return true;
+    }
+
+    public override string Describe()
+    {
+        RecordWriter writer = new RecordWriter();
+        // Writes the status line before the headers.
+        writer.WriteVersion(GetFormatVersion(), StatusCode, GetMessage());
+        writer.WriteEntries(Headers(), true, null, null);
+        return writer.GetText(Header3.GetEncoding());
+    }
+
+    internal override void PrepareContent(bool requirePrepared = true)
+    {
+        // Content already held as bytes needs no preparation.
+        if (Bytes != null)
+            return;
+
+        if (!HasContent())
+            throw new MessageFormatException(StringTable.GetString(928632627));
+
+        // The non-short-circuit '&' always calls IsPrepared; this throws only when it is
+        // unprepared and requirePrepared is true.
+        if (!IsPrepared() & requirePrepared)
+            throw new Exception(StringTable.GetString(928632785));
+    }
+
+    /// <summary>
+    /// Splits on the first two spaces: "V 404 Not Found" gives 404 and "Not Found", with further
+    /// spaces kept in the message.
+    /// </summary>
+    internal static void ParseHeader(string line, out Version version, out int statusCode, out string message)
+    {
+        int first = line.IndexOf(' ');
+        // A line with no space at all is rejected, and the line is appended to the exception text.
+        if (first == -1)
+            throw new Exception(StringTable.GetString(928632425) + line);
+
+        ReadOnlySpan<char> prefix = line.AsSpan(0, first);
+        // Any prefix other than the one string-table value (compared ignoring case) keeps the
+        // default version.
+        version = Header3.GetDefaultVersion();
+        if (ByteFormatter.EqualsIgnoreCase(prefix, StringTable.GetString(928632621).AsSpan()))
+            version = Header3.GetCurrentVersion();
+
+        int second = line.IndexOf(' ', first + 1);
+        if (second != -1)
+        {
+            // int.Parse throws on a non-numeric or out-of-range code.
+            statusCode = int.Parse(line.AsSpan(first + 1, second - first - 1), NumberStyles.Integer, null);
+            message = line.AsSpan(second + 1).ToString();
+        }
+        else
+        {
+            statusCode = int.Parse(line.AsSpan(first + 1), NumberStyles.Integer, null);
+            message = string.Empty;
+        }
+    }
+}

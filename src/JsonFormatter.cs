@@ -1,0 +1,29 @@
+using System;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+public sealed class JsonFormatter
+{
+	public static string FormatJson(string json)
+	{
+		string result;
+		try
+		{
+			// Null or empty input returns empty text rather than a parse error.
+			if (string.IsNullOrEmpty(json))
+			{
+				result = string.Empty;
+			}
+			else
+			{
+				JToken jToken = JToken.Parse(json);
+				result = jToken.ToString();
+			}
+		}
+		catch (Exception)
+		{
+			throw;
+		}
+		return result;
+	}
+}

@@ -1,0 +1,43 @@
+using System;
+
+public sealed class RuleMatchDemo
+{
+    public static void RunDemo()
+    {
+        Console.WriteLine("Testing CSS Policy...");
+        // Writes results to the console only; with IsRegex false the ".*" pattern is taken as
+        // given by HostRule.Matches.
+        var URLEquals = new HostRule()
+        {
+            Name = "Block Regex",  Pattern = @".*", IsEnabled = true, IsRegex = false
+        };
+
+        string[] patternsToTest = {
+            "https://sbx.wsc.avast.com:443/api/v1/submit?utm_medium=update", // Exact match
+            "sbx.wsc.avast.com:443/api/v1/submit?utm_medium=update",         // No protocol
+            "https://sbx.wsc.avast.com/api/v1/submit?utm_medium=update",     // Default port (443)
+            "https://sbx.wsc.avast.com:443/api/v1/submit?utm_medium=other",  // Different query
+            "https://sbx.wsc.avast.com:444/api/v1/submit?utm_medium=update", // Different port
+            "xsbx.wsc.avast.com:443/api/v1/submit?utm_medium=update"
+        };
+
+        Console.WriteLine($"Pattern => {URLEquals.Pattern}");
+        // Shows the pattern bytes in hex so hidden or unexpected characters in it are visible.
+        Console.WriteLine($"Pattern => {BitConverter.ToString(System.Text.Encoding.UTF8.GetBytes(URLEquals.Pattern))}");
+        Console.WriteLine();
+        
+        // Test each pattern
+        foreach (string pattern in patternsToTest)
+        {
+            var result = URLEquals.Matches(pattern);
+            Console.WriteLine($"Test: {pattern} => {result}");
+        }
+
+        Console.WriteLine();
+        Console.WriteLine("Testing URL without path:");
+        var urlRule = new HostRule() { Name = "URL Test", Pattern = "https://example.com", IsEnabled = true, IsRegex = false };
+        var urlResult = urlRule.Matches("https://example.com");
+        Console.WriteLine($"URL Test => {urlResult}");
+        Console.WriteLine("---------------");
+    }
+}

@@ -1,0 +1,140 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+
+public sealed partial class SessionRefresher : IDisposable
+{
+    private sealed partial class ConnectionState
+    {
+        /// <summary>
+        /// Reuses the owner's settings for this connection; the false argument and Protocol,
+        /// Enabled and Token pass through unchanged.
+        /// </summary>
+        internal Task<CertificateChain2> Connect()
+        {
+            return Owner.gsg().acqm(Owner, Connection, false, Protocol, Enabled, Token);
+        }
+
+        internal async Task<bool> ProcessResponseAsync(CertificateChain2 response)
+        {
+            Connection.GetContext().aczf(response);
+            // The timestamp is written before branching, so both outcomes below see it recorded.
+            Connection.GetLastSeenTimes()[StringTable.GetString(928524091)] = DateTime.UtcNow;
+            // When myt() holds, the response is handed to gsd and false tells the caller not to
+            // continue; otherwise gwr runs and true is returned.
+            if (Connection.GetContext().acyz().myt())
+            {
+                // ajkj is optional, so it is only signalled when present.
+                if (Connection.GetContext().ajkj != null)
+                {
+                    Connection.GetContext().ajkj.iid((anv)2);
+                }
+                await Owner.gsd(Connection, Connection.GetPeerRegistry(), response, TokenSource, Token);
+                return false;
+            }
+            await Owner.gwr(Connection);
+            return true;
+        }
+    }
+
+    private sealed class PrefixMatcher
+    {
+        public Header3 Source;
+
+        internal bool MatchesPrefix(string prefix)
+        {
+            return Source.aeis().StartsWith(prefix, StringComparison.OrdinalIgnoreCase);
+        }
+    }
+
+    /// <summary>
+    /// Hand-written async state machine: State -1 means not started, 0 means waiting on SendAsync,
+    /// -2 means finished.
+    /// </summary>
+    private sealed class SendStateMachine : IAsyncStateMachine
+    {
+        public int State;
+        public AsyncTaskMethodBuilder Builder;
+        public ConnectionRequest Session;
+        public SessionRefresher Client;
+        private Task running;
+
+        void IAsyncStateMachine.MoveNext()
+        {
+            // On the first call SendAsync is started; if it is still pending, MoveNext returns and
+            // is re-entered by the builder when it completes.
+            if (State == -1)
+            {
+                running = SendAsync();
+                TaskAwaiter pending = running.GetAwaiter();
+                if (!pending.IsCompleted)
+                {
+                    State = 0;
+                    SendStateMachine machine = this;
+                    Builder.AwaitUnsafeOnCompleted(ref pending, ref machine);
+                    return;
+                }
+            }
+            // Reached either directly after a synchronous finish or on resumption with State 0;
+            // both read the same stored task.
+            TaskAwaiter awaiter = running.GetAwaiter();
+            State = -2;
+            try
+            {
+                awaiter.GetResult();
+            }
+            catch (Exception ex)
+            {
+                // Failures from SendAsync go to the builder's task instead of escaping MoveNext.
+                Builder.SetException(ex);
+                return;
+            }
+            Builder.SetResult();
+        }
+
+        private async Task SendAsync()
+        {
+            CancellationToken token = Session.cancellationSource.Token;
+            ContentResponse content = Session.GetContext().acyz();
+            // The body is built before aczg runs, so it reflects the content as it stood before
+            // that call.
+            byte[] body = content.BuildBody();
+            await Session.GetContext().aczg(Client.gsw(), Session.HasDnsState(), token);
+            // The status line and headers are written only when myu() holds, and always before any
+            // body bytes.
+            if (content.myu())
+            {
+                ProxyCredentials credentials = Session.GetPeerRegistry();
+                HeaderStore header = Session.GetContext().acza();
+                RecordWriter writer = new RecordWriter();
+                writer.WriteVersion(header.GetFormatVersion(), header.StatusCode, header.GetMessage());
+                writer.WriteEntries(header.Headers(), true, null, null);
+                await credentials.gaq(writer, token);
+                await Session.juw(token);
+            }
+            if (content.__n4030473a1545a006eecd96a5())
+            {
+                if (content.IsPrepared())
+                {
+                    await Session.GetContext().acyp().GetStream().gas(body, content.IsFormatted(), token);
+                }
+                else if (!content.myw())
+                {
+                    await Session.jvb(Session.GetContext().acyp().GetStream(), default(ReconnectMode), token);
+                }
+            }
+            // Recorded after all writes have been awaited, so it marks when sending finished
+            // rather than when it started.
+            Session.GetLastSeenTimes()[StringTable.GetString(928523771)] = DateTime.UtcNow;
+            await Client.gwx(Session);
+        }
+
+        /// <summary>
+        /// Empty because this machine is a class; the builder already holds it by reference.
+        /// </summary>
+        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+        {
+        }
+    }
+}

@@ -1,0 +1,768 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Linq;
+
+#nullable enable
+[TypeConverter(typeof(ExpandableObjectConverter))]
+public sealed class NamedItemCollection : IEnumerable<Header3>
+{
+    private readonly Dictionary<string, Header3> singleItems;
+
+    private readonly Dictionary<string, List<Header3>> multiItems;
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private readonly ReadOnlyDictionary<string, Header3> singleItemsView;
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private readonly ReadOnlyDictionary<string, List<Header3>> multiItemsView;
+
+    public NamedItemCollection()
+    {
+        singleItems = new Dictionary<string, Header3>(StringComparer.OrdinalIgnoreCase);
+        multiItems = new Dictionary<string, List<Header3>>(StringComparer.OrdinalIgnoreCase);
+
+        singleItemsView = new ReadOnlyDictionary<string, Header3>(singleItems);
+        multiItemsView = new ReadOnlyDictionary<string, List<Header3>>(multiItems);
+    }
+
+    public ReadOnlyDictionary<string, Header3> GetItemsByNameView()
+    {
+        return singleItemsView;
+    }
+
+    public ReadOnlyDictionary<string, List<Header3>> GetItemGroupsByNameView()
+    {
+        return multiItemsView;
+    }
+
+    public IEnumerator<Header3> GetEnumerator()
+    {
+        // Yields all single entries before all grouped entries, so overall order is not insertion
+        // order across names.
+        return singleItems.Values.Concat(multiItems.Values.SelectMany((List<Header3> list) => list)).GetEnumerator();
+    }
+
+    IEnumerator IEnumerable.GetEnumerator()
+    {
+        IEnumerator enumerator = GetEnumerator();
+        return enumerator;
+    }
+
+    public bool Contains(string name)
+    {
+        bool num = singleItems.ContainsKey(name) || multiItems.ContainsKey(name);
+        bool result = num;
+        return result;
+    }
+
+    /// <summary>
+    /// Returns a new list each call, so callers may modify it without affecting the collection;
+    /// null means the name is absent, not an empty list.
+    /// </summary>
+    public List<Header3>? GetAllNamed(string name)
+    {
+        bool num = singleItems.ContainsKey(name);
+        List<Header3>? result;
+        if (num)
+        {
+            result = new List<Header3>
+            {
+                singleItems[name]
+            };
+        }
+        else
+        {
+            bool num2 = multiItems.ContainsKey(name);
+            if (num2)
+            {
+                result = new List<Header3>(multiItems[name]);
+            }
+            else
+            {
+                result = null;
+            }
+        }
+
+        return result;
+    }
+
+    public Header3? FindFirst(string name)
+    {
+        bool num = singleItems.TryGetValue(name, out var value);
+        Header3? result;
+        if (num)
+        {
+            result = value;
+        }
+        else
+        {
+            bool num2 = multiItems.TryGetValue(name, out var value2);
+            if (num2)
+            {
+                // A group can become empty after Remove(Header3) deletes all its matches, so this
+                // may yield null even though the name is still a key.
+                result = Enumerable.FirstOrDefault(value2);
+            }
+            else
+            {
+                result = null;
+            }
+        }
+
+        return result;
+    }
+
+    internal Header3? FindFirst(HeaderName name)
+    {
+        bool num = singleItems.TryGetValue(name.adev, out var value);
+        Header3? result;
+        if (num)
+        {
+            result = value;
+        }
+        else
+        {
+            bool num2 = multiItems.TryGetValue(name.adev, out var value2);
+            if (num2)
+            {
+                result = Enumerable.FirstOrDefault(value2);
+            }
+            else
+            {
+                result = null;
+            }
+        }
+
+        return result;
+    }
+
+    public List<Header3> ToList()
+    {
+        List<Header3> list = new List<Header3>();
+        list.AddRange(singleItems.Select((KeyValuePair<string, Header3> pair) => pair.Value));
+        list.AddRange(multiItems.SelectMany((KeyValuePair<string, List<Header3>> pair) => pair.Value));
+        return list;
+    }
+
+    public void Add(string name, string value)
+    {
+        Add(new Header3(name, value));
+    }
+
+    internal void Add(HeaderName name, string value)
+    {
+        Add(new Header3(name, value));
+    }
+
+    internal void Add(HeaderName name, HeaderName value)
+    {
+        Add(new Header3(name, value));
+    }
+
+    public void Add(Header3 item)
+    {
+        // An existing group takes precedence: once a name has two entries it stays in the multi
+        // map, so single and multi never hold the same name.
+        bool num = multiItems.TryGetValue(item.Name, out var value);
+        if (num)
+        {
+            value.Add(item);
+        }
+        else
+        {
+            bool num2 = singleItems.TryGetValue(item.Name, out var value2);
+            if (num2)
+            {
+                // Promotes a single entry to a group on the second add, keeping the earlier item
+                // first so FindFirst still returns it.
+                singleItems.Remove(item.Name);
+                multiItems.Add(item.Name, new List<Header3>
+                {
+                    value2,
+                    item
+                });
+            }
+            else
+            {
+                singleItems.Add(item.Name, item);
+            }
+        }
+    }
+
+    public void AddRange(IEnumerable<Header3>? items)
+    {
+        bool num = items == null;
+        if (!num)
+        {
+            foreach (Header3 item in items!)
+            {
+                Add(item);
+            }
+        }
+    }
+
+    public void AddRange(IEnumerable<KeyValuePair<string, string>> items)
+    {
+        bool num = items == null;
+        if (!num)
+        {
+            foreach (KeyValuePair<string, string> keyValuePair in items!)
+            {
+                Add(keyValuePair.Key, keyValuePair.Value);
+            }
+        }
+    }
+
+    public void AddRange(IEnumerable<KeyValuePair<string, Header3>>? items)
+    {
+        bool num = items == null;
+        if (!num)
+        {
+            foreach (KeyValuePair<string, Header3> keyValuePair in items!)
+            {
+                // The key must equal the item's name exactly; a key differing only in case is
+                // rejected here even though lookups ignore case.
+                bool num2 = keyValuePair.Key != keyValuePair.Value.Name;
+                if (num2)
+                {
+                    throw new Exception(StringTable.las(928629936));
+                }
+
+                Add(keyValuePair.Value);
+            }
+        }
+    }
+
+    public bool Remove(string name)
+    {
+        bool num = singleItems.Remove(name);
+        // Both maps are cleared for the name; the non-short-circuit form ensures the multi map is
+        // checked even when the single map matched.
+        bool flag = multiItems.Remove(name);
+        if (flag)
+        {
+            num = true;
+        }
+
+        bool result = num;
+        return result;
+    }
+
+    public bool Remove(HeaderName name)
+    {
+        bool num = singleItems.Remove(name.adev);
+        bool flag = multiItems.Remove(name.adev);
+        if (flag)
+        {
+            num = true;
+        }
+
+        bool result = num;
+        return result;
+    }
+
+    /// <summary>
+    /// Only entries equal to the item are removed; a group left empty stays in the multi map, so
+    /// Contains still reports the name.
+    /// </summary>
+    public bool Remove(Header3 item)
+    {
+        bool num = singleItems.ContainsKey(item.Name);
+        if (num)
+        {
+            bool num2 = singleItems[item.Name].Equals(item);
+            if (num2)
+            {
+                singleItems.Remove(item.Name);
+                return true;
+            }
+        }
+        else
+        {
+            bool num3 = multiItems.ContainsKey(item.Name);
+            if (num3)
+            {
+                // Removes every equal entry in the group, not just the first.
+                bool num4 = multiItems[item.Name].RemoveAll((Header3 entry) => entry.Equals(item)) > 0;
+                if (num4)
+                {
+                    return true;
+                }
+            }
+        }
+
+        return false;
+    }
+
+    public void Clear()
+    {
+        singleItems.Clear();
+        multiItems.Clear();
+    }
+
+    /// <summary>
+    /// Reads only the single map; a name holding several entries yields null here.
+    /// </summary>
+    internal string? GetValue(HeaderName name)
+    {
+        bool num = singleItems.TryGetValue(name.adev, out var value);
+        string? result;
+        if (num)
+        {
+            result = value!.aeis();
+        }
+        else
+        {
+            result = null;
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// A null value removes every entry under the name, including grouped ones.
+    /// </summary>
+    internal void SetValue(HeaderName name, string? value)
+    {
+        bool num = value == null;
+        if (num)
+        {
+            Remove(name);
+        }
+        else
+        {
+            bool num2 = singleItems.TryGetValue(name.adev, out var existing);
+            if (num2)
+            {
+                existing!.aeiw(value);
+            }
+            else
+            {
+                // Adds straight to the single map, so this throws if the name already has a group
+                // in the multi map.
+                singleItems.Add(name.adev, new Header3(name, value!));
+            }
+        }
+    }
+
+    internal void SetValue(HeaderName name, HeaderName value)
+    {
+        bool num = singleItems.TryGetValue(name.adev, out var existing);
+        if (num)
+        {
+            existing!.aeiw(value);
+        }
+        else
+        {
+            // Same rule as above: a name already grouped in the multi map makes this Add throw.
+            singleItems.Add(name.adev, new Header3(name, value));
+        }
+    }
+
+    /// <summary>
+    /// Moves the hve entry's value to hun; the old entry is removed first, and hun is only written
+    /// when hve had a single value.
+    /// </summary>
+    internal void MoveValue()
+    {
+        string? text = GetValue(ConfigKeys.hve);
+        Remove(ConfigKeys.hve);
+        bool flag = text != null;
+        if (flag)
+        {
+            SetValue(ConfigKeys.hun, text);
+        }
+    }
+}
+#nullable restore
+
+internal sealed class AlternativeValue : BaseNode, IChoiceValue
+{
+    private readonly AttributeInfo first;
+
+    private readonly AttributeInfo second;
+
+    /// <summary>
+    /// The tag selects which field is set; exactly one of first or second is non-null afterwards.
+    /// </summary>
+    private AlternativeValue(WireReader reader)
+    {
+        switch (reader.__nc3987b0ba7e28908c744df86())
+        {
+            case 0:
+                first = AttributeInfo.vtv(reader, true);
+                break;
+            case 1:
+                second = AttributeInfo.vtv(reader, true);
+                break;
+            default:
+                throw new ArgumentException(StringTable.las(928711944) + reader.__nc3987b0ba7e28908c744df86().ToString());
+        }
+    }
+
+    /// <summary>
+    /// Returns an existing instance unchanged and wraps a reader; any other input, including null,
+    /// throws.
+    /// </summary>
+    public static AlternativeValue GetInstance(object value)
+    {
+        bool num = value is AlternativeValue;
+        AlternativeValue result;
+        if (num)
+        {
+            result = (AlternativeValue)value;
+        }
+        else
+        {
+            bool num2 = value is WireReader;
+            if (num2)
+            {
+                result = new AlternativeValue((WireReader)value);
+            }
+            else
+            {
+                throw new ArgumentException(StringTable.las(928710795) + ListFactory.whv(value), StringTable.las(928767241));
+            }
+        }
+
+        return result;
+    }
+
+    public AttributeInfo GetSecondValue()
+    {
+        return second;
+    }
+
+    public AttributeInfo GetFirstValue()
+    {
+        return first;
+    }
+
+    public override Asn1Object __ndd21b82c5cac8a20ca9cfab7()
+    {
+        Asn1Object result;
+        // Encodes with the same tag numbers the constructor reads, 0 for first and 1 for second,
+        // so the value round-trips.
+        if (first != null)
+        {
+            result = new WireValue(true, 0, first);
+        }
+        else
+        {
+            result = new WireValue(true, 1, second);
+        }
+
+        return result;
+    }
+}
+
+internal sealed class ProtocolHeader : BaseNode
+{
+    private readonly IntegerValue version;
+
+    private readonly SignerInfo owner;
+
+    private readonly Identifier policy;
+
+    private readonly IntegerValue subject;
+
+    private readonly LabelInfo label;
+
+    private readonly CacheOptions extra;
+
+    /// <summary>
+    /// The first two elements are always version and owner; the remaining ones are matched by type,
+    /// so their order does not matter and a later element of the same type overwrites an earlier
+    /// one.
+    /// </summary>
+    private ProtocolHeader(ArrayValue values)
+    {
+        int num = values.__nd65f186a27e95efe31bf52f7();
+        int num2 = 0;
+        version = IntegerValue.plk(values[num2++]);
+        owner = SignerInfo.mlz(values[num2++]);
+        int i;
+        for (i = num2; i < num; i++)
+        {
+            if (values[i] is Identifier)
+            {
+                policy = Identifier.aedq(values[i]);
+            }
+            else if (values[i] is IntegerValue)
+            {
+                subject = IntegerValue.plk(values[i]);
+            }
+            else if (values[i] is LabelInfo)
+            {
+                label = LabelInfo.fko(values[i]);
+            }
+            else if (values[i] is WireReader)
+            {
+                WireReader reader = (WireReader)values[i];
+                // Only tag 0 is read as extra; readers with other tags are ignored.
+                if (reader.__nc3987b0ba7e28908c744df86() == 0)
+                {
+                    extra = CacheOptions.abyq(reader, false);
+                }
+            }
+        }
+    }
+
+    public ProtocolHeader(SignerInfo owner, Identifier policy, IntegerValue subject, LabelInfo label, CacheOptions extra)
+    {
+        // Headers built in code always carry version 1.
+        version = new IntegerValue(1);
+        this.owner = owner;
+        this.policy = policy;
+        this.subject = subject;
+        this.label = label;
+        this.extra = extra;
+    }
+
+    public static ProtocolHeader GetInstance(object value)
+    {
+        object obj = value;
+        if (obj is ProtocolHeader result)
+        {
+            return result;
+        }
+
+        // A null input yields null rather than throwing.
+        if (obj == null)
+        {
+            return null;
+        }
+
+        return new ProtocolHeader(ArrayValue.ueo(value));
+    }
+
+    public IntegerValue Version => version;
+
+    public SignerInfo GetOwner()
+    {
+        return owner;
+    }
+
+    public Identifier GetPolicy()
+    {
+        return policy;
+    }
+
+    public IntegerValue GetSubject()
+    {
+        return subject;
+    }
+
+    public LabelInfo GetLabel()
+    {
+        return label;
+    }
+
+    public CacheOptions GetExtra()
+    {
+        return extra;
+    }
+
+    public override Asn1Object __ndd21b82c5cac8a20ca9cfab7()
+    {
+        ChunkBuilder builder = new ChunkBuilder(new BaseNode[] { version, owner });
+        builder.xix(new BaseNode[] { policy, subject });
+        // The label is written only when present and its fkp check passes.
+        if (label != null)
+        {
+            bool num = label.fkp();
+            if (num)
+            {
+                builder.xiw(label);
+            }
+        }
+
+        // Extra is written under tag 0, matching the tag the parsing constructor accepts.
+        builder.xiy(false, 0, extra);
+        return new BufferAdapter(builder);
+    }
+}
+
+internal sealed class ResultProvider : Operation
+{
+    private CipherEngine engine;
+
+    public void Load(LoadContext context)
+    {
+        engine = context.mxu();
+    }
+
+    public Reader CreateReader()
+    {
+        ReaderState state = new ReaderState(engine);
+        return new Reader(state.zss(), state);
+    }
+}
+
+/// <summary>
+/// Keeps a list of adapters that Merge syncs to the current sources by name, preserving existing
+/// adapter objects so references held elsewhere stay valid.
+/// </summary>
+internal sealed class FieldDescriptorList : ReadOnlyCollection<PlatformAdapter>
+{
+    private static FieldDescriptorList instance;
+
+    private FieldDescriptorList()
+        : base(new List<PlatformAdapter>())
+    {
+        Merge();
+    }
+
+    public static FieldDescriptorList GetInstance()
+    {
+        // Lazily creates the shared instance; this check is not under a lock, so concurrent first
+        // calls may each build one.
+        instance ??= new FieldDescriptorList();
+
+        return instance;
+    }
+
+    /// <summary>
+    /// Gives an independent list that later Merge calls on the shared instance do not touch.
+    /// </summary>
+    public static FieldDescriptorList CreateNew()
+    {
+        return new FieldDescriptorList();
+    }
+
+    private static List<PlatformAdapter> LoadCurrent()
+    {
+        List<PlatformAdapter> list = new List<PlatformAdapter>();
+        foreach (FieldSource item in FieldSource.abks())
+        {
+            list.Add(new PlatformAdapter(item));
+        }
+
+        return list;
+    }
+
+    /// <summary>
+    /// Runs in three passes: update matching adapters in place, append new names, then drop names
+    /// no longer present.
+    /// </summary>
+    public void Merge()
+    {
+        lock (this)
+        {
+            List<PlatformAdapter> list = LoadCurrent();
+            foreach (PlatformAdapter item in list)
+            {
+                foreach (PlatformAdapter existing in Items)
+                {
+                    bool num = item.Name == existing.Name;
+                    if (num)
+                    {
+                        // Copies the fresh values into the existing adapter instead of replacing
+                        // it.
+                        existing.old().abkq(item.old().abkp());
+                        existing.old().abkn(item.old().abkm());
+                        break;
+                    }
+                }
+            }
+
+            foreach (PlatformAdapter item2 in list)
+            {
+                bool flag = false;
+                foreach (PlatformAdapter item3 in Items)
+                {
+                    bool num2 = item3.Name == item2.Name;
+                    if (num2)
+                    {
+                        flag = true;
+                        break;
+                    }
+                }
+
+                if (!flag)
+                {
+                    Items.Add(item2);
+                }
+            }
+
+            // Collected first and removed afterwards because Items cannot be changed while it is
+            // being enumerated.
+            List<PlatformAdapter> list2 = new List<PlatformAdapter>();
+            foreach (PlatformAdapter item4 in Items)
+            {
+                bool flag2 = false;
+                foreach (PlatformAdapter item5 in list)
+                {
+                    bool num3 = item4.Name == item5.Name;
+                    if (num3)
+                    {
+                        flag2 = true;
+                        break;
+                    }
+                }
+
+                if (!flag2)
+                {
+                    list2.Add(item4);
+                }
+            }
+
+            foreach (PlatformAdapter item6 in list2)
+            {
+                Items.Remove(item6);
+            }
+        }
+    }
+
+    public PlatformAdapter this[string name]
+    {
+        get
+        {
+            lock (this)
+            {
+                List<PlatformAdapter> list = (List<PlatformAdapter>)(object)Items;
+                // Name matches take precedence over description matches; a missing entry throws
+                // rather than returning null.
+                PlatformAdapter item = list.Find((PlatformAdapter entry) => entry.Name == name) ?? list.Find((PlatformAdapter entry) => entry.Description == name);
+                bool num = item == null;
+                if (num)
+                {
+                    throw new IndexOutOfRangeException();
+                }
+
+                return item;
+            }
+        }
+    }
+}
+
+/// <summary>
+/// Builds a tree of identifiers, each derived from its parent; static initializers run in textual
+/// order, so a parent must be declared before its children.
+/// </summary>
+internal abstract class WellKnownIds
+{
+    public static readonly Identifier RootId = new Identifier(StringTable.las(928730914));
+
+    public static readonly Identifier Level1Id = RootId.__n609083ddf292ebf49e316940(StringTable.las(928716980));
+
+    public static readonly Identifier Level2Id = Level1Id.__n609083ddf292ebf49e316940(StringTable.las(928716980));
+
+    public static readonly Identifier Level3Id = Level2Id.__n609083ddf292ebf49e316940(StringTable.las(928716980));
+
+    public static readonly Identifier Branch1Id = Level2Id.__n609083ddf292ebf49e316940(StringTable.las(928712548));
+
+    public static readonly Identifier Branch2Id = Level2Id.__n609083ddf292ebf49e316940(StringTable.las(928712476));
+
+    public static readonly Identifier Branch3Id = Level2Id.__n609083ddf292ebf49e316940(StringTable.las(928712468));
+
+    public static readonly Identifier Branch4Id = Level2Id.__n609083ddf292ebf49e316940(StringTable.las(928712015));
+
+    public static readonly Identifier Branch5Id = Level2Id.__n609083ddf292ebf49e316940(StringTable.las(928712007));
+
+    public static readonly Identifier Leaf1Id = Branch5Id.__n609083ddf292ebf49e316940(StringTable.las(928716980));
+}

@@ -1,0 +1,283 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Net;
+using System.Threading;
+
+#nullable enable
+
+/// <summary>
+/// Base for socket connections. It exposes peer and session details, raises traffic events, and
+/// routes handler failures to an optional error callback instead of throwing.
+/// </summary>
+public abstract class SocketConnection : ClientConnectionBase, IDisposable
+{
+        protected readonly ISecureBuffer transport;
+
+        internal readonly CancellationTokenSource cancellationSource;
+
+        protected readonly ErrorCallback? errorCallback;
+
+        private bool disposed;
+
+        private bool connected;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private readonly ProxyCredentials peerRegistry;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private readonly Dictionary<string, DateTime> lastSeenTimes;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private readonly HttpClientHandle context;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private SettingsBase? configuration;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private SettingsBase? credentials;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private readonly NotifierBase state;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private Exception? lastError;
+
+    private static bool IsSupportedPlatform()
+    {
+        return PlatformDetector.IsWindows();
+    }
+
+    internal CertificateChain2 GetSessionInfo()
+    {
+        return GetContext().acyp();
+    }
+
+    internal ConnectionState GetPeer()
+    {
+        return GetPeerRegistry().UYKTeBCP1TbnyGMM();
+    }
+
+    internal ProxyCredentials GetPeerRegistry()
+    {
+        return peerRegistry;
+    }
+
+    public Guid GetPeerId()
+    {
+        return GetPeer().Id;
+    }
+
+    public Guid GetSessionId()
+    {
+        // When the context reports no session, Guid.Empty is returned rather than reading session
+        // info.
+        if (GetContext().acyq())
+        {
+            return GetSessionInfo().Id;
+        }
+
+        return Guid.Empty;
+    }
+
+    public Dictionary<string, DateTime> GetLastSeenTimes()
+    {
+        return lastSeenTimes;
+    }
+
+    public object? UserData
+    {
+        get
+        {
+            return GetContext().ajkh;
+        }
+
+        set
+        {
+            GetContext().ajkh = value;
+        }
+    }
+
+    public bool IsConnected()
+    {
+        return connected;
+    }
+
+    public void SetConnected(bool value)
+    {
+        // Only switching to connected is platform-checked; clearing the flag is always allowed, so
+        // a connection can still be marked down anywhere.
+        if (value && !IsSupportedPlatform())
+        {
+            throw new Exception(StringTable.las(928634893));
+        }
+
+        connected = value;
+    }
+
+    public bool IsReady()
+    {
+        return GetContext().acyz().myf();
+    }
+
+    public IPEndPoint? GetLocalEndPoint()
+    {
+        return (IPEndPoint?)GetPeer().wop();
+    }
+
+    public IPEndPoint? GetRemoteEndPoint()
+    {
+        return (IPEndPoint?)GetPeer().woq();
+    }
+
+    /// <summary>
+    /// Same as the remote endpoint; kept as a separate name for callers.
+    /// </summary>
+    public IPEndPoint? GetPeerEndPoint()
+    {
+        return GetRemoteEndPoint();
+    }
+
+    public HttpClientHandle GetContext()
+    {
+        return context;
+    }
+
+    public HttpClientHandle GetContextAccess()
+    {
+        return GetContext();
+    }
+
+    public SettingsBase? Configuration
+    {
+        get
+        {
+            return configuration;
+        }
+
+        set
+        {
+            configuration = value;
+        }
+    }
+
+    public SettingsBase? Credentials
+    {
+        get
+        {
+            return credentials;
+        }
+
+        internal set
+        {
+            credentials = value;
+        }
+    }
+
+    public NotifierBase GetState()
+    {
+        return state;
+    }
+
+    public NotifierBase GetStateOrDefault()
+    {
+        return GetState();
+    }
+
+    public bool HasDnsState()
+    {
+        return GetState() is dns;
+    }
+
+    public bool HasNkState()
+    {
+        return GetState() is nk;
+    }
+
+    public Exception? LastError
+    {
+        get
+        {
+            return lastError;
+        }
+
+        internal set
+        {
+            lastError = value;
+        }
+    }
+
+        /// <summary>
+        /// Releases managed resources and suppresses finalization; ReleaseResources makes repeated
+        /// calls no-ops.
+        /// </summary>
+        public void Dispose()
+    {
+        ReleaseResources(disposing: true);
+        GC.SuppressFinalize(this);
+    }
+
+    protected void RaiseError(Exception exception)
+    {
+        errorCallback?.Invoke(exception);
+    }
+
+        protected virtual void ReleaseResources(bool disposing)
+    {
+        // The disposed flag makes a second call return without touching the context again.
+        if (disposed)
+        {
+            return;
+        }
+
+        // Credentials and the context are touched only on the explicit Dispose path, not from a
+        // finalizer.
+        if (disposing)
+        {
+            Credentials = null;
+            GetContext().aczi();
+        }
+
+        // Event subscribers and the last error are dropped on every path, so no handler outlives
+        // the connection.
+        DataReceived = null;
+        DataSent = null;
+        LastError = null;
+        disposed = true;
+    }
+
+        public event EventHandler<bew>? DataReceived;
+
+        public event EventHandler<bew>? DataSent;
+
+        internal void OnDataReceived(byte[] buffer, int offset, int count)
+    {
+        // A throwing subscriber must not break the I/O path; its exception is wrapped and passed
+        // to the error callback, or dropped if none is set.
+        try
+        {
+            DataReceived?.Invoke(this, new bew(buffer, offset, count));
+        }
+        catch (Exception ex)
+        {
+            RaiseError(new Exception(StringTable.las(928635261), ex));
+        }
+    }
+
+        internal void OnDataSent(byte[] buffer, int offset, int count)
+    {
+        try
+        {
+            DataSent?.Invoke(this, new bew(buffer, offset, count));
+        }
+        catch (Exception ex)
+        {
+            RaiseError(new Exception(StringTable.las(928635261), ex));
+        }
+    }
+
+    public void Cancel()
+    {
+        cancellationSource.Cancel();
+    }
+}

@@ -1,0 +1,586 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using Serilog;
+
+internal sealed class BaseFactory : BlockCipherBase
+{
+    protected override btc CreateEngine(int size)
+    {
+        BaseFactory factory = this;
+        return new ckp(new dax(factory.aegk.__n34cb86b642e59755fa9cad93(size)));
+    }
+
+    [System.Runtime.CompilerServices.SpecialName]
+    protected override short GetAlgorithmId()
+    {
+        return 2;
+    }
+}
+internal sealed class BinaryCurve193 : bgp
+{
+    protected readonly hn Root;
+    public BinaryCurve193()
+        : base(193, 15, 0, 0)
+    {
+        Root = new hn(this, null, null);
+        uvk = ConvertElement(new dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd(1, ddb.afdn(StringTable.las(928744816))));
+        uvl = ConvertElement(new dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd(1, ddb.afdn(StringTable.las(928744759))));
+        uvm = new dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd(1, ddb.afdn(StringTable.las(928744879)));
+        uvn = dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd.ajaf;
+        uvo = 6;
+    }
+
+    private static readonly auu[] AffineZs = new auu[] { new crj(dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd.ajae) };
+
+    protected override bov __n0dcde5dd96f2a4738296563f()
+    {
+        return new BinaryCurve193();
+    }
+
+    public override bool IsValidSize(int size)
+    {
+        int value = size;
+        if (value == 6)
+        {
+            return true;
+        }
+        return false;
+    }
+
+    [System.Runtime.CompilerServices.SpecialName]
+    public override avs GetRootNode()
+    {
+        BinaryCurve193 curve = this;
+        return curve.Root;
+    }
+
+    [System.Runtime.CompilerServices.SpecialName]
+    public override int GetFieldDegree()
+    {
+        return 193;
+    }
+
+    public override auu ConvertElement(dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd value)
+    {
+        dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd element = value;
+        return new crj(element);
+    }
+
+    protected internal override avs CreatePoint(auu x, auu y, bool compressed)
+    {
+        BinaryCurve193 curve = this;
+        return new hn(curve, x, y, compressed);
+    }
+
+    protected internal override avs CreatePoint(auu x, auu y, auu[] zs, bool compressed)
+    {
+        BinaryCurve193 curve = this;
+        return new hn(curve, x, y, zs, compressed);
+    }
+
+    [System.Runtime.CompilerServices.SpecialName]
+    public override bool IsPrime()
+    {
+        return false;
+    }
+
+    public int GetBitLength()
+    {
+        return 193;
+    }
+
+    public bool IsBinaryField()
+    {
+        return true;
+    }
+
+    public int GetCofactor()
+    {
+        return 15;
+    }
+
+    public int GetSeed()
+    {
+        return 0;
+    }
+
+    public int GetTrace()
+    {
+        return 0;
+    }
+
+    public override bpv CreatePrecomputedTable(avs[] points, int offset, int length)
+    {
+        // Each point takes eight words, four for x and four for y, stored in that order. With
+        // length 3 the table holds 24 words and the point at i starts at word 8 * i.
+        ulong[] table = new ulong[length * 4 * 2];
+        int position = 0;
+        for (int i = 0; i < length; i++)
+        {
+            avs point = points[offset + i];
+            aud.qhd(((crj)point.qqc()).abpe, 0, table, position);
+            position += 4;
+            aud.qhd(((crj)point.qqd()).abpe, 0, table, position);
+            position += 4;
+        }
+        return new BinaryCurve193.PrecomputedTable(this, table, length);
+    }
+
+    private sealed class PrecomputedTable : dih
+    {
+        private readonly BinaryCurve193 curve;
+        private readonly ulong[] table;
+        private readonly int count;
+        internal PrecomputedTable(BinaryCurve193 curve, ulong[] table, int count)
+        {
+            this.curve = curve;
+            this.table = table;
+            this.count = count;
+        }
+
+        public override int Size
+        {
+            get
+            {
+                BinaryCurve193.PrecomputedTable precomputed = this;
+                return precomputed.count;
+            }
+        }
+
+        public override avs SelectConstantTime(int index)
+        {
+            int j, offset, i;
+            // x and y start as zero and each entry is XORed in under its mask, so only the chosen
+            // entry survives. An index outside 0..count-1 matches nothing and yields zero
+            // coordinates without an exception.
+            ulong[] x = aud.qhf();
+            ulong[] y = aud.qhf();
+            offset = 0;
+            for (i = 0; i < count; i++)
+            {
+                // The mask is all ones only when i equals index: (i ^ index) - 1 is -1 there and
+                // non-negative otherwise, so the shift by 31 gives 1 or 0 and the cast turns 1
+                // into all ones. Every entry is read on each call, so the time taken does not
+                // depend on index.
+                ulong mask = (ulong)((i ^ index) - 1 >> 31);
+                for (j = 0; j < 4; j++)
+                {
+                    x[j] ^= table[offset + j] & mask;
+                    y[j] ^= table[offset + 4 + j] & mask;
+                }
+                offset += 8;
+            }
+            return BuildPoint(x, y);
+        }
+
+        public override avs LookupPoint(int index)
+        {
+            // Unlike SelectConstantTime this reads only the requested entry, so its timing depends
+            // on index. An index at or beyond Size throws IndexOutOfRangeException.
+            int offset = 4 * 2;
+            ulong[] x = aud.qhf();
+            ulong[] y = aud.qhf();
+            offset *= index;
+            for (int j = 0; j < 4; j++)
+            {
+                x[j] = table[offset + j];
+                y[j] = table[offset + 4 + j];
+            }
+            return BuildPoint(x, y);
+        }
+
+        private avs BuildPoint(ulong[] x, ulong[] y)
+        {
+            BinaryCurve193.PrecomputedTable precomputed = this;
+            // Table points are affine, so every built point shares the same single-element
+            // AffineZs array.
+            return precomputed.curve.CreatePoint(new crj(x), new crj(y), AffineZs, false);
+        }
+    }
+}
+internal static class StreamAsyncExtensions
+{
+    internal static Task CopyToAsync(this Stream source, Stream destination, Action<byte[], int, int> chunkCallback, ISecureBuffer options)
+    {
+        var copyTask = CopyToAsync(source, destination, chunkCallback, options, CancellationToken.None);
+        return copyTask;
+    }
+
+    internal static async Task CopyToAsync(this Stream source, Stream destination, Action<byte[], int, int> chunkCallback, ISecureBuffer options, CancellationToken token)
+    {
+        // 32768 bytes per chunk.
+        byte[] buffer = new byte[32768];
+        int bytesRead;
+        // The loop stops on a zero-byte read. The callback sees each chunk before it is written
+        // and must not keep the buffer, because the next read reuses it.
+        while ((bytesRead = await WaitAsync(source.ReadAsync(buffer, 0, buffer.Length, token), token)) > 0)
+        {
+            if (chunkCallback != null)
+            {
+                chunkCallback(buffer, 0, bytesRead);
+            }
+            await destination.WriteAsync(buffer, 0, bytesRead, token);
+            // This check also covers cancellation that arrives after a write finishes, which would
+            // otherwise surface only at the next read.
+            token.ThrowIfCancellationRequested();
+        }
+    }
+
+    internal static async Task<T> WaitAsync<T>(this Task<T> task, CancellationToken token) where T : struct
+    {
+        var cancelSignal = new TaskCompletionSource<bool>();
+        // The registration is disposed once the wait finishes, so a token that fires later does
+        // not touch this completion source.
+        using (token.Register(state => ((TaskCompletionSource<bool>)state).TrySetResult(true), cancelSignal))
+        {
+            // When the token fires first, the read is abandoned and default(T) is returned. For an
+            // int read that is 0, which CopyToAsync treats as end of stream, so a cancelled copy
+            // ends quietly instead of throwing, and the pending read stays outstanding.
+            if (task != await Task.WhenAny(task, cancelSignal.Task))
+            {
+                return default(T);
+            }
+        }
+        return await task;
+    }
+}
+internal static class UriHelpers
+{
+    public static string GetPathAndQuery(this System.Uri uri)
+    {
+        string authority = uri.GetLeftPart(System.UriPartial.Authority);
+        // When the original text starts with the scheme and authority, the remainder is returned
+        // exactly as typed, with no escaping or normalisation.
+        if (uri.OriginalString.StartsWith(authority))
+        {
+            return uri.OriginalString[authority.Length..];
+        }
+
+        // Otherwise a well-formed string uses the escaped PathAndQuery, and a malformed one uses
+        // the unescaped components.
+        return uri.IsWellFormedOriginalString() ? uri.PathAndQuery : uri.GetComponents(System.UriComponents.PathAndQuery, System.UriFormat.Unescaped);
+    }
+
+    public static HeaderField ExtractSchemeAuthority(HeaderField url)
+    {
+        if (url.kuw() < 3)
+            return HeaderField.kus;
+
+        int pos = 0;
+        // The scan accepts only ASCII letters before the colon and stops three characters short of
+        // the end. This leaves room for "://" plus at least one more character. Any other
+        // character, or a field shorter than three, yields kus.
+        while (pos < url.kuw() - 3)
+        {
+            var ch = url[pos];
+            if (ch == ':')
+                break;
+            if (((ch < 'A') || (ch > 'z')))
+                return HeaderField.kus;
+            if((ch > 'Z') && (ch < 'a'))
+                return HeaderField.kus;
+            pos++;
+        }
+        if (url[pos++] != ':')
+            return HeaderField.kus;
+        if (url[pos++] != '/')
+            return HeaderField.kus;
+        if (url[pos] != '/')
+            return HeaderField.kus;
+        return new HeaderField(url.kuu().Slice(0, pos - 2));
+    }
+}
+public static class FilterMatcher
+{
+    public static bool MatchesRequest(NetworkData data, FilterExpression filter)
+    {
+        // Filters are ANDed across fields and ORed within a field. An empty list for a field
+        // places no restriction on it.
+        try
+        {
+            if (filter.Host.Any() && !MatchesAny(data.Host, filter.Host))
+                return false;
+            if (filter.Port.Any() && !MatchesAny(data.Port.ToString(), filter.Port))
+                return false;
+            if (filter.Type.Any() && !MatchesAny(data.ContentType, filter.Type))
+                return false;
+            if (filter.FullURL.Any() && !MatchesAny(data.Url, filter.FullURL))
+                return false;
+            if (filter.Protocol.Any() && !MatchesAny(data.Protocol, filter.Protocol))
+                return false;
+            return true;
+        }
+        catch(Exception ex)
+        {
+            Log.Error(ex, StringTable.las(928536754));
+            return false;
+        }
+    }
+
+    static bool MatchesAny(string value, IEnumerable<string> patterns)
+    {
+        // A null field never matches a non-empty pattern list.
+        if (value == null)
+            return false;
+
+        try
+        {
+            // Each wildcard pattern is converted and compiled on every call, and matching ignores
+            // case.
+            return patterns.Any(pattern => Regex.IsMatch(value, ToRegexPattern(pattern), RegexOptions.IgnoreCase));
+        }
+        catch (Exception ex)
+        {
+            Log.Error(ex, StringTable.las(928536754));
+            return false;
+        }
+    }
+
+    static string ToRegexPattern(string pattern)
+    {
+        string prefix = StringTable.las(928630260);
+        string wildcard = pattern;
+        // The pattern is escaped first, so only the two replaced sequences act as wildcards. Every
+        // other character matches literally.
+        return prefix + Regex.Escape(wildcard).Replace(StringTable.las(928532315), StringTable.las(928532306)).Replace(StringTable.las(928532329), StringTable.las(928724033)) + StringTable.las(928630156);
+    }
+}
+public sealed class MessageEventArgs : EventArgs
+{
+    private CaptureStatus payload;
+    private string label;
+    private string source;
+
+    public CaptureStatus GetPayload()
+    {
+        MessageEventArgs args = this;
+        return args.payload;
+    }
+
+    internal void SetPayload(CaptureStatus value)
+    {
+        payload = value;
+    }
+
+    public string GetLabel()
+    {
+        MessageEventArgs args = this;
+        return args.label;
+    }
+
+    internal void SetLabel(string value)
+    {
+        label = value;
+    }
+
+    public string GetSource()
+    {
+        MessageEventArgs args = this;
+        return args.source;
+    }
+
+    internal void SetSource(string value)
+    {
+        source = value;
+    }
+}
+internal sealed class LiteralDataWriter : IResettable
+{
+    private PacketStream packetStream;
+    private bool oldFormat;
+
+    public LiteralDataWriter(bool oldFormat)
+    {
+        this.oldFormat = oldFormat;
+    }
+
+    private void WriteHeader(PacketStream output, char format, byte[] name, long modificationTime)
+    {
+        // The name length is cast to a byte, so only names of up to 255 encoded bytes fit this
+        // header.
+        output.Fuoyx6C0ONbbEhzubEAzBe9fXKDqg6(new byte[] { (byte)format, (byte)name.Length });
+        output.Fuoyx6C0ONbbEhzubEAzBe9fXKDqg6(name);
+        // The time is converted from milliseconds to whole seconds. Only the low 32 bits are
+        // written, big-endian.
+        long seconds = modificationTime / 1000L;
+        output.Fuoyx6C0ONbbEhzubEAzBe9fXKDqg6(new byte[] { (byte)(seconds >> 24), (byte)(seconds >> 16), (byte)(seconds >> 8), (byte)seconds });
+    }
+
+    public Stream OpenWrite(Stream output, char format, string name, long length, DateTime modificationTime)
+    {
+        // Only one stream may be open at a time. Reset must run, through the returned stream,
+        // before the next OpenWrite.
+        if (packetStream != null)
+        {
+            throw new InvalidOperationException(StringTable.las(928657030));
+        }
+        if (output == null)
+        {
+            throw new ArgumentNullException(StringTable.las(928656247));
+        }
+        long time = TimeSource.kzz(modificationTime);
+        byte[] encodedName = Base64Codec.afxg(name);
+        // The declared body length is the data length plus the header: 2 bytes for format and name
+        // length, the name itself, and 4 bytes of time. A 10-byte name with 100 bytes of data
+        // gives 116.
+        packetStream = new PacketStream(output, qx.LiteralData, length + 2L + encodedName.Length + 4L, oldFormat);
+        WriteHeader(packetStream, format, encodedName, time);
+        return new ReleasingStream(this, packetStream);
+    }
+
+    public Stream OpenWrite(Stream output, char format, string name, DateTime modificationTime, byte[] buffer)
+    {
+        if (packetStream != null)
+        {
+            throw new InvalidOperationException(StringTable.las(928657030));
+        }
+        if (output == null)
+        {
+            throw new ArgumentNullException(StringTable.las(928656140));
+        }
+        long time = TimeSource.kzz(modificationTime);
+        byte[] encodedName = Base64Codec.afxg(name);
+        packetStream = new PacketStream(output, qx.LiteralData, buffer);
+        WriteHeader(packetStream, format, encodedName, time);
+        return new ReleasingStream(this, packetStream);
+    }
+
+    public Stream OpenWrite(Stream output, char format, FileInfo file)
+    {
+        return OpenWrite(output, format, file.Name, file.Length, file.LastWriteTime);
+    }
+
+    public void Reset()
+    {
+        // The packet stream is finished before it is flushed. Clearing the field afterwards allows
+        // the writer to be reused.
+        if (packetStream != null)
+        {
+            packetStream.mR7WtvnJfNPBhewVDb8UFlUy4();
+            packetStream.Flush();
+            packetStream = null;
+        }
+    }
+}
+internal sealed class KeyMaterialCodec : cov
+{
+    protected CertificateMessage Key;
+    protected bys Parameters;
+    private static int ValidateSize(int size)
+    {
+        // Only 16 and 18 are accepted. Any other value throws.
+        if (size == 16 || size == 18)
+        {
+            return size;
+        }
+        throw new ArgumentException(StringTable.las(928696630), StringTable.las(928616213));
+    }
+
+    public override void EncodePrivateKey()
+    {
+        throw new CryptoFailure(80);
+    }
+
+    public override void __n16aae670438f4436e7cede3d(HandshakeMessage message)
+    {
+        Key = HandshakeHelper.RequireBgbMessage(message);
+    }
+
+    public override void ReadParameters(CipherState state)
+    {
+        Parameters = state.kvk(0).__nf7a134bf8b4a23b8f078c29d(2);
+    }
+
+    public override short[] GetEncodedTags()
+    {
+        return new short[] { 66, 65 };
+    }
+
+    public override void EncodePublicKey()
+    {
+        throw new CryptoFailure(10);
+    }
+
+    public override void ReadPublicKey(HandshakeMessage message)
+    {
+        Key = HandshakeHelper.RequireBgbMessage(message);
+    }
+
+    public override void WritePrivateKeyData(Stream output)
+    {
+    }
+
+    public override void ReadAlgorithmParameters(CipherState state)
+    {
+        Parameters = state.kvk(0).__nf7a134bf8b4a23b8f078c29d(2);
+    }
+
+    public override void WritePublicKeyData(Stream output)
+    {
+    }
+
+    [System.Runtime.CompilerServices.SpecialName]
+    public override bool IsReadOnly()
+    {
+        return false;
+    }
+
+    public override IBigNumber CreateKeyParameters()
+    {
+        KeyMaterialCodec codec = this;
+        return codec.Key.__nf483d3fe525d4eb0fd7160b8(codec.Parameters);
+    }
+}
+internal sealed class SecretKeyFactory
+{
+    public static readonly Identifier PrimaryAlgorithm;
+    public static readonly Identifier SecondaryAlgorithm;
+
+    private static readonly short[] SizeTable;
+
+    public static CacheStrategy CreateSecretKey(Identifier algorithm, int size, CipherEngine random)
+    {
+        // These algorithms get a 16-byte random key.
+        if (algorithm.Equals(cgl.yne) || algorithm.Equals(cgl.ynl) || algorithm.Equals(cgl.yns) || algorithm.Equals(deu.afjz) || algorithm.Equals(deu.afka) || algorithm.Equals(deu.afkb) || algorithm.Equals(ayz.rjc))
+        {
+            byte[] key = new byte[16];
+            random.NextBytes(key);
+            return new CacheStrategy(algorithm, new MemoryByteSource(key));
+        }
+        else if (algorithm.Equals(KnownIds.zjd) || algorithm.Equals(PrimaryAlgorithm) || algorithm.Equals(amf.ofm))
+        {
+            byte[] key = new byte[8];
+            random.NextBytes(key);
+            return new CacheStrategy(algorithm, new MemoryByteSource(key));
+        }
+        else if (algorithm.Equals(SecondaryAlgorithm))
+        {
+            byte[] key = new byte[8];
+            random.NextBytes(key);
+            bkh keyNode = new bkh(key, size);
+            return new CacheStrategy(algorithm, keyNode);
+        }
+        else if (algorithm.Equals(KnownIds.zjf))
+        {
+            // This algorithm needs no key material, so the random source is never touched.
+            return new CacheStrategy(algorithm, EmptyMarker.nwx);
+        }
+        else if (algorithm.Equals(KnownIds.zje))
+        {
+            byte[] key = new byte[8];
+            random.NextBytes(key);
+            // SizeTable is indexed at 128 here regardless of the size argument.
+            dos keyNode = new dos(SizeTable[128], key);
+            return new CacheStrategy(algorithm, keyNode);
+        }
+        else
+        {
+            throw new InvalidOperationException(StringTable.las(928588496));
+        }
+    }
+}
