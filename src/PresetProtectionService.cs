@@ -525,13 +525,6 @@ internal sealed class SpanBuilder
     }
 }
 
-internal abstract class ByteChecks
-{
-    public static bool IsBinary(byte value)
-    {
-        return value <= 1;
-    }
-}
 
 internal abstract class BlobStore
 {

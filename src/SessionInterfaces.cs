@@ -4,17 +4,6 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 
-internal interface IAsyncByteSink
-{
-    bool IsOpen();
-    void Write(byte[] buffer, int offset, int count);
-    Task WriteAsync(byte[] buffer, int offset, int count, CancellationToken cancellationToken);
-    ValueTask FlushAsync(CancellationToken cancellationToken);
-    /// <summary>
-    /// Flush and line writes return ValueTask, so each result must be awaited only once.
-    /// </summary>
-    ValueTask WriteLineAsync(string line, CancellationToken cancellationToken);
-}
 
 internal interface IConnectionState
 {
@@ -158,16 +147,6 @@ internal interface IBufferSink
     byte[] GetHash();
 }
 
-internal interface IAsyncPacketReader : IPacketReader
-{
-    int Read(byte[] buffer, int offset, int count);
-    Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken cancellationToken);
-    /// <summary>
-    /// The length bounds how much is sent, and keepAlive is passed along with the request;
-    /// cancellation can stop the send before it finishes.
-    /// </summary>
-    Task SendAsync(IAsyncByteSink sink, bool flush, long length, bool keepAlive, ConnectionRequest request, CancellationToken cancellationToken);
-}
 
 internal interface IPolicyProvider
 {

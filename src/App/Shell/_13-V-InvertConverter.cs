@@ -49,6 +49,11 @@ namespace App.Shell
                     return string.Empty;
             }
         }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
     }
 
     public sealed partial class BoolToTextConverter2 : IValueConverter
@@ -75,6 +80,11 @@ namespace App.Shell
             }
             return null;
         }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
     }
 
     public sealed partial class FirstTenItemsConverter : IValueConverter
@@ -94,6 +104,11 @@ namespace App.Shell
                 // through unchanged.
                 return value;
             }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
         }
     }
 }

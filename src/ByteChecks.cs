@@ -1,0 +1,7 @@
+internal abstract class ByteChecks
+{
+    public static bool IsBinary(byte value)
+    {
+        return value <= 1;
+    }
+}

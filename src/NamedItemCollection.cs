@@ -1,0 +1,381 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Linq;
+
+#nullable enable
+[TypeConverter(typeof(ExpandableObjectConverter))]
+public sealed class NamedItemCollection : IEnumerable<Header3>
+{
+    private readonly Dictionary<string, Header3> singleItems;
+
+    private readonly Dictionary<string, List<Header3>> multiItems;
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private readonly ReadOnlyDictionary<string, Header3> singleItemsView;
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private readonly ReadOnlyDictionary<string, List<Header3>> multiItemsView;
+
+    public NamedItemCollection()
+    {
+        singleItems = new Dictionary<string, Header3>(StringComparer.OrdinalIgnoreCase);
+        multiItems = new Dictionary<string, List<Header3>>(StringComparer.OrdinalIgnoreCase);
+
+        singleItemsView = new ReadOnlyDictionary<string, Header3>(singleItems);
+        multiItemsView = new ReadOnlyDictionary<string, List<Header3>>(multiItems);
+    }
+
+    public ReadOnlyDictionary<string, Header3> GetItemsByNameView()
+    {
+        return singleItemsView;
+    }
+
+    public ReadOnlyDictionary<string, List<Header3>> GetItemGroupsByNameView()
+    {
+        return multiItemsView;
+    }
+
+    public IEnumerator<Header3> GetEnumerator()
+    {
+        // Yields all single entries before all grouped entries, so overall order is not insertion
+        // order across names.
+        return singleItems.Values.Concat(multiItems.Values.SelectMany((List<Header3> list) => list)).GetEnumerator();
+    }
+
+    IEnumerator IEnumerable.GetEnumerator()
+    {
+        IEnumerator enumerator = GetEnumerator();
+        return enumerator;
+    }
+
+    public bool Contains(string name)
+    {
+        bool num = singleItems.ContainsKey(name) || multiItems.ContainsKey(name);
+        bool result = num;
+        return result;
+    }
+
+    /// <summary>
+    /// Returns a new list each call, so callers may modify it without affecting the collection;
+    /// null means the name is absent, not an empty list.
+    /// </summary>
+    public List<Header3>? GetAllNamed(string name)
+    {
+        bool num = singleItems.ContainsKey(name);
+        List<Header3>? result;
+        if (num)
+        {
+            result = new List<Header3>
+            {
+                singleItems[name]
+            };
+        }
+        else
+        {
+            bool num2 = multiItems.ContainsKey(name);
+            if (num2)
+            {
+                result = new List<Header3>(multiItems[name]);
+            }
+            else
+            {
+                result = null;
+            }
+        }
+
+        return result;
+    }
+
+    public Header3? FindFirst(string name)
+    {
+        bool num = singleItems.TryGetValue(name, out var value);
+        Header3? result;
+        if (num)
+        {
+            result = value;
+        }
+        else
+        {
+            bool num2 = multiItems.TryGetValue(name, out var value2);
+            if (num2)
+            {
+                // A group can become empty after Remove(Header3) deletes all its matches, so this
+                // may yield null even though the name is still a key.
+                result = Enumerable.FirstOrDefault(value2);
+            }
+            else
+            {
+                result = null;
+            }
+        }
+
+        return result;
+    }
+
+    internal Header3? FindFirst(HeaderName name)
+    {
+        bool num = singleItems.TryGetValue(name.adev, out var value);
+        Header3? result;
+        if (num)
+        {
+            result = value;
+        }
+        else
+        {
+            bool num2 = multiItems.TryGetValue(name.adev, out var value2);
+            if (num2)
+            {
+                result = Enumerable.FirstOrDefault(value2);
+            }
+            else
+            {
+                result = null;
+            }
+        }
+
+        return result;
+    }
+
+    public List<Header3> ToList()
+    {
+        List<Header3> list = new List<Header3>();
+        list.AddRange(singleItems.Select((KeyValuePair<string, Header3> pair) => pair.Value));
+        list.AddRange(multiItems.SelectMany((KeyValuePair<string, List<Header3>> pair) => pair.Value));
+        return list;
+    }
+
+    public void Add(string name, string value)
+    {
+        Add(new Header3(name, value));
+    }
+
+    internal void Add(HeaderName name, string value)
+    {
+        Add(new Header3(name, value));
+    }
+
+    internal void Add(HeaderName name, HeaderName value)
+    {
+        Add(new Header3(name, value));
+    }
+
+    public void Add(Header3 item)
+    {
+        // An existing group takes precedence: once a name has two entries it stays in the multi
+        // map, so single and multi never hold the same name.
+        bool num = multiItems.TryGetValue(item.Name, out var value);
+        if (num)
+        {
+            value.Add(item);
+        }
+        else
+        {
+            bool num2 = singleItems.TryGetValue(item.Name, out var value2);
+            if (num2)
+            {
+                // Promotes a single entry to a group on the second add, keeping the earlier item
+                // first so FindFirst still returns it.
+                singleItems.Remove(item.Name);
+                multiItems.Add(item.Name, new List<Header3>
+                {
+                    value2,
+                    item
+                });
+            }
+            else
+            {
+                singleItems.Add(item.Name, item);
+            }
+        }
+    }
+
+    public void AddRange(IEnumerable<Header3>? items)
+    {
+        bool num = items == null;
+        if (!num)
+        {
+            foreach (Header3 item in items!)
+            {
+                Add(item);
+            }
+        }
+    }
+
+    public void AddRange(IEnumerable<KeyValuePair<string, string>> items)
+    {
+        bool num = items == null;
+        if (!num)
+        {
+            foreach (KeyValuePair<string, string> keyValuePair in items!)
+            {
+                Add(keyValuePair.Key, keyValuePair.Value);
+            }
+        }
+    }
+
+    public void AddRange(IEnumerable<KeyValuePair<string, Header3>>? items)
+    {
+        bool num = items == null;
+        if (!num)
+        {
+            foreach (KeyValuePair<string, Header3> keyValuePair in items!)
+            {
+                // The key must equal the item's name exactly; a key differing only in case is
+                // rejected here even though lookups ignore case.
+                bool num2 = keyValuePair.Key != keyValuePair.Value.Name;
+                if (num2)
+                {
+                    throw new Exception(StringTable.las(928629936));
+                }
+
+                Add(keyValuePair.Value);
+            }
+        }
+    }
+
+    public bool Remove(string name)
+    {
+        bool num = singleItems.Remove(name);
+        // Both maps are cleared for the name; the non-short-circuit form ensures the multi map is
+        // checked even when the single map matched.
+        bool flag = multiItems.Remove(name);
+        if (flag)
+        {
+            num = true;
+        }
+
+        bool result = num;
+        return result;
+    }
+
+    public bool Remove(HeaderName name)
+    {
+        bool num = singleItems.Remove(name.adev);
+        bool flag = multiItems.Remove(name.adev);
+        if (flag)
+        {
+            num = true;
+        }
+
+        bool result = num;
+        return result;
+    }
+
+    /// <summary>
+    /// Only entries equal to the item are removed; a group left empty stays in the multi map, so
+    /// Contains still reports the name.
+    /// </summary>
+    public bool Remove(Header3 item)
+    {
+        bool num = singleItems.ContainsKey(item.Name);
+        if (num)
+        {
+            bool num2 = singleItems[item.Name].Equals(item);
+            if (num2)
+            {
+                singleItems.Remove(item.Name);
+                return true;
+            }
+        }
+        else
+        {
+            bool num3 = multiItems.ContainsKey(item.Name);
+            if (num3)
+            {
+                // Removes every equal entry in the group, not just the first.
+                bool num4 = multiItems[item.Name].RemoveAll((Header3 entry) => entry.Equals(item)) > 0;
+                if (num4)
+                {
+                    return true;
+                }
+            }
+        }
+
+        return false;
+    }
+
+    public void Clear()
+    {
+        singleItems.Clear();
+        multiItems.Clear();
+    }
+
+    /// <summary>
+    /// Reads only the single map; a name holding several entries yields null here.
+    /// </summary>
+    internal string? GetValue(HeaderName name)
+    {
+        bool num = singleItems.TryGetValue(name.adev, out var value);
+        string? result;
+        if (num)
+        {
+            result = value!.aeis();
+        }
+        else
+        {
+            result = null;
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// A null value removes every entry under the name, including grouped ones.
+    /// </summary>
+    internal void SetValue(HeaderName name, string? value)
+    {
+        bool num = value == null;
+        if (num)
+        {
+            Remove(name);
+        }
+        else
+        {
+            bool num2 = singleItems.TryGetValue(name.adev, out var existing);
+            if (num2)
+            {
+                existing!.aeiw(value);
+            }
+            else
+            {
+                // Adds straight to the single map, so this throws if the name already has a group
+                // in the multi map.
+                singleItems.Add(name.adev, new Header3(name, value!));
+            }
+        }
+    }
+
+    internal void SetValue(HeaderName name, HeaderName value)
+    {
+        bool num = singleItems.TryGetValue(name.adev, out var existing);
+        if (num)
+        {
+            existing!.aeiw(value);
+        }
+        else
+        {
+            // Same rule as above: a name already grouped in the multi map makes this Add throw.
+            singleItems.Add(name.adev, new Header3(name, value));
+        }
+    }
+
+    /// <summary>
+    /// Moves the hve entry's value to hun; the old entry is removed first, and hun is only written
+    /// when hve had a single value.
+    /// </summary>
+    internal void MoveValue()
+    {
+        string? text = GetValue(ConfigKeys.hve);
+        Remove(ConfigKeys.hve);
+        bool flag = text != null;
+        if (flag)
+        {
+            SetValue(ConfigKeys.hun, text);
+        }
+    }
+}
+#nullable restore

@@ -1,0 +1,38 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+
+sealed class ProxyCredentials : PayloadReader {
+	readonly ConnectionState connectionState;
+	internal ProxyCredentials(SessionRefresher session, ConnectionState connectionState, Stream output, ISecureBuffer buffer, CancellationToken cancellationToken) :
+		base(session, output, buffer, cancellationToken, false) {
+		this.connectionState = connectionState;
+	}
+	public ConnectionState GetConnectionInfo() {
+		return connectionState;
+	}
+	/// <summary>
+	/// A null or empty read returns a default outcome. Callers must treat that as no response
+	/// rather than as a parsed version.
+	/// </summary>
+	internal async ValueTask<HandshakeOutcome> ReadVersionAsync(CancellationToken cancellationToken) {
+		string text = await this.CumxHEbojZjZAqrZK(cancellationToken);
+		if (string.IsNullOrEmpty(text)) {
+			return default;
+		}
+		ContentResponse.myy(text, out string name, out HeaderField field, out Version version);
+		HandshakeOutcome outcome = default;
+		outcome.kgc(name);
+		outcome.kge(field);
+		outcome.Version = version;
+		return outcome;
+	}
+	internal async ValueTask SendRequestAsync(HeaderStore request, CancellationToken cancellationToken) {
+		RecordWriter writer = new RecordWriter();
+		// The first line goes into the writer before gar writes the rest of the request through
+		// it.
+		writer.WriteVersion(request.GetFormatVersion(), request.StatusCode, request.GetMessage());
+		await this.gar((BufferedContent)request, writer, cancellationToken);
+	}
+}

@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using Serilog;
+
+internal static class UriHelpers
+{
+    public static string GetPathAndQuery(this System.Uri uri)
+    {
+        string authority = uri.GetLeftPart(System.UriPartial.Authority);
+        // When the original text starts with the scheme and authority, the remainder is returned
+        // exactly as typed, with no escaping or normalisation.
+        if (uri.OriginalString.StartsWith(authority))
+        {
+            return uri.OriginalString[authority.Length..];
+        }
+
+        // Otherwise a well-formed string uses the escaped PathAndQuery, and a malformed one uses
+        // the unescaped components.
+        return uri.IsWellFormedOriginalString() ? uri.PathAndQuery : uri.GetComponents(System.UriComponents.PathAndQuery, System.UriFormat.Unescaped);
+    }
+
+    public static HeaderField ExtractSchemeAuthority(HeaderField url)
+    {
+        if (url.kuw() < 3)
+            return HeaderField.kus;
+
+        int pos = 0;
+        // The scan accepts only ASCII letters before the colon and stops three characters short of
+        // the end. This leaves room for "://" plus at least one more character. Any other
+        // character, or a field shorter than three, yields kus.
+        while (pos < url.kuw() - 3)
+        {
+            var ch = url[pos];
+            if (ch == ':')
+                break;
+            if (((ch < 'A') || (ch > 'z')))
+                return HeaderField.kus;
+            if((ch > 'Z') && (ch < 'a'))
+                return HeaderField.kus;
+            pos++;
+        }
+        if (url[pos++] != ':')
+            return HeaderField.kus;
+        if (url[pos++] != '/')
+            return HeaderField.kus;
+        if (url[pos] != '/')
+            return HeaderField.kus;
+        return new HeaderField(url.kuu().Slice(0, pos - 2));
+    }
+}
