@@ -82,7 +82,7 @@ public sealed partial class BrowserViewModel : ObservableObject
         BookmarksView = CollectionViewSource.GetDefaultView(Bookmarks);
         LoadBookmarks();
 
-        BrowserOptionsBaseOnJson = SettingsProvider.GetBrowserOptions();
+        BrowserOptionsBaseOnJson = SettingsProvider.Load();
 
         InitProperty();
 
@@ -662,7 +662,7 @@ public sealed partial class BrowserViewModel : ObservableObject
         if (BrowserOptionsBaseOnJson != null)
         {
             BrowserOptionsBaseOnJson.DoubleClickOption = value;
-            SettingsProvider.SetBrowserOptions(BrowserOptionsBaseOnJson);
+            SettingsProvider.Save(BrowserOptionsBaseOnJson);
         }
     }
 
@@ -671,7 +671,7 @@ public sealed partial class BrowserViewModel : ObservableObject
         if (BrowserOptionsBaseOnJson != null)
         {
             BrowserOptionsBaseOnJson.SwitchPlayerOption = value;
-            SettingsProvider.SetBrowserOptions(BrowserOptionsBaseOnJson);
+            SettingsProvider.Save(BrowserOptionsBaseOnJson);
         }
     }
 

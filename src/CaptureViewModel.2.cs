@@ -381,7 +381,7 @@ public sealed partial class CaptureViewModel : ObservableObject
                     // place of the last removed host.
                     agio.AdvFilterExpression.Host.Add(Filterer.empty);
                 }
-                SettingsProvider.WriteConfiguration(agio);
+                SettingsProvider.Save(agio);
             }
         }
         catch (Exception ex)
@@ -411,7 +411,7 @@ public sealed partial class CaptureViewModel : ObservableObject
                 // settings are also applied at once through ApplySettings.
                 agio.AdvFilterExpression.Host.Clear();
                 agio.AdvFilterExpression.Host.Add(obj.Host);
-                SettingsProvider.WriteConfiguration(agio);
+                SettingsProvider.Save(agio);
                 ApplySettings(agio);
             }
         }
@@ -444,7 +444,7 @@ public sealed partial class CaptureViewModel : ObservableObject
                 if (!agio.AdvFilterExpression.Host.Contains(obj.Host))
                 {
                     agio.AdvFilterExpression.Host.Add(obj.Host);
-                    SettingsProvider.WriteConfiguration(agio);
+                    SettingsProvider.Save(agio);
                 }
             }
         }
@@ -474,7 +474,7 @@ public sealed partial class CaptureViewModel : ObservableObject
             {
                 // The URL list has no duplicate check. Adding the same URL twice stores it twice.
                 agio.AdvFilterExpression.FullURL.Add(obj.Url);
-                SettingsProvider.WriteConfiguration(agio);
+                SettingsProvider.Save(agio);
             }
         }
         catch (Exception ex)

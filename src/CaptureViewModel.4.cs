@@ -106,7 +106,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         if (agio != null)
         {
             agio.DoubleClickOption = value;
-            SettingsProvider.kmz(agio);
+            SettingsProvider.Save(agio);
         }
     }
 
@@ -115,7 +115,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         if (agio != null)
         {
             agio.SwitchPlayerOption = value;
-            SettingsProvider.kmz(agio);
+            SettingsProvider.Save(agio);
         }
     }
 

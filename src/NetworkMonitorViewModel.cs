@@ -142,7 +142,7 @@ public sealed partial class NetworkMonitorViewModel : ObservableObject
         // パケット数の更新タイマーを開始
         StartRefreshTimer();
 
-        this.settings = SettingsProvider.GetInstance();
+        this.settings = SettingsProvider.Load();
         string macSettingsInterface = this.settings.DefaultInterfaceMacAdress;
 
         if (!string.IsNullOrEmpty(macSettingsInterface))

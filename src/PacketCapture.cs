@@ -36,7 +36,7 @@ public sealed class PacketCapture
     {
         _capturedPackets = new BlockingCollection<RawCapture>();
         _currentPort = 0;
-        AppSettings settings = SettingsProvider.GetSettings();
+        AppSettings settings = SettingsProvider.Load();
         _advFilterExpression = settings.AdvFilterExpression ?? new FilterExpression();
     }
 

@@ -189,7 +189,7 @@ public sealed partial class SettingsViewModel : ObservableObject
         this.networkInterfaceViewModel = networkInterfaceViewModel;
         this.captureViewModel = captureViewModel;
         this.packetCapture = packetCapture;
-        configuration = SettingsProvider.GetConfigurationModel();
+        configuration = SettingsProvider.Load();
 
         // A stored configuration with no filter is first written back from this object's field
         // defaults. This happens before LoadSetting runs, so the load that follows finds a filter
@@ -211,7 +211,7 @@ public sealed partial class SettingsViewModel : ObservableObject
     {
         try
         {
-            var setting = SettingsProvider.GetConfigurationModel();
+            var setting = SettingsProvider.Load();
             // The index is restored as-is. It is not checked against the interfaces currently
             // present.
             SelectedInterfaceIndex = setting.DefaultInterfaceIndex;
@@ -500,7 +500,7 @@ public sealed partial class SettingsViewModel : ObservableObject
         captureViewModel.ApplySettings(configuration);
 
         // 保存配置
-        SettingsProvider.Set(configuration);
+        SettingsProvider.Save(configuration);
 
         // 关闭窗口
         Application.Current.Windows.OfType<Window>().SingleOrDefault(w => w.IsActive)?.Close();

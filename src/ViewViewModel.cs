@@ -33,6 +33,6 @@ public sealed class PageViewModel : ObservableObject {
     /// Settings are read once at construction and never reloaded by this view model.
     /// </summary>
     public PageViewModel() {
-        settings = SettingsProvider.kmy();
+        settings = SettingsProvider.Load();
     }
 }
