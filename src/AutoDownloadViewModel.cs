@@ -710,11 +710,8 @@ public sealed partial class AutoDownloadViewModel : ObservableObject
     {
         try
         {
-            // 默认存储路径
-            // C:\Users\{当前的电脑账号}\AppData\Roaming\ValteRel\CrazyURL\AutoDownloadConfig.json
-            var folder = Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-                "ValteRel\\CrazyURL"); // 配置文件的目录路径
+            // 默认存储路径: the folder PolicyManager.Save writes to
+            var folder = Path.GetDirectoryName(PolicyManager.SettingsFilePath); // 配置文件的目录路径
 
             // 确保目录存在
             if (!Directory.Exists(folder))
@@ -723,11 +720,10 @@ public sealed partial class AutoDownloadViewModel : ObservableObject
             }
 
             // 检查文件是否存在，不存在的话创建默认配置
-            if (!File.Exists(Path.Combine(folder, "AutoDownloadConfig.json")))
+            if (!File.Exists(PolicyManager.SettingsFilePath))
             {
                 // Writing the main config ensures the file exists before Explorer opens the
-                // folder. This path is only checked here; where Save actually writes is defined in
-                // that class.
+                // folder.
                 _mainViewModel.AutoDownloadConfig.Save();
             }
 

@@ -12,6 +12,11 @@ public sealed partial class CaptureViewModel : ObservableObject
 {
     #region 自动下载 ==========================================================
     /// <summary>
+    /// 自动下载配置: the switch, the mode and the policy groups, set by InitializeAutoDownloadConfig.
+    /// </summary>
+    public PolicyManager AutoDownloadConfig { get; private set; }
+
+    /// <summary>
     /// 初始化自动下载配置
     /// </summary>
     private void InitializeAutoDownloadConfig()

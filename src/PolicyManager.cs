@@ -171,7 +171,7 @@ public sealed class PolicyManager : INotifyPropertyChanged
         OnPropertyChanged(nameof(PolicyGroups));
     }
 
-    private static string SettingsFilePath { get; } = Path.Combine(
+    public static string SettingsFilePath { get; } = Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
         "CrazyURL",
         "auto-download-policy.json");

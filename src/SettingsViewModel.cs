@@ -315,7 +315,7 @@ public sealed partial class SettingsViewModel : ObservableObject
     /// 解析高级过滤器输入字符串
     /// 该实现仅进行分号分割，不支持逗号/竖线替代、通配符或注释。
     /// 支持带冒号的多行输入，每行以 ':' 后跟以分号分隔的值（不区分大小写）：
-    ///     Port:, Host:, Type:, FullURL:, Protocol:
+    ///     端口:, 主机:, 类型/Type:, 完整网址/FullURL:, 协议/Protocol:
     /// 如果没有解析到任何值，将为每个类别添加默认值。
     /// </summary>
     /// <param name="input">带有冒号键值对的输入字符串</param>
@@ -352,12 +352,15 @@ public sealed partial class SettingsViewModel : ObservableObject
                     case "主机":
                         result.Host = values;
                         break;
+                    case "类型":
                     case "type":
                         result.Type = values;
                         break;
+                    case "完整网址":
                     case "fullurl":
                         result.FullURL = values;
                         break;
+                    case "协议":
                     case "protocol":
                         result.Protocol = values;
                         break;
