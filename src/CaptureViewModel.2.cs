@@ -536,7 +536,7 @@ public sealed partial class CaptureViewModel : ObservableObject
     private void RefreshInterface()
     {
         Task task = StartCaptureAsync();
-        InterfaceViewModel.OpenCaptureFile();
+        NetworkMonitor.OpenCaptureFile();
     }
 
     /// <summary>

@@ -87,10 +87,10 @@ public sealed partial class CaptureViewModel : ObservableObject
             if (IsAndroidVpnAppConnected)
                 await SaveAsync();
 
-            if (InterfaceViewModel.Started)
+            if (NetworkMonitor.Started)
             {
-                InterfaceViewModel.sgs();
-                InterfaceViewModel.sgv();
+                NetworkMonitor.StopCapture();
+                NetworkMonitor.StopRefreshTimer();
                 Log.Debug(StringTable.las(928547172));
             }
 

@@ -147,9 +147,9 @@ public sealed partial class CaptureViewModel : ObservableObject
 
         proxyServer = androidProxy;
 
-        InterfaceViewModel = networkMonitorViewModel;
-        InterfaceViewModel.SendNetworkDatas(NetworkDatas, collectionLock);
-        InterfaceViewModel.ApplyPacketFilter(IsUrlRecorded, RecordUrl);
+        NetworkMonitor = networkMonitorViewModel;
+        NetworkMonitor.SendNetworkDatas(NetworkDatas, collectionLock);
+        NetworkMonitor.ApplyPacketFilter(IsUrlRecorded, RecordUrl);
         networkMonitorViewModel.AddStartedHandler((started) =>
         {
             IsStartButtonEnabled = !started;
@@ -497,7 +497,7 @@ public sealed partial class CaptureViewModel : ObservableObject
                 case 2:
                     StartProxy();
                     RunApiServerAsync();
-                    if (InterfaceViewModel.Started && GetServiceHost().Initialize())
+                    if (NetworkMonitor.Started && GetServiceHost().Initialize())
                     {
                         ServerStatus = StringTable.Get(928547220);
                     }
@@ -518,13 +518,13 @@ public sealed partial class CaptureViewModel : ObservableObject
     {
         try
         {
-            if (InterfaceViewModel.Started) return;
+            if (NetworkMonitor.Started) return;
 
-            InterfaceViewModel.StartCapture();
+            NetworkMonitor.StartCapture();
             // StartCapture can return without starting capture and without throwing. In that case
             // the buttons and status are left as they were, and no error is shown.
-            if (InterfaceViewModel.Started == false) return;
-            InterfaceViewModel.StartRefreshTimer();
+            if (NetworkMonitor.Started == false) return;
+            NetworkMonitor.StartRefreshTimer();
 
             IsStartButtonEnabled = false;
             IsStopButtonEnabled = true;
@@ -544,11 +544,11 @@ public sealed partial class CaptureViewModel : ObservableObject
     {
         try
         {
-            if (InterfaceViewModel.Started) return;
+            if (NetworkMonitor.Started) return;
 
-            InterfaceViewModel.StartCapture();
-            if (InterfaceViewModel.Started == false) return;
-            InterfaceViewModel.StartRefreshTimer();
+            NetworkMonitor.StartCapture();
+            if (NetworkMonitor.Started == false) return;
+            NetworkMonitor.StartRefreshTimer();
 
             IsStartButtonEnabled = false;
             IsStopButtonEnabled = true;
@@ -701,8 +701,8 @@ public sealed partial class CaptureViewModel : ObservableObject
         // attached. Started then shows the actual device state rather than an assumed one.
         GetServiceHost().Initialize();
 
-        InterfaceViewModel.StopCapture();
-        Started = InterfaceViewModel.SelectedNetworkInterface.Device.IsRunning();
+        NetworkMonitor.StopCapture();
+        NetworkMonitor.Started = NetworkMonitor.SelectedNetworkInterface.Device.Started;
 
         // Handlers are added on every call. Calling this method twice registers each handler
         // twice, unless AddResponseHandler ignores duplicates.

@@ -37,12 +37,12 @@ public sealed partial class DeviceViewModel : ObservableObject
     {
         // Opens the device in promiscuous mode with a 1000 value, the same call
         // CheckPromiscuousSupport uses as its probe.
-        DeviceControl.xym(Device, CaptureOperation.Promiscuous, 1000);
+        DeviceControl.Open(Device, CaptureOperation.Promiscuous, 1000);
     }
 
     public void ReleaseDevice()
     {
-        Device.__nc023f19a47a0bc0c6a8648af();
+        Device.Close();
     }
 
     private string GetFriendlyName(string text)
@@ -80,18 +80,18 @@ public sealed partial class DeviceViewModel : ObservableObject
             FriendlyName = Description;
         }
         // The device is opened only if not already open, so the link type can be read from it.
-        if (!device.__n4865b9d24aadb0fe9349ff1c())
+        if (!device.Opened)
         {
-            DeviceControl.xym(device, CaptureOperation.None, 1000);
+            DeviceControl.Open(device, CaptureOperation.None, 1000);
         }
-        LinkLayerType = device.__n5edf757bf5ba49320cce85cc();
+        LinkLayerType = device.LinkType;
         ReceivedBytes = 0L;
         TransmittedBytes = 0L;
         // The generated property is used so bound views see the reset count.
         PacketCount = 0L;
         SupportsPromiscuousMode = CheckPromiscuousSupport(device);
         // The device is left closed after initialization; OpenDevice reopens it for capture.
-        device.__nc023f19a47a0bc0c6a8648af();
+        device.Close();
     }
 
     private bool CheckPromiscuousSupport(CaptureDevice2 device)
@@ -99,8 +99,8 @@ public sealed partial class DeviceViewModel : ObservableObject
         // A promiscuous open that throws is taken to mean the mode is not supported.
         try
         {
-            DeviceControl.xym(device, CaptureOperation.Promiscuous, 1000);
-            device.__nc023f19a47a0bc0c6a8648af();
+            DeviceControl.Open(device, CaptureOperation.Promiscuous, 1000);
+            device.Close();
             return true;
         }
         catch
@@ -113,7 +113,7 @@ public sealed partial class DeviceViewModel : ObservableObject
     {
         try
         {
-            uint received = Device.__n9dca89cb7dd25d4254cbcab3().__n8607af6a66ecb8047765da42();
+            uint received = Device.Statistics.ReceivedPackets;
             // The delta since the last read is added, so PacketCount keeps a running total; with
             // 500 received and 480 before, 20 is added.
             long delta = received - _previousPacketCount;

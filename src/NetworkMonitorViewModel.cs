@@ -423,7 +423,7 @@ public sealed partial class NetworkMonitorViewModel : ObservableObject
         {
             var openFileDialog = new FileOpenDialog
             {
-                Filter = "CSV files (*.csv)|*.csv",
+                Filter = "Capture files (*.pcap;*.pcapng)|*.pcap;*.pcapng",
                 Title = "ファイルを選択する"
             };
 

@@ -67,7 +67,7 @@ public sealed class PacketCapture
         _device.OnCaptureStopped += _statusHandler;
         // Capture is configured before it starts, so the first packets already arrive under these
         // settings.
-        DeviceControl.ConfigureDevice(_device, CaptureOperation.None, 1000);
+        DeviceControl.Open(_device, CaptureOperation.None, 1000);
         _device.StartCapture();
     }
 
@@ -139,7 +139,7 @@ public sealed class PacketCapture
             // request.
             if (destinationPort != 1935)
             {
-                logItem = RecordFactory.ProcessHttpRequests(messageText);
+                logItem = RecordFactory.Resolve(messageText);
                 if (logItem != null)
                 {
                     logItem.Port = destinationPort;
@@ -151,14 +151,14 @@ public sealed class PacketCapture
                 // supplies the host, the next the path, and the one after that emits the record.
                 if (string.IsNullOrEmpty(_currentUrl))
                 {
-                    _currentUrl = RecordFactory.ProcessHttpHost(messageText);
+                    _currentUrl = RecordFactory.ExtractEmbeddedUrl(messageText);
                     return;
                 }
                 if (string.IsNullOrWhiteSpace(_currentPath))
                 {
                     // The path is read from the full UTF-8 decode rather than the filtered text,
                     // so stripped control bytes do not alter it.
-                    _currentPath = RecordFactory.ProcessPath(headerText);
+                    _currentPath = RecordFactory.ExtractQueryUrl(headerText);
                     return;
                 }
                 if (!string.IsNullOrWhiteSpace(_currentUrl) && !string.IsNullOrWhiteSpace(_currentPath))
@@ -174,7 +174,7 @@ public sealed class PacketCapture
                         HeaderText = string.Empty,
                         StatusCode = string.Empty,
                         Port = destinationPort,
-                        Host = RecordFactory.ExtractHostFromUrl(_currentUrl)
+                        Host = RecordFactory.GetHostWithPort(_currentUrl)
                     };
                     if (_currentUrl.Contains(@".gif"))
                     {

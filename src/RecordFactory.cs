@@ -351,7 +351,7 @@ public static class RecordFactory
     /// <summary>
     /// 从URL中获取域名和端口
     /// </summary>
-    private static string GetHostWithPort(string url)
+    public static string GetHostWithPort(string url)
     {
         try
         {
