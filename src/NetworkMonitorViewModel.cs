@@ -142,7 +142,7 @@ public sealed partial class NetworkMonitorViewModel : ObservableObject
         // パケット数の更新タイマーを開始
         StartRefreshTimer();
 
-        this.settings = SettingsProvider.GetInstance();
+        this.settings = SettingsProvider.Load();
         string macSettingsInterface = this.settings.DefaultInterfaceMacAdress;
 
         if (!string.IsNullOrEmpty(macSettingsInterface))
@@ -197,7 +197,7 @@ public sealed partial class NetworkMonitorViewModel : ObservableObject
     {
         try
         {
-            foreach (var nwInterface in InterfaceSource.GetAllDevices())
+            foreach (var nwInterface in InterfaceSource.New())
             {
                 var device = new DeviceViewModel();
                 // Each device is opened right after creation so the timer can read its packet

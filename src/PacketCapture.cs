@@ -36,7 +36,7 @@ public sealed class PacketCapture
     {
         _capturedPackets = new BlockingCollection<RawCapture>();
         _currentPort = 0;
-        AppSettings settings = SettingsProvider.GetSettings();
+        AppSettings settings = SettingsProvider.Load();
         _advFilterExpression = settings.AdvFilterExpression ?? new FilterExpression();
     }
 
@@ -120,7 +120,7 @@ public sealed class PacketCapture
         try
         {
             if (rawCapture == null) return;
-            Packet packet = Packet.ParsePacket(rawCapture.GetLinkLayerType(), rawCapture.Data);
+            Packet packet = Packet.ParsePacket(rawCapture.LinkLayerType, rawCapture.Data);
             // Only Ethernet frames are examined; other link types are ignored.
             if (!(packet is EthernetPacket)) return;
             IPPacket ipV4 = packet.Extract<IPPacket>();
