@@ -197,7 +197,7 @@ public sealed partial class NetworkMonitorViewModel : ObservableObject
     {
         try
         {
-            foreach (var nwInterface in InterfaceSource.GetAllDevices())
+            foreach (var nwInterface in InterfaceSource.New())
             {
                 var device = new DeviceViewModel();
                 // Each device is opened right after creation so the timer can read its packet
@@ -423,7 +423,7 @@ public sealed partial class NetworkMonitorViewModel : ObservableObject
         {
             var openFileDialog = new FileOpenDialog
             {
-                Filter = "CSV files (*.csv)|*.csv",
+                Filter = "Capture files (*.pcap;*.pcapng)|*.pcap;*.pcapng",
                 Title = "ファイルを選択する"
             };
 
