@@ -25,7 +25,7 @@ public abstract class BufferedContent {
     private bool transferred;
     private bool cloned;
     private bool synced;
-    private Version formatVersion = Header3.aeim();
+    private Version formatVersion = Header3.GetUnknownVersion();
     private readonly NamedItemCollection headers = new NamedItemCollection();
 
     public abstract string Describe();
@@ -88,7 +88,7 @@ public abstract class BufferedContent {
     /// "no known length".
     /// </summary>
     public long GetContentLength() {
-        string? value = Headers().GetValue(ConfigKeys.huq);
+        string? value = Headers().GetValue(ConfigKeys.Known04);
         if (value == null) {
             return -1L;
         }
@@ -99,44 +99,44 @@ public abstract class BufferedContent {
     }
 
     /// <summary>
-    /// A negative length removes the header. A non-negative length is written under ConfigKeys.hur
-    /// once the format version reaches Header3.aeip(), otherwise under ConfigKeys.huq, and then
+    /// A negative length removes the header. A non-negative length is written under ConfigKeys.Known05
+    /// once the format version reaches Header3.GetLegacyVersion(), otherwise under ConfigKeys.Known04, and then
     /// clears the formatted flag.
     /// </summary>
     public void SetContentLength(long length) {
         if (length >= 0L) {
-            Headers().SetValue(GetFormatVersion() >= Header3.aeip() ? ConfigKeys.hur : ConfigKeys.huq, length.ToString());
+            Headers().SetValue(GetFormatVersion() >= Header3.GetLegacyVersion() ? ConfigKeys.Known05 : ConfigKeys.Known04, length.ToString());
             SetFormatted(false);
         } else {
-            // Only the ConfigKeys.huq header is removed here, so a length stored under
-            // ConfigKeys.hur stays.
-            Headers().Remove(ConfigKeys.huq);
+            // Only the ConfigKeys.Known04 header is removed here, so a length stored under
+            // ConfigKeys.Known05 stays.
+            Headers().Remove(ConfigKeys.Known04);
         }
     }
 
     public string? FileName {
         get {
-            string? value = Headers().GetValue(ConfigKeys.hvg);
+            string? value = Headers().GetValue(ConfigKeys.Known20);
             return value?.Trim();
         }
     }
 
     public Encoding GetEncoding() {
-        return aif.neq(ContentType);
+        return HttpParsingHelpers.ResolveCharset(ContentType);
     }
 
     public string? ContentType {
         get {
-            return Headers().GetValue(ConfigKeys.hus);
+            return Headers().GetValue(ConfigKeys.Known06);
         }
         set {
-            Headers().SetValue(ConfigKeys.hus, value);
+            Headers().SetValue(ConfigKeys.Known06, value);
         }
     }
 
     public bool IsFormatted() {
-        string? value = Headers().GetValue(ConfigKeys.hvm);
-        return value != null && ByteFormatter.wcg(value, ConfigKeys.hvn.adev);
+        string? value = Headers().GetValue(ConfigKeys.Known26);
+        return value != null && ByteFormatter.ContainsIgnoreCase(value, ConfigKeys.Known27.Value);
     }
 
     /// <summary>
@@ -145,10 +145,10 @@ public abstract class BufferedContent {
     /// </summary>
     public void SetFormatted(bool value) {
         if (value) {
-            Headers().SetValue(ConfigKeys.hvm, ConfigKeys.hvn);
+            Headers().SetValue(ConfigKeys.Known26, ConfigKeys.Known27);
             SetContentLength(-1L);
         } else {
-            Headers().Remove(ConfigKeys.hvm);
+            Headers().Remove(ConfigKeys.Known26);
         }
     }
 
@@ -214,9 +214,9 @@ public abstract class BufferedContent {
 
     internal byte[] EncodeWith(ContentEncoding encoding, byte[] data) {
         using (MemoryStream output = new MemoryStream()) {
-            // The final true argument is passed to diw.agfj alongside the output stream, which is
+            // The final true argument is passed to BodyCompressor.OpenCompressor alongside the output stream, which is
             // still read after this using block ends.
-            using (Stream stream = diw.agfj(encoding, output, true)) {
+            using (Stream stream = BodyCompressor.OpenCompressor(encoding, output, true)) {
                 stream.Write(data, 0, data.Length);
             }
             return output.ToArray();
@@ -241,7 +241,7 @@ public abstract class BufferedContent {
         }
         byte[]? data = GetBytes();
         if (fileName != null && data != null) {
-            data = EncodeWith(KeyProvider2.jiz(fileName), data);
+            data = EncodeWith(KeyProvider2.Resolve(fileName), data);
             // A formatted body keeps no length header, so only an unformatted one gets the encoded
             // size, for example 4096 bytes becoming 1200.
             if (!formatted) {

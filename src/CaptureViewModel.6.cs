@@ -19,25 +19,25 @@ public sealed partial class CaptureViewModel : ObservableObject
     {
         try
         {
-            if (!GetServiceHost().__nb7926eb4df8d3e2e91d47b8c())
+            if (!GetServiceHost().IsRunning())
             {
                 // Detaching both handlers first keeps a repeated start from subscribing them
                 // twice; the empty catch lets this pass when nothing was attached yet.
                 try
                 {
-                    GetServiceHost().__nb44a17003624e1a70c101263(OnResponseReceivedAsync);
-                    GetServiceHost().__na8ded2688d86b25e7d85eb16(OnRequestReceivedAsync);
+                    GetServiceHost().RemoveResponseHandler(OnResponseReceivedAsync);
+                    GetServiceHost().RemoveRequestHandler(OnRequestReceivedAsync);
                 }
                 catch
                 {
                 }
-                GetServiceHost().__n253b0bbadf96f7954fe2a04f(OnResponseReceivedAsync);
-                GetServiceHost().__n5316f90d4fe94840f9b79f90(OnRequestReceivedAsync);
-                GetServiceHost().__n0b693ce09b6f84f3ecb6875f(Port);
-                // The system proxy is set from the first entry of the list returned by guf, so
+                GetServiceHost().AddResponseHandler(OnResponseReceivedAsync);
+                GetServiceHost().AddRequestHandler(OnRequestReceivedAsync);
+                GetServiceHost().Start(Port);
+                // The system proxy is set from the first entry of the list returned by GetEndPoints, so
                 // that list must hold at least one SendNotifier before this line runs.
                 if (CobjectType != null && CobjectType.AutoSetSystemProxy)
-                    GetServiceHost().__n8403aef7de0be0f1d1c6ebd2().gvx((SendNotifier)GetServiceHost().__n8403aef7de0be0f1d1c6ebd2().guf()[0], ProxyMode2.AllHttp);//系统代理
+                    GetServiceHost().GetProxy().SetAsSystemProxy((SendNotifier)GetServiceHost().GetProxy().GetEndPoints()[0], ProxyMode2.AllHttp);//系统代理
 
                 string Mstr = await proxyServer.tbf(Port);
                 // A result beginning with this prefix is treated as a start failure: the error is
@@ -51,7 +51,7 @@ public sealed partial class CaptureViewModel : ObservableObject
                 ServerStatus = "在线";
                 // Address and port are read from the first entry of the same list used for the
                 // system proxy above.
-                ProxyServerInfo = $"代理服务器地址{GetServiceHost().__n8403aef7de0be0f1d1c6ebd2().guf().First().ajhw}  接口{GetServiceHost().__n8403aef7de0be0f1d1c6ebd2().guf().First().Port}";
+                ProxyServerInfo = $"代理服务器地址{GetServiceHost().GetProxy().GetEndPoints().First().IpAddress}  接口{GetServiceHost().GetProxy().GetEndPoints().First().Port}";
                 IsStartButtonEnabled = false;
                 IsStopButtonEnabled = true;
                 ProxyServerIsRunning = true;
@@ -96,17 +96,17 @@ public sealed partial class CaptureViewModel : ObservableObject
 
             // Only stops when the host reports it running; the handlers are detached before the
             // stop so no callbacks arrive during shutdown.
-            if (GetServiceHost().__nb7926eb4df8d3e2e91d47b8c())
+            if (GetServiceHost().IsRunning())
             {
                 try
                 {
-                    GetServiceHost().__nb44a17003624e1a70c101263(OnResponseReceivedAsync);
-                    GetServiceHost().__na8ded2688d86b25e7d85eb16(OnRequestReceivedAsync);
+                    GetServiceHost().RemoveResponseHandler(OnResponseReceivedAsync);
+                    GetServiceHost().RemoveRequestHandler(OnRequestReceivedAsync);
                 }
                 catch
                 {
                 }
-                GetServiceHost().__n72cad1023b46197825fa681d();
+                GetServiceHost().Stop();
                 ProxyServerIsRunning = false;
                 Log.Debug(StringTable.las(928547087));
                 ProxyServerInfo = string.Empty;
@@ -142,7 +142,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         try
         {
             await proxyServer.tbg();
-            GetServiceHost().__nb7926eb4df8d3e2e91d47b8c();
+            GetServiceHost().IsRunning();
             IsAndroidProxyRunning = false;
             IsAndroidButtonEnabled = true;
             ServerStatus = StringTable.las(928547569);
@@ -176,7 +176,7 @@ public sealed partial class CaptureViewModel : ObservableObject
             {
                 if (record.Url.Contains(StringTable.las(928548244)))
                 {
-                    var parsed = ProxyParser.pry(record);
+                    var parsed = ProxyParser.ParseEndpoint(record);
                     if (parsed != null)
                     {
                         if (!IsUrlRecorded(parsed.Url))

@@ -60,7 +60,7 @@ internal sealed class ChunkedStream : Stream
 		// before the next size line. A null line means the input ended.
 		if (chunkStarted)
 		{
-			string terminator = reader.CumxHEbojZjZAqrZK().Result;
+			string terminator = reader.ReadLineAsync().Result;
 			if (terminator == null)
 			{
 				remaining = -1L;
@@ -68,7 +68,7 @@ internal sealed class ChunkedStream : Stream
 			}
 		}
 		chunkStarted = true;
-		string text = reader.CumxHEbojZjZAqrZK().Result;
+		string text = reader.ReadLineAsync().Result;
 		if (text == null)
 		{
 			remaining = -1L;
@@ -90,7 +90,7 @@ internal sealed class ChunkedStream : Stream
 		if (result == 0)
 		{
 			remaining = -1L;
-			ValueTask<string> trailer = reader.CumxHEbojZjZAqrZK();
+			ValueTask<string> trailer = reader.ReadLineAsync();
 			if (!trailer.IsCompleted)
 			{
 				trailer.AsTask().Wait();
@@ -102,7 +102,7 @@ internal sealed class ChunkedStream : Stream
 	{
 		if (chunkStarted)
 		{
-			string terminator = await reader.CumxHEbojZjZAqrZK();
+			string terminator = await reader.ReadLineAsync();
 			if (terminator == null)
 			{
 				remaining = -1L;
@@ -110,7 +110,7 @@ internal sealed class ChunkedStream : Stream
 			}
 		}
 		chunkStarted = true;
-		string text = await reader.CumxHEbojZjZAqrZK();
+		string text = await reader.ReadLineAsync();
 		if (text == null)
 		{
 			remaining = -1L;
@@ -129,7 +129,7 @@ internal sealed class ChunkedStream : Stream
 		if (result == 0)
 		{
 			remaining = -1L;
-			await reader.CumxHEbojZjZAqrZK();
+			await reader.ReadLineAsync();
 		}
 	}
 

@@ -28,7 +28,7 @@ internal sealed class BodyDecompressor
   }
 }
 
-public sealed class HttpClientHandle
+public sealed partial class HttpClientHandle
 {
   private CertificateChain2? context;
   private bool running;
@@ -76,7 +76,7 @@ public sealed class HttpClientHandle
 
   internal void SetLazyCounter(Lazy<int> value) => this.lazyCounter = value;
 
-  public bool IsSettingsValid() => this.GetSettings().myf();
+  public bool IsSettingsValid() => this.GetSettings().IsSecure();
 
   internal void AttachContext(CertificateChain2 value)
   {
@@ -92,7 +92,7 @@ public sealed class HttpClientHandle
     bool isPlain;
     // Plain mode needs a certificate whose check returns 0 on a connection that is not secure. In
     // every other case, including a null certificate, isPlain stays false.
-    if (certificate != null && certificate.__ndb80fa3baa4be517429ed300() == 0)
+    if (certificate != null && certificate.GetProxyType() == 0)
     {
       isPlain = !this.GetContext().GetSecure();
     }
@@ -104,30 +104,30 @@ public sealed class HttpClientHandle
     string? userName = null;
     string? password = null;
     string target;
-    // Auth requests use myn(). Other non-plain requests use myn() only when myh() has no scheme
-    // and authority, otherwise just the path and query. Plain requests send the full myl() string.
+    // Auth requests use GetPathText(). Other non-plain requests use GetPathText() only when GetPath() has no scheme
+    // and authority, otherwise just the path and query. Plain requests send the full GetUri() string.
     if (requireAuth)
     {
-      target = this.GetSettings().myn();
+      target = this.GetSettings().GetPathText();
     }
     else if (!isPlain)
     {
-      if (UriHelpers.ExtractSchemeAuthority(this.GetSettings().myh()).GetLength() == 0)
+      if (UriHelpers.ExtractSchemeAuthority(this.GetSettings().GetPath()).GetLength() == 0)
       {
-        target = this.GetSettings().myn();
+        target = this.GetSettings().GetPathText();
       }
       else
       {
-        target = UriHelpers.GetPathAndQuery(this.GetSettings().myl());
+        target = UriHelpers.GetPathAndQuery(this.GetSettings().GetUri());
       }
     }
     else
     {
-      target = this.GetSettings().myl().ToString();
+      target = this.GetSettings().GetUri().ToString();
       // Credentials are added only when the user name is non-empty and the password is non-null.
-      if (!string.IsNullOrEmpty(certificate!.__nf6efdb2d1a5f697ed7612f55()) && certificate.Password != null)
+      if (!string.IsNullOrEmpty(certificate!.GetUserName()) && certificate.Password != null)
       {
-        userName = certificate.__nf6efdb2d1a5f697ed7612f55();
+        userName = certificate.GetUserName();
         password = certificate.Password;
       }
     }
@@ -137,21 +137,21 @@ public sealed class HttpClientHandle
       target = StringTable.GetString(928655926);
     }
     RecordWriter writer = new RecordWriter();
-    writer.WriteHeader(this.GetSettings().myd(), target, this.GetSettings().GetFormatVersion());
+    writer.WriteHeader(this.GetSettings().GetMethod(), target, this.GetSettings().GetFormatVersion());
     writer.WriteEntries(this.GetSettings().Headers(), !requireAuth, userName, password);
-    await handler.gaq(writer, cancellationToken);
-    // After a 100 reply, myv is set; any other status sets myx. The reply read here stays in
+    await handler.WriteHeadersAsync(writer, cancellationToken);
+    // After a 100 reply, SetExpectationSucceeded is called; any other status calls SetExpectationFailed. The reply read here stays in
     // ResponseInfo.
-    if (requireVerify && this.GetSettings().myp())
+    if (requireVerify && this.GetSettings().IsExpectContinue())
     {
       await this.SyncAsync(cancellationToken);
       if (this.GetResponseInfo().StatusCode == 100)
       {
-        this.GetSettings().myv(true);
+        this.GetSettings().SetExpectationSucceeded(true);
       }
       else
       {
-        this.GetSettings().myx(true);
+        this.GetSettings().SetExpectationFailed(true);
       }
     }
   }
@@ -162,12 +162,12 @@ public sealed class HttpClientHandle
     // from the stream.
     if (this.GetResponseInfo().StatusCode != 0)
       return;
-    this.GetResponseInfo().SetDetail(this.GetSettings().myd());
-    StatusInfo status = await this.GetContext().GetStream().naq(cancellationToken);
+    this.GetResponseInfo().SetDetail(this.GetSettings().GetMethod());
+    StatusInfo status = await this.GetContext().GetStream().ReadResponseStatusAsync(cancellationToken);
     this.GetResponseInfo().SetFormatVersion(status.Version);
     this.GetResponseInfo().StatusCode = status.StatusCode;
     this.GetResponseInfo().SetMessage(status.Description);
-    await RequestDispatcher2.znt(this.GetContext().GetStream(), this.GetResponseInfo().Headers(), cancellationToken);
+    await RequestDispatcher2.ReadHeadersAsync(this.GetContext().GetStream(), this.GetResponseInfo().Headers(), cancellationToken);
   }
 
   internal void Reset()

@@ -98,7 +98,7 @@ internal static class HttpParsingHelpers
     /// <summary>
     /// Returns str unchanged for IP addresses, when rootUrl is set, for two or fewer
     /// DotChar-separated labels, and when the first label holds ':'. Otherwise the first label is
-    /// replaced by "#/", so hosts that differ only there share one name.
+    /// replaced by "*.", so hosts that differ only there share one name.
     /// </summary>
     internal static string NormalizeHostName(string str, bool rootUrl)
     {
@@ -133,7 +133,7 @@ internal static class HttpParsingHelpers
 
             var subnetPart = str.Substring(slashIndex + 1);
 
-            return $"#/{subnetPart}";
+            return $"*.{subnetPart}";
         }
 
         return str;

@@ -118,7 +118,7 @@ public sealed class NamedItemCollection : IEnumerable<Header3>
 
     internal Header3? FindFirst(HeaderName name)
     {
-        bool num = singleItems.TryGetValue(name.adev, out var value);
+        bool num = singleItems.TryGetValue(name.Value, out var value);
         Header3? result;
         if (num)
         {
@@ -126,7 +126,7 @@ public sealed class NamedItemCollection : IEnumerable<Header3>
         }
         else
         {
-            bool num2 = multiItems.TryGetValue(name.adev, out var value2);
+            bool num2 = multiItems.TryGetValue(name.Value, out var value2);
             if (num2)
             {
                 result = Enumerable.FirstOrDefault(value2);
@@ -254,8 +254,8 @@ public sealed class NamedItemCollection : IEnumerable<Header3>
 
     public bool Remove(HeaderName name)
     {
-        bool num = singleItems.Remove(name.adev);
-        bool flag = multiItems.Remove(name.adev);
+        bool num = singleItems.Remove(name.Value);
+        bool flag = multiItems.Remove(name.Value);
         if (flag)
         {
             num = true;
@@ -309,11 +309,11 @@ public sealed class NamedItemCollection : IEnumerable<Header3>
     /// </summary>
     internal string? GetValue(HeaderName name)
     {
-        bool num = singleItems.TryGetValue(name.adev, out var value);
+        bool num = singleItems.TryGetValue(name.Value, out var value);
         string? result;
         if (num)
         {
-            result = value!.aeis();
+            result = value!.Value;
         }
         else
         {
@@ -335,46 +335,46 @@ public sealed class NamedItemCollection : IEnumerable<Header3>
         }
         else
         {
-            bool num2 = singleItems.TryGetValue(name.adev, out var existing);
+            bool num2 = singleItems.TryGetValue(name.Value, out var existing);
             if (num2)
             {
-                existing!.aeiw(value);
+                existing!.Value = value;
             }
             else
             {
                 // Adds straight to the single map, so this throws if the name already has a group
                 // in the multi map.
-                singleItems.Add(name.adev, new Header3(name, value!));
+                singleItems.Add(name.Value, new Header3(name, value!));
             }
         }
     }
 
     internal void SetValue(HeaderName name, HeaderName value)
     {
-        bool num = singleItems.TryGetValue(name.adev, out var existing);
+        bool num = singleItems.TryGetValue(name.Value, out var existing);
         if (num)
         {
-            existing!.aeiw(value);
+            existing!.Value = value.Value;
         }
         else
         {
             // Same rule as above: a name already grouped in the multi map makes this Add throw.
-            singleItems.Add(name.adev, new Header3(name, value));
+            singleItems.Add(name.Value, new Header3(name, value));
         }
     }
 
     /// <summary>
-    /// Moves the hve entry's value to hun; the old entry is removed first, and hun is only written
-    /// when hve had a single value.
+    /// Moves the Known18 entry's value to Known01; the old entry is removed first, and Known01 is only written
+    /// when Known18 had a single value.
     /// </summary>
     internal void MoveValue()
     {
-        string? text = GetValue(ConfigKeys.hve);
-        Remove(ConfigKeys.hve);
+        string? text = GetValue(ConfigKeys.Known18);
+        Remove(ConfigKeys.Known18);
         bool flag = text != null;
         if (flag)
         {
-            SetValue(ConfigKeys.hun, text);
+            SetValue(ConfigKeys.Known01, text);
         }
     }
 }

@@ -27,7 +27,7 @@ internal sealed class PageFileReader
             var reader = new BufferedRecordReader(source, 1);
             // The reader starts after the peeked first byte. The 10 bytes are the second length
             // byte, the message type, two version bytes and three 16-bit length fields.
-            if (!await reader.EnsureBufferLengthAsync(10, token))
+            if (!await reader.ReadAsync(10, token))
                 return null;
 
             // For example, header bytes 0x80 0x2E give a record length of 46.
@@ -42,13 +42,13 @@ internal sealed class PageFileReader
             int minorVersion = reader.ReadByte();
             // SSLv2 cipher specs are three bytes each, so a cipher spec length of 9 gives 3
             // ciphers.
-            int cipherCount = reader.ReadInt16() / 3;
-            int sessionIdLength = reader.ReadInt16();
-            int randomLength = reader.ReadInt16();
+            int cipherCount = reader.ReadUInt16() / 3;
+            int sessionIdLength = reader.ReadUInt16();
+            int randomLength = reader.ReadUInt16();
 
             // All three variable fields are buffered in one wait because they follow each other
             // directly.
-            if (!await reader.EnsureBufferLengthAsync(cipherCount * 3 + sessionIdLength + randomLength, token))
+            if (!await reader.ReadAsync(cipherCount * 3 + sessionIdLength + randomLength, token))
                 return null;
 
             var ciphers = new int[cipherCount];
@@ -70,18 +70,18 @@ internal sealed class PageFileReader
             var reader = new BufferedRecordReader(source, 1);
             // The 43 bytes cover the rest of the record header (4), the handshake header (4), the
             // client version (2), the random (32) and the session id length byte (1).
-            if (!await reader.EnsureBufferLengthAsync(43, token))
+            if (!await reader.ReadAsync(43, token))
                 return null;
 
             int majorVersion = reader.ReadByte();
             int minorVersion = reader.ReadByte();
             // The record length excludes the 5-byte record header.
-            int recordLength = reader.ReadInt16();
+            int recordLength = reader.ReadUInt16();
 
             if (reader.ReadByte() != 1)
                 return null;
 
-            int length = reader.ReadInt24();
+            int length = reader.ReadUInt24();
             // The handshake version replaces the record-layer version read above, and the later
             // extension check uses it.
             majorVersion = reader.ReadByte();
@@ -90,14 +90,14 @@ internal sealed class PageFileReader
 
             length = reader.ReadByte();
             // The extra 2 bytes cover the cipher suite length field that follows the session id.
-            if (!await reader.EnsureBufferLengthAsync(length + 2, token))
+            if (!await reader.ReadAsync(length + 2, token))
                 return null;
 
             byte[] sessionId = reader.ReadBytes(length);
 
-            length = reader.ReadInt16();
+            length = reader.ReadUInt16();
             // The extra byte covers the compression methods length field.
-            if (!await reader.EnsureBufferLengthAsync(length + 1, token))
+            if (!await reader.ReadAsync(length + 1, token))
                 return null;
 
             // TLS cipher suites are two bytes each, and an odd trailing byte is not read as a
@@ -105,7 +105,7 @@ internal sealed class PageFileReader
             var ciphers = new int[length / 2];
             for (int i = 0; i < ciphers.Length; i++)
             {
-                ciphers[i] = reader.ReadInt16();
+                ciphers[i] = reader.ReadUInt16();
             }
 
             length = reader.ReadByte();
@@ -113,7 +113,7 @@ internal sealed class PageFileReader
             if (length < 1)
                 return null;
 
-            if (!await reader.EnsureBufferLengthAsync(length, token))
+            if (!await reader.ReadAsync(length, token))
                 return null;
 
             byte[] compressionData = reader.ReadBytes(length);
@@ -161,7 +161,7 @@ internal sealed class PageFileReader
             var reader = new BufferedRecordReader(source, 1);
             // The 39 bytes cover the second length byte, the message type, two version bytes and
             // the first 35 bytes of the body.
-            if (!await reader.EnsureBufferLengthAsync(39, token))
+            if (!await reader.ReadAsync(39, token))
                 return null;
 
             int recordLength = ((recordType & 127) << 8) + reader.ReadByte();
@@ -174,12 +174,12 @@ internal sealed class PageFileReader
             int majorVersion = reader.ReadByte();
             int minorVersion = reader.ReadByte();
 
-            if (!await reader.EnsureBufferLengthAsync(35, token))
+            if (!await reader.ReadAsync(35, token))
                 return null;
 
             byte[] random = reader.ReadBytes(32);
             byte[] sessionId = reader.ReadBytes(1);
-            int cipherSuite = reader.ReadInt16();
+            int cipherSuite = reader.ReadUInt16();
 
             return new PageData(2, majorVersion, minorVersion, random, sessionId, cipherSuite, reader.GetPosition());
         }
@@ -188,17 +188,17 @@ internal sealed class PageFileReader
         {
             // TLS 握手记录
             var reader = new BufferedRecordReader(source, 1);
-            if (!await reader.EnsureBufferLengthAsync(43, token))
+            if (!await reader.ReadAsync(43, token))
                 return null;
 
             int majorVersion = reader.ReadByte();
             int minorVersion = reader.ReadByte();
-            int recordLength = reader.ReadInt16();
+            int recordLength = reader.ReadUInt16();
 
             if (reader.ReadByte() != 2)
                 return null;
 
-            int length = reader.ReadInt24();
+            int length = reader.ReadUInt24();
             majorVersion = reader.ReadByte();
             minorVersion = reader.ReadByte();
             byte[] random = reader.ReadBytes(32);
@@ -206,11 +206,11 @@ internal sealed class PageFileReader
             length = reader.ReadByte();
             // The extra bytes cover the two-byte cipher suite and the one-byte compression method
             // after the session id.
-            if (!await reader.EnsureBufferLengthAsync(length + 2 + 1, token))
+            if (!await reader.ReadAsync(length + 2 + 1, token))
                 return null;
 
             byte[] sessionId = reader.ReadBytes(length);
-            int cipherSuite = reader.ReadInt16();
+            int cipherSuite = reader.ReadUInt16();
             byte compressionMethod = reader.ReadByte();
             int extensionsStartPosition = reader.GetPosition();
 
@@ -241,10 +241,10 @@ internal sealed class PageFileReader
         // null.
         if (columnCount > 3 || (columnCount == 3 && rowCount >= 1))
         {
-            if (await reader.EnsureBufferLengthAsync(2, token))
+            if (await reader.ReadAsync(2, token))
             {
-                int extensionsLength = reader.ReadInt16();
-                if (await reader.EnsureBufferLengthAsync(extensionsLength, token))
+                int extensionsLength = reader.ReadUInt16();
+                if (await reader.ReadAsync(extensionsLength, token))
                 {
                     Memory<byte> data = reader.ReadBytes(extensionsLength).AsMemory();
                     extensions = new Dictionary<string, TlsExtension>();

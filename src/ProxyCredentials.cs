@@ -17,22 +17,22 @@ sealed class ProxyCredentials : PayloadReader {
 	/// rather than as a parsed version.
 	/// </summary>
 	internal async ValueTask<HandshakeOutcome> ReadVersionAsync(CancellationToken cancellationToken) {
-		string text = await this.CumxHEbojZjZAqrZK(cancellationToken);
+		string text = await this.ReadLineAsync(cancellationToken);
 		if (string.IsNullOrEmpty(text)) {
 			return default;
 		}
-		ContentResponse.myy(text, out string name, out HeaderField field, out Version version);
+		ContentResponse.ParseRequestLine(text, out string name, out HeaderField field, out Version version);
 		HandshakeOutcome outcome = default;
-		outcome.kgc(name);
-		outcome.kge(field);
+		outcome.SetMethod(name);
+		outcome.SetRequestUri(field);
 		outcome.Version = version;
 		return outcome;
 	}
 	internal async ValueTask SendRequestAsync(HeaderStore request, CancellationToken cancellationToken) {
 		RecordWriter writer = new RecordWriter();
-		// The first line goes into the writer before gar writes the rest of the request through
+		// The first line goes into the writer before WriteMessageAsync writes the rest of the request through
 		// it.
 		writer.WriteVersion(request.GetFormatVersion(), request.StatusCode, request.GetMessage());
-		await this.gar((BufferedContent)request, writer, cancellationToken);
+		await this.WriteMessageAsync((BufferedContent)request, writer, cancellationToken);
 	}
 }

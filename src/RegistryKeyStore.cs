@@ -6,6 +6,11 @@ internal sealed class RegistryKeyStore
 {
     private ProxyConfig
         savedConfig;
+    internal RegistryKeyStore()
+    {
+        // Puts the user's own settings back when the process ends.
+        System.AppDomain.CurrentDomain.ProcessExit += OnExit;
+    }
     internal void
     ApplyRule(string
         serverAddress,

@@ -80,51 +80,51 @@ public sealed class RequestRecord : NetworkData
 	{
 		try
 		{
-			ContentResponse url = session.iuz().acyz();
-			HeaderStore response = session.iuz().acza();
+			ContentResponse url = session.GetContext().GetSettings();
+			HeaderStore response = session.GetContext().GetResponseInfo();
 			// A missing response yields status code zero, which keeps the status text on its
 			// fallback value.
 			int statusCode = ((response != null) ? response.StatusCode : 0);
-			base.Port = url.myl().Port;
-			base.Host = url.myl().Host;
+			base.Port = url.GetUri().Port;
+			base.Host = url.GetUri().Host;
 			base.Url = url.Url;
 			// HTTP/2 connections get a fixed protocol label instead of the URL scheme.
-			base.Protocol = ((url.flw().Major == 2) ? StringTable.las(928560817) : url.myl().Scheme);
+			base.Protocol = ((url.GetFormatVersion().Major == 2) ? StringTable.las(928560817) : url.GetUri().Scheme);
 			// Repeated header names are merged into one entry, their values joined by a separator,
 			// so the dictionary never sees duplicate keys.
-			base.RequestHeaders = url.fly().ToLookup((Header3 a) => a.Name, (Header3 a) => a.aeis()).ToDictionary((IGrouping<string, string> a) => a.Key, (IGrouping<string, string> a) => string.Join(StringTable.las(928722562), a));
+			base.RequestHeaders = url.Headers().ToLookup((Header3 a) => a.Name, (Header3 a) => a.Value).ToDictionary((IGrouping<string, string> a) => a.Key, (IGrouping<string, string> a) => string.Join(StringTable.las(928722562), a));
 			// Size stays -1 when no length is known: no response, no declared length, or no
 			// buffered body.
 			long size = -1L;
 			if (response != null)
 			{
-				base.StatusCode = ((statusCode != 0) ? (statusCode + StringTable.las(928700857) + response.ssj()) : StringTable.las(928654135));
-				base.ResponseHeaders = response.fly().ToLookup((Header3 a) => a.Name, (Header3 a) => a.aeis()).ToDictionary((IGrouping<string, string> a) => a.Key, (IGrouping<string, string> a) => string.Join(StringTable.las(928722562), a));
+				base.StatusCode = ((statusCode != 0) ? (statusCode + StringTable.las(928700857) + response.GetMessage()) : StringTable.las(928654135));
+				base.ResponseHeaders = response.Headers().ToLookup((Header3 a) => a.Name, (Header3 a) => a.Value).ToDictionary((IGrouping<string, string> a) => a.Key, (IGrouping<string, string> a) => string.Join(StringTable.las(928722562), a));
 				base.ContentType = response.ContentType ?? string.Empty;
 				// A declared length wins; the buffered body length is used only when no length is
 				// declared (-1).
-				if (response.flz() != -1)
+				if (response.GetContentLength() != -1)
 				{
-					size = response.flz();
+					size = response.GetContentLength();
 				}
-				else if (response.fmi() && response.fmf() != null)
+				else if (response.IsPrepared() && response.GetBytes() != null)
 				{
-					size = response.fmf().Length;
+					size = response.GetBytes().Length;
 				}
-				base.HttpVersion = response.flw().ToString();
+				base.HttpVersion = response.GetFormatVersion().ToString();
 			}
 			base.Size = size;
-			base.Path = url.myl().PathAndQuery;
-			HttpClient = session.iuz();
+			base.Path = url.GetUri().PathAndQuery;
+			HttpClient = session.GetContext();
 			// The body is fetched only for a matching request content type and when the response
 			// reports the extra condition; both awaits must finish before the request bytes are
 			// handed back.
-			if (url.ContentType != null && url.ContentType.Contains(StringTable.las(928560453)) && response != null && response.__n4030473a1545a006eecd96a5())
+			if (url.ContentType != null && url.ContentType.Contains(StringTable.las(928560453)) && response != null && response.HasContent())
 			{
-				byte[] compressedRequest = await session.jvi(default(CancellationToken));
-				string decompressedResponse = await session.jvj(default(CancellationToken));
-				session.jvk(compressedRequest);
-				base.ResponseBody = decompressedResponse;
+				byte[] compressedRequest = await session.GetRequestBody(default(CancellationToken));
+				string decompressedResponse = await session.GetResponseBodyAsString(default(CancellationToken));
+				session.SetRequestBody(compressedRequest);
+				ResponseBody = decompressedResponse;
 			}
 		}
 		catch (Exception ex)
@@ -137,7 +137,7 @@ public sealed class RequestRecord : NetworkData
 	{
 	}
 
-	public override void Release()
+	public override void Reset()
 	{
 	}
 }

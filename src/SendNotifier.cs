@@ -5,6 +5,10 @@ public sealed class SendNotifier : NotifierBase
     private bool isRunning;
     private bool isPaused;
 
+    public SendNotifier(System.Net.IPAddress ipAddress, int port) : base(ipAddress, port)
+    {
+    }
+
     public event MulticastHandler<Command>? Sending;
 
     public event MulticastHandler<Command>? Sent;
@@ -34,7 +38,7 @@ public sealed class SendNotifier : NotifierBase
         // The event is awaited only when it has subscribers.
         if (Sending != null)
         {
-            await RequestDispatcher.aehl<Command>(Sending, context, command, reporter);
+            await RequestDispatcher.InvokeAsync<Command>(Sending, context, command, reporter);
         }
     }
 
@@ -44,8 +48,8 @@ public sealed class SendNotifier : NotifierBase
         {
             // The flag is set on the command only when Sent has subscribers; with none, the
             // command is left unchanged.
-            command.wti(flag);
-            await RequestDispatcher.aehl<Command>(Sent, context, command, reporter);
+            command.SetHttpsConnect(flag);
+            await RequestDispatcher.InvokeAsync<Command>(Sent, context, command, reporter);
         }
     }
 }

@@ -7,7 +7,7 @@ public sealed partial class SessionRefresher
 {
     async Task ConnectOnceAsync(ConnectionRequest request)
     {
-        if (grq != null) await RequestDispatcher.aehl(grq, this, request, ajfj!);
+        if (AfterResponse != null) await RequestDispatcher.InvokeAsync(AfterResponse, this, request, ErrorHandler!);
     }
 
     internal bool HasRequestQueue()
@@ -15,19 +15,19 @@ public sealed partial class SessionRefresher
         return requestQueue != null;
     }
 
-    private Task ConnectToPortAsync(dns target, global::ConnectionState context)
+    private Task ConnectToPortAsync(TransparentEndPoint target, global::ConnectionState context)
     {
         CancellationTokenSource cancelSource = new CancellationTokenSource();
         CancellationToken cancelToken = cancelSource.Token;
         return ConnectRelayAsync((ClientOptions)target, context, target.Port, cancelSource, cancelToken);
     }
 
-    async Task HandshakeAsync(nk request, global::ConnectionState context)
+    async Task HandshakeAsync(SocksEndPoint request, global::ConnectionState context)
     {
         CancellationTokenSource cancelSource = new();
         CancellationToken cancelToken = cancelSource.Token;
-        Stream stream = context.wov();
-        byte[] buffer = gtw().__n8d996421d2c7bad714a915a1();
+        Stream stream = context.GetStream();
+        byte[] buffer = GetBufferPool().GetBytes();
         int port = 0;
         try
         {
@@ -58,7 +58,7 @@ public sealed partial class SessionRefresher
                     int method = buffer[methodIndex + 2];
                     // No-auth is accepted only when no credential check is set; otherwise the
                     // client must offer method 2.
-                    if (method == 0 && this.ajfk == null)
+                    if (method == 0 && this.CredentialCheck == null)
                     {
                         chosenMethod = 0;
                         break;
@@ -85,9 +85,9 @@ public sealed partial class SessionRefresher
                     if (received < 3 + hostLength + portLength) return;
                     string? portText = System.Text.Encoding.ASCII.GetString(buffer, 3 + hostLength, portLength);
                     bool authorized = true;
-                    if (this.ajfk != null)
+                    if (this.CredentialCheck != null)
                     {
-                        bool allowed = await this.ajfk(null, host, portText);
+                        bool allowed = await this.CredentialCheck(null, host, portText);
                         authorized = allowed;
                     }
                     buffer[1] = authorized ? (byte)0 : (byte)1;
@@ -113,7 +113,7 @@ public sealed partial class SessionRefresher
                         // name puts the port at offset 16.
                         addressLength = buffer[4] + 5;
                         var address = new HeaderField((ReadOnlyMemory<byte>)buffer.AsMemory(5, (int)buffer[4]));
-                        var domain = HeaderEncoding.ahef(address);
+                        var domain = HeaderEncoding.ToText(address);
                         break;
                     case 4:
                         // For IPv6 the 4-byte header plus 16 address bytes puts the port at offset
@@ -140,7 +140,7 @@ public sealed partial class SessionRefresher
         {
             // The pooled buffer goes back on every path, including early returns, and is not
             // touched after this.
-            gtw().__nf12d574d2a739de60eda97f8(buffer);
+            GetBufferPool().SetBytes(buffer);
         }
         await ConnectRelayAsync((ClientOptions)request, context, port, cancelSource, cancelToken);
     }

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 public sealed partial class SessionRefresher : IDisposable
 {
-    private sealed partial class ConnectionState
+    private sealed partial class ConnectionAttempt
     {
         /// <summary>
         /// Reuses the owner's settings for this connection; the false argument and Protocol,
@@ -13,27 +13,27 @@ public sealed partial class SessionRefresher : IDisposable
         /// </summary>
         internal Task<CertificateChain2> Connect()
         {
-            return Owner.gsg().acqm(Owner, Connection, false, Protocol, Enabled, Token);
+            return Owner.GetConnectionFactory().GetServerConnectionAsync(Owner, Connection, false, Protocol, Enabled, Token);
         }
 
         internal async Task<bool> ProcessResponseAsync(CertificateChain2 response)
         {
-            Connection.GetContext().aczf(response);
+            Connection.GetContext().AttachContext(response);
             // The timestamp is written before branching, so both outcomes below see it recorded.
             Connection.GetLastSeenTimes()[StringTable.GetString(928524091)] = DateTime.UtcNow;
-            // When myt() holds, the response is handed to gsd and false tells the caller not to
-            // continue; otherwise gwr runs and true is returned.
-            if (Connection.GetContext().acyz().myt())
+            // When IsWebSocketUpgrade() holds, the response is handed to HandleWebSocketAsync and false tells the
+            // caller not to continue; otherwise HandleSessionRequestAsync runs and true is returned.
+            if (Connection.GetContext().GetSettings().IsWebSocketUpgrade())
             {
-                // ajkj is optional, so it is only signalled when present.
-                if (Connection.GetContext().ajkj != null)
+                // State is optional, so it is only signalled when present.
+                if (Connection.GetContext().State != null)
                 {
-                    Connection.GetContext().ajkj.iid((anv)2);
+                    Connection.GetContext().State.SetTunnelKind((TunnelKind)2);
                 }
-                await Owner.gsd(Connection, Connection.GetPeerRegistry(), response, TokenSource, Token);
+                await Owner.HandleWebSocketAsync(Connection, Connection.GetPeerRegistry(), response, TokenSource, Token);
                 return false;
             }
-            await Owner.gwr(Connection);
+            await Owner.HandleSessionRequestAsync(Connection);
             return true;
         }
     }
@@ -44,7 +44,7 @@ public sealed partial class SessionRefresher : IDisposable
 
         internal bool MatchesPrefix(string prefix)
         {
-            return Source.aeis().StartsWith(prefix, StringComparison.OrdinalIgnoreCase);
+            return Source.Value.StartsWith(prefix, StringComparison.OrdinalIgnoreCase);
         }
     }
 
@@ -96,38 +96,38 @@ public sealed partial class SessionRefresher : IDisposable
         private async Task SendAsync()
         {
             CancellationToken token = Session.cancellationSource.Token;
-            ContentResponse content = Session.GetContext().acyz();
-            // The body is built before aczg runs, so it reflects the content as it stood before
+            ContentResponse content = Session.GetContext().GetSettings();
+            // The body is built before LoginAsync runs, so it reflects the content as it stood before
             // that call.
             byte[] body = content.BuildBody();
-            await Session.GetContext().aczg(Client.gsw(), Session.HasDnsState(), token);
-            // The status line and headers are written only when myu() holds, and always before any
+            await Session.GetContext().LoginAsync(Client.IsContinueEnabled(), Session.HasDnsState(), token);
+            // The status line and headers are written only when IsExpectationSucceeded() holds, and always before any
             // body bytes.
-            if (content.myu())
+            if (content.IsExpectationSucceeded())
             {
                 ProxyCredentials credentials = Session.GetPeerRegistry();
-                HeaderStore header = Session.GetContext().acza();
+                HeaderStore header = Session.GetContext().GetResponseInfo();
                 RecordWriter writer = new RecordWriter();
                 writer.WriteVersion(header.GetFormatVersion(), header.StatusCode, header.GetMessage());
                 writer.WriteEntries(header.Headers(), true, null, null);
-                await credentials.gaq(writer, token);
-                await Session.juw(token);
+                await credentials.WriteHeadersAsync(writer, token);
+                await Session.ClearResponseAsync(token);
             }
-            if (content.__n4030473a1545a006eecd96a5())
+            if (content.HasContent())
             {
                 if (content.IsPrepared())
                 {
-                    await Session.GetContext().acyp().GetStream().gas(body, content.IsFormatted(), token);
+                    await Session.GetContext().GetContext().GetStream().WriteBodyAsync(body, content.IsFormatted(), token);
                 }
-                else if (!content.myw())
+                else if (!content.IsExpectationFailed())
                 {
-                    await Session.jvb(Session.GetContext().acyp().GetStream(), default(ReconnectMode), token);
+                    await Session.CopyRequestBodyAsync(Session.GetContext().GetContext().GetStream(), default(ReconnectMode), token);
                 }
             }
             // Recorded after all writes have been awaited, so it marks when sending finished
             // rather than when it started.
             Session.GetLastSeenTimes()[StringTable.GetString(928523771)] = DateTime.UtcNow;
-            await Client.gwx(Session);
+            await Client.HandleResponseAsync(Session);
         }
 
         /// <summary>

@@ -43,6 +43,18 @@ public abstract class SocketConnection : ClientConnectionBase, IDisposable
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private Exception? lastError;
 
+    private protected SocketConnection(SessionRefresher server, NotifierBase state, ProxyCredentials peerRegistry, TargetAddress? target, ContentResponse request, CancellationTokenSource cancellationSource) : base(server, peerRegistry.GetConnectionInfo())
+    {
+        transport = server.GetBufferPool();
+        errorCallback = server.ErrorHandler;
+        this.cancellationSource = cancellationSource;
+        this.peerRegistry = peerRegistry;
+        lastSeenTimes = new Dictionary<string, DateTime>();
+        // Nothing reads the client's process id, so it is not looked up.
+        context = new HttpClientHandle(target, request, new Lazy<int>(() => -1));
+        this.state = state;
+    }
+
     private static bool IsSupportedPlatform()
     {
         return PlatformDetector.IsWindows();
@@ -50,12 +62,12 @@ public abstract class SocketConnection : ClientConnectionBase, IDisposable
 
     internal CertificateChain2 GetSessionInfo()
     {
-        return GetContext().acyp();
+        return GetContext().GetContext();
     }
 
     internal ConnectionState GetPeer()
     {
-        return GetPeerRegistry().UYKTeBCP1TbnyGMM();
+        return GetPeerRegistry().GetConnectionInfo();
     }
 
     internal ProxyCredentials GetPeerRegistry()
@@ -72,7 +84,7 @@ public abstract class SocketConnection : ClientConnectionBase, IDisposable
     {
         // When the context reports no session, Guid.Empty is returned rather than reading session
         // info.
-        if (GetContext().acyq())
+        if (GetContext().HasContext())
         {
             return GetSessionInfo().Id;
         }
@@ -89,12 +101,12 @@ public abstract class SocketConnection : ClientConnectionBase, IDisposable
     {
         get
         {
-            return GetContext().ajkh;
+            return GetContext().UserData;
         }
 
         set
         {
-            GetContext().ajkh = value;
+            GetContext().UserData = value;
         }
     }
 
@@ -117,17 +129,17 @@ public abstract class SocketConnection : ClientConnectionBase, IDisposable
 
     public bool IsReady()
     {
-        return GetContext().acyz().myf();
+        return GetContext().GetSettings().IsSecure();
     }
 
     public IPEndPoint? GetLocalEndPoint()
     {
-        return (IPEndPoint?)GetPeer().wop();
+        return (IPEndPoint?)GetPeer().LocalEndPoint;
     }
 
     public IPEndPoint? GetRemoteEndPoint()
     {
-        return (IPEndPoint?)GetPeer().woq();
+        return (IPEndPoint?)GetPeer().RemoteEndPoint;
     }
 
     /// <summary>
@@ -186,12 +198,12 @@ public abstract class SocketConnection : ClientConnectionBase, IDisposable
 
     public bool HasDnsState()
     {
-        return GetState() is dns;
+        return GetState() is TransparentEndPoint;
     }
 
     public bool HasNkState()
     {
-        return GetState() is nk;
+        return GetState() is SocksEndPoint;
     }
 
     public Exception? LastError
@@ -235,7 +247,7 @@ public abstract class SocketConnection : ClientConnectionBase, IDisposable
         if (disposing)
         {
             Credentials = null;
-            GetContext().aczi();
+            GetContext().Reset();
         }
 
         // Event subscribers and the last error are dropped on every path, so no handler outlives
@@ -246,9 +258,9 @@ public abstract class SocketConnection : ClientConnectionBase, IDisposable
         disposed = true;
     }
 
-        public event EventHandler<bew>? DataReceived;
+        public event EventHandler<DataEventArgs>? DataReceived;
 
-        public event EventHandler<bew>? DataSent;
+        public event EventHandler<DataEventArgs>? DataSent;
 
         internal void OnDataReceived(byte[] buffer, int offset, int count)
     {
@@ -256,7 +268,7 @@ public abstract class SocketConnection : ClientConnectionBase, IDisposable
         // to the error callback, or dropped if none is set.
         try
         {
-            DataReceived?.Invoke(this, new bew(buffer, offset, count));
+            DataReceived?.Invoke(this, new DataEventArgs(buffer, offset, count));
         }
         catch (Exception ex)
         {
@@ -268,7 +280,7 @@ public abstract class SocketConnection : ClientConnectionBase, IDisposable
     {
         try
         {
-            DataSent?.Invoke(this, new bew(buffer, offset, count));
+            DataSent?.Invoke(this, new DataEventArgs(buffer, offset, count));
         }
         catch (Exception ex)
         {

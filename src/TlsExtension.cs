@@ -81,7 +81,7 @@ public sealed class TlsExtension
                 {
                     return StringTable.las(928541476);
                 }
-                return ByteFormatter.wci(localSpan);
+                return ByteFormatter.ToHexString(localSpan);
             case 0x0a:
                 return ParseGroups(localSpan);
             case 0x0b:
@@ -97,7 +97,7 @@ public sealed class TlsExtension
                 // byte switches to a raw byte dump.
                 for (int i = 0; i < localSpan.Length; i++)
                 {
-                    if (localSpan[i] != 0) return ByteFormatter.wci(localSpan);
+                    if (localSpan[i] != 0) return ByteFormatter.ToHexString(localSpan);
                 }
                 // An empty body also reaches this line and reports a length of zero.
                 return localSpan.Length.ToString(StringTable.las(928541636)) + StringTable.las(928541659);
@@ -110,7 +110,7 @@ public sealed class TlsExtension
                 // Only the size of this extension's body is shown, never its content.
                 return localSpan.Length + StringTable.las(928708120);
             default:
-                return ByteFormatter.wci(localSpan);
+                return ByteFormatter.ToHexString(localSpan);
         }
     }
 

@@ -26,30 +26,30 @@ internal static class UriHelpers
 
     public static HeaderField ExtractSchemeAuthority(HeaderField url)
     {
-        if (url.kuw() < 3)
-            return HeaderField.kus;
+        if (url.GetLength() < 3)
+            return HeaderField.Empty;
 
         int pos = 0;
         // The scan accepts only ASCII letters before the colon and stops three characters short of
         // the end. This leaves room for "://" plus at least one more character. Any other
-        // character, or a field shorter than three, yields kus.
-        while (pos < url.kuw() - 3)
+        // character, or a field shorter than three, yields Empty.
+        while (pos < url.GetLength() - 3)
         {
             var ch = url[pos];
             if (ch == ':')
                 break;
             if (((ch < 'A') || (ch > 'z')))
-                return HeaderField.kus;
+                return HeaderField.Empty;
             if((ch > 'Z') && (ch < 'a'))
-                return HeaderField.kus;
+                return HeaderField.Empty;
             pos++;
         }
         if (url[pos++] != ':')
-            return HeaderField.kus;
+            return HeaderField.Empty;
         if (url[pos++] != '/')
-            return HeaderField.kus;
+            return HeaderField.Empty;
         if (url[pos] != '/')
-            return HeaderField.kus;
-        return new HeaderField(url.kuu().Slice(0, pos - 2));
+            return HeaderField.Empty;
+        return new HeaderField(url.GetData().Slice(0, pos - 2));
     }
 }

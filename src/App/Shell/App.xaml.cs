@@ -116,7 +116,7 @@ namespace App.Shell
                     services.AddTransient<ExportViewModel>();
                     services.AddTransient<ThemeService>();
                     services.AddSingleton<StreamManagerViewModel>();
-                    services.AddSingleton<ProxyService>();
+                    services.AddSingleton<ProxyServiceHost>();
                     services.AddSingleton<DownloadService>();
                     services.AddSingleton<ConfigurationReader>(let => new ConfigurationReader(let.GetRequiredService<IConfiguration>()));
                     services.AddSingleton<ConfigurationSettings>(let => new ConfigurationSettings(let.GetRequiredService<IConfiguration>()));

@@ -1,0 +1,105 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+#pragma warning disable
+
+public sealed partial class SessionRefresher : IDisposable
+{
+    /// <summary>
+    /// Finishes one exchange: reads the response head, then either hands the exchange to the
+    /// request's own follow-up path or writes the response back to the client.
+    /// </summary>
+    private async Task HandleResponseAsync(ConnectionRequest request)
+    {
+        CancellationToken cancellationToken = request.cancellationSource.Token;
+        await request.GetContext().SyncAsync(cancellationToken);
+        // A 100 status is only an interim reply, so the request is sent on and the next head read
+        // in its place; only one such reply is skipped.
+        if (request.GetContext().GetResponseInfo().StatusCode == 100)
+        {
+            await request.ClearResponseAsync(cancellationToken);
+            await request.GetContext().SyncAsync(cancellationToken);
+        }
+
+        // This timestamp is set after any interim reply is passed, so it marks the arrival of the
+        // final response.
+        request.GetLastSeenTimes()[StringTable.las(928523656)] = DateTime.UtcNow;
+        HeaderStore headers = request.GetContext().GetResponseInfo();
+        request.SetReRequest(false);
+        if (request.IsConnected())
+        {
+            if (headers.StatusCode == 401)
+            {
+                await HandleUnauthorizedAsync(request);
+            }
+            else
+            {
+                Logger2.Invalidate(request.GetContext().GetEntries());
+            }
+        }
+
+        headers.Refresh();
+        if (!headers.IsTransferred())
+        {
+            await RaiseBeforeResponseAsync(request);
+        }
+
+        // The headers are read again because the calls above can replace the response.
+        headers = request.GetContext().GetResponseInfo();
+        ProxyCredentials credentials = request.GetPeerRegistry();
+        if (headers.IsTransferred())
+        {
+            await credentials.SendRequestAsync(headers, cancellationToken);
+            if (request.GetContext().HasContext() && !request.GetContext().CloseServerConnection)
+            {
+                await request.SyphonOutBodyAsync(false, cancellationToken);
+            }
+
+            // This path ends here, so the completion timestamp at the end is never written for it.
+            return;
+        }
+
+        if (request.IsReRequest())
+        {
+            if (request.GetContext().HasContext())
+            {
+                await GetConnectionFactory().ReleaseAsync(request.GetContext().GetContext(), false);
+            }
+
+            await request.ClearResponseAsync(cancellationToken);
+            ApiResult result = await HandleSessionRequestAsync(request, null, request.GetPeer().GetNegotiatedProtocol(), cancellationToken, request.cancellationSource);
+            if (result.GetLatestConnection() != null)
+            {
+                request.GetContext().AttachContext(result.GetLatestConnection());
+            }
+
+            return;
+        }
+
+        headers.SetTransferred(true);
+        if (!request.HasDnsState() && !request.HasNkState())
+        {
+            headers.Headers().MoveValue();
+        }
+
+        await credentials.SendRequestAsync(headers, cancellationToken);
+        if (headers.IsCompleted())
+        {
+            if (headers.IsSynced())
+            {
+                await request.SyphonOutBodyAsync(false, cancellationToken);
+            }
+            else
+            {
+                RequestHandler handler = request.GetContext().GetContext().GetStream();
+                await handler.CopyBodyAsync(headers, false, credentials, ReconnectMode.None, false, request, cancellationToken);
+            }
+
+            headers.SetCloned(true);
+        }
+
+        // Written last, after the body has been forwarded or reconnect handling is done.
+        request.GetLastSeenTimes()[StringTable.las(928523664)] = DateTime.UtcNow;
+    }
+}

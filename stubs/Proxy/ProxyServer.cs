@@ -1,0 +1,483 @@
+// Stand-in for the missing core of the proxy library's server (SessionRefresher): endpoints and their
+// listeners and accept loops, the explicit endpoint's CONNECT with its "200 Connection established",
+// TLS interception with SslStream offering http/1.1 only, the request loop, the events, the server
+// connections and the system proxy. Written from the callers in src/ (SessionRefresher.cs,
+// SessionRefresher.Conn.cs, SessionRefresher.Response.cs, CaptureViewModel); only what they use.
+#nullable enable
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+using System.Threading.Tasks;
+
+public sealed partial class SessionRefresher
+{
+    private readonly List<NotifierBase> endPoints = new List<NotifierBase>();
+    private readonly ISecureBuffer bufferPool = new DefaultBufferPool();
+    private readonly ServerConnectionFactory connectionFactory = new ServerConnectionFactory();
+    private readonly CertificateManager certificateManager = new CertificateManager(new FileCertificateStore());
+    // The system proxy settings it writes exist on Windows only.
+    private readonly RegistryKeyStore? registryStore = PlatformDetector.IsWindows() ? new RegistryKeyStore() : null;
+    // Nothing in the program sets a request queue.
+    private readonly object? requestQueue = null;
+    private CancellationTokenSource? stopSource;
+    private int serverConnectionCount;
+
+    public event MulticastHandler<ConnectionRequest>? BeforeRequest;
+
+    public event MulticastHandler<ConnectionRequest>? BeforeResponse;
+
+    public event MulticastHandler<ConnectionRequest>? AfterResponse;
+
+    public ErrorCallback? ErrorHandler { get; set; }
+
+    /// <summary>Checks SOCKS credentials (session, user name, password); none is set, so SOCKS needs none.</summary>
+    public Func<ConnectionRequest?, string?, string?, Task<bool>>? CredentialCheck { get; set; }
+
+    public IReadOnlyList<NotifierBase> GetEndPoints() => endPoints;
+
+    public CertificateManager GetCertificateManager() => certificateManager;
+
+    internal ISecureBuffer GetBufferPool() => bufferPool;
+
+    internal ServerConnectionFactory GetConnectionFactory() => connectionFactory;
+
+    /// <summary>Nothing in the program has the proxy answer "Expect: 100-continue" itself.</summary>
+    internal bool IsContinueEnabled() => false;
+
+    internal void SetActive(bool active)
+    {
+        if (active)
+        {
+            Interlocked.Increment(ref serverConnectionCount);
+        }
+        else
+        {
+            Interlocked.Decrement(ref serverConnectionCount);
+        }
+    }
+
+    public bool IsRunning() => stopSource != null;
+
+    public void AddEndPoint(NotifierBase endPoint)
+    {
+        endPoints.Add(endPoint);
+        if (IsRunning())
+        {
+            Listen(endPoint);
+        }
+    }
+
+    public void RemoveEndPoint(NotifierBase endPoint)
+    {
+        if (endPoints.Remove(endPoint))
+        {
+            endPoint.Listener?.Stop();
+            endPoint.Listener = null;
+        }
+    }
+
+    /// <summary>Makes sure the root certificate exists, then listens on every endpoint.</summary>
+    public void Start()
+    {
+        if (IsRunning())
+        {
+            return;
+        }
+        certificateManager.EnsureRootCertificate();
+        stopSource = new CancellationTokenSource();
+        try
+        {
+            foreach (NotifierBase endPoint in endPoints)
+            {
+                Listen(endPoint);
+            }
+        }
+        catch
+        {
+            Stop();
+            throw;
+        }
+    }
+
+    /// <summary>Stops listening, ends the open sessions and puts the user's system proxy back.</summary>
+    public void Stop()
+    {
+        if (stopSource == null)
+        {
+            return;
+        }
+        foreach (NotifierBase endPoint in endPoints)
+        {
+            endPoint.Listener?.Stop();
+            endPoint.Listener = null;
+        }
+        List<SendNotifier> systemProxies = endPoints.OfType<SendNotifier>().Where(e => e.GetIsRunning() || e.GetIsPaused()).ToList();
+        if (registryStore != null && systemProxies.Count > 0)
+        {
+            registryStore.SaveCachedEntry();
+        }
+        foreach (SendNotifier endPoint in systemProxies)
+        {
+            endPoint.SetIsRunning(false);
+            endPoint.SetIsPaused(false);
+        }
+        stopSource.Cancel();
+        stopSource.Dispose();
+        stopSource = null;
+    }
+
+    public void Dispose() => Stop();
+
+    /// <summary>Points the Windows system proxy at the endpoint for the given protocols.</summary>
+    public void SetAsSystemProxy(SendNotifier endPoint, ProxyMode2 protocol)
+    {
+        if (registryStore == null)
+        {
+            return;
+        }
+        IPAddress address = endPoint.IpAddress.Equals(IPAddress.Any) || endPoint.IpAddress.Equals(IPAddress.IPv6Any) ? IPAddress.Loopback : endPoint.IpAddress;
+        registryStore.ApplyRule(address.ToString(), endPoint.Port, protocol);
+        if ((protocol & ProxyMode2.Http) != 0)
+        {
+            endPoint.SetIsRunning(true);
+        }
+        if ((protocol & ProxyMode2.Https) != 0)
+        {
+            endPoint.SetIsPaused(true);
+        }
+    }
+
+    private void Listen(NotifierBase endPoint)
+    {
+        TcpListener listener = new TcpListener(endPoint.IpAddress, endPoint.Port);
+        listener.Start();
+        endPoint.Listener = listener;
+        endPoint.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        _ = AcceptAsync(endPoint, listener, stopSource!.Token);
+    }
+
+    private async Task AcceptAsync(NotifierBase endPoint, TcpListener listener, CancellationToken stopToken)
+    {
+        while (!stopToken.IsCancellationRequested)
+        {
+            Socket socket;
+            try
+            {
+                socket = await listener.AcceptSocketAsync(stopToken);
+            }
+            catch (Exception)
+            {
+                // The listener was stopped.
+                return;
+            }
+            _ = Task.Run(() => HandleClientAsync(endPoint, socket, stopToken));
+        }
+    }
+
+    private async Task HandleClientAsync(NotifierBase endPoint, Socket socket, CancellationToken stopToken)
+    {
+        using ConnectionState client = new ConnectionState(this, socket);
+        try
+        {
+            switch (endPoint)
+            {
+                case SendNotifier explicitEndPoint:
+                    await HandleExplicitClientAsync(explicitEndPoint, client, stopToken);
+                    break;
+                case TransparentEndPoint transparentEndPoint:
+                    await ConnectToPortAsync(transparentEndPoint, client);
+                    break;
+                case SocksEndPoint socksEndPoint:
+                    await HandshakeAsync(socksEndPoint, client);
+                    break;
+            }
+        }
+        catch (Exception ex)
+        {
+            ErrorHandler?.Invoke(ex);
+        }
+    }
+
+    /// <summary>
+    /// A client that names its targets: plain requests, or CONNECT, answered with "200 Connection
+    /// established"; a tunnel that then starts a TLS handshake is intercepted.
+    /// </summary>
+    private async Task HandleExplicitClientAsync(SendNotifier endPoint, ConnectionState client, CancellationToken stopToken)
+    {
+        using CancellationTokenSource cancellationSource = CancellationTokenSource.CreateLinkedTokenSource(stopToken);
+        CancellationToken token = cancellationSource.Token;
+        ProxyCredentials clientStream = new ProxyCredentials(this, client, client.GetStream(), bufferPool, token);
+        Command? connectArgs = null;
+        string? authority = null;
+        bool isHttps = false;
+        if (await HttpParsingHelpers.ReadMethodAsync(clientStream, bufferPool, token) == Connection.Connect)
+        {
+            HandshakeOutcome line = await clientStream.ReadVersionAsync(token);
+            TargetAddress connect = new TargetAddress();
+            connect.SetMethod(line.GetMethod()!);
+            connect.SetPath(line.GetRequestUri());
+            connect.SetFormatVersion(line.Version);
+            await RequestDispatcher2.ReadHeadersAsync(clientStream, connect.Headers(), token);
+            connectArgs = new Command(this, endPoint, connect, clientStream, cancellationSource);
+            await endPoint.SendAsync(this, connectArgs, ErrorHandler);
+
+            HeaderStore established = new HeaderStore { StatusCode = 200 };
+            established.SetMessage("Connection established");
+            established.SetFormatVersion(line.Version);
+            await clientStream.SendRequestAsync(established, token);
+
+            authority = connect.GetPathText();
+            bool isClientHello = await PageFileReader.ReadChunkAsync(clientStream, bufferPool, token) != null;
+            await endPoint.SendWithNotifyAsync(this, connectArgs, ErrorHandler, isClientHello);
+            if (isClientHello)
+            {
+                string host = new Uri(Uri.UriSchemeHttps + Uri.SchemeDelimiter + authority).DnsSafeHost;
+                clientStream = await AuthenticateClientAsync(client, clientStream, host, token);
+                isHttps = true;
+            }
+        }
+        await HandleRequestsAsync(endPoint, clientStream, cancellationSource, connectArgs, isHttps, authority);
+    }
+
+    /// <summary>
+    /// Continues a transparent or SOCKS client: a TLS handshake is intercepted under the name the
+    /// client asks for (SNI), or else the address it connected to.
+    /// </summary>
+    private async Task ConnectRelayAsync(ClientOptions endPoint, ConnectionState client, int port, CancellationTokenSource cancellationSource, CancellationToken token)
+    {
+        ProxyCredentials clientStream = new ProxyCredentials(this, client, client.GetStream(), bufferPool, token);
+        ChunkData? hello = await PageFileReader.ReadChunkAsync(clientStream, bufferPool, token);
+        string host = hello?.GetServerName() ?? ((IPEndPoint)client.LocalEndPoint!).Address.ToString();
+        if (hello != null)
+        {
+            clientStream = await AuthenticateClientAsync(client, clientStream, host, token);
+        }
+        await HandleRequestsAsync(endPoint, clientStream, cancellationSource, null, hello != null, host + ":" + port);
+    }
+
+    /// <summary>Completes the client's TLS handshake with a certificate for host made by the root certificate.</summary>
+    private async Task<ProxyCredentials> AuthenticateClientAsync(ConnectionState client, ProxyCredentials clientStream, string host, CancellationToken token)
+    {
+        X509Certificate2 certificate = certificateManager.GetCertificate(HttpParsingHelpers.NormalizeHostName(host, false));
+        SslStream sslStream = new SslStream(clientStream, false);
+        await sslStream.AuthenticateAsServerAsync(new SslServerAuthenticationOptions
+        {
+            ServerCertificate = certificate,
+            ApplicationProtocols = new List<SslApplicationProtocol> { SslApplicationProtocol.Http11 },
+            ClientCertificateRequired = false,
+        }, token);
+        client.SetNegotiatedProtocol(sslStream.NegotiatedApplicationProtocol);
+        return new ProxyCredentials(this, client, sslStream, bufferPool, token);
+    }
+
+    /// <summary>
+    /// Reads requests from the client one after another while the connection can be kept. A request
+    /// without a full URL is completed from the tunnel's target, else from its Host header.
+    /// </summary>
+    private async Task HandleRequestsAsync(NotifierBase endPoint, ProxyCredentials clientStream, CancellationTokenSource cancellationSource, Command? connectArgs, bool isHttps, string? defaultAuthority)
+    {
+        CancellationToken token = cancellationSource.Token;
+        TargetAddress? connect = connectArgs?.GetContext().State;
+        while (true)
+        {
+            HandshakeOutcome line = await clientStream.ReadVersionAsync(token);
+            if (line.GetMethod() == null)
+            {
+                return;
+            }
+            ContentResponse request = new ContentResponse();
+            request.SetMethod(line.GetMethod()!);
+            request.SetPath(line.GetRequestUri());
+            request.SetFormatVersion(line.Version);
+            request.SetSecure(isHttps);
+            await RequestDispatcher2.ReadHeadersAsync(clientStream, request.Headers(), token);
+            request.SetAuthority(connect != null ? defaultAuthority : request.Headers().FindFirst("Host")?.Value ?? defaultAuthority);
+
+            using ConnectionRequest session = new ConnectionRequest(this, endPoint, clientStream, connect, request, cancellationSource);
+            bool keepAlive;
+            try
+            {
+                keepAlive = await HandleExchangeAsync(session, clientStream, token);
+            }
+            finally
+            {
+                if (session.GetContext().HasContext())
+                {
+                    await connectionFactory.ReleaseAsync(session.GetContext().GetContext(), true);
+                }
+            }
+            if (!keepAlive)
+            {
+                return;
+            }
+        }
+    }
+
+    /// <summary>One request: the before-request event, then an answer of a handler's own or the server's.</summary>
+    private async Task<bool> HandleExchangeAsync(ConnectionRequest session, ProxyCredentials clientStream, CancellationToken token)
+    {
+        ContentResponse request = session.GetContext().GetSettings();
+        if (BeforeRequest != null)
+        {
+            await RequestDispatcher.InvokeAsync(BeforeRequest, this, session, ErrorHandler);
+        }
+        HeaderStore response = session.GetContext().GetResponseInfo();
+        if (response.IsTransferred())
+        {
+            // A handler answered; the request body is not sent on and the connection ends after.
+            await session.SyphonOutBodyAsync(true, token);
+            await HandleResponseAsync(session);
+            await ConnectOnceAsync(session);
+            return false;
+        }
+
+        request.SetTransferred(true);
+        await HandleSessionRequestAsync(session, null, session.GetPeer().GetNegotiatedProtocol(), token, session.cancellationSource);
+        if (request.IsWebSocketUpgrade())
+        {
+            return false;
+        }
+
+        response = session.GetContext().GetResponseInfo();
+        long length = BodyFraming.GetResponseLength(response, request.GetMethod());
+        if (!response.IsCloned() && !response.IsPrepared())
+        {
+            // HandleResponseAsync relays a body only when the response says it has one, which it
+            // reads from hidden header names; here the body is relayed as the protocol delimits it.
+            await session.GetContext().GetContext().GetStream().CopyBodyAsync(response, false, clientStream, ReconnectMode.None, false, session, token);
+            response.SetCloned(true);
+        }
+        await ConnectOnceAsync(session);
+        return length != BodyFraming.UntilClose && !response.IsPrepared() && !BodyFraming.AsksToClose(request) && !BodyFraming.AsksToClose(response);
+    }
+
+    /// <summary>Sends the request through the state machine in SessionRefresher.cs.</summary>
+    internal Task HandleSessionRequestAsync(ConnectionRequest session)
+    {
+        SendStateMachine machine = new SendStateMachine
+        {
+            State = -1,
+            Builder = AsyncTaskMethodBuilder.Create(),
+            Session = session,
+            Client = this,
+        };
+        machine.Builder.Start(ref machine);
+        return machine.Builder.Task;
+    }
+
+    /// <summary>Connects to the server (unless a connection is given) and runs the exchange on it.</summary>
+    internal async Task<ApiResult> HandleSessionRequestAsync(ConnectionRequest session, CertificateChain2? serverConnection, SslApplicationProtocol protocol, CancellationToken token, CancellationTokenSource tokenSource)
+    {
+        ConnectionAttempt attempt = new ConnectionAttempt
+        {
+            Owner = this,
+            Connection = session,
+            Protocol = protocol == default ? null : new List<SslApplicationProtocol> { protocol },
+            Enabled = false,
+            Token = token,
+            TokenSource = tokenSource,
+        };
+        CertificateChain2 connection = serverConnection ?? await attempt.Connect();
+        await attempt.ProcessResponseAsync(connection);
+        return new ApiResult(connection);
+    }
+
+    private async Task RaiseBeforeResponseAsync(ConnectionRequest session)
+    {
+        if (BeforeResponse != null)
+        {
+            await RequestDispatcher.InvokeAsync(BeforeResponse, this, session, ErrorHandler);
+        }
+    }
+
+    /// <summary>Passes a WebSocket upgrade on, then relays both directions as they are.</summary>
+    private async Task HandleWebSocketAsync(ConnectionRequest session, ProxyCredentials clientStream, CertificateChain2 serverConnection, CancellationTokenSource tokenSource, CancellationToken token)
+    {
+        HttpClientHandle exchange = session.GetContext();
+        await exchange.LoginAsync(false, session.HasDnsState(), token);
+        await exchange.SyncAsync(token);
+        await RaiseBeforeResponseAsync(session);
+        HeaderStore response = exchange.GetResponseInfo();
+        await clientStream.SendRequestAsync(response, token);
+        if (response.StatusCode == (int)HttpStatusCode.SwitchingProtocols)
+        {
+            await StreamCopier2.CopyStreamsAsync(clientStream, serverConnection.GetStream(), bufferPool, null, null, tokenSource, ErrorHandler);
+        }
+    }
+
+    /// <summary>
+    /// Windows authentication against the server (SSPI) is not part of the stand-in; nothing in the
+    /// program turns it on, and a 401 goes to the client as it came.
+    /// </summary>
+    private Task HandleUnauthorizedAsync(ConnectionRequest session) => Task.CompletedTask;
+
+    private sealed partial class ConnectionAttempt
+    {
+        internal SessionRefresher Owner = null!;
+        internal ConnectionRequest Connection = null!;
+        internal List<SslApplicationProtocol>? Protocol;
+        internal bool Enabled;
+        internal CancellationToken Token;
+        internal CancellationTokenSource TokenSource = null!;
+    }
+}
+
+internal sealed class ApiResult
+{
+    private readonly CertificateChain2? latestConnection;
+
+    internal ApiResult(CertificateChain2? latestConnection)
+    {
+        this.latestConnection = latestConnection;
+    }
+
+    internal CertificateChain2? GetLatestConnection() => latestConnection;
+}
+
+/// <summary>Opens a new connection to the server of each request; connections are not pooled.</summary>
+internal sealed class ServerConnectionFactory
+{
+    internal async Task<CertificateChain2> GetServerConnectionAsync(SessionRefresher server, ConnectionRequest session, bool isConnect, List<SslApplicationProtocol>? protocols, bool noCache, CancellationToken token)
+    {
+        ContentResponse request = session.GetContext().GetSettings();
+        Uri uri = request.GetUri();
+        bool secure = uri.Scheme == Uri.UriSchemeHttps;
+        Socket socket = new Socket(SocketType.Stream, ProtocolType.Tcp);
+        try
+        {
+            await socket.ConnectAsync(uri.DnsSafeHost, uri.Port, token);
+            System.IO.Stream stream = new NetworkStream(socket, true);
+            SslApplicationProtocol negotiated = default;
+            if (secure)
+            {
+                SslStream sslStream = new SslStream(stream, false);
+                await sslStream.AuthenticateAsClientAsync(new SslClientAuthenticationOptions
+                {
+                    TargetHost = uri.DnsSafeHost,
+                    ApplicationProtocols = protocols ?? new List<SslApplicationProtocol> { SslApplicationProtocol.Http11 },
+                }, token);
+                negotiated = sslStream.NegotiatedApplicationProtocol;
+                stream = sslStream;
+            }
+            RequestHandler handler = new RequestHandler(server, stream, server.GetBufferPool(), token);
+            return new CertificateChain2(server, socket, handler, uri.DnsSafeHost, uri.Port, secure, negotiated, request.GetFormatVersion(), null, socket.RemoteEndPoint as IPEndPoint, uri.Authority);
+        }
+        catch
+        {
+            socket.Dispose();
+            throw;
+        }
+    }
+
+    internal Task ReleaseAsync(CertificateChain2 connection, bool close)
+    {
+        connection.Dispose();
+        return Task.CompletedTask;
+    }
+}

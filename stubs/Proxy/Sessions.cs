@@ -1,0 +1,288 @@
+// Stand-in for the proxy library's session and endpoint types, which the build lacks: the
+// per-request session (ConnectionRequest) and the CONNECT session (Command) over SocketConnection,
+// the client connection, the endpoints, the async event type and its invoker, and the missing
+// members of HttpClientHandle. Written from the callers in src/; only the members they use.
+#nullable enable
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+
+public delegate Task MulticastHandler<in T>(object sender, T e);
+
+internal static class RequestDispatcher
+{
+    /// <summary>Awaits each handler in turn; a handler's failure goes to errorCallback and the rest still run.</summary>
+    internal static async Task InvokeAsync<T>(MulticastHandler<T> handler, object sender, T args, ErrorCallback? errorCallback)
+    {
+        foreach (MulticastHandler<T> single in handler.GetInvocationList())
+        {
+            try
+            {
+                await single(sender, args);
+            }
+            catch (Exception ex)
+            {
+                errorCallback?.Invoke(new Exception("An event handler failed.", ex));
+            }
+        }
+    }
+}
+
+public sealed class DataEventArgs : EventArgs
+{
+    public DataEventArgs(byte[] buffer, int offset, int count)
+    {
+        Buffer = buffer;
+        Offset = offset;
+        Count = count;
+    }
+
+    public byte[] Buffer { get; }
+
+    public int Offset { get; }
+
+    public int Count { get; }
+}
+
+/// <summary>An upstream proxy; nothing in the program sets one.</summary>
+public interface SettingsBase
+{
+    int GetProxyType();
+
+    string? GetUserName();
+
+    string? Password { get; }
+}
+
+internal sealed class EntryList : Dictionary<string, object>
+{
+    internal bool TryGet<T>(string key, out T? value) where T : class
+    {
+        value = TryGetValue(key, out object? found) ? found as T : null;
+        return value != null;
+    }
+}
+
+public sealed partial class HttpClientHandle
+{
+    /// <summary>Set when an answer of one's own asks for the server connection to be closed.</summary>
+    internal bool CloseServerConnection { get; set; }
+}
+
+/// <summary>A client's TCP connection to the proxy.</summary>
+internal sealed class ConnectionState : IDisposable
+{
+    private readonly Socket socket;
+    private readonly NetworkStream stream;
+    private SslApplicationProtocol negotiatedProtocol;
+
+    internal ConnectionState(SessionRefresher server, Socket socket)
+    {
+        this.socket = socket;
+        stream = new NetworkStream(socket, true);
+    }
+
+    public Guid Id { get; } = Guid.NewGuid();
+
+    public EndPoint? LocalEndPoint => socket.LocalEndPoint;
+
+    public EndPoint? RemoteEndPoint => socket.RemoteEndPoint;
+
+    internal SslApplicationProtocol GetNegotiatedProtocol() => negotiatedProtocol;
+
+    internal void SetNegotiatedProtocol(SslApplicationProtocol value) => negotiatedProtocol = value;
+
+    internal Stream GetStream() => stream;
+
+    public void Dispose() => stream.Dispose();
+}
+
+public abstract class ClientConnectionBase : EventArgs
+{
+    private protected ClientConnectionBase(SessionRefresher server, ConnectionState client)
+    {
+        Server = server;
+        Client = client;
+    }
+
+    internal SessionRefresher Server { get; }
+
+    internal ConnectionState Client { get; }
+}
+
+/// <summary>Where the proxy listens.</summary>
+public abstract class NotifierBase
+{
+    private protected NotifierBase(IPAddress ipAddress, int port)
+    {
+        IpAddress = ipAddress;
+        Port = port;
+    }
+
+    public IPAddress IpAddress { get; }
+
+    /// <summary>The port asked for; once listening on port 0, the one given.</summary>
+    public int Port { get; internal set; }
+
+    internal TcpListener? Listener { get; set; }
+}
+
+/// <summary>An endpoint whose clients do not name the target themselves.</summary>
+public abstract class ClientOptions : NotifierBase
+{
+    private protected ClientOptions(IPAddress ipAddress, int port) : base(ipAddress, port)
+    {
+    }
+}
+
+public sealed class TransparentEndPoint : ClientOptions
+{
+    public TransparentEndPoint(IPAddress ipAddress, int port) : base(ipAddress, port)
+    {
+    }
+}
+
+public sealed class SocksEndPoint : ClientOptions
+{
+    public SocksEndPoint(IPAddress ipAddress, int port) : base(ipAddress, port)
+    {
+    }
+}
+
+/// <summary>A CONNECT request from a client of the explicit endpoint.</summary>
+public sealed class Command : SocketConnection
+{
+    private bool httpsConnect;
+
+    internal Command(SessionRefresher server, NotifierBase endPoint, TargetAddress connectRequest, ProxyCredentials clientStream, CancellationTokenSource cancellationSource)
+        : base(server, endPoint, clientStream, connectRequest, connectRequest, cancellationSource)
+    {
+    }
+
+    internal void SetHttpsConnect(bool value) => httpsConnect = value;
+}
+
+/// <summary>One request and its response as they pass through the proxy.</summary>
+public sealed class ConnectionRequest : SocketConnection
+{
+    private bool reRequest;
+
+    internal ConnectionRequest(SessionRefresher server, NotifierBase endPoint, ProxyCredentials clientStream, TargetAddress? connectRequest, ContentResponse request, CancellationTokenSource cancellationSource)
+        : base(server, endPoint, clientStream, connectRequest, request, cancellationSource)
+    {
+    }
+
+    public bool IsReRequest() => reRequest;
+
+    public void SetReRequest(bool value) => reRequest = value;
+
+    /// <summary>Takes an interim or unwanted response off the server stream and starts a new one.</summary>
+    internal async Task ClearResponseAsync(CancellationToken cancellationToken)
+    {
+        await SyphonOutBodyAsync(false, cancellationToken);
+        GetContext().SetResponseInfo(new HeaderStore());
+    }
+
+    /// <summary>Reads a body that is neither read nor relayed yet and drops it.</summary>
+    internal async Task SyphonOutBodyAsync(bool isRequest, CancellationToken cancellationToken)
+    {
+        HttpClientHandle exchange = GetContext();
+        BufferedContent message = isRequest ? exchange.GetSettings() : exchange.GetResponseInfo();
+        if (message.IsPrepared() || message.IsCloned() || (!isRequest && !exchange.HasContext()))
+        {
+            return;
+        }
+        PayloadReader reader = isRequest ? GetPeerRegistry() : exchange.GetContext().GetStream();
+        await reader.CopyBodyAsync(message, false, new PayloadReader.BodySink(Stream.Null), ReconnectMode.None, isRequest, this, cancellationToken);
+        message.SetCloned(true);
+    }
+
+    internal async Task CopyRequestBodyAsync(IAsyncByteSink writer, ReconnectMode mode, CancellationToken cancellationToken)
+    {
+        ContentResponse request = GetContext().GetSettings();
+        await GetPeerRegistry().CopyBodyAsync(request, false, writer, mode, true, this, cancellationToken);
+        request.SetCloned(true);
+    }
+
+    public async Task<byte[]> GetRequestBody(CancellationToken cancellationToken = default)
+    {
+        ContentResponse request = GetContext().GetSettings();
+        if (!request.IsPrepared())
+        {
+            if (request.IsCloned())
+            {
+                throw new InvalidOperationException("The request body has already been sent on.");
+            }
+            request.SetBytes(await GetPeerRegistry().ReadBodyAsync(request, true, this, cancellationToken));
+            request.SetPrepared(true);
+            request.SetCloned(true);
+        }
+        return request.GetBytes() ?? Array.Empty<byte>();
+    }
+
+    public void SetRequestBody(byte[] body)
+    {
+        ContentResponse request = GetContext().GetSettings();
+        if (request.IsTransferred())
+        {
+            throw new InvalidOperationException("The request has already been sent to the server.");
+        }
+        if (!request.IsPrepared() && request.HasContent())
+        {
+            throw new InvalidOperationException("Read the request body before replacing it.");
+        }
+        request.SetBytes(body);
+        request.SetPrepared(true);
+    }
+
+    /// <summary>Reads the response body; a Content-Encoding the program knows is undone.</summary>
+    public async Task<byte[]> GetResponseBody(CancellationToken cancellationToken = default)
+    {
+        HeaderStore response = GetContext().GetResponseInfo();
+        if (!response.IsPrepared())
+        {
+            if (response.IsCloned())
+            {
+                throw new InvalidOperationException("The response body has already been sent on.");
+            }
+            byte[] body = await GetContext().GetContext().GetStream().ReadBodyAsync(response, false, this, cancellationToken);
+            if (response.FileName != null)
+            {
+                using MemoryStream output = new MemoryStream();
+                using (Stream decoder = BodyDecompressor.OpenDecompressor(KeyProvider2.Resolve(response.FileName), new MemoryStream(body), false))
+                {
+                    await decoder.CopyToAsync(output, cancellationToken);
+                }
+                body = output.ToArray();
+            }
+            response.SetBytes(body);
+            response.SetPrepared(true);
+            response.SetCloned(true);
+        }
+        return response.GetBytes() ?? Array.Empty<byte>();
+    }
+
+    public async Task<string> GetResponseBodyAsString(CancellationToken cancellationToken = default)
+    {
+        await GetResponseBody(cancellationToken);
+        return GetContext().GetResponseInfo().GetText();
+    }
+
+    /// <summary>Answers the client with body and headers of one's own; the server is not asked, or its answer is dropped.</summary>
+    public void SendResponse(byte[] body, NamedItemCollection headers, bool closeServerConnection)
+    {
+        HeaderStore response = new HttpStatusException(HttpStatusCode.OK);
+        response.SetFormatVersion(GetContext().GetSettings().GetFormatVersion());
+        response.Headers().AddRange(headers);
+        response.SetBytes(body);
+        response.SetPrepared(true);
+        response.SetTransferred(true);
+        GetContext().SetResponseInfo(response);
+        GetContext().CloseServerConnection = closeServerConnection;
+    }
+}
