@@ -69,14 +69,18 @@ public sealed class CertificateManager
         return certificates.GetOrAdd(hostName, name =>
         {
             string fileName = string.Concat(name.Select(c => char.IsLetterOrDigit(c) || c == '.' || c == '-' ? c : '_'));
-            X509Certificate2? certificate = store.LoadNamedCertificate(fileName, StorageFlags);
-            if (certificate == null || certificate.NotAfter <= DateTime.Now)
+            // One host's file is made and written once even when its first clients come together.
+            lock (rootLock)
             {
-                X509Certificate2 created = CreateServerCertificate(name, rootCertificate!);
-                store.SaveNamedCertificate(fileName, created);
-                certificate = store.LoadNamedCertificate(fileName, StorageFlags) ?? created;
+                X509Certificate2? certificate = store.LoadNamedCertificate(fileName, StorageFlags);
+                if (certificate == null || certificate.NotAfter <= DateTime.Now)
+                {
+                    X509Certificate2 created = CreateServerCertificate(name, rootCertificate!);
+                    store.SaveNamedCertificate(fileName, created);
+                    certificate = store.LoadNamedCertificate(fileName, StorageFlags) ?? created;
+                }
+                return certificate;
             }
-            return certificate;
         });
     }
 

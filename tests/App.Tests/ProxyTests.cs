@@ -98,7 +98,8 @@ public sealed class ProxyTests : IDisposable
         using X509Certificate2 originCertificate = LoopbackOrigin.CreateCertificate();
         using X509Store trusted = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
         trusted.Open(OpenFlags.ReadWrite);
-        // The proxy checks the server's certificate as any client would.
+        // The proxy checks the server's certificate as any client would. (On Windows, adding to this
+        // store asks the user first.)
         trusted.Add(originCertificate);
         try
         {
@@ -174,6 +175,15 @@ public sealed class ProxyTests : IDisposable
         Assert.Equal("ok", after);
         RequestRecord row = Assert.Single(records);
         Assert.Equal(origin.Port, row.Port);
+    }
+
+    [Theory]
+    [InlineData("www.example.com", "*.example.com")]
+    [InlineData("example.com", "example.com")]
+    [InlineData("127.0.0.1", "127.0.0.1")]
+    public void InterceptedHostsGetWildcardCertificateNames(string host, string certificateName)
+    {
+        Assert.Equal(certificateName, HttpParsingHelpers.NormalizeHostName(host, false));
     }
 
     public void Dispose()
