@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 
-// PolicyManager keeps its file under the user's config folder (ApplicationData, which on Linux is
+// PolicyManager and the proxy's certificate cache keep their files under the user's config folder (ApplicationData, which on Linux is
 // $XDG_CONFIG_HOME). The tests point that folder at a temporary one before any test runs.
 static class ConfigFolder
 {

@@ -19,12 +19,6 @@ public sealed class ProxyTests : IDisposable
     private readonly ConcurrentQueue<RequestRecord> records = new();
     private int requestsSeen;
 
-    static ProxyTests()
-    {
-        // The proxy keeps its certificates under the user's application data; keep the tests' apart.
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory("proxy-tests").FullName);
-    }
-
     public ProxyTests()
     {
         if (!host.IsRunning())
