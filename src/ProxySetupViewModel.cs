@@ -11,6 +11,7 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Windows.Threading;
 using System.Linq;
+using System.IO;
 using QRCoder;
 using System.Security.Cryptography.X509Certificates;
 using App.Shell;
@@ -166,6 +167,23 @@ public sealed partial class ProxySetupViewModel : ObservableObject
                 InstallStatus = MyLanguage.InstallationError;
             }
         });
+    }
+
+    /// <summary>
+    /// Points the connected phones at the running proxy (AndroidProxy.StartAsync); its message is
+    /// the status, red when it starts with the error caption.
+    /// </summary>
+    [RelayCommand(CanExecute = nameof(CanConnect))]
+    private async Task ConnectAsync()
+    {
+        IsBusy = true;
+        InstallStatus = MyLanguage.ConnectingToDevice;
+
+        string result = await _androidProxy.StartAsync(_captureViewModel.Port);
+
+        IsBusy = false;
+        InstallStatus = result;
+        InstallStatusBrush = result.StartsWith(StringTable.las(928535566)) ? Brushes.Red : Brushes.DarkGreen;
     }
 
     [RelayCommand]

@@ -31,7 +31,7 @@ public sealed partial class StreamManagerViewModel : ObservableObject
         _serverManager = serverManager;
         _streamManager = streamManager;
         
-        _streamManager.StreamStateChanged += OnStreamStateChanged;
+        _streamManager.AddCompletedHandler(OnStreamStateChanged);
     }
     
     public ObservableCollection<StreamModel> StreamModels
@@ -48,11 +48,11 @@ public sealed partial class StreamManagerViewModel : ObservableObject
         Application.Current.Dispatcher.Invoke(() =>
         {
             // Matches by process id; an event for a pid not in the list is ignored.
-            var streamModel = StreamModels.FirstOrDefault(s => s.Pid == stream.Pid);
+            var streamModel = StreamModels.FirstOrDefault(s => s.Pid == stream.GetValue());
 
             if (streamModel != null)
             {
-                streamModel.StatusText = stream.IsRunning ? LanguageService.GetString("Running") : LanguageService.GetString("Stopped");
+                streamModel.StatusText = stream.GetFlag() ? LanguageService.GetString("Running") : LanguageService.GetString("Stopped");
             }
         });
     }
@@ -162,7 +162,7 @@ public sealed partial class StreamManagerViewModel : ObservableObject
 
                     try
                     {
-                        await FfmpegDownloader.DownloadAsync(downloadUrl, ffmpegDirectory, progress);
+                        await FfmpegDownloader.DownloadAndExtract(downloadUrl, ffmpegDirectory, progress);
 
                         // Complete
                         Log.Information(LanguageService.GetString("YouCanRetryTheActionNow"));
@@ -216,7 +216,7 @@ public sealed partial class StreamManagerViewModel : ObservableObject
         // ignored.
         if (int.TryParse(pid, out var tryPid))
         {
-            _streamManager.StopPushRtmpStream(tryPid);
+            _streamManager.KillProcess(tryPid);
 
             StreamModels.FirstOrDefault(x => x.Pid == tryPid);
         }
@@ -231,7 +231,7 @@ public sealed partial class StreamManagerViewModel : ObservableObject
             port = 1935;
         }
 
-        var streamName = PathHelper.GetSafeName(pullStreamUrl);
+        var streamName = PathHelper.GetShortName(pullStreamUrl);
         // The second-resolution timestamp keeps names distinct for the same source, for example
         // "name_20240101120000". Two adds from one URL within the same second get the same name.
         return $"rtmp://127.0.0.1:{port}/live/{streamName}_{DateTime.Now.ToString("yyyyMMddHHmmss")}";
