@@ -696,7 +696,7 @@ public sealed partial class AutoDownloadViewModel : ObservableObject
             }
             // The window's group instances are passed on directly, not copies, so edits made after
             // apply reach whatever the main view model keeps.
-            _mainViewModel.AddPolicyGroup(group);
+            _mainViewModel.UpdateAutoDownloadPolicyGroup(group);
         }
 
         _mainViewModel.AutoDownloadConfig.Save();

@@ -814,7 +814,7 @@ public sealed partial class BrowserViewModel : ObservableObject
                 // Other values do nothing.
                 if (this.SwitchPlayerOption == 0)
                 {
-                    PlayerLauncher.BuiltInPlay(record);
+                    PlayerLauncher.OpenInBrowser(record);
                 }
                 else if (SwitchPlayerOption == 1)
                 {
@@ -826,7 +826,7 @@ public sealed partial class BrowserViewModel : ObservableObject
                         return;
                     }
 
-                    PlayerLauncher.ExternalPlay(BrowserOptionsBaseOnJson.PlayerPath, record.Url);
+                    PlayerLauncher.ExecuteMediaPlayer(BrowserOptionsBaseOnJson.PlayerPath, record.Url);
                 }
             }
         }

@@ -28,7 +28,7 @@ public sealed partial class CaptureViewModel : ObservableObject
     {
         NetworkDatas.Clear();
         if (hasHostFilters)
-            agjd.Clear();
+            recordedUrls.Clear();
     }
 
     /// <summary>
@@ -111,12 +111,12 @@ public sealed partial class CaptureViewModel : ObservableObject
             List<NetworkData> dataToSave;
 
             // Start locking to avoid overlapping writes
-            lock (aghi)
+            lock (collectionLock)
             {
-                if (!agit)
+                if (!includeAllResults)
                 {
-                    // When agit is false, only the last latestCount entries are kept. The copy is
-                    // made inside the lock on aghi so that serialization works on a fixed snapshot
+                    // When includeAllResults is false, only the last latestCount entries are kept. The copy is
+                    // made inside the lock on collectionLock so that serialization works on a fixed snapshot
                     // rather than on the live collection. A latestCount of zero or less gives an
                     // empty list, and the file then holds an empty JSON array.
                     dataToSave = new List<NetworkData>(NetworkDatas.TakeLast(latestCount));
@@ -132,12 +132,12 @@ public sealed partial class CaptureViewModel : ObservableObject
             string jsonString = System.Text.Json.JsonSerializer.Serialize(dataToSave);
 
             // Write to file (if enabled)
-            if (agis)
+            if (isDataSourceApiEnabled)
             {
-                // The lock on aghh keeps two saves in this process from writing the file at the
-                // same time. It is separate from aghi, so copying the data and writing the file do
+                // The lock on stateLock keeps two saves in this process from writing the file at the
+                // same time. It is separate from collectionLock, so copying the data and writing the file do
                 // not hold the same lock.
-                lock (aghh)
+                lock (stateLock)
                 {
                     // FileMode.Create truncates any existing .record.json, so each save replaces
                     // the previous snapshot whole instead of appending to it. FileShare.Read lets
@@ -202,7 +202,6 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// Opens the item's URL in the default browser, if the license is valid.
     /// </summary>
     /// <param name="obj">The NetworkData being opened.</param>
-    [RelayCommand]
     public void OpenInBrowser(NetworkData obj)
     {
         if (obj == null)
@@ -297,13 +296,13 @@ public sealed partial class CaptureViewModel : ObservableObject
         if (SwitchPlayerOption == 1)
         {
             // An empty player path shows a warning instead of trying to start a process.
-            if (string.IsNullOrEmpty(agio.PlayerPath))
+            if (string.IsNullOrEmpty(appSettings.PlayerPath))
             {
                 MessageBox.Show(I18n._5E4E7, I18n._5E4DA, MessageBoxButton.OK, MessageBoxImage.Warning);
             }
             else
             {
-                PlayerLauncher.ExecuteMediaPlayer(agio.PlayerPath, parameter.Url);
+                PlayerLauncher.ExecuteMediaPlayer(appSettings.PlayerPath, parameter.Url);
             }
         }
     }
@@ -348,12 +347,12 @@ public sealed partial class CaptureViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Asks the navigation service to restart.
+    /// Opens the settings window, where the advanced filter is edited.
     /// </summary>
     [RelayCommand]
     public void RestartProxy()
     {
-        aghp.Restart();
+        navigationService.OpenSettings();
     }
 
     /// <summary>
@@ -371,17 +370,17 @@ public sealed partial class CaptureViewModel : ObservableObject
 
         try
         {
-            if (agio != null && agio.AdvFilterExpression != null)
+            if (appSettings != null && appSettings.AdvFilterExpression != null)
             {
                 // This removes every occurrence of the host, not just the first one.
-                agio.AdvFilterExpression.Host.RemoveAll(a => a == obj.Host);
-                if (agio.AdvFilterExpression.Host.Count == 0)
+                appSettings.AdvFilterExpression.Host.RemoveAll(a => a == obj.Host);
+                if (appSettings.AdvFilterExpression.Host.Count == 0)
                 {
                     // An empty host list is never saved. The Filterer.empty placeholder takes the
                     // place of the last removed host.
-                    agio.AdvFilterExpression.Host.Add(Filterer.empty);
+                    appSettings.AdvFilterExpression.Host.Add(Filterer.empty);
                 }
-                SettingsProvider.Save(agio);
+                SettingsProvider.Save(appSettings);
             }
         }
         catch (Exception ex)
@@ -405,14 +404,14 @@ public sealed partial class CaptureViewModel : ObservableObject
 
         try
         {
-            if (agio != null && agio.AdvFilterExpression != null)
+            if (appSettings != null && appSettings.AdvFilterExpression != null)
             {
                 // The whole host list is replaced by this one host. Unlike add and remove, the new
                 // settings are also applied at once through ApplySettings.
-                agio.AdvFilterExpression.Host.Clear();
-                agio.AdvFilterExpression.Host.Add(obj.Host);
-                SettingsProvider.Save(agio);
-                ApplySettings(agio);
+                appSettings.AdvFilterExpression.Host.Clear();
+                appSettings.AdvFilterExpression.Host.Add(obj.Host);
+                SettingsProvider.Save(appSettings);
+                ApplySettings(appSettings);
             }
         }
         catch (Exception ex)
@@ -437,14 +436,14 @@ public sealed partial class CaptureViewModel : ObservableObject
 
         try
         {
-            if (agio != null && agio.AdvFilterExpression != null)
+            if (appSettings != null && appSettings.AdvFilterExpression != null)
             {
                 // The configuration is written only when the host is new, so repeated clicks add
                 // no duplicates and cause no extra writes.
-                if (!agio.AdvFilterExpression.Host.Contains(obj.Host))
+                if (!appSettings.AdvFilterExpression.Host.Contains(obj.Host))
                 {
-                    agio.AdvFilterExpression.Host.Add(obj.Host);
-                    SettingsProvider.Save(agio);
+                    appSettings.AdvFilterExpression.Host.Add(obj.Host);
+                    SettingsProvider.Save(appSettings);
                 }
             }
         }
@@ -470,11 +469,11 @@ public sealed partial class CaptureViewModel : ObservableObject
 
         try
         {
-            if (agio != null && agio.AdvFilterExpression != null)
+            if (appSettings != null && appSettings.AdvFilterExpression != null)
             {
                 // The URL list has no duplicate check. Adding the same URL twice stores it twice.
-                agio.AdvFilterExpression.FullURL.Add(obj.Url);
-                SettingsProvider.Save(agio);
+                appSettings.AdvFilterExpression.FullURL.Add(obj.Url);
+                SettingsProvider.Save(appSettings);
             }
         }
         catch (Exception ex)
@@ -505,21 +504,21 @@ public sealed partial class CaptureViewModel : ObservableObject
         try
         {
             // If DoubleClickOption == 0, open with player
-            if (agio.DoubleClickOption == 0)
+            if (appSettings.DoubleClickOption == 0)
             {
                 PlayEntry(obj);
             }
             // If DoubleClickOption == 1, open in browser
-            else if (agio.DoubleClickOption == 1)
+            else if (appSettings.DoubleClickOption == 1)
             {
                 OpenInBrowser(obj);
             }
             // If DoubleClickOption == 2
-            else if (agio.DoubleClickOption == 2)
+            else if (appSettings.DoubleClickOption == 2)
             {
                 // The returned value is not awaited, so failures after its first await do not
                 // reach the catch below.
-                HandleDoubleClickAsync(obj);
+                CopyNetworkDataAsync(obj);
             }
         }
         catch (Exception ex)
@@ -535,14 +534,13 @@ public sealed partial class CaptureViewModel : ObservableObject
     [RelayCommand]
     private void RefreshInterface()
     {
-        Task task = StartCaptureAsync();
+        Task task = StopProxy();
         NetworkMonitor.OpenCaptureFile();
     }
 
     /// <summary>
     /// Saves data as an Excel file (XLSX).
     /// </summary>
-    [RelayCommand]
     public void ExportToExcel()
     {
         if (licenseManager.LicenseStatus != LicenseStatus.Valid)
@@ -661,7 +659,6 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// <summary>
     /// Saves data as a JSON file.
     /// </summary>
-    [RelayCommand]
     public void ExportToJson()
     {
         if (licenseManager.LicenseStatus != LicenseStatus.Valid)
@@ -728,7 +725,7 @@ public sealed partial class CaptureViewModel : ObservableObject
                 // silently ignored, and a null Url throws here and is logged.
                 if (record.Url.Contains(StringTable.Get(928550371)) || record.Url.Contains(StringTable.Get(928550387)))
                 {
-                    PlayerLauncher.OpenLink(record);
+                    PlayerLauncher.OpenInBrowser(record);
                 }
             }
         }

@@ -6,6 +6,7 @@ using System.Windows;
 using App.Shell;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Microsoft.Extensions.DependencyInjection;
 using Serilog;
 
 public sealed partial class CaptureViewModel : ObservableObject
@@ -69,7 +70,7 @@ public sealed partial class CaptureViewModel : ObservableObject
                 // by the catch below and are never awaited.
                 _ = Task.Run(async () =>
                 {
-                    await INftyParser.ParseCheckURLAsync(url);
+                    await HostedApplication.GetServiceProvider().GetRequiredService<DownloadService>().DownloadAsync(url);
                 });
             }
         }
@@ -146,7 +147,6 @@ public sealed partial class CaptureViewModel : ObservableObject
 
     #region Command
 
-    [RelayCommand]
     private void ToggleAutoDownload()
     {
         try
@@ -162,7 +162,6 @@ public sealed partial class CaptureViewModel : ObservableObject
             Log.Error(ex, "切换自动下载模式失败");
         }
     }
-    [RelayCommand]
     private void ToggleAutoDownloadMode()
     {
         try
@@ -234,13 +233,13 @@ public sealed partial class CaptureViewModel : ObservableObject
     {
         // Requires both a group name and a selected session; otherwise the command silently does
         // nothing.
-        if (string.IsNullOrEmpty(sender) || SelectedSession == null)
+        if (string.IsNullOrEmpty(sender) || SelectedNetworkData == null)
             return;
 
         try
         {
             // 调用 CreateDomainLevelFilter 方法来创建域名级筛选规则
-            CreateDomainLevelFilter(SelectedSession, sender);
+            CreateDomainLevelFilter(SelectedNetworkData, sender);
         }
         catch (Exception ex)
         {

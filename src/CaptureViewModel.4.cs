@@ -16,9 +16,6 @@ public sealed partial class CaptureViewModel : ObservableObject
     #endregion
 
     #region 자동 다운로드 제어
-    [ObservableProperty]
-    private PolicyManager autoDownloadConfig;
-
     /// <summary>
     /// Backing field for IsAutoDownloadEnabled; SetProperty raises the change notification only
     /// when the value actually differs.
@@ -49,9 +46,9 @@ public sealed partial class CaptureViewModel : ObservableObject
         // 8000 before the error box is shown.
         if (value < 8000 || value > 65535)
         {
-            // Setting Port here re-enters any Port change handling with 8000, which lies in range,
+            // Setting ListenPort here re-enters any ListenPort change handling with 8000, which lies in range,
             // so the reset does not loop.
-            Port = 8000;
+            ListenPort = 8000;
             MessageBox.Show(StringTable.las(928549627), StringTable.las(928535566), MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
@@ -60,7 +57,7 @@ public sealed partial class CaptureViewModel : ObservableObject
     {
         // The returned task is discarded, so this handler does not wait for it and exceptions from
         // it are not observed here.
-        _ = StartCaptureAsync();
+        _ = StopProxy();
     }
 
     private void OnStartButtonStateChanged(int value)
@@ -101,37 +98,49 @@ public sealed partial class CaptureViewModel : ObservableObject
 
     private void OnDoubleClickOptionChanged(int value)
     {
-        // The setting is written only when agio exists; otherwise the new value is dropped and
+        // The setting is written only when appSettings exists; otherwise the new value is dropped and
         // nothing is saved.
-        if (agio != null)
+        if (appSettings != null)
         {
-            agio.DoubleClickOption = value;
-            SettingsProvider.Save(agio);
+            appSettings.DoubleClickOption = value;
+            SettingsProvider.Save(appSettings);
         }
     }
 
-    private void OnSwitchPlayerOptionChanged(int value)
+    partial void OnSwitchPlayerOptionChanged(int value)
     {
-        if (agio != null)
+        if (appSettings != null)
         {
-            agio.SwitchPlayerOption = value;
-            SettingsProvider.Save(agio);
+            appSettings.SwitchPlayerOption = value;
+            SettingsProvider.Save(appSettings);
         }
     }
 
     partial void OnFilterTextChanged(string value) => ApplyFilter();
 
+    partial void OnListenPortChanged(int value) => ResetInvalidPort(value);
+
+    partial void OnListenPortChanged(int oldValue, int newValue) => StopCaptureOnChange(oldValue, newValue);
+
+    partial void OnCaptureModeChanged(int value) => OnStartButtonStateChanged(value);
+
+    partial void OnSelectedNetworkDataChanged(NetworkData value) => UpdateOverviewText(value);
+
+    partial void OnFilterOptionChanged(int value) => RefreshFilteredList(value);
+
+    partial void OnSwitchDoubleClickOptionChanged(int value) => OnDoubleClickOptionChanged(value);
+
     #region 제어
      
 
     [RelayCommand]
-    private Task StopCapture() => StartCaptureAsync();
+    private Task StopCapture() => StopProxy();
 
     [RelayCommand]
     private void StartCapture() => StartSelectedCapture();
 
     [RelayCommand]
-    private async Task RestartCapture() => await StopProxyAsync();
+    private async Task RestartCapture() => await StartCaptureAndSelectAsync();
 
     [RelayCommand]
     private void ClearDataList() => ClearEntries();
@@ -174,7 +183,7 @@ public sealed partial class CaptureViewModel : ObservableObject
     private void OnlyludCurrentOnlyFullUrl(NetworkData visitedItem) => AddUrlFilter(visitedItem);
 
     [RelayCommand]
-    private async Task InvokeDownloaderCurrentFullUrl(NetworkData visitedItem) => await HandleDoubleClickAsync(visitedItem);
+    private async Task InvokeDownloaderCurrentFullUrl(NetworkData visitedItem) => await CopyNetworkDataAsync(visitedItem);
 
     [RelayCommand]
     private void OpenPcapFile() => RefreshInterface();

@@ -14,7 +14,16 @@ using Serilog;
 
 public sealed partial class CaptureViewModel : ObservableObject
 {
-    public IAsyncRelayCommand<NetworkData> ConvertToRtmpCommand => ReplayCommand ??= new AsyncRelayCommand<NetworkData>(ProcessEntryAsync);
+    private AsyncRelayCommand<NetworkData>? ReplayCommand;
+    private AsyncRelayCommand? ConnectCommand;
+    private AsyncRelayCommand? DisconnectCommand;
+    private RelayCommand? FilterCommand;
+    private RelayCommand? toggleAutoDownloadModeCommand;
+    private RelayCommand<string>? SearchCommand;
+    private RelayCommand? ResetCommand;
+    private RelayCommand<string>? NavigateCommand;
+
+    public IAsyncRelayCommand<NetworkData> ConvertToRtmpCommand => ReplayCommand ??= new AsyncRelayCommand<NetworkData>(PlayEntryAsync);
 
     public IAsyncRelayCommand StartAndroidProxyModeCommand => ConnectCommand ??= new AsyncRelayCommand(ReloadAsync);
 
@@ -24,11 +33,11 @@ public sealed partial class CaptureViewModel : ObservableObject
 
     public IRelayCommand ToggleAutoDownloadModeCommand => toggleAutoDownloadModeCommand ??= new RelayCommand(ToggleAutoDownloadMode);
 
-    public IRelayCommand<string> TogglePolicyGroupEnabledCommand => SearchCommand ??= new RelayCommand<string>(TogglePolicyGroupEnabled);
+    public IRelayCommand<string> TogglePolicyGroupEnabledCommand => SearchCommand ??= new RelayCommand<string>(ToggleGroupStatus);
 
-    public IRelayCommand OpenAutoDownloadSettingsCommand => ResetCommand ??= new RelayCommand(OpenAutoDownloadSettings);
+    public IRelayCommand OpenAutoDownloadSettingsCommand => ResetCommand ??= new RelayCommand(OpenNotificationFilterWindow);
 
-    public IRelayCommand<string> AddHostToPolicyGroupCommand => NavigateCommand ??= new RelayCommand<string>(AddHostToPolicyGroup);
+    public IRelayCommand<string> AddHostToPolicyGroupCommand => NavigateCommand ??= new RelayCommand<string>(DomainLevelFilter);
 
     private async Task ReloadAsync()
     {
@@ -51,8 +60,8 @@ public sealed partial class CaptureViewModel : ObservableObject
             }
 
             IsAndroidButtonEnabled = false;
-            ServerStatus = "Android 프록시 시작 중...";
-            var result = await proxyServer.StartAsync(Port);
+            StatusText = "Android 프록시 시작 중...";
+            var result = await proxyServer.StartAsync(ListenPort);
 
             // Failure is detected only by the result text starting with the same string used as
             // the error caption; any other text counts as success.
@@ -80,7 +89,7 @@ public sealed partial class CaptureViewModel : ObservableObject
 
     private async Task ShowSnackbarMessage(string message, int DelayMs = 1500)
     {
-        if (settings?.ShowSnackbarMessages == true)
+        if (appSettings?.ShowSnackbarMessages == true)
         {
             MessageText = message;
             IsSnackbarActive = true;
@@ -88,6 +97,8 @@ public sealed partial class CaptureViewModel : ObservableObject
             IsSnackbarActive = false;
         }
     }
+
+    private Task OnRequestReceivedAsync(object sender, ConnectionRequest e) => ExportCertificateAsync(e);
 
     private async Task ExportCertificateAsync(ConnectionRequest request)
     {
@@ -220,10 +231,10 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// </summary>
     private void TrimNetworkDatas()
     {
-        if (settings.IsClearResults && NetworkDatas.Count > settings.AutoClearCount)
+        if (appSettings.IsClearResults && NetworkDatas.Count > appSettings.AutoClearCount)
         {
             // A limit of zero disables trimming, and this return also skips renumbering.
-            if (settings.AutoClearCount == 0)
+            if (appSettings.AutoClearCount == 0)
             {
                 return;
             }
@@ -236,12 +247,12 @@ public sealed partial class CaptureViewModel : ObservableObject
                 // kept entry is re-recorded below.
                 if (hasHostFilters)
                 {
-                    urlFilterSet.Clear();
+                    recordedUrls.Clear();
                 }
 
                 if (last != null)
                 {
-                    lock (networkDatasLock)
+                    lock (collectionLock)
                     {
                         NetworkDatas.Add(last);
                         RecordUrl(last.Url);
@@ -253,14 +264,14 @@ public sealed partial class CaptureViewModel : ObservableObject
                 Log.Error(ex, StringTable.Get(928549196));
             }
         }
-        else if (settings.IsShowLatestResults && NetworkDatas.Count > settings.LastResulstCount)
+        else if (appSettings.IsShowLatestResults && NetworkDatas.Count > appSettings.LastResulstCount)
         {
-            if (settings.LastResulstCount == 0)
+            if (appSettings.LastResulstCount == 0)
             {
                 return;
             }
 
-            while (NetworkDatas.Count > settings.LastResulstCount)
+            while (NetworkDatas.Count > appSettings.LastResulstCount)
             {
                 NetworkDatas.RemoveAt(0);
             }

@@ -33,13 +33,13 @@ public sealed partial class CaptureViewModel : ObservableObject
                 }
                 GetServiceHost().AddResponseHandler(OnResponseReceivedAsync);
                 GetServiceHost().AddRequestHandler(OnRequestReceivedAsync);
-                GetServiceHost().Start(Port);
+                GetServiceHost().Start(ListenPort);
                 // The system proxy is set from the first entry of the list returned by GetEndPoints, so
                 // that list must hold at least one SendNotifier before this line runs.
-                if (CobjectType != null && CobjectType.AutoSetSystemProxy)
+                if (appSettings != null && appSettings.AutoSetSystemProxy)
                     GetServiceHost().GetProxy().SetAsSystemProxy((SendNotifier)GetServiceHost().GetProxy().GetEndPoints()[0], ProxyMode2.AllHttp);//系统代理
 
-                string Mstr = await proxyServer.tbf(Port);
+                string Mstr = await proxyServer.UpdatePortAsync(ListenPort);
                 // A result beginning with this prefix is treated as a start failure: the error is
                 // shown and the running state and buttons are left untouched.
                 if (Mstr.StartsWith(StringTable.las(928535566)))
@@ -48,10 +48,10 @@ public sealed partial class CaptureViewModel : ObservableObject
                     return;
                 }
 
-                ServerStatus = "在线";
+                StatusText = "在线";
                 // Address and port are read from the first entry of the same list used for the
                 // system proxy above.
-                ProxyServerInfo = $"代理服务器地址{GetServiceHost().GetProxy().GetEndPoints().First().IpAddress}  接口{GetServiceHost().GetProxy().GetEndPoints().First().Port}";
+                StatusMessage = $"代理服务器地址{GetServiceHost().GetProxy().GetEndPoints().First().IpAddress}  接口{GetServiceHost().GetProxy().GetEndPoints().First().Port}";
                 IsStartButtonEnabled = false;
                 IsStopButtonEnabled = true;
                 ProxyServerIsRunning = true;
@@ -65,12 +65,12 @@ public sealed partial class CaptureViewModel : ObservableObject
             IsStopButtonEnabled = false;
             ProxyServerIsRunning = false;
             Log.Error(ex, "Error during StartProxy.");
-            ServerStatus = "服务器连接失败" + ex.Message;
+            StatusText = "服务器连接失败" + ex.Message;
             // The socket-forbidden message usually means the port is already bound, so the port
             // number is shown instead of the raw exception text.
             if (ex.ToString().Contains("an attempt was made to access a socket in a way forbidden by its"))
             {
-                MessageBox.Show("服务器连接失败" + Port.ToString() + "可能被其他应用占用", "未知错误," + "Can't start mitm proxy.", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show("服务器连接失败" + ListenPort.ToString() + "可能被其他应用占用", "未知错误," + "Can't start mitm proxy.", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             else
             {
@@ -109,12 +109,12 @@ public sealed partial class CaptureViewModel : ObservableObject
                 GetServiceHost().Stop();
                 ProxyServerIsRunning = false;
                 Log.Debug(StringTable.las(928547087));
-                ProxyServerInfo = string.Empty;
+                StatusMessage = string.Empty;
             }
 
             // UI state is reset whether or not the proxy was running, so Stop always leaves the
             // window in the idle layout.
-            ServerStatus = StringTable.las(928547096);
+            StatusText = StringTable.las(928547096);
             IsStartButtonEnabled = true;
             IsStopButtonEnabled = false;
             IsAndroidButtonEnabled = true;
@@ -132,7 +132,7 @@ public sealed partial class CaptureViewModel : ObservableObject
             IsAndroidProxyRunning = false;
             IsAndroidVpnAppConnected = false;
             Log.Error(ex, StringTable.las(928547111));
-            ServerStatus = StringTable.las(928547124) + ex.Message;
+            StatusText = StringTable.las(928547124) + ex.Message;
             MessageBox.Show(StringTable.las(928547124) + ex.Message);
         }
     }
@@ -141,11 +141,11 @@ public sealed partial class CaptureViewModel : ObservableObject
     {
         try
         {
-            await proxyServer.tbg();
+            await proxyServer.StopAsync();
             GetServiceHost().IsRunning();
             IsAndroidProxyRunning = false;
             IsAndroidButtonEnabled = true;
-            ServerStatus = StringTable.las(928547569);
+            StatusText = StringTable.las(928547569);
             IsAndroidVpnAppConnected = false;
         }
         catch (Exception ex)
@@ -160,7 +160,7 @@ public sealed partial class CaptureViewModel : ObservableObject
 
     private async Task StartCaptureAndSelectAsync()
     {
-        await StartCaptureAsync();
+        await StopProxy();
         StartSelectedCapture();
     }
 
@@ -181,7 +181,7 @@ public sealed partial class CaptureViewModel : ObservableObject
                     {
                         if (!IsUrlRecorded(parsed.Url))
                         {
-                            lock (lockObject)
+                            lock (collectionLock)
                             {
                                 // Ids are one-based and follow the collection count, e.g. the
                                 // third added item gets 3.
@@ -199,7 +199,7 @@ public sealed partial class CaptureViewModel : ObservableObject
                 // A URL already recorded is skipped, so each URL appears at most once in the list.
                 if (FilterMatcher.MatchesRequest(record, advancedFilter) && !IsUrlRecorded(record.Url))
                 {
-                    lock (lockObject)
+                    lock (collectionLock)
                     {
                         NetworkDatas.Add(record);
                         RecordUrl(record.Url);
@@ -232,7 +232,7 @@ public sealed partial class CaptureViewModel : ObservableObject
             // prefix and placed on the clipboard.
             if (downloadService != null)
             {
-                await downloadService.qlp(networkData);
+                await downloadService.DownloadAsync(networkData.Url);
             }
             else
             {

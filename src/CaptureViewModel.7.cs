@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
@@ -9,7 +10,7 @@ using Serilog;
 public sealed partial class CaptureViewModel : ObservableObject
 {
     /// <summary>
-    ///     Plays the selected captured entry in the stream player
+    ///     Restreams the captured entry to the local RTMP server (ConvertToRtmpCommand)
     /// </summary>
     private async Task PlayEntryAsync(NetworkData entry)
     {
@@ -37,10 +38,10 @@ public sealed partial class CaptureViewModel : ObservableObject
                     return;
                 }
 
-                // Any running stream is stopped first, so only one plays at a time. It is stopped
-                // even when the new URL then fails to play.
-                RtmpServerViewModel.StopPlayback();
-                if (await RtmpServerViewModel.PlayAsync(record.Url))
+                // The RTMP server is started before the stream is added, as in
+                // BrowserViewModel.ConvertToRtmp.
+                StreamManager.StartNginx();
+                if (await StreamManager.AddStreamAsync(record.Url))
                     ShowSnackbar(StringTable.Get(928548626), 1500);
                 else
                     MessageBox.Show(StringTable.Get(928548667), StringTable.Get(928552090), MessageBoxButton.OK,
@@ -58,9 +59,9 @@ public sealed partial class CaptureViewModel : ObservableObject
                     return;
                 }
 
-                // Playback is stopped before the new attempt, as in the RequestRecord branch.
-                RtmpServerViewModel.StopPlayback();
-                if (await RtmpServerViewModel.PlayAsync(item.Url))
+                // The server is started first, as in the RequestRecord branch.
+                StreamManager.StartNginx();
+                if (await StreamManager.AddStreamAsync(item.Url))
                     ShowSnackbar(StringTable.Get(928548626), 1500);
                 else
                     MessageBox.Show(StringTable.Get(928548667), StringTable.Get(928552090), MessageBoxButton.OK,
@@ -169,6 +170,16 @@ public sealed partial class CaptureViewModel : ObservableObject
                 return false;
 
             return data.Url.ToLower().Contains(Keyword) || data.ContentType.ToLower().Contains(Keyword);
+        }
+    }
+
+    private sealed class ClipboardCopier
+    {
+        public StringBuilder Buffer;
+
+        internal void CopyToClipboard()
+        {
+            Clipboard.SetText(Buffer.ToString());
         }
     }
 

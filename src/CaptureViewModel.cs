@@ -83,14 +83,20 @@ public sealed partial class CaptureViewModel : ObservableObject
     private bool isExporting = false;
     [ObservableProperty]
     private PolicyManager currentPolicy;
-    [ObservableProperty]
-    private bool isDetailVisible;
-    [ObservableProperty]
-    private ProxyMode sortOrder;
     private bool hasHostFilters = false;
     private readonly HashSet<string> recordedUrls = new HashSet<string>();
     [ObservableProperty] 
     private string currentUrl;
+    [ObservableProperty] private bool isStartButtonEnabled = true;
+    [ObservableProperty] private bool isStopButtonEnabled;
+    [ObservableProperty] private bool isAndroidButtonEnabled = true;
+    [ObservableProperty] private bool isAndroidProxyRunning;
+    [ObservableProperty] private bool isAndroidVpnAppConnected;
+    [ObservableProperty] private string overviewText;
+    [ObservableProperty] private string textJsonResponse;
+    [ObservableProperty] private int switchDoubleClickOption;
+    [ObservableProperty] private int switchPlayerOption;
+    [ObservableProperty] private int filterOption;
     #endregion
     #region INTERFACE PROPERTIES
     public ObservableCollection<NetworkData> NetworkDatas
@@ -120,7 +126,7 @@ public sealed partial class CaptureViewModel : ObservableObject
     public bool ProxyServerIsRunning
     {
         get => isProxyRunning;
-        set => isProxyRunning = value;
+        set => SetProperty(ref isProxyRunning, value);
     }
     
     public System.Collections.IList SelectedItems
@@ -164,7 +170,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         streamManager = streamManagerViewModel;
 
         appSettings = SettingsProvider.Load();
-        RightContentWidth = new GridLength(appSettings.RightContentWidth);
+        RightPanelWidth = new GridLength(appSettings.RightContentWidth);
         advancedFilter = appSettings.AdvFilterExpression ?? new FilterExpression();
         hasHostFilters = appSettings.EnableUrlDuplicateFilter;
         if (hasHostFilters)
@@ -173,7 +179,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         }
         
         LoadSettings();
-        InitializeView();
+        InitializeAutoDownloadConfig();
     }
     
     private ProxyServiceHost GetServiceHost()
@@ -219,7 +225,7 @@ public sealed partial class CaptureViewModel : ObservableObject
 
     public void SaveRightPanelWidth()
     {
-        appSettings.RightContentWidth = RightContentWidth.Value;
+        appSettings.RightContentWidth = RightPanelWidth.Value;
         SettingsProvider.Save(appSettings);
     }
 
@@ -241,7 +247,7 @@ public sealed partial class CaptureViewModel : ObservableObject
             {
                 foreach (NetworkData item in e.NewItems)
                 {
-                    OnNetworkDataAdded(item);
+                    CheckAutoDownloadEx(item);
                 }
             }
         });
@@ -295,8 +301,8 @@ public sealed partial class CaptureViewModel : ObservableObject
             // 8080. The first line reads appSettings without a null check, though, so a null
             // settings object throws there and lands in the catch, leaving every field unchanged.
             latestCount = appSettings?.LatestResultsCount ?? 100;
-            Port = appSettings?.DefaultPort ?? 8080;
-            SelectedCaptureMode = appSettings?.DefaultModel ?? 0;
+            ListenPort = appSettings?.DefaultPort ?? 8080;
+            CaptureMode = appSettings?.DefaultModel ?? 0;
             SwitchDoubleClickOption = appSettings?.DoubleClickOption ?? 0;
             SwitchPlayerOption = appSettings?.SwitchPlayerOption ?? 0;
         }
@@ -304,153 +310,6 @@ public sealed partial class CaptureViewModel : ObservableObject
         {
             Log.Error(ex.Message, "The method CaptureViewModel.LoadSettings caused an exception. "
                                        + "The message was shown to the user.");
-        }
-    }
-
-    private async Task OnResponseReceivedAsync(object sender, ConnectionRequest e)
-    {
-        // Handle null responses gracefully (expired sessions)
-        SessionFlow session = GetServiceHost().FindSession(e.HttpClient.Request.Url);
-        if (e.HttpClient.Response == null)
-        {
-            Log.Debug("ResponseReceived: Session {Url} - Response is null (likely expired). Skipping.", e.HttpClient.Request.Url);
-            return;
-        }
-
-        session.NetworkData.Response = new ResponseData
-        {
-            StatusCode = e.HttpClient.Response.Status.ToString(),
-            HeaderCollection = e.HttpClient.Response.Headers.Select(h => $"{h.Name}: {h.Value}").ToList(),
-            BodyCollection = new List<string> { e.HttpClient.Response.Body?.AsString ?? string.Empty }
-        };
-
-        // BodyLength is the character count of the raw body string, taken before any
-        // decompression. It is null when the response has no body.
-        session.NetworkData.Response.BodyLength = e.HttpClient.Response.Body?.AsString?.Length;
-
-        // Add metadata for non-text content types (images, gzip, actual file size)
-        try
-        {
-            var contentTypeHeader = e.HttpClient.Response.Headers?.FirstOrDefault(h =>
-                h.Name.Equals(StringTable.Get(92298345), StringComparison.OrdinalIgnoreCase))?.Value ?? string.Empty;
-
-            bool isTextContent = IsTextContent(contentTypeHeader);
-
-            // Check if body needs decompression first
-            string processedBody = null;
-            bool wasDecompressed = false;
-
-            // Decompression is tried only for non-text content types. A failure is logged at debug
-            // level and the raw body is used instead, so a bad stream never stops the response
-            // from being recorded.
-            if (!isTextContent && e.HttpClient.Response.Body != null)
-            {
-                try
-                {
-                    var decompressedResult = ContentFormatter.Decompress(e.HttpClient.Response.Body, contentTypeHeader);
-                    if (decompressedResult.WasDecompressed && decompressedResult.DecompressedBody != null)
-                    {
-                        processedBody = decompressedResult.DecompressedBody;
-                        wasDecompressed = true;
-                        Log.Debug("Successfully decompressed response body for {Url}", e.HttpClient.Request.Url);
-                    }
-                }
-                catch (Exception decompressionEx)
-                {
-                    Log.Debug(decompressionEx, "Failed to decompress response body for {Url}", e.HttpClient.Request.Url);
-                }
-            }
-
-            // Store the processed body for later use
-            if (wasDecompressed && processedBody != null)
-            {
-                // The compressed form is kept in BodyBeforeDecompression before BodyCollection is
-                // replaced, so both forms stay on the response. This happens only when Decompress
-                // reports success and returns a body.
-                session.NetworkData.Response.BodyBeforeDecompression = session.NetworkData.Response.BodyCollection;
-                session.NetworkData.Response.BodyCollection = new List<string> { processedBody };
-            }
-
-            var finalBody = processedBody ?? e.HttpClient.Response.Body?.AsString ?? string.Empty;
-            double actualFileSize = MediaInspector.GetFileSizeKb(finalBody);
-            var fileSizeDisplay = MediaInspector.GetFileSizeDisplay(finalBody);
-
-            Log.Debug(StringTable.Get(92298360), actualFileSize);
-
-
-            // Only non-text bodies above 100 kB, as measured on the decompressed body when there
-            // is one, go through image detection. Smaller binary bodies still get the "Binary
-            // content" line below, but never image format or dimensions.
-            bool shouldProcessAsImage = !isTextContent && actualFileSize > 100;
-            
-            if (shouldProcessAsImage)
-            {
-                var bodyString = finalBody;
-                
-                try
-                {
-                    // Detect image type and dimensions
-                    var (imageDetected, imageFormat, width, height) = MediaInspector.DetectImage(bodyString);
-                    
-                    if (imageDetected)
-                    {
-                        session.NetworkData.Response.ImageFormat = imageFormat;
-                        session.NetworkData.Response.ImageWidth = width;
-                        session.NetworkData.Response.ImageHeight = height;
-                        
-                        double fileSizeKB = actualFileSize;
-                        
-                        // Debug log the file size
-                        Log.Debug(StringTable.Get(92298355), 
-                            fileSizeKB, fileSizeDisplay, e.HttpClient.Response.Body?.AsString?.Length ?? 0, e.HttpClient.Request.Url);
-                        
-                        // Store actual file size in information field
-                        session.NetworkData.Information = $"Image size: {fileSizeDisplay} kB, {imageFormat}, {width} x {height}";
-                        
-                        // Mark as blob type
-                        session.NetworkData.Response.ResourceType = StringTable.Get(92211257);
-                    }
-                    else
-                    {
-                        session.NetworkData.Information = $"Binary content: {e.HttpClient.Response.ContentType}";
-                    }
-                }
-                catch (Exception imageEx)
-                {
-                    Log.Debug(imageEx, StringTable.Get(92298370), e.HttpClient.Request.Url);
-                    session.NetworkData.Information = $"Binary content: {e.HttpClient.Response.ContentType}";
-                }
-            }
-            else if (!isTextContent)
-            {
-                session.NetworkData.Information = $"Binary content: {e.HttpClient.Response.ContentType}";
-            }
-        }
-        catch (Exception ex)
-        {
-            Log.Debug(ex, StringTable.Get(92298402), 
-                e.HttpClient.Request.Url);
-        }
-        
-        // The detail panes are refreshed only when the session that just got its response is the
-        // one on screen. Other sessions show their data when selected.
-        if (SelectedSession == session)
-        {
-            TextBoxRequest = session.HeaderText;
-            TextBoxResponse = session.HeaderText;
-            if (session.ResponseBody != null)
-            {
-                try
-                {
-                    TextJsonResponse = ContentFormatter.FormatJson(session.ResponseBody);
-                }
-                catch (JsonException ex)
-                {
-                    Log.Error(ex, "Invalid JSON found in body.");
-                    // If formatting fails, display the original content
-                    TextJsonResponse = session.ResponseBody;
-                }
-            }
         }
     }
 
@@ -482,7 +341,7 @@ public sealed partial class CaptureViewModel : ObservableObject
     {
         try
         {
-            switch (SelectedCaptureMode)
+            switch (CaptureMode)
             {
                 case 0:
                     StartProxy();
@@ -490,16 +349,14 @@ public sealed partial class CaptureViewModel : ObservableObject
                 case 1:
                     RunApiServerAsync();
                     break;
-                // Mode 2 runs both start paths. Both call the same StartCapture and return early
-                // once capture has started, so the second call does nothing after a successful
-                // first. The status text is then overwritten only when the service host also
-                // initializes.
+                // Mode 2 runs both start paths: the proxy and the packet capture. The status text
+                // is then overwritten only when both are running.
                 case 2:
                     StartProxy();
                     RunApiServerAsync();
-                    if (NetworkMonitor.Started && GetServiceHost().Initialize())
+                    if (NetworkMonitor.Started && GetServiceHost().IsRunning())
                     {
-                        ServerStatus = StringTable.Get(928547220);
+                        StatusText = StringTable.Get(928547220);
                     }
                     break;
             }
@@ -528,19 +385,19 @@ public sealed partial class CaptureViewModel : ObservableObject
 
             IsStartButtonEnabled = false;
             IsStopButtonEnabled = true;
-            ServerStatus = StringTable.Get(92835202);
+            StatusText = StringTable.Get(92835202);
         }
         catch (Exception ex)
         {
             IsStartButtonEnabled = true;
             IsStopButtonEnabled = false;
             Log.Error(ex, StringTable.Get(92842970));
-            ServerStatus = StringTable.Get(931888513) + ex.Message;
+            StatusText = StringTable.Get(931888513) + ex.Message;
             System.Windows.MessageBox.Show(StringTable.Get(931886450) + ex.Message, StringTable.Get(931891854), MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
 
-    private void StartProxy()
+    private void StartInterfaceCapture()
     {
         try
         {
@@ -552,14 +409,14 @@ public sealed partial class CaptureViewModel : ObservableObject
 
             IsStartButtonEnabled = false;
             IsStopButtonEnabled = true;
-            ServerStatus = StringTable.Get(928546886);
+            StatusText = StringTable.Get(928546886);
         }
         catch (Exception ex)
         {
             IsStartButtonEnabled = true;
             IsStopButtonEnabled = false;
             Log.Error(ex, StringTable.Get(928546897));
-            ServerStatus = StringTable.Get(928547350) + ex.Message;
+            StatusText = StringTable.Get(928547350) + ex.Message;
             System.Windows.MessageBox.Show(StringTable.Get(928546934) + ex.Message, StringTable.Get(928547552), MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
@@ -692,40 +549,16 @@ public sealed partial class CaptureViewModel : ObservableObject
     #endregion
     #region LIBCORE
     /// <summary>
-    /// Initializes the network capture system by preparing the proxy service and attaching
-    /// its request and response handlers.
-    /// </summary>
-    public void InitializeProxy()
-    {
-        // The service host is initialized and the interface capture is stopped before handlers are
-        // attached. Started then shows the actual device state rather than an assumed one.
-        GetServiceHost().Initialize();
-
-        NetworkMonitor.StopCapture();
-        NetworkMonitor.Started = NetworkMonitor.SelectedNetworkInterface.Device.Started;
-
-        // Handlers are added on every call. Calling this method twice registers each handler
-        // twice, unless AddResponseHandler ignores duplicates.
-        GetServiceHost().AddResponseHandler(OnResponseReceivedAsync);
-        GetServiceHost().AddRequestHandler(OnRequestReceivedAsync);
-        GetServiceHost().Subscribe();
-
-        navigationService.Refresh();
-        ServerStatus = StringTable.Get(928547087);
-        ProxyServerInfo = string.Empty;
-    }
-
-    /// <summary>
     /// Updates the UI display to show the connection details of the selected session.
     /// Displays request headers and response content, including special formatting for JSON responses.
     /// Safely handles null session cases by clearing the display fields.
     /// </summary>
     private void UpdateSelectedSessionView()
     {
-        if (SelectedSession == null)
+        if (SelectedNetworkData == null)
         {
-            TextBoxRequest = string.Empty;
-            TextBoxResponse = string.Empty;
+            RequestSummary = string.Empty;
+            ResponseSummary = string.Empty;
             return;
         }
 
@@ -733,26 +566,26 @@ public sealed partial class CaptureViewModel : ObservableObject
         {
             // A record with no HttpClient has its header text and body cleared, so stale content
             // from an earlier state is never shown for it.
-            if (SelectedSession is RequestRecord record)
+            if (SelectedNetworkData is RequestRecord record)
             {
                 if (record.HttpClient == null)
                 {
                     record.HeaderText = string.Empty;
                     record.ResponseBody = string.Empty;
-                    TextBoxRequest = record?.HeaderText ?? string.Empty;
-                    TextBoxResponse = record?.HeaderText ?? string.Empty;
+                    RequestSummary = record?.HeaderText ?? string.Empty;
+                    ResponseSummary = record?.HeaderText ?? string.Empty;
                 }
                 else
                 {
-                    TextBoxRequest = record?.HttpClient.Request.ToHeaderText() ?? string.Empty;
-                    TextBoxResponse = record?.HttpClient.Response?.ToHeaderText() ?? string.Empty;
+                    RequestSummary = record?.HttpClient.GetSettings().Describe() ?? string.Empty;
+                    ResponseSummary = record?.HttpClient.GetResponseInfo()?.Describe() ?? string.Empty;
                     if (record?.ResponseBody != null)
                     {
                         try
                         {
                             TextJsonResponse = ContentFormatter.FormatJson(record.ResponseBody);
                         }
-                        catch (JsonException ex)
+                        catch (Newtonsoft.Json.JsonException ex)
                         {
                             Log.Error(ex, StringTable.Get(928547031));
                             // If formatting fails, display the original content
@@ -762,10 +595,10 @@ public sealed partial class CaptureViewModel : ObservableObject
                     }
                 }
             }
-            else if (SelectedSession is FullUrlItem urlItem)
+            else if (SelectedNetworkData is FullUrlItem urlItem)
             {
-                TextBoxRequest = urlItem.HeaderText;
-                TextBoxResponse = string.Empty;
+                RequestSummary = urlItem.HeaderText;
+                ResponseSummary = string.Empty;
                 TextJsonResponse = string.Empty;
             }
 

@@ -179,7 +179,7 @@ public sealed partial class ProxySetupViewModel : ObservableObject
         IsBusy = true;
         InstallStatus = MyLanguage.ConnectingToDevice;
 
-        string result = await _androidProxy.StartAsync(_captureViewModel.Port);
+        string result = await _androidProxy.StartAsync(_captureViewModel.ListenPort);
 
         IsBusy = false;
         InstallStatus = result;
@@ -234,7 +234,7 @@ public sealed partial class ProxySetupViewModel : ObservableObject
         if (string.IsNullOrEmpty(SelectedDevice))
             return;
 
-        int port = _captureViewModel.Port;
+        int port = _captureViewModel.ListenPort;
         // The null-forgiving operator hides a possible null here. Unlike RefreshQrCode, this path
         // does not check for a missing certificate before encoding it.
         X509Certificate2 certificate = _androidProxy.GetInstalledCertificate()!;
@@ -315,7 +315,7 @@ public sealed partial class ProxySetupViewModel : ObservableObject
             return;
         }
 
-        int port = _captureViewModel.Port;
+        int port = _captureViewModel.ListenPort;
         X509Certificate2 certificate = _androidProxy.GetInstalledCertificate()!;
         if (certificate is null)
         {

@@ -110,7 +110,7 @@ namespace App.Shell
                     services.AddSingleton<NetworkMonitorViewModel>();
                     services.AddTransient<SettingsViewModel>();
                     services.AddTransient<ProfileService>();
-                    services.AddTransient<SettingsWindow>();
+                    services.AddTransient<SetupWindow>();
                     services.AddSingleton<PacketCapture>();
                     services.AddSingleton<BrowserViewModel>();
                     services.AddTransient<ExportViewModel>();

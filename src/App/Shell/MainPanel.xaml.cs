@@ -74,7 +74,7 @@ public sealed partial class MainPanel : UserControl
         // Index 2 is the third column, the right panel, in the XAML layout. Its width after the
         // drag is copied to the bound property and then saved.
         ColumnDefinition rightColumn = ((Grid)((GridSplitter)sender).Parent).ColumnDefinitions[2];
-        viewModel.RightContentWidth = rightColumn.Width;
+        viewModel.RightPanelWidth = rightColumn.Width;
         viewModel.SaveRightPanelWidth();
     }
 

@@ -164,20 +164,15 @@ namespace App.Shell
             var proc = System.Diagnostics.Process.Start(psi);
         }
 
-        /// <summary>
-        /// Refreshes the list data first so the proxy state read below is current.
-        /// </summary>
         private async void ExitMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            await _viewModel!.DataListViewModel.LoadData();
-
             // A running proxy blocks exit completely; the user must stop it by hand.
             if (_viewModel!.DataListViewModel.IsStopButtonEnabled)
             {
                 MessageBox.Show("Please close the proxy server.", "Important", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
-            else if (_viewModel!.DataListViewModel.RtmpServerViewModel.IsRunning)
+            else if (_viewModel!.DataListViewModel.StreamManager.HasPendingStreams())
             {
                 var confirmResult = MessageBox.Show(
                     "RTMP server is still running. Close after RTMP server is stopped?",
@@ -187,9 +182,7 @@ namespace App.Shell
 
                 if (confirmResult == MessageBoxResult.OK)
                 {
-                    // Not awaited: Shutdown runs right after the stop is started, so the stop may
-                    // not finish.
-                    _viewModel.DataListViewModel.RtmpServerViewModel.StopRtmpServerAsync();
+                    _viewModel.DataListViewModel.StreamManager.StopAllFFmpegConversions();
                 }
                 else
                 {
@@ -210,13 +203,11 @@ namespace App.Shell
 
             if (_viewModel!.DataListViewModel.IsStopButtonEnabled)
             {
-                // The message uses ServerName from the proxy settings, so the text follows the
-                // configured server name.
-                MessageBox.Show("Please close " + _viewModel!.DataListViewModel.ProxyServerSetting.ServerName, "Important", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show("Please close " + "the proxy server.", "Important", MessageBoxButton.OK, MessageBoxImage.Error);
                 e.Cancel = true;
                 return;
             }
-            else if (_viewModel!.DataListViewModel.RtmpServerViewModel.IsRunning)
+            else if (_viewModel!.DataListViewModel.StreamManager.HasPendingStreams())
             {
                 var confirmResult = MessageBox.Show(
                     "RTMP server is still running. Close after RTMP server is stopped?",
@@ -224,11 +215,10 @@ namespace App.Shell
                     MessageBoxButton.YesNo,
                     MessageBoxImage.Stop);
 
-                // Yes only starts stopping the RTMP server (not awaited); closing goes on while it
-                // stops.
+                // Yes stops the push streams; closing goes on after that.
                 if (confirmResult == MessageBoxResult.Yes)
                 {
-                    _viewModel.DataListViewModel.RtmpServerViewModel.StopRtmpServerAsync();
+                    _viewModel.DataListViewModel.StreamManager.StopAllFFmpegConversions();
                 }
                 else
                 {

@@ -9,16 +9,16 @@ namespace App.Shell
     /// </summary>
     public sealed partial class SetupWindow : Window
     {
-        private SetupViewModel _viewModel;
+        private SettingsViewModel _viewModel;
 
         /// <summary>
-        /// The view model comes from the DI container, so SetupViewModel must be registered before
+        /// The view model comes from the DI container, so SettingsViewModel must be registered before
         /// this window is created.
         /// </summary>
         public SetupWindow()
         {
             InitializeComponent();
-            _viewModel = HostedApplication.GetServiceProvider().GetRequiredService<SetupViewModel>();
+            _viewModel = HostedApplication.GetServiceProvider().GetRequiredService<SettingsViewModel>();
             DataContext = _viewModel;
         }
 

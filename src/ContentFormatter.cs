@@ -2,7 +2,7 @@ using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-public sealed class JsonFormatter
+public sealed class ContentFormatter
 {
 	public static string FormatJson(string json)
 	{
