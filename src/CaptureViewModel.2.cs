@@ -66,7 +66,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         {
             var filters = new ContentMatcher();
 
-            string filterTextLower = FilterText ?? string.Empty.ToLower();
+            string filterTextLower = (FilterText ?? string.Empty).ToLower();
             filters.Keyword = filterTextLower;
 
             // FilterOption values outside 0 to 4 leave the view's current filter in place
@@ -175,7 +175,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         builder.AppendLine(" Id |       Host      |                    URL                      | ContentType");
         foreach (var item in selectedItems)
         {
-            builder.AppendLine($" {item.Id} | {item.Url} | {item.Host} | {item.Port} | {item.ContentType} ");
+            builder.AppendLine($" {item.Id} | {item.Host} | {item.Url} | {item.ContentType} ");
         }
 
         builder.AppendLine("=== Request End ===");
@@ -347,12 +347,12 @@ public sealed partial class CaptureViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Opens the settings window, where the advanced filter is edited.
+    /// Asks the navigation service to restart.
     /// </summary>
     [RelayCommand]
     public void RestartProxy()
     {
-        navigationService.OpenSettings();
+        navigationService.Restart();
     }
 
     /// <summary>

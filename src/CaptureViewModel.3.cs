@@ -66,7 +66,7 @@ public sealed partial class CaptureViewModel : ObservableObject
             {
                 Log.Information($"⚡ 自动下载触发: {url}");
 
-                // The parse runs fire-and-forget on the thread pool. Its exceptions are not seen
+                // The download runs fire-and-forget on the thread pool. Its exceptions are not seen
                 // by the catch below and are never awaited.
                 _ = Task.Run(async () =>
                 {
@@ -117,8 +117,9 @@ public sealed partial class CaptureViewModel : ObservableObject
         {
             existing.IsEnabled = group.IsEnabled;
             existing.MatchMode = group.MatchMode;
+            var rules = group.Rules.ToList();
             existing.Rules.Clear();
-            foreach (var rule in group.Rules)
+            foreach (var rule in rules)
             {
                 existing.Rules.Add(rule);
             }

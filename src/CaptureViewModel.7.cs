@@ -38,8 +38,9 @@ public sealed partial class CaptureViewModel : ObservableObject
                     return;
                 }
 
-                // The RTMP server is started before the stream is added, as in
-                // BrowserViewModel.ConvertToRtmp.
+                // Any running stream is stopped first, so only one plays at a time. It is stopped
+                // even when the new URL then fails to play.
+                StreamManager.StopAllFFmpegConversions();
                 StreamManager.StartNginx();
                 if (await StreamManager.AddStreamAsync(record.Url))
                     ShowSnackbar(StringTable.Get(928548626), 1500);
@@ -59,7 +60,8 @@ public sealed partial class CaptureViewModel : ObservableObject
                     return;
                 }
 
-                // The server is started first, as in the RequestRecord branch.
+                // Playback is stopped before the new attempt, as in the RequestRecord branch.
+                StreamManager.StopAllFFmpegConversions();
                 StreamManager.StartNginx();
                 if (await StreamManager.AddStreamAsync(item.Url))
                     ShowSnackbar(StringTable.Get(928548626), 1500);
@@ -114,8 +116,6 @@ public sealed partial class CaptureViewModel : ObservableObject
         internal bool MatchesKeyword(object item)
         {
             var data = (NetworkData)item;
-            // Only the data side is lower-cased, so the match ignores case only when Keyword is
-            // already lower-case.
             return data.Url.ToLower().Contains(Keyword) || data.ContentType.ToLower().Contains(Keyword);
         }
 

@@ -117,8 +117,8 @@ internal static class HttpParsingHelpers
         if (parts.Length > 2)
         {
             // A second label of three characters or fewer keeps the name as is, unless the first
-            // label is already "#".
-            if (parts[0] != "#" && parts[1].Length <= 3)
+            // label is already "*".
+            if (parts[0] != "*" && parts[1].Length <= 3)
             {
                 return str;
             }

@@ -8,7 +8,7 @@ using Microsoft.Extensions.DependencyInjection;
 /// </summary>
 public abstract class NavigationService
 {
-    public abstract void OpenSettings();
+    public abstract void Restart();
 }
 
 /// <summary>
@@ -25,9 +25,10 @@ public sealed class WindowNavigationService : NavigationService
     }
 
     /// <summary>
-    /// The settings window, where the advanced filter is edited, as a dialog.
+    /// The settings window, where the advanced filter is edited, as a dialog (OpenAdvancedFilter
+    /// reaches it through RestartProxy).
     /// </summary>
-    public override void OpenSettings()
+    public override void Restart()
     {
         SetupWindow window = services.GetRequiredService<SetupWindow>();
         window.Owner = Application.Current.MainWindow;

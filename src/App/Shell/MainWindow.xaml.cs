@@ -203,7 +203,7 @@ namespace App.Shell
 
             if (_viewModel!.DataListViewModel.IsStopButtonEnabled)
             {
-                MessageBox.Show("Please close " + "the proxy server.", "Important", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show("Please close " + _viewModel!.DataListViewModel.ProxyHost, "Important", MessageBoxButton.OK, MessageBoxImage.Error);
                 e.Cancel = true;
                 return;
             }
