@@ -84,7 +84,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         try
         {
             // The phone VPN session is ended before the local proxy is torn down.
-            if (IsAndroidVpnAppConnected)
+            if (IsAndroidProxyRunning)
                 await SaveAsync();
 
             if (NetworkMonitor.Started)

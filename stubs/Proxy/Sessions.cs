@@ -212,12 +212,9 @@ public sealed class ConnectionRequest : SocketConnection
     public async Task<byte[]> GetRequestBody(CancellationToken cancellationToken = default)
     {
         ContentResponse request = GetContext().GetSettings();
-        if (!request.IsPrepared())
+        // A body already relayed unread (a response handler asking for it) gives what was kept of it.
+        if (!request.IsPrepared() && !request.IsCloned())
         {
-            if (request.IsCloned())
-            {
-                throw new InvalidOperationException("The request body has already been sent on.");
-            }
             request.SetBytes(await GetPeerRegistry().ReadBodyAsync(request, true, this, cancellationToken));
             request.SetPrepared(true);
             request.SetCloned(true);
@@ -228,11 +225,8 @@ public sealed class ConnectionRequest : SocketConnection
     public void SetRequestBody(byte[] body)
     {
         ContentResponse request = GetContext().GetSettings();
-        if (request.IsTransferred())
-        {
-            throw new InvalidOperationException("The request has already been sent to the server.");
-        }
-        if (!request.IsPrepared() && request.HasContent())
+        // After the request went to the server the body is only kept on the session.
+        if (!request.IsTransferred() && !request.IsPrepared() && request.HasContent())
         {
             throw new InvalidOperationException("Read the request body before replacing it.");
         }
