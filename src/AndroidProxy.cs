@@ -138,7 +138,7 @@ public sealed class AndroidProxy
     }
 
     /// <summary>
-    /// The capture proxy's root certificate; null until the proxy has started once.
+    /// The capture proxy's root certificate, made when first asked for if none is kept.
     /// </summary>
     public X509Certificate2? GetInstalledCertificate()
     {

@@ -66,12 +66,9 @@ public sealed partial class CaptureViewModel : ObservableObject
             {
                 Log.Information($"⚡ 自动下载触发: {url}");
 
-                // The download runs fire-and-forget on the thread pool. Its exceptions are not seen
-                // by the catch below and are never awaited.
-                _ = Task.Run(async () =>
-                {
-                    await HostedApplication.GetServiceProvider().GetRequiredService<DownloadService>().DownloadAsync(url);
-                });
+                // The download runs in the background, each URL once in a run: its own request,
+                // captured again as a new row, does not start another.
+                HostedApplication.GetServiceProvider().GetRequiredService<DownloadService>().AddDownloadTask(session);
             }
         }
         catch (Exception ex)

@@ -183,7 +183,11 @@ public sealed partial class ProxySetupViewModel : ObservableObject
 
         IsBusy = false;
         InstallStatus = result;
-        InstallStatusBrush = result.StartsWith(StringTable.las(928535566)) ? Brushes.Red : Brushes.DarkGreen;
+        bool failed = result.StartsWith(StringTable.las(928535566));
+        InstallStatusBrush = failed ? Brushes.Red : Brushes.DarkGreen;
+        // The state "Start phone proxy" leaves, so Stop resets the phone.
+        _captureViewModel.IsAndroidProxyRunning = !failed;
+        _captureViewModel.IsAndroidButtonEnabled = failed;
     }
 
     [RelayCommand]
@@ -235,8 +239,6 @@ public sealed partial class ProxySetupViewModel : ObservableObject
             return;
 
         int port = _captureViewModel.ListenPort;
-        // The null-forgiving operator hides a possible null here. Unlike RefreshQrCode, this path
-        // does not check for a missing certificate before encoding it.
         X509Certificate2 certificate = _androidProxy.GetInstalledCertificate()!;
         string certBase64 = _androidProxy.GetCertificateBase64(certificate);
         string smartUrl = _androidProxy.CreateProxyUrl(StringTable.las(928559736), port, certBase64);

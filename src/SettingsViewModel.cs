@@ -5,6 +5,8 @@ using System.Net.NetworkInformation;
 using System.Windows;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using App.Shell;
+using Microsoft.Extensions.DependencyInjection;
 
 public sealed partial class SettingsViewModel : ObservableObject
 {
@@ -504,6 +506,7 @@ public sealed partial class SettingsViewModel : ObservableObject
 
         // 保存配置
         SettingsProvider.Save(configuration);
+        HostedApplication.GetServiceProvider().GetRequiredService<BrowserViewModel>().SetSettings(configuration);
 
         // 关闭窗口
         Application.Current.Windows.OfType<Window>().SingleOrDefault(w => w.IsActive)?.Close();

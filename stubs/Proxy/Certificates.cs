@@ -38,8 +38,15 @@ public sealed class CertificateManager
         this.store = store;
     }
 
-    /// <summary>The certificate that signs every intercepted host's certificate; set once the proxy has started.</summary>
-    public X509Certificate2? RootCertificate => rootCertificate;
+    /// <summary>The certificate that signs every intercepted host's certificate, loaded or made when first asked for.</summary>
+    public X509Certificate2? RootCertificate
+    {
+        get
+        {
+            EnsureRootCertificate();
+            return rootCertificate;
+        }
+    }
 
     /// <summary>Loads the kept root certificate, or makes and keeps a new one (the old host certificates then go).</summary>
     internal void EnsureRootCertificate()

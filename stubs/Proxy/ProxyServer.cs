@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Security;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
@@ -328,9 +329,20 @@ public sealed partial class SessionRefresher
             await RequestDispatcher.InvokeAsync(BeforeRequest, this, session, ErrorHandler);
         }
         HeaderStore response = session.GetContext().GetResponseInfo();
+        if (!response.IsTransferred() && IsOwnAddress(request.GetUri()))
+        {
+            // Sent on, a request to the proxy's own address would come back to it without end.
+            response = new HttpStatusException(HttpStatusCode.NotFound);
+            response.SetFormatVersion(request.GetFormatVersion());
+            response.Headers().Add(new Header3("Content-Length", "0"));
+            response.SetBytes(Array.Empty<byte>());
+            response.SetPrepared(true);
+            response.SetTransferred(true);
+            session.GetContext().SetResponseInfo(response);
+        }
         if (response.IsTransferred())
         {
-            // A handler answered; the request body is not sent on and the connection ends after.
+            // A handler, or the check above, answered; the request body is not sent on and the connection ends after.
             await session.SyphonOutBodyAsync(true, token);
             await HandleResponseAsync(session);
             await ConnectOnceAsync(session);
@@ -355,6 +367,21 @@ public sealed partial class SessionRefresher
         }
         await ConnectOnceAsync(session);
         return length != BodyFraming.UntilClose && !response.IsPrepared() && !BodyFraming.AsksToClose(request) && !BodyFraming.AsksToClose(response);
+    }
+
+    /// <summary>Whether a URL names an endpoint of this proxy: its port at an address of this machine.</summary>
+    private bool IsOwnAddress(Uri uri)
+    {
+        if (!endPoints.Any(endPoint => endPoint.Port == uri.Port))
+        {
+            return false;
+        }
+        if (uri.IsLoopback || string.Equals(uri.DnsSafeHost, Dns.GetHostName(), StringComparison.OrdinalIgnoreCase))
+        {
+            return true;
+        }
+        return IPAddress.TryParse(uri.DnsSafeHost, out IPAddress? address)
+            && NetworkInterface.GetAllNetworkInterfaces().Any(i => i.GetIPProperties().UnicastAddresses.Any(a => a.Address.Equals(address)));
     }
 
     /// <summary>Sends the request through the state machine in SessionRefresher.cs.</summary>

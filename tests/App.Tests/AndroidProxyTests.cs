@@ -52,6 +52,16 @@ public sealed class AndroidProxyTests : IDisposable
     }
 
     [Fact]
+    public void RootCertificateIsThereBeforeTheProxyHasStarted()
+    {
+        AndroidProxy proxy = new AndroidProxy(new ProxyServiceHost());
+
+        var root = proxy.GetInstalledCertificate();
+
+        Assert.Equal(root.RawData, Convert.FromBase64String(proxy.GetCertificateBase64(root)));
+    }
+
+    [Fact]
     public async Task AdbFailureOrNoPhoneGivesTheErrorCaption()
     {
         AndroidProxy proxy = WriteAdb(failReverse: true);

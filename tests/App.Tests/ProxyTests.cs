@@ -171,6 +171,17 @@ public sealed class ProxyTests : IDisposable
         Assert.Equal(origin.Port, row.Port);
     }
 
+    [Fact]
+    public async Task RequestToTheProxysOwnAddressIsAnsweredNotSentOn()
+    {
+        using HttpClient client = new HttpClient { Timeout = Timeout };
+
+        HttpResponseMessage response = await client.GetAsync($"http://127.0.0.1:{ProxyPort}/?cert=AAAA");
+
+        Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+        Assert.Equal(1, requestsSeen);
+    }
+
     [Theory]
     [InlineData("www.example.com", "*.example.com")]
     [InlineData("example.com", "example.com")]

@@ -16,6 +16,8 @@ namespace App.Shell
     public sealed partial class MainWindow3 : MetroWindow
     {
         MainViewModel? _viewModel;
+        // Set once the program is ending, so the closing that Shutdown brings asks nothing again.
+        bool _isExiting;
 
         /// <summary>
         /// Runs the mandatory update before InitializeComponent, so it starts before any XAML
@@ -190,6 +192,9 @@ namespace App.Shell
                 }
             }
 
+            // The RTMP server (nginx) ends with the program, after its push streams.
+            _isExiting = true;
+            _viewModel.DataListViewModel.StreamManager.StopNginx();
             // Shutdown is called before the log line, so the log line may not be written.
             Application.Current.Shutdown();
             Log.Information("CrazyURL - StartupUri=\"MainWindow.xaml\" - Exit");
@@ -200,6 +205,10 @@ namespace App.Shell
         /// </summary>
         private async void Window_Closing(object sender, CancelEventArgs e)
         {
+            if (_isExiting)
+            {
+                return;
+            }
 
             if (_viewModel!.DataListViewModel.IsStopButtonEnabled)
             {
@@ -238,6 +247,9 @@ namespace App.Shell
                 return;
             }
 
+            // The RTMP server (nginx) ends with the program, after its push streams.
+            _isExiting = true;
+            _viewModel.DataListViewModel.StreamManager.StopNginx();
             Application.Current.Shutdown();
             Log.Information("CrazyURL - StartupUri=\"MainWindow.xaml\" - Exit");
 
