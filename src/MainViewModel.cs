@@ -9,7 +9,7 @@ using Serilog;
 
 /// <summary>
 /// The main window's view model (DI singleton): the capture view model, the Android proxy, and the
-/// built-in browser with the check for the WebView2 runtime it needs.
+/// built-in browser with the check for the WebView2 runtime it needs, and the restream window.
 /// </summary>
 public sealed partial class MainViewModel : ObservableObject
 {
@@ -49,5 +49,14 @@ public sealed partial class MainViewModel : ObservableObject
     private void OpenBrowser()
     {
         services.GetRequiredService<MainWindow2>().Show();
+    }
+
+    /// <summary>
+    /// The restream window (ModalWindow), which lists the RTMP push streams.
+    /// </summary>
+    [RelayCommand]
+    private void OpenRestreams()
+    {
+        services.GetRequiredService<ModalWindow>().Show();
     }
 }

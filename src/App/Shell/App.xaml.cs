@@ -104,6 +104,7 @@ namespace App.Shell
                     services.AddSingleton<LicenseViewModel>();
                     services.AddTransient<DialogWindow>();
                     services.AddTransient<MainWindow2>();
+                    services.AddTransient<ModalWindow>();
                     services.AddSingleton<DeviceSettings, DeviceSettingsStore>();
                     services.AddSingleton<CaptureViewModel>();
                     services.AddSingleton<IRequestStore, RequestStore>();

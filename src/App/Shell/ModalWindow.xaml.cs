@@ -1,11 +1,17 @@
 using System.Windows;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace App.Shell;
 
+/// <summary>
+/// The restream window: the RTMP push streams of the StreamManagerViewModel singleton and its
+/// commands.
+/// </summary>
 public sealed partial class ModalWindow : Window
 {
     public ModalWindow(ConfigurationReader configurationReader, ConfigurationSettings settings)
     {
         InitializeComponent();
+        DataContext = HostedApplication.GetServiceProvider().GetRequiredService<StreamManagerViewModel>();
     }
 }
