@@ -165,9 +165,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         try
         {
             // 循环切换下载模式
-            int nextModeValue = (int)AutoDownloadMode + 1;
-            // The new value is the next enum ordinal; nothing here wraps it back to the first
-            // member.
+            int nextModeValue = ((int)AutoDownloadMode + 1) % Enum.GetValues<ProxyMode>().Length;
             AutoDownloadMode = (ProxyMode)nextModeValue;
             // 显示临时消息
             ShowSnackbar($"下载模式已切换为 {AutoDownloadMode} 模式", 2000);
