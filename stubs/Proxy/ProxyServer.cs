@@ -332,13 +332,10 @@ public sealed partial class SessionRefresher
         if (!response.IsTransferred() && IsOwnAddress(request.GetUri()))
         {
             // Sent on, a request to the proxy's own address would come back to it without end.
-            response = new HttpStatusException(HttpStatusCode.NotFound);
-            response.SetFormatVersion(request.GetFormatVersion());
-            response.Headers().Add(new Header3("Content-Length", "0"));
-            response.SetBytes(Array.Empty<byte>());
-            response.SetPrepared(true);
-            response.SetTransferred(true);
-            session.GetContext().SetResponseInfo(response);
+            NamedItemCollection headers = new NamedItemCollection();
+            headers.Add(new Header3("Content-Length", "0"));
+            session.SendResponse(HttpStatusCode.NotFound, Array.Empty<byte>(), headers, false);
+            response = session.GetContext().GetResponseInfo();
         }
         if (response.IsTransferred())
         {

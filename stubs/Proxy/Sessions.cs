@@ -269,8 +269,11 @@ public sealed class ConnectionRequest : SocketConnection
 
     /// <summary>Answers the client with body and headers of one's own; the server is not asked, or its answer is dropped.</summary>
     public void SendResponse(byte[] body, NamedItemCollection headers, bool closeServerConnection)
+        => SendResponse(HttpStatusCode.OK, body, headers, closeServerConnection);
+
+    internal void SendResponse(HttpStatusCode statusCode, byte[] body, NamedItemCollection headers, bool closeServerConnection)
     {
-        HeaderStore response = new HttpStatusException(HttpStatusCode.OK);
+        HeaderStore response = new HttpStatusException(statusCode);
         response.SetFormatVersion(GetContext().GetSettings().GetFormatVersion());
         response.Headers().AddRange(headers);
         response.SetBytes(body);
