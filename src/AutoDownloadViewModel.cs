@@ -668,9 +668,8 @@ public sealed partial class AutoDownloadViewModel : ObservableObject
     {
         _mainViewModel.IsAutoDownloadEnabled = IsAutoDownloadEnabled;
 
-        // Mode is always stored as RuleBased here, whatever IsGlobalMode and IsRuleBased hold in
-        // this window.
-        _mainViewModel.AutoDownloadMode = ProxyMode.RuleBased;
+        // The window's mode choice: global when IsGlobalMode is set, rule-based otherwise.
+        _mainViewModel.AutoDownloadMode = IsGlobalMode ? ProxyMode.Global : ProxyMode.RuleBased;
 
         // 清理主配置中已不存在于当前列表的策略组
         var groupsToRemove = _mainViewModel.AutoDownloadConfig.PolicyGroups.Where(g => !PolicyGroups.Any(p => p.Name == g.Name)).ToList();

@@ -183,9 +183,9 @@ public sealed partial class BrowserViewModel : ObservableObject
         // WebResourceRequested shows up only once, whichever event arrives first.
         if (!Adsites.Contains(request.Uri.ToString()))
         {
-            // Ids are one past the current count, so after a list clear they restart at 1. Adsites
-            // is not cleared on a plain clear, so an address seen before the clear is not added
-            // again until CleanList runs.
+            // Ids are one past the current count, so after a list clear they restart at 1. Every
+            // clear goes through CleanList, which empties Adsites too, so addresses seen before
+            // the clear are listed again.
             m3U8AnalyzerRecord.Id = BrowserItems.Count + 1;
             Adsites.Add(request.Uri.ToString());
             BrowserItems.Add(m3U8AnalyzerRecord);
@@ -215,7 +215,7 @@ public sealed partial class BrowserViewModel : ObservableObject
                 {
                     ResourceItem m3U8AnalyzerRecord =  new ResourceItem
                     {
-                        HeaderText = request.Headers.ToString() ?? string.Empty,
+                        HeaderText = string.Join("\r\n", requestHeaders.Select(_ => $"{_.Key}: {string.Join("; ", _.Value)}")),
                         Url = url,
                         ContentType = "application/x-mpegURL",
                         RequestHeaders =  requestHeaders.ToDictionary(_ => _.Key,
@@ -235,7 +235,7 @@ public sealed partial class BrowserViewModel : ObservableObject
                     {
                         RequestHeaders = requestHeaders.ToDictionary(_ => _.Key,
                             _ => string.Join("; ", _.Value)),
-                        HeaderText = request.Headers.ToString() ?? string.Empty,
+                        HeaderText = string.Join("\r\n", requestHeaders.Select(_ => $"{_.Key}: {string.Join("; ", _.Value)}")),
                         Url = url,
                         ContentType = "application/dash+xml",
                     };
@@ -258,6 +258,9 @@ public sealed partial class BrowserViewModel : ObservableObject
     [RelayCommand]
     public void Navigate()
     {
+        // Like the other navigation commands, this does nothing until the core is ready.
+        if (WebView is null || WebView.CoreWebView2 is null) return;
+
         Uri uri = null;
         // Input is handled in order: a complete absolute URI is used as is; text with a dot is
         // treated as a host and prefixed with http; anything else becomes a search query. Escaped
@@ -285,7 +288,7 @@ public sealed partial class BrowserViewModel : ObservableObject
         // the same setting.
         if (IsAutoClearBeforeNavigation)
         {
-            BrowserItems.Clear();
+            CleanList();
         }
 
         this.WebView.CoreWebView2.Navigate(uri.ToString());
@@ -344,7 +347,8 @@ public sealed partial class BrowserViewModel : ObservableObject
     private void NavigateToBookmark(string url)
     {
         Url = url;
-        WebView.CoreWebView2.Navigate(url);
+        if (WebView is not null && WebView.CoreWebView2 is not null)
+            WebView.CoreWebView2.Navigate(url);
     }
 
     [RelayCommand]
@@ -460,7 +464,7 @@ public sealed partial class BrowserViewModel : ObservableObject
         this.Url = e.Uri;
         if (IsAutoClearBeforeNavigation)
         {
-            BrowserItems.Clear();
+            CleanList();
         }
 
         // This reapplies the last zoom reported through ZoomFactorChanged, so the chosen zoom
@@ -610,13 +614,16 @@ public sealed partial class BrowserViewModel : ObservableObject
 
     #region 过滤重复的项目
 
+    // Addresses the duplicate filter has let through; CleanList empties it with the list.
+    private readonly HashSet<string> seenUrls = new HashSet<string>();
+
     private void FilterDuplicateBrowserItems()
     {
         if (this.IsFilterDuplicateItems)
         {
-            // The set is created once per toggle and is shared across filter calls. Only the first
-            // item the view evaluates for each address is kept.
-            var seenUrls = new HashSet<string>();
+            // The set is emptied once per toggle and when the list is cleaned, and is shared
+            // across filter calls. Only the first item the view evaluates for each address is kept.
+            seenUrls.Clear();
 
             // Assigning Filter replaces whatever filter is currently set, including the category
             // and text filter from FilterBrowserItems, and the reverse is also true.
@@ -653,6 +660,8 @@ public sealed partial class BrowserViewModel : ObservableObject
         BrowserItems.Clear();
         // Clearing Adsites as well lets addresses that were seen before be listed again.
         Adsites.Clear();
+        // The duplicate filter forgets the cleared addresses too, so re-captured items show.
+        seenUrls.Clear();
     }
 
     partial void OnSwitchDoubleClickOptionChanged(int value)

@@ -25,9 +25,8 @@ namespace App.Shell
         {
             string s = e.Text;
 
-            // If e.Text is empty, Length - 1 is -1 and char.IsDigit throws
-            // ArgumentOutOfRangeException.
-            if (char.IsDigit(s, e.Text.Length - 1) == false)
+            // An empty e.Text (e.g. during input-method composition) has no character to check.
+            if (s.Length > 0 && char.IsDigit(s, s.Length - 1) == false)
             {
                 e.Handled = true;
             }
