@@ -99,12 +99,14 @@ public sealed partial class ProxySetupViewModel : ObservableObject
         await Application.Current.Dispatcher.InvokeAsync(() => IsBusy = true);
 
         List<string>? devices = await _androidProxy.ListDevicesAsync();
-        // An empty list is reported as an error, and the previous Devices contents are kept. The
-        // list is cleared only when at least one device came back.
+        // An empty list is reported as an error, and the previous Devices contents go with it, so
+        // no disconnected device stays selectable.
         if (devices is null || devices.Count == 0)
         {
             await Application.Current.Dispatcher.InvokeAsync(() =>
             {
+                Devices.Clear();
+                OnDeviceSelectionChanged();
                 IsBusy = false;
                 InstallStatus = MyLanguage.ErrorRefreshingDevices;
                 InstallStatusBrush = Brushes.Red;
@@ -461,8 +463,7 @@ public sealed partial class ProxySetupViewModel : ObservableObject
                 InstallStatus = MyLanguage.FtLoadingADB;
                 IsBusy = true;
                 bool downloaded = await _androidProxy.DownloADB();
-                // After a successful download, an unavailable bridge leaves IsBusy true with no
-                // error status. Only a failed download clears it.
+                // After a successful download, an unavailable bridge is reported as not available.
                 if (downloaded)
                 {
                     InstallStatus = StringTable.las(928551605);
@@ -472,6 +473,12 @@ public sealed partial class ProxySetupViewModel : ObservableObject
                         InstallStatus = StringTable.las(928551280);
                         InstallStatusBrush = Brushes.DarkGreen;
                         await RefreshDevicesAsync();
+                    }
+                    else
+                    {
+                        IsBusy = false;
+                        InstallStatus = MyLanguage.FErrorLoadingADB;
+                        InstallStatusBrush = Brushes.Red;
                     }
                 }
                 else
