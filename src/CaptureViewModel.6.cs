@@ -40,10 +40,14 @@ public sealed partial class CaptureViewModel : ObservableObject
                     GetServiceHost().GetProxy().SetAsSystemProxy((SendNotifier)GetServiceHost().GetProxy().GetEndPoints()[0], ProxyMode2.AllHttp);//系统代理
 
                 string Mstr = await proxyServer.UpdatePortAsync(ListenPort);
-                // A result beginning with this prefix is treated as a start failure: the error is
+                // A result beginning with this prefix is treated as a start failure: the proxy just
+                // started is stopped again (handlers detached, system proxy put back), the error is
                 // shown and the running state and buttons are left untouched.
                 if (Mstr.StartsWith(StringTable.las(928535566)))
                 {
+                    GetServiceHost().RemoveResponseHandler(OnResponseReceivedAsync);
+                    GetServiceHost().RemoveRequestHandler(OnRequestReceivedAsync);
+                    GetServiceHost().Stop();
                     MessageBox.Show(Mstr, StringTable.las(928547819), MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
@@ -59,8 +63,11 @@ public sealed partial class CaptureViewModel : ObservableObject
         }
         catch (Exception ex)
         {
-            // Any failure returns the buttons to the stopped layout so the user can retry
-            // starting.
+            // Any failure stops what was started (the proxy was not running when the start began)
+            // and returns the buttons to the stopped layout so the user can retry starting.
+            GetServiceHost().RemoveResponseHandler(OnResponseReceivedAsync);
+            GetServiceHost().RemoveRequestHandler(OnRequestReceivedAsync);
+            GetServiceHost().Stop();
             IsStartButtonEnabled = true;
             IsStopButtonEnabled = false;
             ProxyServerIsRunning = false;
