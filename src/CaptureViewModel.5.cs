@@ -48,9 +48,9 @@ public sealed partial class CaptureViewModel : ObservableObject
             IsAndroidProxyRunning = true;
             if (!GetServiceHost().IsRunning())
             {
-                // This call is not awaited, so the host is checked again at once and may still
-                // report not running.
-                RunApiServerAsync();
+                // The phone is pointed at the capture proxy, so the proxy is started (not the packet
+                // capture) and awaited before the host is checked again.
+                await StartProxy();
                 if (!GetServiceHost().IsRunning())
                 {
                     MessageBox.Show(StringTable.Get(928547613), StringTable.Get(928535566), MessageBoxButton.OK, MessageBoxImage.Error);

@@ -11,11 +11,12 @@ using System.Windows;
 public sealed partial class CaptureViewModel : ObservableObject
 {
     /// <summary>
-    /// Bound as a command via RelayCommand; as async void, any exception escaping the try would go
-    /// unobserved, so every failure path must stay inside the catch below.
+    /// Bound as a command via RelayCommand; StartSelectedCapture does not await it, so an exception
+    /// escaping the try would go unobserved, and every failure path must stay inside the catch below.
+    /// The phone proxy start awaits it, so it sees the proxy's state after the whole start.
     /// </summary>
     [RelayCommand]
-    internal async void StartProxy()
+    internal async Task StartProxy()
     {
         try
         {
