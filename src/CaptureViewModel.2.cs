@@ -325,11 +325,11 @@ public sealed partial class CaptureViewModel : ObservableObject
             return;
 
         string qrString = obj.Url;
-        QRCodeGenerator qrGenerator = new QRCodeGenerator();
+        using QRCodeGenerator qrGenerator = new QRCodeGenerator();
         // Error-correction level Q lets the code be read with roughly a quarter of its modules
         // damaged, at the cost of a larger symbol.
-        QRCodeData qrCodeData = qrGenerator.CreateQrCode(qrString, QRCodeGenerator.ECCLevel.Q);
-        QRCode qRCode = new QRCode(qrCodeData);
+        using QRCodeData qrCodeData = qrGenerator.CreateQrCode(qrString, QRCodeGenerator.ECCLevel.Q);
+        using QRCode qRCode = new QRCode(qrCodeData);
         // The first argument is the pixel size of each module. A 25-module code therefore renders
         // at 425 pixels per side, plus the quiet zone.
         System.Drawing.Bitmap qrCodeImage = qRCode.GetGraphic(17, I18n._uC0F2, I18n._uC0F3, true);

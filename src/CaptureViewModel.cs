@@ -482,8 +482,9 @@ public sealed partial class CaptureViewModel : ObservableObject
     }
 
     /// <summary>
-    /// These two methods are handed to the network monitor as its packet filter, so they may run on
-    /// its capture thread. recordedUrls is a plain HashSet with no lock here.
+    /// These two methods are handed to the network monitor as its packet filter, which calls them
+    /// through the UI dispatcher, as the proxy handler, the list trimming and the settings do, so
+    /// recordedUrls, a plain HashSet with no lock here, is only used on the UI thread.
     /// </summary>
     private void RecordUrl(string url)
     {
