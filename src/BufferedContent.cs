@@ -84,11 +84,11 @@ public abstract class BufferedContent {
     }
 
     /// <summary>
-    /// Returns -1 when the header is absent, not a number, or negative, so callers can treat -1 as
-    /// "no known length".
+    /// Reads ConfigKeys.Known04, or ConfigKeys.Known05 when that is absent. Returns -1 when the header is
+    /// absent, not a number, or negative, so callers can treat -1 as "no known length".
     /// </summary>
     public long GetContentLength() {
-        string? value = Headers().GetValue(ConfigKeys.Known04);
+        string? value = Headers().GetValue(ConfigKeys.Known04) ?? Headers().GetValue(ConfigKeys.Known05);
         if (value == null) {
             return -1L;
         }
@@ -99,7 +99,7 @@ public abstract class BufferedContent {
     }
 
     /// <summary>
-    /// A negative length removes the header. A non-negative length is written under ConfigKeys.Known05
+    /// A negative length removes the header under both keys. A non-negative length is written under ConfigKeys.Known05
     /// once the format version reaches Header3.GetLegacyVersion(), otherwise under ConfigKeys.Known04, and then
     /// clears the formatted flag.
     /// </summary>
@@ -108,9 +108,8 @@ public abstract class BufferedContent {
             Headers().SetValue(GetFormatVersion() >= Header3.GetLegacyVersion() ? ConfigKeys.Known05 : ConfigKeys.Known04, length.ToString());
             SetFormatted(false);
         } else {
-            // Only the ConfigKeys.Known04 header is removed here, so a length stored under
-            // ConfigKeys.Known05 stays.
             Headers().Remove(ConfigKeys.Known04);
+            Headers().Remove(ConfigKeys.Known05);
         }
     }
 

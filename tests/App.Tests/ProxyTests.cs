@@ -191,6 +191,18 @@ public sealed class ProxyTests : IDisposable
         Assert.Equal(certificateName, HttpParsingHelpers.NormalizeHostName(host, false));
     }
 
+    [Fact]
+    public void Http2BodyLengthIsReadBackAndDroppedWhenTheBodyTurnsChunked()
+    {
+        HeaderStore response = new HeaderStore();
+        response.SetFormatVersion(HttpVersion.Version20);
+        response.SetContentLength(5);
+        Assert.Equal(5, response.GetContentLength());
+        response.SetFormatted(true);
+        Assert.Equal(-1, response.GetContentLength());
+        Assert.DoesNotContain(response.Headers(), header => header.Name == ConfigKeys.Known05.Value);
+    }
+
     public void Dispose()
     {
         host.Stop();
