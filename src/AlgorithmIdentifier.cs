@@ -23,7 +23,7 @@ internal sealed class AlgorithmIdentifier : BaseNode
         // A single element fills only one field; its type decides which one.
         if (sequence.GetCount() == 1)
         {
-            if (sequence[0].ToAsn1Object() is ArrayValue)
+            if (sequence[0].ToAsn1Object() is ObjectIdentifier)
             {
                 algorithm = ObjectIdentifier.GetInstance(sequence[0]);
                 parameters = null;

@@ -11,7 +11,7 @@ internal sealed class ByteBufferStream : Stream
 
     public ByteBufferStream()
     {
-        buffer = new ByteBuffer2();
+        buffer = new ByteBuffer2(0);
     }
 
     public int AvailableCount()

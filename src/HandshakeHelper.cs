@@ -154,13 +154,13 @@ internal abstract partial class HandshakeHelper
 	internal static short[] IntersectShorts(short[] first, short[] second)
 	{
 		// The result is sized to the shorter input, so it can never overflow: each kept value is
-		// taken from the second array and checked against the first, so no more than the shorter
-		// length can match. Order follows the second array.
+		// taken from the second array, checked against the first and kept once, so no more than the
+		// shorter length can match. Order follows the second array.
 		short[] result = new short[Math.Min(first.Length, second.Length)];
 		int count = 0;
 		for (int i = 0; i < second.Length; i++)
 		{
-			if (ArrayUtil.zgf(first, second[i]))
+			if (ArrayUtil.zgf(first, second[i]) && Array.IndexOf(result, second[i], 0, count) < 0)
 			{
 				result[count++] = second[i];
 			}

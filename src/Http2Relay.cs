@@ -96,7 +96,7 @@ internal static class Http2Relay
             bool endStream = false;
             BufferedContent content = null;
 
-            if (readFrameType == FrameKind.Data || readFrameType == FrameKind.Headers)
+            if (readFrameType == FrameKind.Data || readFrameType == FrameKind.Headers || readFrameType == FrameKind.PushPromise)
             {
                 if (streamIdClientSessions.TryGetValue(frameId, out matchTarget) == false)
                 {
@@ -140,7 +140,7 @@ internal static class Http2Relay
                     dataBuffer.Write(buffer, processedSize, dataLength);
                 }
             }
-            else if (readFrameType == FrameKind.Headers)
+            else if (readFrameType == FrameKind.Headers || readFrameType == FrameKind.PushPromise)
             {
                 bool
 

@@ -229,9 +229,9 @@ internal sealed class FallbackDeriveBytes : System.Security.Cryptography.DeriveB
     }
 
     /// <summary>
-    /// If the platform deriver throws, a fresh managed deriver is built from the stored password,
-    /// salt and iterations, and the bytes are taken from its start. This assumes both derivers
-    /// produce the same output stream for the same inputs.
+    /// If the platform deriver throws or is unavailable, a managed deriver is built once from the
+    /// stored password, salt and iterations and gives this and every later call's bytes, taken from
+    /// its start. This assumes both derivers produce the same output stream for the same inputs.
     /// </summary>
     public override byte[] GetBytes(int count)
     {
@@ -249,7 +249,10 @@ internal sealed class FallbackDeriveBytes : System.Security.Cryptography.DeriveB
         }
         if (result == null)
         {
-            _inner = new ManagedDeriveBytes(_password, _salt, _iterations);
+            if (!(_inner is ManagedDeriveBytes))
+            {
+                _inner = new ManagedDeriveBytes(_password, _salt, _iterations);
+            }
             result = _inner.GetBytes(count);
         }
         return result;
@@ -719,6 +722,9 @@ public static class NtpClock
             using (System.Net.Sockets.Socket socket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp))
             {
                 socket.Connect(endPoint);
+                // A lost reply or a silent server ends Receive after 3 s with an exception, so the
+                // caller's attempt loop can try again.
+                socket.ReceiveTimeout = 3000;
                 socket.Send(ntpData);
                 socket.Receive(ntpData);
                 socket.Close();
