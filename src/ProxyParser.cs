@@ -15,7 +15,8 @@ public sealed class ProxyParser
 		text = string.Empty;
 		try
 		{
-			JsonElement rootElement = JsonDocument.Parse(responseBody, default(JsonDocumentOptions)).RootElement;
+			using JsonDocument jsonDocument = JsonDocument.Parse(responseBody, default(JsonDocumentOptions));
+			JsonElement rootElement = jsonDocument.RootElement;
 			rootElement = rootElement.GetProperty("data");
 			rootElement = rootElement.GetProperty("stream");
 			rootElement = rootElement.GetProperty("url");
@@ -24,7 +25,7 @@ public sealed class ProxyParser
 			string? @string = rootElement.GetString();
 			// The HLS url value is itself a JSON document, so it is parsed a second time to reach
 			// cdn.cg.
-			JsonDocument jsonDocument2 = JsonDocument.Parse(@string!, default(JsonDocumentOptions));
+			using JsonDocument jsonDocument2 = JsonDocument.Parse(@string!, default(JsonDocumentOptions));
 			rootElement = jsonDocument2.RootElement;
 			rootElement = rootElement.GetProperty("cdn");
 			rootElement = rootElement.GetProperty("cg");

@@ -99,7 +99,7 @@ internal sealed class BinaryCurve193 : bgp
         return true;
     }
 
-    public int GetCofactor()
+    public int GetMiddleExponent()
     {
         return 15;
     }
