@@ -188,8 +188,9 @@ public sealed class PacketCapture
             if (logItem != null)
             {
                 // The list is bound to the screen, so the record is filtered and added on the UI
-                // thread; Invoke blocks this capture callback until that is done.
-                Application.Current.Dispatcher.Invoke(() => FilterAndAddResult(logItem));
+                // thread; the callback only queues it there and does not wait, so a Detach on the UI
+                // thread (which waits for this capture thread) cannot deadlock with it.
+                _ = Application.Current.Dispatcher.InvokeAsync(() => FilterAndAddResult(logItem));
             }
         }
         catch (Exception ex)
@@ -260,11 +261,12 @@ public sealed class PacketCapture
     private void RefreshFilteredCollection()
     {
         // The matches are copied out with ToList before Clear, because the query is lazy and would
-        // otherwise read the emptied collection.
-        List<NetworkData> filteredItems = _items.Where(item => FilterMatcher.MatchesRequest(item, _advFilterExpression)).ToList();
-        _items.Clear();
+        // otherwise read the emptied collection. Snapshot, Clear and re-add all run under the shared
+        // lock, so a record the owner adds meanwhile is neither lost nor added mid-enumeration.
         lock (_collectionLock)
         {
+            List<NetworkData> filteredItems = _items.Where(item => FilterMatcher.MatchesRequest(item, _advFilterExpression)).ToList();
+            _items.Clear();
             foreach (NetworkData filteredItem in filteredItems)
             {
                 _items.Add(filteredItem);

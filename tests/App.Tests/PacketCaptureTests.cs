@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using System.Net;
 using System.Net.NetworkInformation;
 using PacketDotNet;
@@ -51,6 +52,40 @@ public class PacketCaptureTests
         {
             File.Delete(path);
         }
+    }
+
+    [Fact]
+    public void ApplyingAFilterLosesNoRecordTheOwnerAddsUnderTheSharedLock()
+    {
+        // The owner (the capture list) adds rows under the lock it shares through BindRecords while
+        // the settings apply a filter that lets every row through.
+        var items = new ObservableCollection<NetworkData>();
+        var collectionLock = new object();
+        var capture = new PacketCapture();
+        capture.BindRecords(items, collectionLock);
+        const int count = 2000;
+        for (int i = 0; i < count / 2; i++)
+        {
+            items.Add(new FullUrlItem { Url = "http://example.com/" + i });
+        }
+        var adder = Task.Run(() =>
+        {
+            for (int i = count / 2; i < count; i++)
+            {
+                lock (collectionLock)
+                {
+                    items.Add(new FullUrlItem { Url = "http://example.com/" + i });
+                }
+                Thread.Yield();
+            }
+        });
+        while (!adder.IsCompleted)
+        {
+            capture.ApplyFilter(new FilterExpression());
+        }
+        adder.Wait();
+        Assert.Equal(count, items.Count);
+        Assert.Equal(count, items.Select(item => item.Url).Distinct().Count());
     }
 
     [Fact]
