@@ -254,6 +254,11 @@ public sealed partial class NetworkMonitorViewModel : ObservableObject
                 {
                     return false;
                 }
+                // Ethernetのみ表示
+                if (ShowEthernetInterfaces && !ni.Description.ToUpper().Contains("ETHERNET"))
+                {
+                    return false;
+                }
 
                 return true;
             }
@@ -356,15 +361,20 @@ public sealed partial class NetworkMonitorViewModel : ObservableObject
             return;
         }
 
-        foreach (DeviceViewModel networkInterface in NetworkInterfaces)
+        // The adapters are polled on the UI thread, which alone rebuilds the list and opens or
+        // releases the devices, so the poll never runs in the middle of those.
+        Application.Current.Dispatcher.Invoke(() =>
         {
-            // Any adapter that is not running is reopened so its packet count keeps updating.
-            if (!networkInterface.Device.Started)
+            foreach (DeviceViewModel networkInterface in NetworkInterfaces)
             {
-                networkInterface.OpenDevice();
+                // Any adapter that is not running is reopened so its packet count keeps updating.
+                if (!networkInterface.Device.Started)
+                {
+                    networkInterface.OpenDevice();
+                }
+                networkInterface.UpdatePacketCount();
             }
-            networkInterface.UpdatePacketCount();
-        }
+        });
         // With no selection the displayed count keeps its last value. A selected adapter that is
         // not started shows 0.
         if (SelectedNetworkInterface != null)
