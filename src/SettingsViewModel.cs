@@ -193,12 +193,13 @@ public sealed partial class SettingsViewModel : ObservableObject
         this.packetCapture = packetCapture;
         configuration = SettingsProvider.Load();
 
-        // A stored configuration with no filter is first written back from this object's field
-        // defaults. This happens before LoadSetting runs, so the load that follows finds a filter
-        // and gets non-null defaults.
+        // A stored configuration with no filter is loaded first and then written back with the
+        // default filter, so the other stored settings are kept and the load that follows finds a
+        // filter and gets non-null defaults.
         if (configuration.AdvFilterExpression is null)
         {
             // 恢复默认启动参数
+            LoadSetting();
             SaveSettings();
         }
 
@@ -338,10 +339,10 @@ public sealed partial class SettingsViewModel : ObservableObject
                 if (parts.Length != 2) continue; // 跳过无效行
 
                 var key = parts[0].Trim();
-                // Empty entries are kept. "80;;443" yields "80", "", "443", and the empty string
-                // is passed on as a value.
+                // Empty entries are dropped. "80;;443" yields "80", "443", and a line without values
+                // leaves the category empty, so it gets its default below.
                 var rawValues = parts[1].Trim().Split(';'); // 只按分号分割
-                var values = rawValues.Select(v => v.Trim()).ToList();
+                var values = rawValues.Select(v => v.Trim()).Where(v => v.Length > 0).ToList();
 
                 // Keys are lower-cased, so "Type" and "TYPE" both match. The Chinese keys are
                 // unaffected by this. If a key appears on several lines, the last line's values
@@ -508,8 +509,9 @@ public sealed partial class SettingsViewModel : ObservableObject
         SettingsProvider.Save(configuration);
         HostedApplication.GetServiceProvider().GetRequiredService<BrowserViewModel>().SetSettings(configuration);
 
-        // 关闭窗口
-        Application.Current.Windows.OfType<Window>().SingleOrDefault(w => w.IsActive)?.Close();
+        // 关闭窗口: only the window bound to this view model (the settings window); on the
+        // constructor path no window is bound to it yet, so nothing closes.
+        Application.Current.Windows.OfType<Window>().SingleOrDefault(w => w.DataContext == this)?.Close();
     }
     #endregion
 }
