@@ -262,17 +262,19 @@ public sealed partial class BrowserViewModel : ObservableObject
         if (WebView is null || WebView.CoreWebView2 is null) return;
 
         Uri uri = null;
-        // Input is handled in order: a complete absolute URI is used as is; text with a dot is
-        // treated as a host and prefixed with http; anything else becomes a search query. Escaped
+        // Input is handled in order: a complete absolute URI is used as is; text with a dot that
+        // parses as a host is prefixed with http; anything else becomes a search query. Escaped
         // spaces are turned into "+", and empty parts are dropped, so "a  b" becomes "q=a+b".
         if (System.Uri.IsWellFormedUriString(this.Url, UriKind.Absolute))
         {
             // If the input is a complete URI
             uri = new Uri(this.Url);
         }
-        else if (!this.Url.Contains(StringTable.las(928700857)) && this.Url.Contains("."))
+        else if (!this.Url.Contains(StringTable.las(928700857)) && this.Url.Contains(".")
+                 && Uri.TryCreate("http://" + this.Url, UriKind.Absolute, out _))
         {
-            // If the input is a domain or IP address with a port number
+            // If the input is a domain or IP address with a port number; dotted text that cannot
+            // be a host (".net", "hello.world!") is searched below instead of throwing.
             uri = new Uri("http://" + this.Url);
         }
         else
@@ -702,18 +704,27 @@ public sealed partial class BrowserViewModel : ObservableObject
         if (browserItem is null) return;
         
         var text = browserItem.Url ;
-        QRCodeGenerator qrGenerator = new QRCodeGenerator();
-        // Uses error correction level Q. The whole address is encoded as the text of the code.
-        QRCodeData qrCodeData = qrGenerator.CreateQrCode(text, QRCodeGenerator.ECCLevel.Q);
-        
-        // Renders with 20 pixels per module in the given colours, then shows the result in a
-        // non-modal preview window.
-        var artCode =  new ArtQRCode(qrCodeData).GetGraphic(20, System.Drawing.Color.DarkGreen, System.Drawing.Color.LimeGreen, System.Drawing.Color.DarkGray);
+        try
+        {
+            using QRCodeGenerator qrGenerator = new QRCodeGenerator();
+            // Uses error correction level Q. The whole address is encoded as the text of the code;
+            // an address longer than it holds (1663 bytes) throws, and the message is shown below.
+            using QRCodeData qrCodeData = qrGenerator.CreateQrCode(text, QRCodeGenerator.ECCLevel.Q);
 
-        ImagePreviewWindow qrCodeWindow = new ImagePreviewWindow();
-        qrCodeWindow.ShowBitmap(artCode);
-        qrCodeWindow.Show();
+            // Renders with 20 pixels per module in the given colours, then shows the result in a
+            // non-modal preview window.
+            using var artQrCode = new ArtQRCode(qrCodeData);
+            var artCode = artQrCode.GetGraphic(20, System.Drawing.Color.DarkGreen, System.Drawing.Color.LimeGreen, System.Drawing.Color.DarkGray);
 
+            ImagePreviewWindow qrCodeWindow = new ImagePreviewWindow();
+            qrCodeWindow.ShowBitmap(artCode);
+            qrCodeWindow.Show();
+        }
+        catch (Exception ex)
+        {
+            Log.Error(ex, "Generate QR code");
+            MessageBox.Show(ex.Message, "提示", MessageBoxButton.OK, MessageBoxImage.Warning);
+        }
     }
 
     [RelayCommand]

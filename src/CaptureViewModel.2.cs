@@ -325,19 +325,28 @@ public sealed partial class CaptureViewModel : ObservableObject
             return;
 
         string qrString = obj.Url;
-        using QRCodeGenerator qrGenerator = new QRCodeGenerator();
-        // Error-correction level Q lets the code be read with roughly a quarter of its modules
-        // damaged, at the cost of a larger symbol.
-        using QRCodeData qrCodeData = qrGenerator.CreateQrCode(qrString, QRCodeGenerator.ECCLevel.Q);
-        using QRCode qRCode = new QRCode(qrCodeData);
-        // The first argument is the pixel size of each module. A 25-module code therefore renders
-        // at 425 pixels per side, plus the quiet zone.
-        System.Drawing.Bitmap qrCodeImage = qRCode.GetGraphic(17, I18n._uC0F2, I18n._uC0F3, true);
+        try
+        {
+            using QRCodeGenerator qrGenerator = new QRCodeGenerator();
+            // Error-correction level Q lets the code be read with roughly a quarter of its modules
+            // damaged, at the cost of a larger symbol. A URL longer than it holds (1663 bytes)
+            // throws, and the message is shown below.
+            using QRCodeData qrCodeData = qrGenerator.CreateQrCode(qrString, QRCodeGenerator.ECCLevel.Q);
+            using QRCode qRCode = new QRCode(qrCodeData);
+            // The first argument is the pixel size of each module. A 25-module code therefore renders
+            // at 425 pixels per side, plus the quiet zone.
+            System.Drawing.Bitmap qrCodeImage = qRCode.GetGraphic(17, I18n._uC0F2, I18n._uC0F3, true);
 
-        // Show QR in a child window
-        ImagePreviewWindow qRCodeWindow = new ImagePreviewWindow();
-        qRCodeWindow.ShowBitmap(qrCodeImage);
-        qRCodeWindow.Show();
+            // Show QR in a child window
+            ImagePreviewWindow qRCodeWindow = new ImagePreviewWindow();
+            qRCodeWindow.ShowBitmap(qrCodeImage);
+            qRCodeWindow.Show();
+        }
+        catch (Exception ex)
+        {
+            Log.Error(ex, "Error while showing QR code");
+            MessageBox.Show(ex.Message, I18n._60CDE, MessageBoxButton.OK, MessageBoxImage.Error);
+        }
     }
 
     [RelayCommand]
