@@ -7,8 +7,8 @@ using Serilog;
 // Out of the build (see README): a response handler of another version of this view model, written
 // against a session store and response model (SessionFlow, ResponseData, FindSession) that the
 // program's proxy does not have. The handler the proxy calls is OnResponseReceivedAsync in
-// CaptureViewModel.6.cs. InitializeProxy, which nothing calls, attaches handlers to a host with
-// Initialize and Subscribe; StartProxy in CaptureViewModel.6.cs attaches them and starts the proxy.
+// CaptureViewModel.Proxy.cs. InitializeProxy, which nothing calls, attaches handlers to a host with
+// Initialize and Subscribe; StartProxy in CaptureViewModel.Proxy.cs attaches them and starts the proxy.
 public sealed partial class CaptureViewModel
 {
     /// <summary>
