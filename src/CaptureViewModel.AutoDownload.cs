@@ -225,17 +225,17 @@ public sealed partial class CaptureViewModel : ObservableObject
         }
     }
     [RelayCommand]
-    private void DomainLevelFilter(string sender)
+    private void DomainLevelFilter(string groupName)
     {
         // Requires both a group name and a selected session; otherwise the command silently does
         // nothing.
-        if (string.IsNullOrEmpty(sender) || SelectedNetworkData == null)
+        if (string.IsNullOrEmpty(groupName) || SelectedNetworkData == null)
             return;
 
         try
         {
             // 调用 CreateDomainLevelFilter 方法来创建域名级筛选规则
-            CreateDomainLevelFilter(SelectedNetworkData, sender);
+            CreateDomainLevelFilter(SelectedNetworkData, groupName);
         }
         catch (Exception ex)
         {

@@ -20,18 +20,18 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// Backing field for IsAutoDownloadEnabled; SetProperty raises the change notification only
     /// when the value actually differs.
     /// </summary>
-    private bool isDetailVisible;
+    private bool isAutoDownloadEnabled;
     public bool IsAutoDownloadEnabled
     {
-        get => isDetailVisible;
-        set => SetProperty(ref isDetailVisible, value);
+        get => isAutoDownloadEnabled;
+        set => SetProperty(ref isAutoDownloadEnabled, value);
     }
 
-    private ProxyMode sortOrder;
+    private ProxyMode autoDownloadMode;
     public ProxyMode AutoDownloadMode
     {
-        get => sortOrder;
-        set => SetProperty(ref sortOrder, value);
+        get => autoDownloadMode;
+        set => SetProperty(ref autoDownloadMode, value);
     }
     #endregion
 
@@ -60,7 +60,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         _ = StopProxy();
     }
 
-    private void OnStartButtonStateChanged(int value)
+    private void StartSelectedCaptureIfRunning(int value)
     {
         // Nothing is started while the start button is enabled; only the disabled state triggers
         // StartSelectedCapture.
@@ -122,7 +122,7 @@ public sealed partial class CaptureViewModel : ObservableObject
 
     partial void OnListenPortChanged(int oldValue, int newValue) => StopCaptureOnChange(oldValue, newValue);
 
-    partial void OnCaptureModeChanged(int value) => OnStartButtonStateChanged(value);
+    partial void OnCaptureModeChanged(int value) => StartSelectedCaptureIfRunning(value);
 
     partial void OnSelectedNetworkDataChanged(NetworkData value) => UpdateOverviewText(value);
 
@@ -140,7 +140,7 @@ public sealed partial class CaptureViewModel : ObservableObject
     private void StartCapture() => StartSelectedCapture();
 
     [RelayCommand]
-    private async Task RestartCapture() => await StartCaptureAndSelectAsync();
+    private async Task RestartCapture() => await RestartSelectedCaptureAsync();
 
     [RelayCommand]
     private void ClearDataList() => ClearEntries();
@@ -149,14 +149,14 @@ public sealed partial class CaptureViewModel : ObservableObject
     private void FilterDataList() => ApplyContentTypeFilter();
 
     [RelayCommand]
-    private async Task CopyFullUrl(IList selectedItems) => await ProcessSelectedAsync(selectedItems);
+    private async Task CopyFullUrl(IList selectedItems) => await CopyReportAsync(selectedItems);
 
-    private RelayCommand<NetworkData>? OpenDetailCommand;
+    private RelayCommand<NetworkData>? openInBrowserCommand;
     /// <summary>
     /// Created on first access and reused afterwards, so bindings always see the same command
     /// instance.
     /// </summary>
-    public IRelayCommand<NetworkData> OpenInBrowserCommand => OpenDetailCommand ??= new RelayCommand<NetworkData>(OpenInBrowser);
+    public IRelayCommand<NetworkData> OpenInBrowserCommand => openInBrowserCommand ??= new RelayCommand<NetworkData>(OpenInBrowser);
 
     [RelayCommand]
     private void OpenInPlayer(NetworkData visitedItem) => PlayEntry(visitedItem);
@@ -168,7 +168,7 @@ public sealed partial class CaptureViewModel : ObservableObject
     private void URLDetails(NetworkData visitedItem) => OnEntrySelected(visitedItem);
 
     [RelayCommand]
-    private void OpenAdvancedFilter() => RestartProxy();
+    private void OpenAdvancedFilter() => OpenSettingsWindow();
 
     [RelayCommand]
     private void ExcludeCurrentHost(NetworkData visitedItem) => RemoveHostFilter(visitedItem);
@@ -183,19 +183,19 @@ public sealed partial class CaptureViewModel : ObservableObject
     private void OnlyludCurrentOnlyFullUrl(NetworkData visitedItem) => AddUrlFilter(visitedItem);
 
     [RelayCommand]
-    private async Task InvokeDownloaderCurrentFullUrl(NetworkData visitedItem) => await CopyNetworkDataAsync(visitedItem);
+    private async Task InvokeDownloaderCurrentFullUrl(NetworkData visitedItem) => await DownloadEntryAsync(visitedItem);
 
     [RelayCommand]
-    private void OpenPcapFile() => RefreshInterface();
+    private void OpenPcapFile() => OpenCaptureFile();
 
-    private RelayCommand? ShowAboutCommand;
-    public IRelayCommand ExportToExcelCommand => ShowAboutCommand ??= new RelayCommand(ExportToExcel);
+    private RelayCommand? exportToExcelCommand;
+    public IRelayCommand ExportToExcelCommand => exportToExcelCommand ??= new RelayCommand(ExportToExcel);
 
     [RelayCommand]
     private void ExportToTxt() => ExportToCsv();
 
-    private RelayCommand? ClearFilterCommand;
-    public IRelayCommand ExportToJsonCommand => ClearFilterCommand ??= new RelayCommand(ExportToJson);
+    private RelayCommand? exportToJsonCommand;
+    public IRelayCommand ExportToJsonCommand => exportToJsonCommand ??= new RelayCommand(ExportToJson);
 
 
     [RelayCommand]

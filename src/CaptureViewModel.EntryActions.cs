@@ -21,13 +21,13 @@ public sealed partial class CaptureViewModel : ObservableObject
 {
     /// <summary>
     /// Clears all captured network data.
-    /// Also resets the set of tracked hosts when host filters are active.
+    /// Also empties the set of recorded URLs when URL de-duplication is on.
     /// </summary>
     [RelayCommand]
     public void ClearEntries()
     {
         NetworkDatas.Clear();
-        if (hasHostFilters)
+        if (isUrlDuplicateFilterEnabled)
             recordedUrls.Clear();
     }
 
@@ -187,7 +187,7 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// </summary>
     /// <param name="obj">The currently selected items, typically from SelectedItems in the grid.</param>
     [RelayCommand]
-    public async Task ProcessSelectedAsync(IList obj)
+    public async Task CopyReportAsync(IList obj)
     {
         // Cast is lazy and throws once BuildReport meets an element that is not a NetworkData. A
         // null list throws here.
@@ -356,10 +356,10 @@ public sealed partial class CaptureViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Asks the navigation service to restart.
+    /// Opens the settings window (where the advanced filter is edited) through the navigation service.
     /// </summary>
     [RelayCommand]
-    public void RestartProxy()
+    public void OpenSettingsWindow()
     {
         navigationService.Restart();
     }
@@ -527,7 +527,7 @@ public sealed partial class CaptureViewModel : ObservableObject
             {
                 // The returned value is not awaited, so failures after its first await do not
                 // reach the catch below.
-                CopyNetworkDataAsync(obj);
+                DownloadEntryAsync(obj);
             }
         }
         catch (Exception ex)
@@ -538,12 +538,12 @@ public sealed partial class CaptureViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Restarts the capture and refreshes the interface view model.
+    /// Stops the capture and lets the network monitor open a capture file.
     /// </summary>
     [RelayCommand]
-    private void RefreshInterface()
+    private void OpenCaptureFile()
     {
-        Task task = StopProxy();
+        _ = StopProxy();
         NetworkMonitor.OpenCaptureFile();
     }
 

@@ -14,32 +14,32 @@ using Serilog;
 
 public sealed partial class CaptureViewModel : ObservableObject
 {
-    private AsyncRelayCommand<NetworkData>? ReplayCommand;
-    private AsyncRelayCommand? ConnectCommand;
-    private AsyncRelayCommand? DisconnectCommand;
-    private RelayCommand? FilterCommand;
+    private AsyncRelayCommand<NetworkData>? convertToRtmpCommand;
+    private AsyncRelayCommand? startAndroidProxyModeCommand;
+    private AsyncRelayCommand? stopAndroidProxyModeCommand;
+    private RelayCommand? toggleAutoDownloadCommand;
     private RelayCommand? toggleAutoDownloadModeCommand;
-    private RelayCommand<string>? SearchCommand;
-    private RelayCommand? ResetCommand;
-    private RelayCommand<string>? NavigateCommand;
+    private RelayCommand<string>? togglePolicyGroupEnabledCommand;
+    private RelayCommand? openAutoDownloadSettingsCommand;
+    private RelayCommand<string>? addHostToPolicyGroupCommand;
 
-    public IAsyncRelayCommand<NetworkData> ConvertToRtmpCommand => ReplayCommand ??= new AsyncRelayCommand<NetworkData>(PlayEntryAsync);
+    public IAsyncRelayCommand<NetworkData> ConvertToRtmpCommand => convertToRtmpCommand ??= new AsyncRelayCommand<NetworkData>(RestreamEntryAsync);
 
-    public IAsyncRelayCommand StartAndroidProxyModeCommand => ConnectCommand ??= new AsyncRelayCommand(ReloadAsync);
+    public IAsyncRelayCommand StartAndroidProxyModeCommand => startAndroidProxyModeCommand ??= new AsyncRelayCommand(StartAndroidProxyAsync);
 
-    public IAsyncRelayCommand StopAndroidProxyModeCommand => DisconnectCommand ??= new AsyncRelayCommand(SaveAsync);
+    public IAsyncRelayCommand StopAndroidProxyModeCommand => stopAndroidProxyModeCommand ??= new AsyncRelayCommand(StopAndroidProxyAsync);
 
-    public IRelayCommand ToggleAutoDownloadCommand => FilterCommand ??= new RelayCommand(ToggleAutoDownload);
+    public IRelayCommand ToggleAutoDownloadCommand => toggleAutoDownloadCommand ??= new RelayCommand(ToggleAutoDownload);
 
     public IRelayCommand ToggleAutoDownloadModeCommand => toggleAutoDownloadModeCommand ??= new RelayCommand(ToggleAutoDownloadMode);
 
-    public IRelayCommand<string> TogglePolicyGroupEnabledCommand => SearchCommand ??= new RelayCommand<string>(ToggleGroupStatus);
+    public IRelayCommand<string> TogglePolicyGroupEnabledCommand => togglePolicyGroupEnabledCommand ??= new RelayCommand<string>(ToggleGroupStatus);
 
-    public IRelayCommand OpenAutoDownloadSettingsCommand => ResetCommand ??= new RelayCommand(OpenNotificationFilterWindow);
+    public IRelayCommand OpenAutoDownloadSettingsCommand => openAutoDownloadSettingsCommand ??= new RelayCommand(OpenNotificationFilterWindow);
 
-    public IRelayCommand<string> AddHostToPolicyGroupCommand => NavigateCommand ??= new RelayCommand<string>(DomainLevelFilter);
+    public IRelayCommand<string> AddHostToPolicyGroupCommand => addHostToPolicyGroupCommand ??= new RelayCommand<string>(DomainLevelFilter);
 
-    private async Task ReloadAsync()
+    private async Task StartAndroidProxyAsync()
     {
         try
         {
@@ -61,7 +61,7 @@ public sealed partial class CaptureViewModel : ObservableObject
 
             IsAndroidButtonEnabled = false;
             StatusText = "Android 프록시 시작 중...";
-            var result = await proxyServer.StartAsync(ListenPort);
+            var result = await androidProxy.StartAsync(ListenPort);
 
             // Failure is detected only by the result text starting with the same string used as
             // the error caption; any other text counts as success.
@@ -200,10 +200,10 @@ public sealed partial class CaptureViewModel : ObservableObject
 
     private void ClearSnackbarOnUiThread(Task task)
     {
-        Application.Current.Dispatcher.Invoke<bool>(ReadSnackbarActive);
+        Application.Current.Dispatcher.Invoke<bool>(HideSnackbar);
     }
 
-    private bool ReadSnackbarActive()
+    private bool HideSnackbar()
     {
         // The assignment's value is returned, so this always returns false.
         return IsSnackbarActive = false;
@@ -214,12 +214,12 @@ public sealed partial class CaptureViewModel : ObservableObject
         OnPropertyChanged(StringTable.Get(928549566));
     }
 
-    private void RefreshCertificateState()
+    private void RefreshNetworkDatas()
     {
         RefreshOnDispatcher();
     }
 
-    private void ReloadNetworkDatas()
+    private void SaveNetworkDatas()
     {
         SaveSnapshot();
     }
@@ -245,7 +245,7 @@ public sealed partial class CaptureViewModel : ObservableObject
                 NetworkDatas.Clear();
                 // The URL filter set must stay in step with the list. Here it is emptied, and the
                 // kept entry is re-recorded below.
-                if (hasHostFilters)
+                if (isUrlDuplicateFilterEnabled)
                 {
                     recordedUrls.Clear();
                 }
@@ -276,7 +276,7 @@ public sealed partial class CaptureViewModel : ObservableObject
                 NetworkDatas.RemoveAt(0);
             }
 
-            if (hasHostFilters)
+            if (isUrlDuplicateFilterEnabled)
             {
                 // The set is rebuilt from the remaining entries, because the removed ones may
                 // still be recorded in it.

@@ -40,16 +40,16 @@ public sealed partial class CaptureViewModel : ObservableObject
                 if (appSettings != null && appSettings.AutoSetSystemProxy)
                     GetServiceHost().GetProxy().SetAsSystemProxy((SendNotifier)GetServiceHost().GetProxy().GetEndPoints()[0], ProxyMode2.AllHttp);//系统代理
 
-                string Mstr = await proxyServer.UpdatePortAsync(ListenPort);
+                string result = await androidProxy.UpdatePortAsync(ListenPort);
                 // A result beginning with this prefix is treated as a start failure: the proxy just
                 // started is stopped again (handlers detached, system proxy put back), the error is
                 // shown and the running state and buttons are left untouched.
-                if (Mstr.StartsWith(StringTable.las(928535566)))
+                if (result.StartsWith(StringTable.las(928535566)))
                 {
                     GetServiceHost().RemoveResponseHandler(OnResponseReceivedAsync);
                     GetServiceHost().RemoveRequestHandler(OnRequestReceivedAsync);
                     GetServiceHost().Stop();
-                    MessageBox.Show(Mstr, StringTable.las(928547819), MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show(result, StringTable.las(928547819), MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
@@ -93,7 +93,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         {
             // The phone VPN session is ended before the local proxy is torn down.
             if (IsAndroidProxyRunning)
-                await SaveAsync();
+                await StopAndroidProxyAsync();
 
             if (NetworkMonitor.Started)
             {
@@ -145,11 +145,11 @@ public sealed partial class CaptureViewModel : ObservableObject
         }
     }
 
-    private async Task SaveAsync()
+    private async Task StopAndroidProxyAsync()
     {
         try
         {
-            await proxyServer.StopAsync();
+            await androidProxy.StopAsync();
             GetServiceHost().IsRunning();
             IsAndroidProxyRunning = false;
             IsAndroidButtonEnabled = true;
@@ -166,7 +166,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         }
     }
 
-    private async Task StartCaptureAndSelectAsync()
+    private async Task RestartSelectedCaptureAsync()
     {
         await StopProxy();
         StartSelectedCapture();
@@ -221,7 +221,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         }
     }
 
-    private async Task CopyNetworkDataAsync(NetworkData networkData)
+    private async Task DownloadEntryAsync(NetworkData networkData)
     {
         // Copy and download are only offered with a valid license; the check runs before any input
         // validation.

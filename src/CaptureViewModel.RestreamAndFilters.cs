@@ -12,7 +12,7 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// <summary>
     ///     Restreams the captured entry to the local RTMP server (ConvertToRtmpCommand)
     /// </summary>
-    private async Task PlayEntryAsync(NetworkData entry)
+    private async Task RestreamEntryAsync(NetworkData entry)
     {
         // The licence is checked before the null entry, so an unlicensed user is warned even when
         // nothing is selected.

@@ -36,7 +36,7 @@ public sealed partial class CaptureViewModel : ObservableObject
     private readonly object collectionLock = new object();
     [ObservableProperty] private int listenPort = 8000;
     [ObservableProperty] private string proxyHost = StringTable.Get(928547267);
-    private AndroidProxy proxyServer;
+    private AndroidProxy androidProxy;
     private ProxyServiceHost serviceHost;
     private ObservableCollection<NetworkData> networkDatas;
     private ICollectionView unifiedView;
@@ -83,7 +83,7 @@ public sealed partial class CaptureViewModel : ObservableObject
     private bool isExporting = false;
     [ObservableProperty]
     private PolicyManager currentPolicy;
-    private bool hasHostFilters = false;
+    private bool isUrlDuplicateFilterEnabled = false;
     private readonly HashSet<string> recordedUrls = new HashSet<string>();
     [ObservableProperty] 
     private string currentUrl;
@@ -151,7 +151,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         navigationService = navigation;
         SetServiceHost(host);
 
-        proxyServer = androidProxy;
+        this.androidProxy = androidProxy;
 
         NetworkMonitor = networkMonitorViewModel;
         NetworkMonitor.SendNetworkDatas(NetworkDatas, collectionLock);
@@ -172,8 +172,8 @@ public sealed partial class CaptureViewModel : ObservableObject
         appSettings = SettingsProvider.Load();
         RightPanelWidth = new GridLength(appSettings.RightContentWidth);
         advancedFilter = appSettings.AdvFilterExpression ?? new FilterExpression();
-        hasHostFilters = appSettings.EnableUrlDuplicateFilter;
-        if (hasHostFilters)
+        isUrlDuplicateFilterEnabled = appSettings.EnableUrlDuplicateFilter;
+        if (isUrlDuplicateFilterEnabled)
         {
             RebuildUrlFilterSet();
         }
@@ -252,10 +252,10 @@ public sealed partial class CaptureViewModel : ObservableObject
             }
         });
 
-        // The certificate refresh runs on every collection change, of any kind and whatever the
+        // The list refresh runs on every collection change, of any kind and whatever the
         // license state, because it comes before the license check.
-        Task.Run(() => RefreshCertificateState());
-        // Without a valid license the data source reload is skipped, but added items have already
+        Task.Run(() => RefreshNetworkDatas());
+        // Without a valid license the data source save is skipped, but added items have already
         // been handled above.
         if (licenseManager.LicenseStatus != App.Shell.LicenseStatus.Valid)
         {
@@ -263,9 +263,9 @@ public sealed partial class CaptureViewModel : ObservableObject
         }
         if (isDataSourceApiEnabled == true)
         {
-            // The reload runs on a thread-pool task and is not awaited, so several changes in
-            // quick succession can start overlapping reloads.
-            Task.Run(() => ReloadNetworkDatas());
+            // The save runs on a thread-pool task and is not awaited, so several changes in
+            // quick succession can start overlapping saves.
+            Task.Run(() => SaveNetworkDatas());
             Log.Debug("RecentReportsUpdated event was invoked.");
         }
     }
@@ -347,13 +347,13 @@ public sealed partial class CaptureViewModel : ObservableObject
                     StartProxy();
                     break;
                 case 1:
-                    RunApiServerAsync();
+                    StartPacketCaptureAsync();
                     break;
                 // Mode 2 runs both start paths: the proxy and the packet capture. The status text
                 // is then overwritten only when both are running.
                 case 2:
                     StartProxy();
-                    RunApiServerAsync();
+                    StartPacketCaptureAsync();
                     if (NetworkMonitor.Started && GetServiceHost().IsRunning())
                     {
                         StatusText = StringTable.Get(928547220);
@@ -371,7 +371,7 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// async void means callers cannot await this method or see its exceptions. The catch below is
     /// the only place failures are handled.
     /// </summary>
-    private async void RunApiServerAsync()
+    private async void StartPacketCaptureAsync()
     {
         try
         {
@@ -437,13 +437,13 @@ public sealed partial class CaptureViewModel : ObservableObject
         // The previous flag is kept so that the URL set is rebuilt only when de-duplication is
         // switched on, and emptied only when it is switched off. While it stays on, known URLs are
         // kept.
-        var wasEnabled = hasHostFilters;
-        hasHostFilters = appSettings.EnableUrlDuplicateFilter;
-        if (!wasEnabled && hasHostFilters)
+        var wasEnabled = isUrlDuplicateFilterEnabled;
+        isUrlDuplicateFilterEnabled = appSettings.EnableUrlDuplicateFilter;
+        if (!wasEnabled && isUrlDuplicateFilterEnabled)
         {
             RebuildUrlFilterSet();
         }
-        else if (wasEnabled && !hasHostFilters)
+        else if (wasEnabled && !isUrlDuplicateFilterEnabled)
         {
             recordedUrls.Clear();
         }
@@ -473,7 +473,7 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// </summary>
     private bool IsUrlRecorded(string url)
     {
-        if (hasHostFilters == false || string.IsNullOrEmpty(url))
+        if (isUrlDuplicateFilterEnabled == false || string.IsNullOrEmpty(url))
         {
             return false;
         }
@@ -488,7 +488,7 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// </summary>
     private void RecordUrl(string url)
     {
-        if (hasHostFilters == false || string.IsNullOrEmpty(url))
+        if (isUrlDuplicateFilterEnabled == false || string.IsNullOrEmpty(url))
         {
             return;
         }

@@ -26,7 +26,7 @@ public sealed class WindowNavigationService : NavigationService
 
     /// <summary>
     /// The settings window, where the advanced filter is edited, as a dialog (OpenAdvancedFilter
-    /// reaches it through RestartProxy).
+    /// reaches it through OpenSettingsWindow).
     /// </summary>
     public override void Restart()
     {
