@@ -80,7 +80,7 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// 处理新会话
     /// </summary>
     /// <param name="session"></param>
-    private void CheckAutoDownloadEx(NetworkData session)
+    private void CheckAutoDownloadIfEnabled(NetworkData session)
     {
         try
         {

@@ -46,13 +46,13 @@ public sealed partial class CaptureViewModel : ObservableObject
         }
 
         // Apply filter based on ContentType containing FilterText
-        UnifiedView.Filter = (a) =>
+        UnifiedView.Filter = (item) =>
         {
-            var x = (NetworkData)a;
+            var data = (NetworkData)item;
             // The filter lambda reads FilterText each time a row is evaluated, not when the lambda
             // is assigned. The match is ordinal and case-sensitive, and rows with a null
             // ContentType are always hidden.
-            return x?.ContentType?.Contains(FilterText) ?? false;
+            return data?.ContentType?.Contains(FilterText) ?? false;
         };
     }
 
@@ -66,8 +66,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         {
             var filters = new ContentMatcher();
 
-            string filterTextLower = (FilterText ?? string.Empty).ToLower();
-            filters.Keyword = filterTextLower;
+            filters.Keyword = (FilterText ?? string.Empty).ToLower();
 
             // FilterOption values outside 0 to 4 leave the view's current filter in place
             // unchanged.
@@ -218,9 +217,9 @@ public sealed partial class CaptureViewModel : ObservableObject
         {
             // Only RequestRecord and FullUrlItem are handled. Any other NetworkData subtype falls
             // through and nothing happens.
-            if (obj is RequestRecord proxyPair)
+            if (obj is RequestRecord record)
             {
-                ProcessStartInfo psi = new ProcessStartInfo(proxyPair.Url)
+                ProcessStartInfo psi = new ProcessStartInfo(record.Url)
                 {
                     UseShellExecute = true
                 };
@@ -228,9 +227,9 @@ public sealed partial class CaptureViewModel : ObservableObject
                 // it defaults to false, and starting a URL as an executable would fail.
                 Process.Start(psi);
             }
-            else if (obj is FullUrlItem notConnect)
+            else if (obj is FullUrlItem urlItem)
             {
-                ProcessStartInfo psi = new ProcessStartInfo(notConnect.Url)
+                ProcessStartInfo psi = new ProcessStartInfo(urlItem.Url)
                 {
                     UseShellExecute = true
                 };
@@ -267,13 +266,13 @@ public sealed partial class CaptureViewModel : ObservableObject
 
         try
         {
-            if (parameter is RequestRecord temp)
+            if (parameter is RequestRecord record)
             {
-                LaunchPlayer(temp);
+                LaunchPlayer(record);
             }
-            else if (parameter is FullUrlItem temp2)
+            else if (parameter is FullUrlItem urlItem)
             {
-                LaunchPlayer(temp2);
+                LaunchPlayer(urlItem);
             }
         }
         catch (Exception ex)
@@ -324,23 +323,22 @@ public sealed partial class CaptureViewModel : ObservableObject
         if (obj == null)
             return;
 
-        string qrString = obj.Url;
         try
         {
             using QRCodeGenerator qrGenerator = new QRCodeGenerator();
             // Error-correction level Q lets the code be read with roughly a quarter of its modules
             // damaged, at the cost of a larger symbol. A URL longer than it holds (1663 bytes)
             // throws, and the message is shown below.
-            using QRCodeData qrCodeData = qrGenerator.CreateQrCode(qrString, QRCodeGenerator.ECCLevel.Q);
-            using QRCode qRCode = new QRCode(qrCodeData);
+            using QRCodeData qrCodeData = qrGenerator.CreateQrCode(obj.Url, QRCodeGenerator.ECCLevel.Q);
+            using QRCode qrCode = new QRCode(qrCodeData);
             // The first argument is the pixel size of each module. A 25-module code therefore renders
             // at 425 pixels per side, plus the quiet zone.
-            System.Drawing.Bitmap qrCodeImage = qRCode.GetGraphic(17, I18n._uC0F2, I18n._uC0F3, true);
+            System.Drawing.Bitmap qrCodeImage = qrCode.GetGraphic(17, I18n._uC0F2, I18n._uC0F3, true);
 
             // Show QR in a child window
-            ImagePreviewWindow qRCodeWindow = new ImagePreviewWindow();
-            qRCodeWindow.ShowBitmap(qrCodeImage);
-            qRCodeWindow.Show();
+            ImagePreviewWindow qrCodeWindow = new ImagePreviewWindow();
+            qrCodeWindow.ShowBitmap(qrCodeImage);
+            qrCodeWindow.Show();
         }
         catch (Exception ex)
         {

@@ -87,13 +87,13 @@ public sealed partial class CaptureViewModel : ObservableObject
         }
     }
 
-    private async Task ShowSnackbarMessage(string message, int DelayMs = 1500)
+    private async Task ShowSnackbarMessage(string message, int delayMs = 1500)
     {
         if (appSettings?.ShowSnackbarMessages == true)
         {
             MessageText = message;
             IsSnackbarActive = true;
-            await Task.Delay(DelayMs);
+            await Task.Delay(delayMs);
             IsSnackbarActive = false;
         }
     }

@@ -247,7 +247,7 @@ public sealed partial class CaptureViewModel : ObservableObject
             {
                 foreach (NetworkData item in e.NewItems)
                 {
-                    CheckAutoDownloadEx(item);
+                    CheckAutoDownloadIfEnabled(item);
                 }
             }
         });
@@ -535,8 +535,7 @@ public sealed partial class CaptureViewModel : ObservableObject
             // Escaped spaces become ".*" and commas start a new lookahead. For example, "a b,c"
             // becomes ^(?=.*\ba.*b\b)(?=.*c\b).*$, which requires "a" followed by "b", and
             // separately "c", anywhere in the text.
-            string built = $@"^(?=.*\b{Regex.Escape(text).Replace(@"\ ", @".*").Replace(@",", @")(?=.*")}\b).*$";
-            pattern = built;
+            pattern = $@"^(?=.*\b{Regex.Escape(text).Replace(@"\ ", @".*").Replace(@",", @")(?=.*")}\b).*$";
         }
         catch (Exception ex)
         {
