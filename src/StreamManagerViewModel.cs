@@ -90,8 +90,7 @@ public sealed partial class StreamManagerViewModel : ObservableObject
         {
             if (stream is { PullStreamUrl: not null and not "" })
             {
-                var pullStreamUrl = stream.PullStreamUrl;
-                Clipboard.SetDataObject(pullStreamUrl);
+                Clipboard.SetDataObject(stream.PullStreamUrl);
             }
         }
         catch (Exception ex)
@@ -104,10 +103,7 @@ public sealed partial class StreamManagerViewModel : ObservableObject
     [RelayCommand]
     public void RemovePushRtmp(StreamModel stream)
     {
-        var pid = stream.Pid;
-        var pidString = pid.ToString();
-        
-        StopStreamById(pidString);
+        StopStreamById(stream.Pid.ToString());
 
         // Removal is allowed only when the status is one of the two localized strings, so
         // comparisons depend on the current language's text.
@@ -125,10 +121,7 @@ public sealed partial class StreamManagerViewModel : ObservableObject
     [RelayCommand]
     public void StopPushRtmp(StreamModel stream)
     {
-        var pid = stream.Pid;
-        var pidString = pid.ToString();
-        
-        StopStreamById(pidString);
+        StopStreamById(stream.Pid.ToString());
 
         Serilog.Log.Information(LanguageService.GetString("PushStreamHasBeenStopped"), stream.PullStreamUrl);
     }
@@ -146,8 +139,8 @@ public sealed partial class StreamManagerViewModel : ObservableObject
                 
                 // The folder is created before the user answers, so it exists even if the download
                 // is cancelled.
-                var mbimg = MessageBox.Show(LanguageService.GetString("PushStreamMustBeThroughFFmpeg"), LanguageService.GetString("PullStreamNotCorrectlyRecognized"), MessageBoxButton.OKCancel, MessageBoxImage.Question);
-                if (mbimg == MessageBoxResult.OK)
+                var answer = MessageBox.Show(LanguageService.GetString("PushStreamMustBeThroughFFmpeg"), LanguageService.GetString("PullStreamNotCorrectlyRecognized"), MessageBoxButton.OKCancel, MessageBoxImage.Question);
+                if (answer == MessageBoxResult.OK)
                 {
                     Log.Information(LanguageService.GetString("DownloadingStart"));
                     MessageText = LanguageService.GetString("DownloadingFFmpeg");
@@ -214,11 +207,11 @@ public sealed partial class StreamManagerViewModel : ObservableObject
     {
         // Pids are passed around as text; a string that does not parse as an integer is silently
         // ignored.
-        if (int.TryParse(pid, out var tryPid))
+        if (int.TryParse(pid, out var processId))
         {
-            _streamManager.KillProcess(tryPid);
+            _streamManager.KillProcess(processId);
 
-            StreamModels.FirstOrDefault(x => x.Pid == tryPid);
+            StreamModels.FirstOrDefault(x => x.Pid == processId);
         }
     }
 
@@ -244,8 +237,7 @@ public sealed partial class StreamManagerViewModel : ObservableObject
         // until a state event arrives.
         foreach (StreamModel model in StreamModels)
         {
-            var pid = model.Pid;
-            StopStreamById(pid.ToString());
+            StopStreamById(model.Pid.ToString());
         }
 
         Log.Information(LanguageService.GetString("AllPushStreamHaveBeenStopped"));
