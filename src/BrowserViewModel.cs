@@ -57,7 +57,7 @@ public sealed partial class BrowserViewModel : ObservableObject
     public ICollectionView? BrowserItemsView { get; private set; }
     public ICollectionView? BookmarksView { get; private set; }
 
-    public StreamManagerViewModel MediaSniffer;
+    public StreamManagerViewModel StreamManager;
 
     private AppSettings BrowserOptionsBaseOnJson;
 
@@ -67,7 +67,7 @@ public sealed partial class BrowserViewModel : ObservableObject
     /// construction.
     /// </summary>
     public BrowserViewModel(LicenseViewModel licenseViewModel,
-        StreamManagerViewModel mediaSniffer)
+        StreamManagerViewModel streamManager)
     {
         Url = "https://www.google.com/"; // 默认首页
         WebViewSource = Url;
@@ -87,7 +87,7 @@ public sealed partial class BrowserViewModel : ObservableObject
         InitProperty();
 
         _licenseViewModel = licenseViewModel;
-        MediaSniffer = mediaSniffer;
+        StreamManager = streamManager;
     }
 
 
@@ -144,7 +144,7 @@ public sealed partial class BrowserViewModel : ObservableObject
         WebView.Source = new Uri(e.Uri);
     }
 
-    private HashSet<string> Adsites = new HashSet<string>();
+    private HashSet<string> listedUrls = new HashSet<string>();
     private void WebView_CoreWebView2_WebResourceResponseReceived(object? sender, CoreWebView2WebResourceResponseReceivedEventArgs e)
     {
         var request = e.Request;
@@ -152,18 +152,18 @@ public sealed partial class BrowserViewModel : ObservableObject
 
         // Repeated header names are merged into one list and later joined with "; ", so two Cookie
         // headers "a=1" and "b=2" become "a=1; b=2".
-        var adRequestHeaders = new Dictionary<string, List<string>>();
+        var requestHeaders = new Dictionary<string, List<string>>();
         foreach (var header in request.Headers)
         {
-            if (!adRequestHeaders.ContainsKey(header.Key))
-                adRequestHeaders[header.Key] = [];
-            adRequestHeaders[header.Key].AddRange(new List<string> { header.Value });
+            if (!requestHeaders.ContainsKey(header.Key))
+                requestHeaders[header.Key] = [];
+            requestHeaders[header.Key].AddRange(new List<string> { header.Value });
         }
 
-        var m3U8AnalyzerRecord = new ResourceItem
+        var resourceItem = new ResourceItem
         {
             Url = request.Uri.ToString(),
-            RequestHeaders = adRequestHeaders.ToDictionary(adHeader => adHeader.Key,
+            RequestHeaders = requestHeaders.ToDictionary(header => header.Key,
                 _ => string.Join("; ", _.Value) ),
             Host = request.Headers.FirstOrDefault(_ => _.Key.Equals("Host", StringComparison.OrdinalIgnoreCase))
                 .Value,
@@ -179,16 +179,16 @@ public sealed partial class BrowserViewModel : ObservableObject
                 .Value,
         };
 
-        // Adsites holds every address already listed, so a resource reported both here and in
+        // listedUrls holds every address already listed, so a resource reported both here and in
         // WebResourceRequested shows up only once, whichever event arrives first.
-        if (!Adsites.Contains(request.Uri.ToString()))
+        if (!listedUrls.Contains(request.Uri.ToString()))
         {
             // Ids are one past the current count, so after a list clear they restart at 1. Every
-            // clear goes through CleanList, which empties Adsites too, so addresses seen before
+            // clear goes through CleanList, which empties listedUrls too, so addresses seen before
             // the clear are listed again.
-            m3U8AnalyzerRecord.Id = BrowserItems.Count + 1;
-            Adsites.Add(request.Uri.ToString());
-            BrowserItems.Add(m3U8AnalyzerRecord);
+            resourceItem.Id = BrowserItems.Count + 1;
+            listedUrls.Add(request.Uri.ToString());
+            BrowserItems.Add(resourceItem);
         }
     }
 
@@ -213,7 +213,7 @@ public sealed partial class BrowserViewModel : ObservableObject
                 // available yet at request time.
                 if (url.Contains(".m3u8"))
                 {
-                    ResourceItem m3U8AnalyzerRecord =  new ResourceItem
+                    ResourceItem resourceItem =  new ResourceItem
                     {
                         HeaderText = string.Join("\r\n", requestHeaders.Select(_ => $"{_.Key}: {string.Join("; ", _.Value)}")),
                         Url = url,
@@ -222,16 +222,16 @@ public sealed partial class BrowserViewModel : ObservableObject
                             _ => string.Join("; ", _.Value)),
                     };
 
-                    if (!Adsites.Contains(request.Uri.ToString()))
+                    if (!listedUrls.Contains(request.Uri.ToString()))
                     {
-                        m3U8AnalyzerRecord.Id = BrowserItems.Count + 1;
-                        Adsites.Add(request.Uri.ToString());
-                        BrowserItems.Add(m3U8AnalyzerRecord);
+                        resourceItem.Id = BrowserItems.Count + 1;
+                        listedUrls.Add(request.Uri.ToString());
+                        BrowserItems.Add(resourceItem);
                     }
                 }
                 else if (url.Contains(".mpd"))
                 {
-                    var m3U8AnalyzerRecord =  new ResourceItem
+                    var resourceItem =  new ResourceItem
                     {
                         RequestHeaders = requestHeaders.ToDictionary(_ => _.Key,
                             _ => string.Join("; ", _.Value)),
@@ -240,11 +240,11 @@ public sealed partial class BrowserViewModel : ObservableObject
                         ContentType = "application/dash+xml",
                     };
 
-                    if (!Adsites.Contains(request.Uri.ToString()))
+                    if (!listedUrls.Contains(request.Uri.ToString()))
                     {
-                        m3U8AnalyzerRecord.Id = BrowserItems.Count + 1;
-                        Adsites.Add(request.Uri.ToString());
-                        BrowserItems.Add(m3U8AnalyzerRecord);
+                        resourceItem.Id = BrowserItems.Count + 1;
+                        listedUrls.Add(request.Uri.ToString());
+                        BrowserItems.Add(resourceItem);
                     }
                 }
             }
@@ -438,10 +438,9 @@ public sealed partial class BrowserViewModel : ObservableObject
     {
         try
         {
-            var str = url;
             // Any exception from the clipboard is logged and not rethrown, so a failed copy leaves
             // the clipboard as it was.
-            Clipboard.SetDataObject(str);
+            Clipboard.SetDataObject(url);
         }
         catch (Exception ex)
         {
@@ -537,7 +536,7 @@ public sealed partial class BrowserViewModel : ObservableObject
             // The search text is lower-cased once here, and each filter lower-cases the fields it
             // compares, which makes matching case-insensitive. A null filter text becomes empty,
             // and an empty text matches every item.
-            string searchText = this.FilterText?.ToLower() ?? string.Empty.ToLower();
+            string searchText = this.FilterText?.ToLower() ?? string.Empty;
             // FilterOption picks a category: 0 is all, 1 is media, 2 is images, 3 is types
             // containing "stream", and 4 is everything not in those groups. Any other value leaves
             // the current filter unchanged.
@@ -660,8 +659,8 @@ public sealed partial class BrowserViewModel : ObservableObject
     private void CleanList()
     {
         BrowserItems.Clear();
-        // Clearing Adsites as well lets addresses that were seen before be listed again.
-        Adsites.Clear();
+        // Clearing listedUrls as well lets addresses that were seen before be listed again.
+        listedUrls.Clear();
         // The duplicate filter forgets the cleared addresses too, so re-captured items show.
         seenUrls.Clear();
     }
@@ -703,13 +702,12 @@ public sealed partial class BrowserViewModel : ObservableObject
 
         if (browserItem is null) return;
         
-        var text = browserItem.Url ;
         try
         {
             using QRCodeGenerator qrGenerator = new QRCodeGenerator();
             // Uses error correction level Q. The whole address is encoded as the text of the code;
             // an address longer than it holds (1663 bytes) throws, and the message is shown below.
-            using QRCodeData qrCodeData = qrGenerator.CreateQrCode(text, QRCodeGenerator.ECCLevel.Q);
+            using QRCodeData qrCodeData = qrGenerator.CreateQrCode(browserItem.Url, QRCodeGenerator.ECCLevel.Q);
 
             // Renders with 20 pixels per module in the given colours, then shows the result in a
             // non-modal preview window.
@@ -949,9 +947,9 @@ public sealed partial class BrowserViewModel : ObservableObject
             {
                 // The server is started before the stream is added, because adding the stream
                 // relies on it.
-                this.MediaSniffer.StartNginx();
+                this.StreamManager.StartNginx();
 
-                if (await this.MediaSniffer.AddStreamAsync(browserItem.Url))
+                if (await this.StreamManager.AddStreamAsync(browserItem.Url))
                 {
                     this.MessageText = "打开成功,意味着流地址已被转换!";
                     this.IsSnackbarActive = true;
