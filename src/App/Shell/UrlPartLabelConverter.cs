@@ -5,7 +5,7 @@ using System.Windows.Data;
 
 namespace App.Shell
 {
-    // 1. 使用 MultiValueConverter 來比較多個屬性
+    // 使用 MultiValueConverter 來比較多個屬性
     public sealed partial class UrlPartLabelConverter : IMultiValueConverter
     {
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -56,7 +56,7 @@ namespace App.Shell
         }
     }
 
-    public sealed partial class BoolToTextConverter2 : IValueConverter
+    public sealed partial class BoolToStringArrayConverter : IValueConverter
     {
         public object? Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
