@@ -48,7 +48,7 @@ public sealed partial class MainViewModel : ObservableObject
     [RelayCommand]
     private void OpenBrowser()
     {
-        services.GetRequiredService<MainWindow2>().Show();
+        services.GetRequiredService<BrowserWindow>().Show();
     }
 
     /// <summary>

@@ -1,5 +1,5 @@
 // Stand-in for the MaterialDesignThemes package (not served; built as its own assembly by the project file beside
-// this one), written from the callers: the Snackbar that src/App/Shell/MainPanel.xaml and MainWindow2.xaml place, the
+// this one), written from the callers: the Snackbar that src/App/Shell/MainPanel.xaml and BrowserWindow.xaml place, the
 // PackIcon the menu converters set as menu-item icons, and the message queue that App.xaml.cs registers. The controls
 // are plain WPF controls without the library's look; PackIcon keeps its Kind but draws nothing. The queue only holds
 // what it is made with (nothing resolves it).

@@ -53,7 +53,7 @@ namespace App.Shell
                 // SettingsViewModel is transient, so this resolves a fresh instance only to read
                 // the flag.
                 bool shouldUseHardwareAcceleration = AppHost.Services.GetRequiredService<SettingsViewModel>().IsGpuAccelerationEnabled;
-                var window = AppHost.Services.GetRequiredService<MainWindow3>();
+                var window = AppHost.Services.GetRequiredService<MainWindow>();
 
                 // A window that has not been shown yet usually has no HwndSource, in which case
                 // the render mode is left unchanged.
@@ -98,12 +98,12 @@ namespace App.Shell
                 .ConfigureServices((context, services) =>
                 {
                     services.AddSingleton<NavigationService, WindowNavigationService>();
-                    services.AddSingleton<MainWindow3>();
+                    services.AddSingleton<MainWindow>();
                     services.AddSingleton<MainViewModel>();
                     services.AddSingleton<ThemeManager>();
                     services.AddSingleton<LicenseViewModel>();
                     services.AddTransient<DialogWindow>();
-                    services.AddTransient<MainWindow2>();
+                    services.AddTransient<BrowserWindow>();
                     services.AddTransient<ModalWindow>();
                     services.AddSingleton<DeviceSettings, DeviceSettingsStore>();
                     services.AddSingleton<CaptureViewModel>();

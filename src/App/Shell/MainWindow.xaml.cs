@@ -13,7 +13,7 @@ namespace App.Shell
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// </summary>
-    public sealed partial class MainWindow3 : MetroWindow
+    public sealed partial class MainWindow : MetroWindow
     {
         MainViewModel? _viewModel;
         // Set once the program is ending, so the closing that Shutdown brings asks nothing again.
@@ -23,7 +23,7 @@ namespace App.Shell
         /// Runs the mandatory update before InitializeComponent, so it starts before any XAML
         /// control exists.
         /// </summary>
-        public MainWindow3(MainViewModel viewModel)
+        public MainWindow(MainViewModel viewModel)
         {
             DataContext = viewModel;
             _viewModel = viewModel;

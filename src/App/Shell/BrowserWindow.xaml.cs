@@ -6,11 +6,11 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace App.Shell
 {
-    public sealed partial class MainWindow2 : Window
+    public sealed partial class BrowserWindow : Window
     {
         public BrowserViewModel ViewModel;
 
-        public MainWindow2()
+        public BrowserWindow()
         {
             InitializeComponent();
             // The view model is resolved from the host's service container, so its lifetime and

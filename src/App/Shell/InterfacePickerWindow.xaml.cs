@@ -2,9 +2,9 @@ using System.Windows;
 
 namespace App.Shell;
 
-public sealed partial class DetailWindow2 : Window
+public sealed partial class InterfacePickerWindow : Window
 {
-    public DetailWindow2(NetworkMonitorViewModel viewModel)
+    public InterfacePickerWindow(NetworkMonitorViewModel viewModel)
     {
         // The view model is set before InitializeComponent so bindings resolve against it from the
         // start.
