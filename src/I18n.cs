@@ -1,6 +1,6 @@
 /// <summary>
 /// The texts of CaptureViewModel's message boxes, exports and QR codes. The program's own texts
-/// are lost (Resources2 in Program.cs reads resources by hidden names, and no resources exist), so
+/// are lost (Resources in Program.cs reads resources by hidden names, and no resources exist), so
 /// these are written anew from their uses.
 /// </summary>
 public static class I18n

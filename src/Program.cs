@@ -25,13 +25,13 @@ internal static class Launcher {
 /// </summary>
 [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "16.0.0.0")]
 [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-internal sealed class Resources2 {
+internal sealed class Resources {
     private static System.Resources.ResourceManager resourceManager;
     private static System.Globalization.CultureInfo resourceCulture;
     internal static System.Resources.ResourceManager GetResourceManager() {
         // Created lazily on first use and then cached.
         if (resourceManager == null) {
-            resourceManager = new System.Resources.ResourceManager(StringTable.las(928715883), typeof(Resources2).Assembly);
+            resourceManager = new System.Resources.ResourceManager(StringTable.las(928715883), typeof(Resources).Assembly);
         }
         return resourceManager;
     }
