@@ -119,19 +119,19 @@ namespace App.Shell
                     services.AddSingleton<StreamManagerViewModel>();
                     services.AddSingleton<ProxyServiceHost>();
                     services.AddSingleton<DownloadService>();
-                    services.AddSingleton<ConfigurationReader>(let => new ConfigurationReader(let.GetRequiredService<IConfiguration>()));
-                    services.AddSingleton<ConfigurationSettings>(let => new ConfigurationSettings(let.GetRequiredService<IConfiguration>()));
+                    services.AddSingleton<ConfigurationReader>(provider => new ConfigurationReader(provider.GetRequiredService<IConfiguration>()));
+                    services.AddSingleton<ConfigurationSettings>(provider => new ConfigurationSettings(provider.GetRequiredService<IConfiguration>()));
                     services.AddSingleton<WeakReferenceMessenger>();
                     // Maps the interface to the same singleton, so IMessenger and
                     // WeakReferenceMessenger subscribers share one messenger.
-                    services.AddSingleton<IMessenger>(let => let.GetRequiredService<WeakReferenceMessenger>());
+                    services.AddSingleton<IMessenger>(provider => provider.GetRequiredService<WeakReferenceMessenger>());
                     services.AddSingleton<AndroidProxy>();
 
                     // This allows us to inject the dispatcher into a constructor as a service. Useful if we don't want to hold onto window references
                     services.AddSingleton(_ => Application.Current.Dispatcher);
                     // Each resolve gets its own queue, with messages shown for three seconds on
                     // the UI dispatcher.
-                    services.AddTransient<ISnackbarMessageQueue>(let => new SnackbarMessageQueue(TimeSpan.FromSeconds(3.0d), let.GetRequiredService<Dispatcher>()));
+                    services.AddTransient<ISnackbarMessageQueue>(provider => new SnackbarMessageQueue(TimeSpan.FromSeconds(3.0d), provider.GetRequiredService<Dispatcher>()));
                 });
         }
 
