@@ -124,7 +124,7 @@ public sealed partial class NetworkMonitorViewModel : ObservableObject
     /// <summary>
     /// 解析状態の変更時に呼び出されるアクション
     /// </summary>
-    private Action<bool> onDarkMode;
+    private Action<bool> startedHandlers;
     #endregion
 
     public NetworkMonitorViewModel(PacketCapture captureService)
@@ -168,14 +168,14 @@ public sealed partial class NetworkMonitorViewModel : ObservableObject
     /// Handlers are chained on a multicast delegate and receive the new Started value each time it
     /// changes.
     /// </summary>
-    public void AddStartedHandler(Action<bool> onDarkMode)
+    public void AddStartedHandler(Action<bool> handler)
     {
-        this.onDarkMode += onDarkMode;
+        this.startedHandlers += handler;
     }
 
-    public void RemoveStartedHandler(Action<bool> onDarkMode)
+    public void RemoveStartedHandler(Action<bool> handler)
     {
-        this.onDarkMode -= onDarkMode;
+        this.startedHandlers -= handler;
     }
 
     public void SendNetworkDatas(ObservableCollection<NetworkData> networkDatas, object hinttext)
@@ -423,8 +423,8 @@ public sealed partial class NetworkMonitorViewModel : ObservableObject
         StartCapture();
         // This closes whichever window is active at that moment, after capture has started. If
         // none is active, nothing closes.
-        var mainWindow = Application.Current.Windows.OfType<Window>().SingleOrDefault(x => x.IsActive);
-        mainWindow?.Close();
+        var activeWindow = Application.Current.Windows.OfType<Window>().SingleOrDefault(x => x.IsActive);
+        activeWindow?.Close();
     }
 
     public void OpenCaptureFile()
@@ -481,6 +481,6 @@ public sealed partial class NetworkMonitorViewModel : ObservableObject
 
     partial void OnStartedChanged(bool value)
     {
-        this.onDarkMode?.Invoke(value);
+        this.startedHandlers?.Invoke(value);
     }
 }
