@@ -204,23 +204,23 @@ public sealed partial class ProxySetupViewModel : ObservableObject
             InstallStatus = MyLanguage.ConnectingToDevice;
         });
 
-        string type = await _androidProxy.UnInstallCertificatAsync(SelectedDevice);
+        string message = await _androidProxy.UnInstallCertificatAsync(SelectedDevice);
 
         await Application.Current.Dispatcher.InvokeAsync(() =>
         {
             IsBusy = false;
-            if (!string.IsNullOrWhiteSpace(type))
+            if (!string.IsNullOrWhiteSpace(message))
             {
                 // The returned text is matched against localized message strings to decide between
                 // the fail and success suffix. Changing either language string changes this
                 // classification.
-                if (type.Contains(MyLanguage.MessageCertExists) || type.Contains(MyLanguage.ErrorLoading))
+                if (message.Contains(MyLanguage.MessageCertExists) || message.Contains(MyLanguage.ErrorLoading))
                 {
-                    InstallStatus = $"{type} {MyLanguage.ConnectionFail}";
+                    InstallStatus = $"{message} {MyLanguage.ConnectionFail}";
                 }
                 else
                 {
-                    InstallStatus = $"{type} {MyLanguage.ConnectedSuccessfuly}";
+                    InstallStatus = $"{message} {MyLanguage.ConnectedSuccessfuly}";
                 }
             }
             else
@@ -228,7 +228,7 @@ public sealed partial class ProxySetupViewModel : ObservableObject
                 InstallStatus = MyLanguage.NotConnected;
             }
 
-            Log.Information(StringTable.las(928552677), type);
+            Log.Information(StringTable.las(928552677), message);
         });
     }
 
@@ -298,10 +298,10 @@ public sealed partial class ProxySetupViewModel : ObservableObject
             imagePreviewWindow.ShowBitmap(qrCodeImage);
             _ = imagePreviewWindow.ShowDialog();
         }
-        catch (Exception expo)
+        catch (Exception ex)
         {
-            Log.Error(expo, MyLanguage.ExportErrorTitle);
-            _ = MessageBox.Show($"{MyLanguage.ErrorSaving}: {expo.Message}", MyLanguage.ExportErrorTitle, MessageBoxButton.OK, MessageBoxImage.Error);
+            Log.Error(ex, MyLanguage.ExportErrorTitle);
+            _ = MessageBox.Show($"{MyLanguage.ErrorSaving}: {ex.Message}", MyLanguage.ExportErrorTitle, MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
 
@@ -330,7 +330,7 @@ public sealed partial class ProxySetupViewModel : ObservableObject
         }
 
         string certBase64 = _androidProxy.GetCertificateBase64(certificate);
-        string host = string.Empty;
+        string url = string.Empty;
         string description = string.Empty;
 
         // Options are compared by their localized text, so the values in QrCodeTypeOptions and
@@ -338,28 +338,28 @@ public sealed partial class ProxySetupViewModel : ObservableObject
         switch (SelectedQrCodeType)
         {
             case string s when s == MyLanguage.QrCodeServerSmart:
-                host = _androidProxy.CreateProxyUrl(StringTable.las(928559736), port, certBase64);
+                url = _androidProxy.CreateProxyUrl(StringTable.las(928559736), port, certBase64);
                 description = MyLanguage.QrCodeSmart;
                 break;
             case string s when s == MyLanguage.QrCodeServerLocalHost:
-                host = _androidProxy.CreateProxyUrl(Constants.LocalHostAddress, port, certBase64);
+                url = _androidProxy.CreateProxyUrl(Constants.LocalHostAddress, port, certBase64);
                 description = MyLanguage.QrCodeLocalhost;
                 break;
             case string s when s == MyLanguage.QrCodeServerLan:
                 string? lanSource = SelectedNetworkInterface is not null
                     ? SelectedNetworkInterface.GetIpAddress()
                     : LanIp ?? Constants.Localhost;
-                host = _androidProxy.CreateProxyUrl(lanSource, port, certBase64);
+                url = _androidProxy.CreateProxyUrl(lanSource, port, certBase64);
                 description = MyLanguage.QrCodeLAN;
                 break;
             default:
-                host = string.Empty;
+                url = string.Empty;
                 description = string.Empty;
                 break;
 
         }
 
-        QrCodeUrl = host;
+        QrCodeUrl = url;
         // The brush is reset to green only here, after any earlier red error state has cleared.
         QrCodeDescription = description; QrCodeDescriptionBrush = Brushes.DarkGreen;
     }
