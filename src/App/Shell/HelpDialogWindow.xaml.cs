@@ -39,7 +39,7 @@ namespace App.Shell
                 FileName = "https://app.example/help",
                 UseShellExecute = true
             };
-            var proc = System.Diagnostics.Process.Start(psi);
+            System.Diagnostics.Process.Start(psi);
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace App.Shell
             var startInfo = new ProcessStartInfo();
             startInfo.FileName = e.Uri.AbsoluteUri;
             startInfo.UseShellExecute = true;
-            var proc = Process.Start(startInfo);
+            Process.Start(startInfo);
         }
 
         private void ContactButton_Click(object sender, RoutedEventArgs e)
@@ -61,7 +61,7 @@ namespace App.Shell
                 FileName = "https://www.microsoft.com/ja-jp/download/details.aspx?id=8328",
                 UseShellExecute = true
             };
-            var proc = System.Diagnostics.Process.Start(psi);
+            System.Diagnostics.Process.Start(psi);
         }
 
         private void OkButton_Click(object sender, RoutedEventArgs e)

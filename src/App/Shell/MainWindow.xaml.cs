@@ -76,7 +76,7 @@ namespace App.Shell
                 FileName = "https://app.example/home",
                 UseShellExecute = true
             };
-            var proc = System.Diagnostics.Process.Start(psi);
+            System.Diagnostics.Process.Start(psi);
         }
 
         /// <summary>
@@ -133,7 +133,7 @@ namespace App.Shell
                 FileName = "https://www.microsoft.com/ja-jp/download/details.aspx?id=8328",
                 UseShellExecute = true
             };
-            var proc = System.Diagnostics.Process.Start(psi);
+            System.Diagnostics.Process.Start(psi);
         }
 
         private void LinkMenuItem_Click(object sender, RoutedEventArgs e)
@@ -143,7 +143,7 @@ namespace App.Shell
                 FileName = "https://app.example/guide",
                 UseShellExecute = true
             };
-            var proc = System.Diagnostics.Process.Start(psi);
+            System.Diagnostics.Process.Start(psi);
         }
 
         private void DownloadButton_Click(object sender, RoutedEventArgs e)
@@ -153,7 +153,7 @@ namespace App.Shell
                 FileName = "https://www.microsoft.com/ja-jp/download/details.aspx?id=8328",
                 UseShellExecute = true
             };
-            var proc = System.Diagnostics.Process.Start(psi);
+            System.Diagnostics.Process.Start(psi);
         }
 
         private void LinkButton_Click(object sender, RoutedEventArgs e)
@@ -163,7 +163,7 @@ namespace App.Shell
                 FileName = "https://app.example/guide",
                 UseShellExecute = true
             };
-            var proc = System.Diagnostics.Process.Start(psi);
+            System.Diagnostics.Process.Start(psi);
         }
 
         private async void ExitMenuItem_Click(object sender, RoutedEventArgs e)
@@ -263,9 +263,8 @@ namespace App.Shell
 
             if (menuItem != null && menuItem.Name == "miTopmost")
             {
-                // The cast works only if IsChecked is never null; the name check keeps other menu
-                // items from changing Topmost.
-                this.Topmost = (bool)menuItem.IsChecked;
+                // The name check keeps other menu items from changing Topmost.
+                this.Topmost = menuItem.IsChecked;
             }
         }
 
