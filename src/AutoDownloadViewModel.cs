@@ -16,7 +16,7 @@ using System.Windows;
 /// </summary>
 public sealed partial class AutoDownloadViewModel : ObservableObject
 {
-    private readonly CaptureViewModel _mainViewModel;
+    private readonly CaptureViewModel _captureViewModel;
     // 自动下载开关（原有）
 
     [ObservableProperty] public partial bool IsAutoDownloadEnabled { get; set; }
@@ -177,23 +177,23 @@ public sealed partial class AutoDownloadViewModel : ObservableObject
     }
 
 
-    public AutoDownloadViewModel(CaptureViewModel mainViewModel)
+    public AutoDownloadViewModel(CaptureViewModel captureViewModel)
     {
-        _mainViewModel = mainViewModel;
+        _captureViewModel = captureViewModel;
 
         // 初始化规则类型选项
         InitializeRuleTypes();
 
         // 从 CaptureViewModel 加载当前配置
-        IsAutoDownloadEnabled = mainViewModel.IsAutoDownloadEnabled;
+        IsAutoDownloadEnabled = captureViewModel.IsAutoDownloadEnabled;
         //CaptureViewModel中的AutoDownloadMode属性，同步到ui上
-        IsGlobalMode = mainViewModel.AutoDownloadMode == ProxyMode.Global;
-        // If the main mode is neither Global nor RuleBased, both flags end up false. The field
+        IsGlobalMode = captureViewModel.AutoDownloadMode == ProxyMode.Global;
+        // If the current mode is neither Global nor RuleBased, both flags end up false. The field
         // initialiser sets IsRuleBased to true, but this line overrides it.
-        IsRuleBased = mainViewModel.AutoDownloadMode == ProxyMode.RuleBased;
+        IsRuleBased = captureViewModel.AutoDownloadMode == ProxyMode.RuleBased;
 
         // 加载现有策略组
-        var existingGroups = mainViewModel.AutoDownloadConfig.PolicyGroups;
+        var existingGroups = captureViewModel.AutoDownloadConfig.PolicyGroups;
         // An empty stored config gets the defaults without a confirmation prompt.
         if (!existingGroups.Any())
         {
@@ -310,7 +310,7 @@ public sealed partial class AutoDownloadViewModel : ObservableObject
                         // 应用配置
                         IsAutoDownloadEnabled = config.IsAutoDownloadEnabled;
                         // Only IsAutoDownloadEnabled and the groups are taken from the file.
-                        // AutoDownloadMode is ignored, and nothing reaches the main view model
+                        // AutoDownloadMode is ignored, and nothing reaches the capture view model
                         // until ApplyChanges.
                         PolicyGroups.Clear();
 
@@ -666,16 +666,16 @@ public sealed partial class AutoDownloadViewModel : ObservableObject
     [RelayCommand]
     private void ApplyChanges()
     {
-        _mainViewModel.IsAutoDownloadEnabled = IsAutoDownloadEnabled;
+        _captureViewModel.IsAutoDownloadEnabled = IsAutoDownloadEnabled;
 
         // The window's mode choice: global when IsGlobalMode is set, rule-based otherwise.
-        _mainViewModel.AutoDownloadMode = IsGlobalMode ? ProxyMode.Global : ProxyMode.RuleBased;
+        _captureViewModel.AutoDownloadMode = IsGlobalMode ? ProxyMode.Global : ProxyMode.RuleBased;
 
         // 清理主配置中已不存在于当前列表的策略组
-        var groupsToRemove = _mainViewModel.AutoDownloadConfig.PolicyGroups.Where(g => !PolicyGroups.Any(p => p.Name == g.Name)).ToList();
+        var groupsToRemove = _captureViewModel.AutoDownloadConfig.PolicyGroups.Where(g => !PolicyGroups.Any(p => p.Name == g.Name)).ToList();
         foreach (var g in groupsToRemove)
         {
-            _mainViewModel.AutoDownloadConfig.PolicyGroups.Remove(g);
+            _captureViewModel.AutoDownloadConfig.PolicyGroups.Remove(g);
         }
 
         // 应用新配置
@@ -694,11 +694,11 @@ public sealed partial class AutoDownloadViewModel : ObservableObject
                 }
             }
             // The window's group instances are passed on directly, not copies, so edits made after
-            // apply reach whatever the main view model keeps.
-            _mainViewModel.UpdateAutoDownloadPolicyGroup(group);
+            // apply reach whatever the capture view model keeps.
+            _captureViewModel.UpdateAutoDownloadPolicyGroup(group);
         }
 
-        _mainViewModel.AutoDownloadConfig.Save();
+        _captureViewModel.AutoDownloadConfig.Save();
 
         MessageBox.Show("配置已保存，按设置启动视频自动嗅探...", "I即刻下载 - 成功", MessageBoxButton.OK, MessageBoxImage.Information);
     }
@@ -723,7 +723,7 @@ public sealed partial class AutoDownloadViewModel : ObservableObject
             {
                 // Writing the main config ensures the file exists before Explorer opens the
                 // folder.
-                _mainViewModel.AutoDownloadConfig.Save();
+                _captureViewModel.AutoDownloadConfig.Save();
             }
 
             // 使用资源管理器打开该目录
