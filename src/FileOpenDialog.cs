@@ -36,7 +36,7 @@ internal sealed class FileOpenDialog : FileDialogBase
 		{
 			if (GetFallbackDialog() != null)
 			{
-				return ((OpenFileDialog)(object)GetFallbackDialog()).Multiselect;
+				return ((OpenFileDialog)GetFallbackDialog()).Multiselect;
 			}
 			return GetFlag(NativeInterop.DialogFlag.AllowMultiselect);
 		}
@@ -44,7 +44,7 @@ internal sealed class FileOpenDialog : FileDialogBase
 		{
 			if (GetFallbackDialog() != null)
 			{
-				((OpenFileDialog)(object)GetFallbackDialog()).Multiselect = value;
+				((OpenFileDialog)GetFallbackDialog()).Multiselect = value;
 			}
 			// The flag is set even when a fallback exists. The getter reads the fallback first, so
 			// the fallback's value is the one that counts.
@@ -61,7 +61,7 @@ internal sealed class FileOpenDialog : FileDialogBase
 		{
 			if (GetFallbackDialog() != null)
 			{
-				return ((OpenFileDialog)(object)GetFallbackDialog()).ShowReadOnly;
+				return ((OpenFileDialog)GetFallbackDialog()).ShowReadOnly;
 			}
 			return showReadOnly;
 		}
@@ -69,7 +69,7 @@ internal sealed class FileOpenDialog : FileDialogBase
 		{
 			if (GetFallbackDialog() != null)
 			{
-				((OpenFileDialog)(object)GetFallbackDialog()).ShowReadOnly = value;
+				((OpenFileDialog)GetFallbackDialog()).ShowReadOnly = value;
 			}
 			else
 			{
@@ -87,7 +87,7 @@ internal sealed class FileOpenDialog : FileDialogBase
 		{
 			if (GetFallbackDialog() != null)
 			{
-				return ((OpenFileDialog)(object)GetFallbackDialog()).ReadOnlyChecked;
+				return ((OpenFileDialog)GetFallbackDialog()).ReadOnlyChecked;
 			}
 			return readOnlyChecked;
 		}
@@ -95,7 +95,7 @@ internal sealed class FileOpenDialog : FileDialogBase
 		{
 			if (GetFallbackDialog() != null)
 			{
-				((OpenFileDialog)(object)GetFallbackDialog()).ReadOnlyChecked = value;
+				((OpenFileDialog)GetFallbackDialog()).ReadOnlyChecked = value;
 			}
 			else
 			{
@@ -131,7 +131,7 @@ internal sealed class FileOpenDialog : FileDialogBase
 	{
 		if (GetFallbackDialog() != null)
 		{
-			return ((OpenFileDialog)(object)GetFallbackDialog()).OpenFile();
+			return ((OpenFileDialog)GetFallbackDialog()).OpenFile();
 		}
 		// Opens FileName for reading only. FileMode.Open throws if the file does not exist.
 		return new FileStream(FileName, FileMode.Open, FileAccess.Read);
@@ -139,7 +139,7 @@ internal sealed class FileOpenDialog : FileDialogBase
 
 	internal override State CreateFileDialogState()
 	{
-		return (SettingsState)(object)new FileDialogState();
+		return new FileDialogState();
 	}
 
 	internal override void SaveSettings(State dialog)
@@ -149,7 +149,7 @@ internal sealed class FileOpenDialog : FileDialogBase
 		// must match the ones LoadSettings compares against.
 		if (showReadOnly)
 		{
-			StateWriter writer = (StateWriter)(object)dialog;
+			StateWriter writer = (StateWriter)dialog;
 			writer.EnableOpenDropDown(16386);
 			writer.AddControlItem(16386, 16387, ValueStore.GetString(ValueStore.ValueKey.OpenButtonCaption));
 			writer.AddControlItem(16386, 16388, ValueStore.GetString(ValueStore.ValueKey.ReadOnlyCaption));
@@ -162,7 +162,7 @@ internal sealed class FileOpenDialog : FileDialogBase
 		// Otherwise null is passed to SetFileNames.
 		if (AllowMultiselect)
 		{
-			ObjectAccessor accessor = (ObjectAccessor)(object)dialog;
+			ObjectAccessor accessor = (ObjectAccessor)dialog;
 			SelectionList results;
 			accessor.GetResults(out results);
 			uint itemCount;
@@ -184,7 +184,7 @@ internal sealed class FileOpenDialog : FileDialogBase
 		if (ShowReadOnly)
 		{
 			int selectedItem;
-			((StateWriter)(object)dialog).GetSelectedControlItem(16386, out selectedItem);
+			((StateWriter)dialog).GetSelectedControlItem(16386, out selectedItem);
 			// The box counts as checked only when the chosen drop-down item is the read-only entry
 			// added in SaveSettings.
 			readOnlyChecked = selectedItem == 16388;
