@@ -48,11 +48,11 @@ public sealed partial class StreamManagerViewModel : ObservableObject
         Application.Current.Dispatcher.Invoke(() =>
         {
             // Matches by process id; an event for a pid not in the list is ignored.
-            var streamModel = StreamModels.FirstOrDefault(s => s.Pid == stream.GetValue());
+            var streamModel = StreamModels.FirstOrDefault(s => s.Pid == stream.GetProcessId());
 
             if (streamModel != null)
             {
-                streamModel.StatusText = stream.GetFlag() ? LanguageService.GetString("Running") : LanguageService.GetString("Stopped");
+                streamModel.StatusText = stream.IsRunning() ? LanguageService.GetString("Running") : LanguageService.GetString("Stopped");
             }
         });
     }

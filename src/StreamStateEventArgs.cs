@@ -5,27 +5,27 @@ using System;
 /// </summary>
 public sealed class StreamStateEventArgs : EventArgs
 {
-	private int value;
+	private int processId;
 
-	private bool flag;
+	private bool running;
 
-	public int GetValue()
+	public int GetProcessId()
 	{
-		return value;
+		return processId;
 	}
 
-	public void SetValue(int value)
+	public void SetProcessId(int value)
 	{
-		this.value = value;
+		processId = value;
 	}
 
-	public bool GetFlag()
+	public bool IsRunning()
 	{
-		return flag;
+		return running;
 	}
 
-	public void SetFlag(bool value)
+	public void SetRunning(bool value)
 	{
-		flag = value;
+		running = value;
 	}
 }

@@ -59,8 +59,8 @@ public sealed class RestreamTests
             StreamStateEventArgs end = await ended.Task.WaitAsync(TimeSpan.FromSeconds(10));
 
             Assert.Equal(new[] { "-re", "-i", "http://127.0.0.1:9/live/a.m3u8", "-c", "copy", "-f", "flv", "rtmp://127.0.0.1:1935/live/a_20240101120000" }, arguments);
-            Assert.Equal(pid, end.GetValue());
-            Assert.False(end.GetFlag());
+            Assert.Equal(pid, end.GetProcessId());
+            Assert.False(end.IsRunning());
         }
         finally
         {
