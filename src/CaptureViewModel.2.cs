@@ -239,8 +239,8 @@ public sealed partial class CaptureViewModel : ObservableObject
         }
         catch (Exception ex)
         {
-            MessageBox.Show(I18n._f114 + ex.Message,
-                I18n._60CDE, MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show(I18n.OpenUrlFailed + ex.Message,
+                I18n.ErrorCaption, MessageBoxButton.OK, MessageBoxImage.Error);
             Log.Error(ex, "[Gkp][Ln 1154] [OnClickOpenInBrowser] Error while opening URL in browser");
         }
     }
@@ -298,7 +298,7 @@ public sealed partial class CaptureViewModel : ObservableObject
             // An empty player path shows a warning instead of trying to start a process.
             if (string.IsNullOrEmpty(appSettings.PlayerPath))
             {
-                MessageBox.Show(I18n._5E4E7, I18n._5E4DA, MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(I18n.NoPlayerSet, I18n._5E4DA, MessageBoxButton.OK, MessageBoxImage.Warning);
             }
             else
             {
@@ -335,7 +335,7 @@ public sealed partial class CaptureViewModel : ObservableObject
             using QRCode qRCode = new QRCode(qrCodeData);
             // The first argument is the pixel size of each module. A 25-module code therefore renders
             // at 425 pixels per side, plus the quiet zone.
-            System.Drawing.Bitmap qrCodeImage = qRCode.GetGraphic(17, I18n._uC0F2, I18n._uC0F3, true);
+            System.Drawing.Bitmap qrCodeImage = qRCode.GetGraphic(17, I18n.QrCodeDarkColor, I18n.QrCodeLightColor, true);
 
             // Show QR in a child window
             ImagePreviewWindow qRCodeWindow = new ImagePreviewWindow();
@@ -345,7 +345,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         catch (Exception ex)
         {
             Log.Error(ex, "Error while showing QR code");
-            MessageBox.Show(ex.Message, I18n._60CDE, MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show(ex.Message, I18n.ErrorCaption, MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
 
@@ -566,26 +566,26 @@ public sealed partial class CaptureViewModel : ObservableObject
             if (NetworkDatas.Count == 0)
             {
                 MessageBox.Show(
-                    I18n._uC0F5,
-                    I18n._uC0F6,
+                    I18n.NothingToExport,
+                    I18n.ExportCaption,
                     MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
 
             SaveFileDialog sfd = new SaveFileDialog
             {
-                Filter = I18n._5E4EA,
-                FileName = I18n._5E4F3
+                Filter = I18n.ExcelFilter,
+                FileName = I18n.ExcelFileName
             };
             if (sfd.ShowDialog() == true)
             {
                 using XLWorkbook workbook = new();
-                var worksheet = workbook.Worksheets.Add(I18n._5E4E2);
-                worksheet.Cell(1, 1).Value = I18n._5E4F5;
-                worksheet.Cell(1, 2).Value = I18n._uC0F9;
-                worksheet.Cell(1, 3).Value = I18n._uC0FA;
-                worksheet.Cell(1, 4).Value = I18n._uC0FB;
-                worksheet.Cell(1, 5).Value = I18n._5E4E0;
+                var worksheet = workbook.Worksheets.Add(I18n.ExcelSheetName);
+                worksheet.Cell(1, 1).Value = I18n.IdHeader;
+                worksheet.Cell(1, 2).Value = I18n.HostHeader;
+                worksheet.Cell(1, 3).Value = I18n.UrlHeader;
+                worksheet.Cell(1, 4).Value = I18n.ContentTypeHeader;
+                worksheet.Cell(1, 5).Value = I18n.ProtocolHeader;
 
                 // Row 1 holds the headers, so item i is written to row i + 2. For example, the
                 // first item goes to row 2 and the tenth goes to row 11.
@@ -600,13 +600,13 @@ public sealed partial class CaptureViewModel : ObservableObject
 
                 // SaveAs overwrites an existing file at the chosen path.
                 workbook.SaveAs(sfd.FileName);
-                MessageBox.Show(I18n._uC0FD + sfd.FileName, I18n._uC0FE, MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show(I18n.SavedTo + sfd.FileName, I18n.ExportDoneCaption, MessageBoxButton.OK, MessageBoxImage.Information);
             }
         }
         catch (Exception ex)
         {
-            MessageBox.Show(I18n._uC0FF + ex.Message,
-                I18n._uC0F6, MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show(I18n.ExportFailed + ex.Message,
+                I18n.ExportCaption, MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
 
@@ -628,16 +628,16 @@ public sealed partial class CaptureViewModel : ObservableObject
             if (NetworkDatas.Count == 0)
             {
                 MessageBox.Show(
-                    I18n._uC0F5,
-                    I18n._uC0F6,
+                    I18n.NothingToExport,
+                    I18n.ExportCaption,
                     MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
 
             SaveFileDialog saveFileDialog = new SaveFileDialog
             {
-                Filter = I18n._5E4EF,
-                FileName = I18n._5E4FA
+                Filter = I18n.TextFilter,
+                FileName = I18n.TextFileName
             };
             if (saveFileDialog.ShowDialog() == true)
             {
@@ -647,7 +647,7 @@ public sealed partial class CaptureViewModel : ObservableObject
                 {
                     // The header line comes from the localized string table. Its column order must
                     // match the five tab-separated fields written below.
-                    sw.WriteLine(I18n._5E4FB);
+                    sw.WriteLine(I18n.TextHeaderLine);
                     foreach (var network in NetworkDatas)
                     {
                         // Fields are joined with tabs and not quoted, so each item takes exactly
@@ -655,13 +655,13 @@ public sealed partial class CaptureViewModel : ObservableObject
                         sw.WriteLine($"{network.Id}\t{network.Host}\t{network.Url}\t{network.ContentType}\t{network.Protocol}");
                     }
                 }
-                MessageBox.Show(I18n._uC0FD + saveFileDialog.FileName, I18n._uC0FE, MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show(I18n.SavedTo + saveFileDialog.FileName, I18n.ExportDoneCaption, MessageBoxButton.OK, MessageBoxImage.Information);
             }
         }
         catch (Exception ex)
         {
-            MessageBox.Show(I18n._uC0FF + ex.Message,
-                I18n._uC0F6, MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show(I18n.ExportFailed + ex.Message,
+                I18n.ExportCaption, MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
 
@@ -682,16 +682,16 @@ public sealed partial class CaptureViewModel : ObservableObject
             if (NetworkDatas.Count == 0)
             {
                 MessageBox.Show(
-                    I18n._uC0F5,
-                    I18n._uC0F6,
+                    I18n.NothingToExport,
+                    I18n.ExportCaption,
                     MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
 
             SaveFileDialog saveFileDialog = new SaveFileDialog
             {
-                Filter = I18n._5E4F0,
-                FileName = I18n._5E394
+                Filter = I18n.JsonFilter,
+                FileName = I18n.JsonFileName
             };
             if (saveFileDialog.ShowDialog() == true)
             {
@@ -699,13 +699,13 @@ public sealed partial class CaptureViewModel : ObservableObject
                 // uses the compact default.
                 string jsonString = System.Text.Json.JsonSerializer.Serialize(NetworkDatas, new System.Text.Json.JsonSerializerOptions { WriteIndented = true });
                 File.WriteAllText(saveFileDialog.FileName, jsonString);
-                MessageBox.Show(I18n._uC0FD + saveFileDialog.FileName, I18n._uC0FE, MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show(I18n.SavedTo + saveFileDialog.FileName, I18n.ExportDoneCaption, MessageBoxButton.OK, MessageBoxImage.Information);
             }
         }
         catch (Exception ex)
         {
-            MessageBox.Show(I18n._uC0FF + ex.Message,
-                I18n._uC0F6, MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show(I18n.ExportFailed + ex.Message,
+                I18n.ExportCaption, MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
 
