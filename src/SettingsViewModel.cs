@@ -288,14 +288,11 @@ public sealed partial class SettingsViewModel : ObservableObject
 
     private string FormatAdvFilterExpression(string input)
     {
-        var result = input;
-
         // 处理分割用的分隔符
-        result = result.Replace('；', ';')
+        return input.Replace('；', ';')
                        .Replace('，', ',')
                        .Replace(',', ';')
                        .Replace('|', ';');
-        return result;
     }
     #region 公共命令
     /// <summary>

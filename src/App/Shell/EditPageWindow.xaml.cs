@@ -16,13 +16,12 @@ namespace App.Shell
         public EditPageWindow(PageItem page)
         {
             InitializeComponent();
-            BookmarkEditContext context = new BookmarkEditContext(page, new Action<PageItem>(item =>
+            DataContext = new BookmarkEditContext(page, item =>
             {
                 item.Name = NameTextBox.Text;
                 item.Url = UrlTextBox.Text;
                 DialogResult = true;
-            }), new Action(Cancel));
-            DataContext = context;
+            }, Cancel);
         }
 
         /// <summary>

@@ -107,10 +107,9 @@ namespace App.Shell
 
         private void AndroidProxyButton_Click(object sender, RoutedEventArgs e)
         {
-            MainViewModel? viewModel = _viewModel;
-            if (viewModel != null && viewModel.AndroidProxyService != null)
+            if (_viewModel != null && _viewModel.AndroidProxyService != null)
             {
-                new AboutWindow(viewModel.AndroidProxyService, viewModel.DataListViewModel) { Owner = this }.ShowDialog();
+                new AboutWindow(_viewModel.AndroidProxyService, _viewModel.DataListViewModel) { Owner = this }.ShowDialog();
                 return;
             }
             MessageBox.Show("Android proxy service is not available.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
