@@ -143,14 +143,14 @@ public sealed partial class NetworkMonitorViewModel : ObservableObject
         StartRefreshTimer();
 
         this.settings = SettingsProvider.Load();
-        string macSettingsInterface = this.settings.DefaultInterfaceMacAdress;
+        string savedInterfaceName = this.settings.DefaultInterfaceMacAdress;
 
-        if (!string.IsNullOrEmpty(macSettingsInterface))
+        if (!string.IsNullOrEmpty(savedInterfaceName))
         {
             // The saved value is matched against the device's Name without regard to case. If no
             // device matches, nothing is selected, and StartCapture falls back to
             // SelectBestInterface later.
-            var device = NetworkInterfaces.FirstOrDefault(item => item.Device.Name.ToString().Equals(macSettingsInterface, StringComparison.OrdinalIgnoreCase));
+            var device = NetworkInterfaces.FirstOrDefault(item => item.Device.Name.Equals(savedInterfaceName, StringComparison.OrdinalIgnoreCase));
             if (device is not null)
             {
                 this.SelectedNetworkInterface = device;

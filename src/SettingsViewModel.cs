@@ -45,7 +45,7 @@ public sealed partial class SettingsViewModel : ObservableObject
     /// <summary>
     /// 保留接口名用于初始化选择
     /// </summary>
-    private string _selectedInterfaceMacAdress;
+    private string _selectedInterfaceName;
 
     /// <summary>
     /// 运行模式-索引
@@ -218,12 +218,12 @@ public sealed partial class SettingsViewModel : ObservableObject
             // The index is restored as-is. It is not checked against the interfaces currently
             // present.
             SelectedInterfaceIndex = setting.DefaultInterfaceIndex;
-            var selectedInterfaceMacAdress = setting.DefaultInterfaceMacAdress;
-            if (!string.IsNullOrEmpty(selectedInterfaceMacAdress))
+            var selectedInterfaceName = setting.DefaultInterfaceMacAdress;
+            if (!string.IsNullOrEmpty(selectedInterfaceName))
             {
                 // 使用名称匹配查找接口（更可靠）
                 var interfaceToSelect = NetworkInterfaceViewModel.NetworkInterfaces
-                    .FirstOrDefault(i => i.Device.Name.ToString().Equals(selectedInterfaceMacAdress, StringComparison.OrdinalIgnoreCase));
+                    .FirstOrDefault(i => i.Device.Name.Equals(selectedInterfaceName, StringComparison.OrdinalIgnoreCase));
                 if (interfaceToSelect is not null)
                 {
                     DefaultSelectedInterface = interfaceToSelect;
@@ -277,13 +277,13 @@ public sealed partial class SettingsViewModel : ObservableObject
     /// 公共的保存选择接口名称方法
     /// </summary>
     /// <returns></returns>
-    private string GetSaveSelectedInterfacee() => _selectedInterfaceMacAdress;
+    private string GetSelectedInterfaceName() => _selectedInterfaceName;
 
     /// <summary>
     /// 公共的保存选择接口名称方法
     /// </summary>
-    /// <param name="adress"></param>
-    private void SetSaveSelectedInterfacee(string adress) => _selectedInterfaceMacAdress = adress;
+    /// <param name="name"></param>
+    private void SetSelectedInterfaceName(string name) => _selectedInterfaceName = name;
 
 
     private string FormatAdvFilterExpression(string input)
