@@ -53,7 +53,7 @@ namespace App.Shell
                 // SettingsViewModel is transient, so this resolves a fresh instance only to read
                 // the flag.
                 bool shouldUseHardwareAcceleration = AppHost.Services.GetRequiredService<SettingsViewModel>().IsGpuAccelerationEnabled;
-                var window = AppHost.Services.GetRequiredService<MainWindow3>();
+                var window = AppHost.Services.GetRequiredService<MainWindow>();
 
                 // A window that has not been shown yet usually has no HwndSource, in which case
                 // the render mode is left unchanged.
@@ -98,12 +98,12 @@ namespace App.Shell
                 .ConfigureServices((context, services) =>
                 {
                     services.AddSingleton<NavigationService, WindowNavigationService>();
-                    services.AddSingleton<MainWindow3>();
+                    services.AddSingleton<MainWindow>();
                     services.AddSingleton<MainViewModel>();
                     services.AddSingleton<ThemeManager>();
                     services.AddSingleton<LicenseViewModel>();
                     services.AddTransient<DialogWindow>();
-                    services.AddTransient<MainWindow2>();
+                    services.AddTransient<BrowserWindow>();
                     services.AddTransient<ModalWindow>();
                     services.AddSingleton<DeviceSettings, DeviceSettingsStore>();
                     services.AddSingleton<CaptureViewModel>();
@@ -119,19 +119,19 @@ namespace App.Shell
                     services.AddSingleton<StreamManagerViewModel>();
                     services.AddSingleton<ProxyServiceHost>();
                     services.AddSingleton<DownloadService>();
-                    services.AddSingleton<ConfigurationReader>(let => new ConfigurationReader(let.GetRequiredService<IConfiguration>()));
-                    services.AddSingleton<ConfigurationSettings>(let => new ConfigurationSettings(let.GetRequiredService<IConfiguration>()));
+                    services.AddSingleton<ConfigurationReader>(provider => new ConfigurationReader(provider.GetRequiredService<IConfiguration>()));
+                    services.AddSingleton<ConfigurationSettings>(provider => new ConfigurationSettings(provider.GetRequiredService<IConfiguration>()));
                     services.AddSingleton<WeakReferenceMessenger>();
                     // Maps the interface to the same singleton, so IMessenger and
                     // WeakReferenceMessenger subscribers share one messenger.
-                    services.AddSingleton<IMessenger>(let => let.GetRequiredService<WeakReferenceMessenger>());
+                    services.AddSingleton<IMessenger>(provider => provider.GetRequiredService<WeakReferenceMessenger>());
                     services.AddSingleton<AndroidProxy>();
 
                     // This allows us to inject the dispatcher into a constructor as a service. Useful if we don't want to hold onto window references
                     services.AddSingleton(_ => Application.Current.Dispatcher);
                     // Each resolve gets its own queue, with messages shown for three seconds on
                     // the UI dispatcher.
-                    services.AddTransient<ISnackbarMessageQueue>(let => new SnackbarMessageQueue(TimeSpan.FromSeconds(3.0d), let.GetRequiredService<Dispatcher>()));
+                    services.AddTransient<ISnackbarMessageQueue>(provider => new SnackbarMessageQueue(TimeSpan.FromSeconds(3.0d), provider.GetRequiredService<Dispatcher>()));
                 });
         }
 

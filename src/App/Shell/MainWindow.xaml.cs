@@ -13,7 +13,7 @@ namespace App.Shell
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// </summary>
-    public sealed partial class MainWindow3 : MetroWindow
+    public sealed partial class MainWindow : MetroWindow
     {
         MainViewModel? _viewModel;
         // Set once the program is ending, so the closing that Shutdown brings asks nothing again.
@@ -23,7 +23,7 @@ namespace App.Shell
         /// Runs the mandatory update before InitializeComponent, so it starts before any XAML
         /// control exists.
         /// </summary>
-        public MainWindow3(MainViewModel viewModel)
+        public MainWindow(MainViewModel viewModel)
         {
             DataContext = viewModel;
             _viewModel = viewModel;
@@ -76,7 +76,7 @@ namespace App.Shell
                 FileName = "https://app.example/home",
                 UseShellExecute = true
             };
-            var proc = System.Diagnostics.Process.Start(psi);
+            System.Diagnostics.Process.Start(psi);
         }
 
         /// <summary>
@@ -107,10 +107,9 @@ namespace App.Shell
 
         private void AndroidProxyButton_Click(object sender, RoutedEventArgs e)
         {
-            MainViewModel? viewModel = _viewModel;
-            if (viewModel != null && viewModel.AndroidProxyService != null)
+            if (_viewModel != null && _viewModel.AndroidProxyService != null)
             {
-                new AboutWindow(viewModel.AndroidProxyService, viewModel.DataListViewModel) { Owner = this }.ShowDialog();
+                new AboutWindow(_viewModel.AndroidProxyService, _viewModel.DataListViewModel) { Owner = this }.ShowDialog();
                 return;
             }
             MessageBox.Show("Android proxy service is not available.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -133,7 +132,7 @@ namespace App.Shell
                 FileName = "https://www.microsoft.com/ja-jp/download/details.aspx?id=8328",
                 UseShellExecute = true
             };
-            var proc = System.Diagnostics.Process.Start(psi);
+            System.Diagnostics.Process.Start(psi);
         }
 
         private void LinkMenuItem_Click(object sender, RoutedEventArgs e)
@@ -143,7 +142,7 @@ namespace App.Shell
                 FileName = "https://app.example/guide",
                 UseShellExecute = true
             };
-            var proc = System.Diagnostics.Process.Start(psi);
+            System.Diagnostics.Process.Start(psi);
         }
 
         private void DownloadButton_Click(object sender, RoutedEventArgs e)
@@ -153,7 +152,7 @@ namespace App.Shell
                 FileName = "https://www.microsoft.com/ja-jp/download/details.aspx?id=8328",
                 UseShellExecute = true
             };
-            var proc = System.Diagnostics.Process.Start(psi);
+            System.Diagnostics.Process.Start(psi);
         }
 
         private void LinkButton_Click(object sender, RoutedEventArgs e)
@@ -163,7 +162,7 @@ namespace App.Shell
                 FileName = "https://app.example/guide",
                 UseShellExecute = true
             };
-            var proc = System.Diagnostics.Process.Start(psi);
+            System.Diagnostics.Process.Start(psi);
         }
 
         private async void ExitMenuItem_Click(object sender, RoutedEventArgs e)
@@ -263,9 +262,8 @@ namespace App.Shell
 
             if (menuItem != null && menuItem.Name == "miTopmost")
             {
-                // The cast works only if IsChecked is never null; the name check keeps other menu
-                // items from changing Topmost.
-                this.Topmost = (bool)menuItem.IsChecked;
+                // The name check keeps other menu items from changing Topmost.
+                this.Topmost = menuItem.IsChecked;
             }
         }
 
