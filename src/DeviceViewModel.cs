@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using CommunityToolkit.Mvvm.ComponentModel;
 using PacketDotNet;
 using Serilog;
+using SharpPcap;
+using SharpPcap.LibPcap;
 
 public sealed partial class DeviceViewModel : ObservableObject
 {
@@ -31,13 +33,13 @@ public sealed partial class DeviceViewModel : ObservableObject
 
     public bool SupportsPromiscuousMode { get; set; }
 
-    public CaptureDevice2 Device { get; private set; }
+    public PcapDevice Device { get; private set; }
 
     public void OpenDevice()
     {
         // Opens the device in promiscuous mode with a 1000 value, the same call
         // CheckPromiscuousSupport uses as its probe.
-        DeviceControl.Open(Device, CaptureOperation.Promiscuous, 1000);
+        CaptureDeviceExtensions.Open(Device, DeviceModes.Promiscuous, 1000);
     }
 
     public void ReleaseDevice()
@@ -68,7 +70,7 @@ public sealed partial class DeviceViewModel : ObservableObject
         return fields;
     }
 
-    public void Initialize(CaptureDevice2 device)
+    public void Initialize(PcapDevice device)
     {
         Device = device;
         Name = device.Name;
@@ -82,7 +84,7 @@ public sealed partial class DeviceViewModel : ObservableObject
         // The device is opened only if not already open, so the link type can be read from it.
         if (!device.Opened)
         {
-            DeviceControl.Open(device, CaptureOperation.None, 1000);
+            CaptureDeviceExtensions.Open(device, DeviceModes.None, 1000);
         }
         LinkLayerType = device.LinkType;
         ReceivedBytes = 0L;
@@ -94,12 +96,12 @@ public sealed partial class DeviceViewModel : ObservableObject
         device.Close();
     }
 
-    private bool CheckPromiscuousSupport(CaptureDevice2 device)
+    private bool CheckPromiscuousSupport(PcapDevice device)
     {
         // A promiscuous open that throws is taken to mean the mode is not supported.
         try
         {
-            DeviceControl.Open(device, CaptureOperation.Promiscuous, 1000);
+            CaptureDeviceExtensions.Open(device, DeviceModes.Promiscuous, 1000);
             device.Close();
             return true;
         }

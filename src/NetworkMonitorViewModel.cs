@@ -1,6 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Serilog;
+using SharpPcap.LibPcap;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -51,7 +52,7 @@ public sealed partial class NetworkMonitorViewModel : ObservableObject
     /// <summary>
     /// キャプチャ中のデバイス
     /// </summary>
-    private CaptureDevice2 activeDevice;
+    private PcapDevice activeDevice;
     /// <summary>
     /// パケット数更新用のタイマー
     /// </summary>
@@ -197,7 +198,7 @@ public sealed partial class NetworkMonitorViewModel : ObservableObject
     {
         try
         {
-            foreach (var nwInterface in InterfaceSource.New())
+            foreach (var nwInterface in LibPcapLiveDeviceList.New())
             {
                 var device = new DeviceViewModel();
                 // Each device is opened right after creation so the timer can read its packet
@@ -442,7 +443,7 @@ public sealed partial class NetworkMonitorViewModel : ObservableObject
             {
                 // A saved capture file replaces the live device through the same Attach path, and
                 // Started then reflects the file's state.
-                activeDevice = new CaptureFile(openFileDialog.FileName);
+                activeDevice = new CaptureFileReaderDevice(openFileDialog.FileName);
                 this.CaptureService.Attach(activeDevice);
                 Started = activeDevice.Started;
             }

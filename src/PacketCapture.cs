@@ -1,5 +1,7 @@
 using Serilog;
 using PacketDotNet;
+using SharpPcap;
+using SharpPcap.LibPcap;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
@@ -13,7 +15,7 @@ using System.Windows;
 public sealed class PacketCapture
 {
     private ObservableCollection<NetworkData> _items;
-    private CaptureDevice2 _device;
+    private PcapDevice _device;
     private BlockingCollection<RawCapture> _capturedPackets;
     private CancellationTokenSource _analysisToken;
     private Task _analysisTask;
@@ -22,8 +24,8 @@ public sealed class PacketCapture
     private string _hpsUrl;
     private string _currentMimeType;
     private int _currentPort;
-    private PacketArrivalHandler _packetArrivalHandler;
-    private DeviceStatusHandler _statusHandler;
+    private PacketArrivalEventHandler _packetArrivalHandler;
+    private CaptureStoppedEventHandler _statusHandler;
     private FilterExpression _advFilterExpression;
     private Func<string, bool> _domainFilterHandler;
     private Action<string> _updateAction;
@@ -56,18 +58,18 @@ public sealed class PacketCapture
         _updateAction = updateAction;
     }
 
-    public void Attach(CaptureDevice2 device)
+    public void Attach(PcapDevice device)
     {
         _device = device;
         // The handler instances are kept so the same delegates can be unsubscribed in
         // DisposeResources.
-        _packetArrivalHandler = new PacketArrivalHandler(HandleTcpPacket);
+        _packetArrivalHandler = new PacketArrivalEventHandler(HandleTcpPacket);
         _device.OnPacketArrival += _packetArrivalHandler;
-        _statusHandler = new DeviceStatusHandler(HandleCaptureStatus);
+        _statusHandler = new CaptureStoppedEventHandler(HandleCaptureStatus);
         _device.OnCaptureStopped += _statusHandler;
         // Capture is configured before it starts, so the first packets already arrive under these
         // settings.
-        DeviceControl.Open(_device, CaptureOperation.None, 1000);
+        CaptureDeviceExtensions.Open(_device, DeviceModes.None, 1000);
         _device.StartCapture();
     }
 
@@ -78,7 +80,7 @@ public sealed class PacketCapture
             DisposeResources();
             if (_device != null)
             {
-                _device.OnPacketArrival -= new PacketArrivalHandler(HandleTcpPacket);
+                _device.OnPacketArrival -= new PacketArrivalEventHandler(HandleTcpPacket);
                 _device.StopCapture();
                 _device.Close();
                 _analysisToken.Cancel();
@@ -105,11 +107,11 @@ public sealed class PacketCapture
         }
     }
 
-    private void HandleCaptureStatus(object sender, StatusEventArgs e)
+    private void HandleCaptureStatus(object sender, CaptureStoppedEventStatus e)
     {
     }
 
-    private void HandleTcpPacket(object sender, PacketEventArgs e)
+    private void HandleTcpPacket(object sender, SharpPcap.PacketCapture e)
     {
         ProcessCapturedPacket(e.GetPacket());
     }
