@@ -123,7 +123,7 @@ public sealed class Updater
 {
         private static readonly string appCastUrl = StringTable.las(928538450);
 
-        public static Version CurrentVersion = AppVersion2.GetVersion();
+        public static Version CurrentVersion = ProgramVersion.GetVersion();
 
     public static void StartMandatoryUpdate()
     {
@@ -156,7 +156,7 @@ public sealed class Updater
             {
                 if (args.IsUpdateAvailable)
                 {
-                    Version installedVersion = AppVersion2.GetVersion();
+                    Version installedVersion = ProgramVersion.GetVersion();
                     // An empty minimum version gives null. Version comparison treats null as lower
                     // than any version, so the forced path is then never taken.
                     Version? minimumVersion = string.IsNullOrEmpty(args.Mandatory.MinimumVersion) ? null : new Version(args.Mandatory.MinimumVersion);

@@ -262,7 +262,7 @@ public sealed partial class SettingsViewModel : ObservableObject
             if (IsGpuAccelerationEnabled)
                 Serilog.Log.Debug("硬件加速已启用");
             else Serilog.Log.Debug("硬件加速已禁用");
-            Version = AppVersion2.GetFullVersionString();
+            Version = ProgramVersion.GetFullVersionString();
         }
         catch (Exception ex)
         {

@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using System.Text.RegularExpressions;
 
-public static class AppVersion2
+public static class ProgramVersion
 {
     /// <summary>
     /// Gets the current assembly version from the executing assembly.
