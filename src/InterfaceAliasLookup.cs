@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.Security;
 
 [SuppressUnmanagedCodeSecurity]
-internal static class NetworkInterfaceAliases
+internal static class InterfaceAliasLookup
 {
     [DllImport("iphlpapi.dll")]
     private static extern uint ConvertInterfaceGuidToLuid(
@@ -29,19 +29,19 @@ internal static class NetworkInterfaceAliases
         // The GUID is taken from the last opening brace to the end, so a name like "Device_{...}"
         // yields its trailing braced GUID.
         var sepPosition = interfaceName!.LastIndexOf('{');
-        if (sepPosition < 0 || !Guid.TryParse(interfaceName[sepPosition..], out var igrGuid))
+        if (sepPosition < 0 || !Guid.TryParse(interfaceName[sepPosition..], out var interfaceGuid))
             return null;
 
         // Any nonzero return is a Win32 error; callers get null instead of an exception.
-        if (ConvertInterfaceGuidToLuid(ref igrGuid, out var igrLuid) != 0)
+        if (ConvertInterfaceGuidToLuid(ref interfaceGuid, out var interfaceLuid) != 0)
             return null;
 
         // The buffer holds 256 characters and its capacity is passed as the length limit for the
         // alias.
-        var igrSb = new System.Text.StringBuilder(256);
-        if (ConvertInterfaceLuidToAlias(ref igrLuid, igrSb, (IntPtr)igrSb.Capacity) != 0)
+        var alias = new System.Text.StringBuilder(256);
+        if (ConvertInterfaceLuidToAlias(ref interfaceLuid, alias, alias.Capacity) != 0)
             return null;
 
-        return igrSb.ToString();
+        return alias.ToString();
     }
 }
