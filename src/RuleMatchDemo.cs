@@ -7,12 +7,12 @@ public sealed class RuleMatchDemo
         Console.WriteLine("Testing CSS Policy...");
         // Writes results to the console only; with IsRegex false the ".*" pattern is taken as
         // given by HostRule.Matches.
-        var URLEquals = new HostRule()
+        var hostRule = new HostRule()
         {
             Name = "Block Regex",  Pattern = @".*", IsEnabled = true, IsRegex = false
         };
 
-        string[] patternsToTest = {
+        string[] urlsToTest = {
             "https://sbx.wsc.avast.com:443/api/v1/submit?utm_medium=update", // Exact match
             "sbx.wsc.avast.com:443/api/v1/submit?utm_medium=update",         // No protocol
             "https://sbx.wsc.avast.com/api/v1/submit?utm_medium=update",     // Default port (443)
@@ -21,16 +21,16 @@ public sealed class RuleMatchDemo
             "xsbx.wsc.avast.com:443/api/v1/submit?utm_medium=update"
         };
 
-        Console.WriteLine($"Pattern => {URLEquals.Pattern}");
+        Console.WriteLine($"Pattern => {hostRule.Pattern}");
         // Shows the pattern bytes in hex so hidden or unexpected characters in it are visible.
-        Console.WriteLine($"Pattern => {BitConverter.ToString(System.Text.Encoding.UTF8.GetBytes(URLEquals.Pattern))}");
+        Console.WriteLine($"Pattern => {BitConverter.ToString(System.Text.Encoding.UTF8.GetBytes(hostRule.Pattern))}");
         Console.WriteLine();
         
-        // Test each pattern
-        foreach (string pattern in patternsToTest)
+        // Test each URL
+        foreach (string url in urlsToTest)
         {
-            var result = URLEquals.Matches(pattern);
-            Console.WriteLine($"Test: {pattern} => {result}");
+            var result = hostRule.Matches(url);
+            Console.WriteLine($"Test: {url} => {result}");
         }
 
         Console.WriteLine();
