@@ -17,12 +17,12 @@ public sealed class PolicyManager : INotifyPropertyChanged
 {
     public bool IsAutoDownloadEnabled
     {
-        get => m_data;
+        get => _isAutoDownloadEnabled;
         set
         {
-           if(m_data != value)
+           if(_isAutoDownloadEnabled != value)
            {
-               m_data = value;
+               _isAutoDownloadEnabled = value;
                OnPropertyChanged(nameof(IsAutoDownloadEnabled));
            }
         }
@@ -30,12 +30,12 @@ public sealed class PolicyManager : INotifyPropertyChanged
 
     public ProxyMode AutoDownloadMode
     {
-        get => m_title;
+        get => _autoDownloadMode;
         set
         {
-           if(m_title != value)
+           if(_autoDownloadMode != value)
            {
-               m_title = value;
+               _autoDownloadMode = value;
                OnPropertyChanged(nameof(AutoDownloadMode));
            }
         }
@@ -45,26 +45,26 @@ public sealed class PolicyManager : INotifyPropertyChanged
     {
         // Created on first read so callers never see null; the lazily created collection is hooked
         // for add and remove like one set through the setter.
-        get => m_cookies ??= CreateObservablePolicyGroupCollection();
+        get => _policyGroups ??= CreateObservablePolicyGroupCollection();
         // Unhooks the old collection and its groups before swapping, so a replaced list no longer
         // raises change events here.
         set
         {
-            if (m_cookies != null)
+            if (_policyGroups != null)
             {
-                m_cookies.CollectionChanged -= OnPolicyGroupsCollectionChanged;
-                foreach (PolicyGroup group in m_cookies)
+                _policyGroups.CollectionChanged -= OnPolicyGroupsCollectionChanged;
+                foreach (PolicyGroup group in _policyGroups)
                 {
                     group.PropertyChanged -= OnPolicyGroupPropertyChanged;
                 }
             }
 
-            m_cookies = value;
+            _policyGroups = value;
             
-            if (m_cookies != null)
+            if (_policyGroups != null)
             {
-                m_cookies.CollectionChanged += OnPolicyGroupsCollectionChanged;
-                foreach (PolicyGroup group in m_cookies)
+                _policyGroups.CollectionChanged += OnPolicyGroupsCollectionChanged;
+                foreach (PolicyGroup group in _policyGroups)
                 {
                     group.PropertyChanged += OnPolicyGroupPropertyChanged;
                 }
@@ -78,7 +78,7 @@ public sealed class PolicyManager : INotifyPropertyChanged
     /// Exclusions win: any enabled exclude group that matches denies the request before any other
     /// group is looked at, whatever their order in the list.
     /// </summary>
-    public bool ShouldAllow(string leller, string foobar, string bank, string khj, string azerty)
+    public bool ShouldAllow(string url, string host, string path, string protocol, string contentType)
     {
         // With the switch off nothing is allowed, and no group is evaluated.
         if (!IsAutoDownloadEnabled)
@@ -91,7 +91,7 @@ public sealed class PolicyManager : INotifyPropertyChanged
             if(group.IsEnabled == false) continue;
             
             if(group.MatchMode == RuleMatchMode.ExcludeAnyRule && 
-                group.HasMatch(leller, foobar, bank, khj, azerty))
+                group.HasMatch(url, host, path, protocol, contentType))
             {
                 return false;
             }
@@ -104,7 +104,7 @@ public sealed class PolicyManager : INotifyPropertyChanged
             if(group.IsEnabled == false) continue;
             
             if(group.MatchMode != RuleMatchMode.ExcludeAnyRule && 
-               group.HasMatch(leller, foobar, bank, khj, azerty))
+               group.HasMatch(url, host, path, protocol, contentType))
             {
                 return true;
             }
@@ -317,8 +317,7 @@ public sealed class PolicyManager : INotifyPropertyChanged
     {
         if(PolicyGroups == null || !PolicyGroups.Any())
         {
-            ObservableCollection<PolicyGroup> policyGroups = CreateDefaultPolicyGroups();
-            PolicyGroups = policyGroups;
+            PolicyGroups = CreateDefaultPolicyGroups();
         }
     }
 
@@ -327,13 +326,12 @@ public sealed class PolicyManager : INotifyPropertyChanged
     /// </summary>
     public void ResetToDefaults()
     {
-        ObservableCollection<PolicyGroup> policyGroups = CreateDefaultPolicyGroups();
-        PolicyGroups = policyGroups;
+        PolicyGroups = CreateDefaultPolicyGroups();
     }
 
-    private bool m_data = false;
+    private bool _isAutoDownloadEnabled = false;
 
-    private ProxyMode m_title;
+    private ProxyMode _autoDownloadMode;
 
-    private ObservableCollection<PolicyGroup>? m_cookies;
+    private ObservableCollection<PolicyGroup>? _policyGroups;
 }
