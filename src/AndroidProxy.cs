@@ -32,7 +32,7 @@ public sealed class AndroidProxy
     }
 
     /// <summary>
-    /// adb from the platform tools in the working folder (DownloADB puts them there).
+    /// adb from the platform tools in the working folder (DownloadAdbAsync puts them there).
     /// </summary>
     public static string ADBPath => Path.Combine(Environment.CurrentDirectory, "platform-tools", "adb.exe");
 
@@ -49,7 +49,7 @@ public sealed class AndroidProxy
         }
     }
 
-    public async Task<bool> DownloADB()
+    public async Task<bool> DownloadAdbAsync()
     {
         try
         {
@@ -200,7 +200,7 @@ public sealed class AndroidProxy
     /// Removes the copied certificate file from the phone. The result is the device's serial number,
     /// or the error text after MyLanguage.ErrorLoading.
     /// </summary>
-    public async Task<string> UnInstallCertificatAsync(string device)
+    public async Task<string> UninstallCertificateAsync(string device)
     {
         try
         {

@@ -204,7 +204,7 @@ public sealed partial class ProxySetupViewModel : ObservableObject
             InstallStatus = MyLanguage.ConnectingToDevice;
         });
 
-        string type = await _androidProxy.UnInstallCertificatAsync(SelectedDevice);
+        string type = await _androidProxy.UninstallCertificateAsync(SelectedDevice);
 
         await Application.Current.Dispatcher.InvokeAsync(() =>
         {
@@ -462,7 +462,7 @@ public sealed partial class ProxySetupViewModel : ObservableObject
             {
                 InstallStatus = MyLanguage.FtLoadingADB;
                 IsBusy = true;
-                bool downloaded = await _androidProxy.DownloADB();
+                bool downloaded = await _androidProxy.DownloadAdbAsync();
                 // After a successful download, an unavailable bridge is reported as not available.
                 if (downloaded)
                 {
