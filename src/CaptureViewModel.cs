@@ -44,8 +44,8 @@ public sealed partial class CaptureViewModel : ObservableObject
     [ObservableProperty] public NetworkMonitorViewModel networkMonitor;
     private readonly NavigationService navigationService;
     private LicenseViewModel licenseManager;
-    private ConfigurationSettings configurationSettings;
-    private ConfigurationReader configurationReader;
+    private ProcessRunner configurationSettings;
+    private RtmpServer configurationReader;
     [ObservableProperty] private StreamManagerViewModel streamManager;
     [ObservableProperty] private int pendingCount = 0;
     private bool isProxyRunning = false;
@@ -142,7 +142,7 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// Prepares the application for UI rendering and proxy server operation.
     /// </summary>
     public CaptureViewModel(
-        LicenseViewModel licenseViewModel, ProxyServiceHost host, NetworkMonitorViewModel networkMonitorViewModel, NavigationService navigation, ConfigurationReader reader, ConfigurationSettings settings, StreamManagerViewModel streamManagerViewModel, 
+        LicenseViewModel licenseViewModel, ProxyServiceHost host, NetworkMonitorViewModel networkMonitorViewModel, NavigationService navigation, RtmpServer reader, ProcessRunner settings, StreamManagerViewModel streamManagerViewModel, 
         AndroidProxy androidProxy)
     {
         NetworkDatas = new ObservableCollection<NetworkData>();

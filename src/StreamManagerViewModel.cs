@@ -11,8 +11,8 @@ using Serilog;
 
 public sealed partial class StreamManagerViewModel : ObservableObject
 {
-    private readonly ConfigurationReader _serverManager;
-    private readonly ConfigurationSettings _streamManager;
+    private readonly RtmpServer _serverManager;
+    private readonly ProcessRunner _streamManager;
     
     /// <summary>
     /// Starts at 100 so the progress bar shows full until a download reports progress.
@@ -26,7 +26,7 @@ public sealed partial class StreamManagerViewModel : ObservableObject
     /// </summary>
     private ObservableCollection<StreamModel> _streamModels = new ObservableCollection<StreamModel>();
     
-    public StreamManagerViewModel(ConfigurationReader serverManager, ConfigurationSettings streamManager)
+    public StreamManagerViewModel(RtmpServer serverManager, ProcessRunner streamManager)
     {
         _serverManager = serverManager;
         _streamManager = streamManager;

@@ -23,7 +23,7 @@ public sealed class RestreamTests
         {
             string log = Path.Combine(folder, "started.txt");
             string nginx = FakeProgram.Write(Path.Combine(folder, "nginx.exe"), $"echo $$ \"$(pwd)\" >> '{log}'\nexec sleep 30");
-            var reader = new ConfigurationReader(Config(("Nginx:Path", nginx), ("Nginx:RtmpPort", "1940")));
+            var reader = new RtmpServer(Config(("Nginx:Path", nginx), ("Nginx:RtmpPort", "1940")));
 
             reader.StartNginx();
             reader.StartNginx();
@@ -31,7 +31,7 @@ public sealed class RestreamTests
             reader.StopNginx();
 
             Assert.Equal(1940, reader.GetRtmpPort());
-            Assert.Equal(-1, new ConfigurationReader(Config()).GetRtmpPort());
+            Assert.Equal(-1, new RtmpServer(Config()).GetRtmpPort());
             string[] pidAndFolder = Assert.Single(started).Split(' ', 2);
             Assert.Equal(folder, pidAndFolder[1]);
             Assert.Throws<ArgumentException>(() => Process.GetProcessById(int.Parse(pidAndFolder[0])));
@@ -49,7 +49,7 @@ public sealed class RestreamTests
         try
         {
             FakeProgram.Write(Path.Combine("FFmpeg", "ffmpeg.exe"), $"printf '%s\\n' \"$@\" > '{args}'\nexec sleep 30");
-            var streams = new ConfigurationSettings(Config(("SelfUpdate:UpdateScriptDirectory", "update")));
+            var streams = new ProcessRunner(Config(("SelfUpdate:UpdateScriptDirectory", "update")));
             var ended = new TaskCompletionSource<StreamStateEventArgs>(TaskCreationOptions.RunContinuationsAsynchronously);
             streams.AddCompletedHandler((_, e) => ended.TrySetResult(e));
 

@@ -119,8 +119,8 @@ namespace App.Shell
                     services.AddSingleton<StreamManagerViewModel>();
                     services.AddSingleton<ProxyServiceHost>();
                     services.AddSingleton<DownloadService>();
-                    services.AddSingleton<ConfigurationReader>(let => new ConfigurationReader(let.GetRequiredService<IConfiguration>()));
-                    services.AddSingleton<ConfigurationSettings>(let => new ConfigurationSettings(let.GetRequiredService<IConfiguration>()));
+                    services.AddSingleton<RtmpServer>(let => new RtmpServer(let.GetRequiredService<IConfiguration>()));
+                    services.AddSingleton<ProcessRunner>(let => new ProcessRunner(let.GetRequiredService<IConfiguration>()));
                     services.AddSingleton<WeakReferenceMessenger>();
                     // Maps the interface to the same singleton, so IMessenger and
                     // WeakReferenceMessenger subscribers share one messenger.

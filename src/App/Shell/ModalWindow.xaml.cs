@@ -9,7 +9,7 @@ namespace App.Shell;
 /// </summary>
 public sealed partial class ModalWindow : Window
 {
-    public ModalWindow(ConfigurationReader configurationReader, ConfigurationSettings settings)
+    public ModalWindow(RtmpServer configurationReader, ProcessRunner settings)
     {
         InitializeComponent();
         DataContext = HostedApplication.GetServiceProvider().GetRequiredService<StreamManagerViewModel>();

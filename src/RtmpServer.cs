@@ -8,12 +8,12 @@ using System.IO;
 /// program is <c>Nginx:Path</c> (relative to the program folder, or absolute) and its RTMP port
 /// <c>Nginx:RtmpPort</c>, the port its nginx.conf listens on.
 /// </summary>
-public sealed class ConfigurationReader
+public sealed class RtmpServer
 {
     private readonly IConfiguration _config;
     private Process? _nginx;
 
-    public ConfigurationReader(IConfiguration config)
+    public RtmpServer(IConfiguration config)
     {
         _config = config;
     }
@@ -28,7 +28,7 @@ public sealed class ConfigurationReader
 
     /// <summary>
     /// Starts nginx in its own folder, where it finds conf/nginx.conf, unless the nginx started here
-    /// still runs. A missing path key throws, as in ConfigurationSettings.
+    /// still runs. A missing path key throws, as in ProcessRunner.
     /// </summary>
     public void StartNginx()
     {
