@@ -16,8 +16,7 @@ public sealed class ContentFormatter
 			}
 			else
 			{
-				JToken jToken = JToken.Parse(json);
-				result = jToken.ToString();
+				result = JToken.Parse(json).ToString();
 			}
 		}
 		catch (Exception)

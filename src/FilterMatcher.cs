@@ -56,9 +56,8 @@ public static class FilterMatcher
     static string ToRegexPattern(string pattern)
     {
         string prefix = StringTable.las(928630260);
-        string wildcard = pattern;
         // The pattern is escaped first, so only the two replaced sequences act as wildcards. Every
         // other character matches literally.
-        return prefix + Regex.Escape(wildcard).Replace(StringTable.las(928532315), StringTable.las(928532306)).Replace(StringTable.las(928532329), StringTable.las(928724033)) + StringTable.las(928630156);
+        return prefix + Regex.Escape(pattern).Replace(StringTable.las(928532315), StringTable.las(928532306)).Replace(StringTable.las(928532329), StringTable.las(928724033)) + StringTable.las(928630156);
     }
 }

@@ -23,8 +23,7 @@ public static class RecordFactory
                 Match match = Regex.Match(input.Substring(index), EmbeddedUrlPattern);
                 while (match.Success)
                 {
-                    string url = CleanUrl(match.Groups[1].Value);
-                    return url;
+                    return CleanUrl(match.Groups[1].Value);
                 }
             }
         }
@@ -97,8 +96,7 @@ public static class RecordFactory
             Match match = regex.Match(input);
             while (match.Success)
             {
-                string value = match.Groups[1].Value;
-                return value;
+                return match.Groups[1].Value;
             }
         }
         catch (Exception)
@@ -149,8 +147,7 @@ public static class RecordFactory
                 Match match = Regex.Match(input, StringTable.GetString(928532103));
                 while (match.Success)
                 {
-                    string value = match.Groups[1].Value;
-                    return value;
+                    return match.Groups[1].Value;
                 }
             }
         }
@@ -205,28 +202,24 @@ public static class RecordFactory
         string result;
         try
         {
-            string replaced = Regex.Replace(input, StringTable.GetString(928531997), string.Empty);
-            result = replaced;
+            result = Regex.Replace(input, StringTable.GetString(928531997), string.Empty);
             if (!string.IsNullOrWhiteSpace(result))
             {
                 if (result.Contains(StringTable.GetString(928532177)) || result.Contains(StringTable.GetString(928532142)))
                 {
-                    string stripped = result.Replace(StringTable.GetString(928532177), string.Empty).Replace(StringTable.GetString(928532142), string.Empty);
-                    result = stripped;
+                    result = result.Replace(StringTable.GetString(928532177), string.Empty).Replace(StringTable.GetString(928532142), string.Empty);
                     // One leading character is dropped only when one of the two tokens was
                     // stripped.
                     if (result.StartsWith(StringTable.GetString(928653800)) || result.StartsWith(StringTable.GetString(928532134)))
                     {
-                        string trimmed = result.Substring(1);
-                        result = trimmed;
+                        result = result.Substring(1);
                     }
                 }
             }
             if (result.Contains(StringTable.GetString(928532158)))
             {
                 // The marker and everything after its first occurrence are removed.
-                string head = result.Substring(0, result.IndexOf(StringTable.GetString(928532158)));
-                result = head;
+                result = result.Substring(0, result.IndexOf(StringTable.GetString(928532158)));
             }
             if (result.EndsWith(StringTable.GetString(928761158)))
             {
@@ -249,8 +242,7 @@ public static class RecordFactory
         string result;
         try
         {
-            string replaced = Regex.Replace(input, StringTable.GetString(928532146), string.Empty);
-            result = replaced;
+            result = Regex.Replace(input, StringTable.GetString(928532146), string.Empty);
         }
         catch (Exception)
         {
@@ -368,8 +360,7 @@ public static class RecordFactory
             }
             else
             {
-                int port = uri.Port;
-                portSuffix = StringTable.GetString(928737779) + port;
+                portSuffix = StringTable.GetString(928737779) + uri.Port;
             }
             return host + portSuffix;
         }
