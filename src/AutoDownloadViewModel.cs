@@ -598,7 +598,7 @@ public sealed partial class AutoDownloadViewModel : ObservableObject
 
         // Each group may hold at most one rule of each RuleField. This check lives only here, so
         // imported or copied groups can still hold duplicates.
-        if (SelectedPolicyGroup.Rules.Any(r => r.RuleType == SelectedRuleType.GetOwner()))
+        if (SelectedPolicyGroup.Rules.Any(r => r.RuleType == SelectedRuleType.GetRuleField()))
         {
             MessageBox.Show(
                 $"该策略组已存在“{SelectedRuleType.Description}”类型的规则，请先修改或删除后再添加。",
@@ -611,7 +611,7 @@ public sealed partial class AutoDownloadViewModel : ObservableObject
         }
 
         PolicyRule rule;
-        switch (SelectedRuleType.GetOwner())
+        switch (SelectedRuleType.GetRuleField())
         {
             case RuleField.Host:
                 rule = new HostRule();

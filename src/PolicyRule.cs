@@ -128,15 +128,15 @@ public sealed class ExactRule : PolicyRule
 /// </summary>
 public sealed class SourceDescriptor
 {
-    private readonly RuleField owner;
+    private readonly RuleField ruleField;
 
-    public SourceDescriptor(RuleField owner, string description)
+    public SourceDescriptor(RuleField ruleField, string description)
     {
-        this.owner = owner;
+        this.ruleField = ruleField;
         Description = description;
     }
 
     public string Description { get; }
 
-    public RuleField GetOwner() => owner;
+    public RuleField GetRuleField() => ruleField;
 }
