@@ -125,9 +125,9 @@ public sealed class PacketCapture
             Packet packet = Packet.ParsePacket(rawCapture.LinkLayerType, rawCapture.Data);
             // Only Ethernet frames are examined; other link types are ignored.
             if (!(packet is EthernetPacket)) return;
-            IPPacket ipV4 = packet.Extract<IPPacket>();
-            if (ipV4 == null) return;
-            TcpPacket tcp = ipV4.PayloadPacket as TcpPacket;
+            IPPacket ip = packet.Extract<IPPacket>();
+            if (ip == null) return;
+            TcpPacket tcp = ip.PayloadPacket as TcpPacket;
             if (tcp == null) return;
             byte[] payload = tcp.PayloadData;
             if (payload == null) return;
