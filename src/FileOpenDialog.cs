@@ -137,40 +137,40 @@ internal sealed class FileOpenDialog : FileDialogBase
 		return new FileStream(FileName, FileMode.Open, FileAccess.Read);
 	}
 
-	internal override State CreateFileDialogState()
+	internal override IFileDialog CreateFileDialog()
 	{
-		return (SettingsState)(object)new FileDialogState();
+		return (NativeFileOpenDialog)(object)new FileOpenDialogRCW();
 	}
 
-	internal override void SaveSettings(State dialog)
+	internal override void SetDialogProperties(IFileDialog dialog)
 	{
-		base.SaveSettings(dialog);
+		base.SetDialogProperties(dialog);
 		// The read-only choice appears as a drop-down on the open button. The item ids added here
-		// must match the ones LoadSettings compares against.
+		// must match the ones GetResult compares against.
 		if (showReadOnly)
 		{
-			StateWriter writer = (StateWriter)(object)dialog;
+			IFileDialogCustomize writer = (IFileDialogCustomize)(object)dialog;
 			writer.EnableOpenDropDown(16386);
-			writer.AddControlItem(16386, 16387, ValueStore.GetString(ValueStore.ValueKey.OpenButtonCaption));
-			writer.AddControlItem(16386, 16388, ValueStore.GetString(ValueStore.ValueKey.ReadOnlyCaption));
+			writer.AddControlItem(16386, 16387, ComDlgResources.LoadString(ComDlgResources.ComDlgResourceId.OpenButton));
+			writer.AddControlItem(16386, 16388, ComDlgResources.LoadString(ComDlgResources.ComDlgResourceId.ReadOnly));
 		}
 	}
 
-	internal override void LoadSettings(State dialog)
+	internal override void GetResult(IFileDialog dialog)
 	{
 		// With multiselect, every selected item's file-system path is collected in result order.
 		// Otherwise null is passed to SetFileNames.
 		if (AllowMultiselect)
 		{
-			ObjectAccessor accessor = (ObjectAccessor)(object)dialog;
-			SelectionList results;
+			IFileOpenDialog accessor = (IFileOpenDialog)(object)dialog;
+			IShellItemArray results;
 			accessor.GetResults(out results);
 			uint itemCount;
 			results.GetCount(out itemCount);
 			string[] fileNames = new string[itemCount];
 			for (uint index = 0u; index < itemCount; index++)
 			{
-				ListItem item;
+				IShellItem item;
 				results.GetItemAt(index, out item);
 				item.GetDisplayName(NativeInterop.ItemProperty.FileSystemPath, out var path);
 				fileNames[index] = path;
@@ -184,11 +184,11 @@ internal sealed class FileOpenDialog : FileDialogBase
 		if (ShowReadOnly)
 		{
 			int selectedItem;
-			((StateWriter)(object)dialog).GetSelectedControlItem(16386, out selectedItem);
+			((IFileDialogCustomize)(object)dialog).GetSelectedControlItem(16386, out selectedItem);
 			// The box counts as checked only when the chosen drop-down item is the read-only entry
-			// added in SaveSettings.
+			// added in SetDialogProperties.
 			readOnlyChecked = selectedItem == 16388;
 		}
-		base.LoadSettings(dialog);
+		base.GetResult(dialog);
 	}
 }

@@ -16,7 +16,7 @@ internal sealed class KeyValidator : IStateValidator, IStateHandler
         this.dialog = dialog;
     }
 
-    public ValidationResult Validate(State state)
+    public ValidationResult Validate(IFileDialog state)
     {
         if (!dialog.Accepts(state))
         {
@@ -28,49 +28,49 @@ internal sealed class KeyValidator : IStateValidator, IStateHandler
     /// <summary>
     /// Per-item evaluation never rejects anything; only the dialog's answer in Validate can fail.
     /// </summary>
-    public ValidationResult Evaluate(State state, ListItem item)
+    public ValidationResult Evaluate(IFileDialog state, IShellItem item)
     {
         return ValidationResult.Valid;
     }
 
-    public void Initialize(State state)
+    public void Initialize(IFileDialog state)
     {
     }
 
-    public void Finish(State state)
+    public void Finish(IFileDialog state)
     {
     }
 
     /// <summary>
     /// An out parameter must be assigned, so this reports no flags and does nothing else.
     /// </summary>
-    public void Resolve(State state, ListItem item, out NativeInterop.ResolveFlags flags)
+    public void Resolve(IFileDialog state, IShellItem item, out NativeInterop.ResolveFlags flags)
     {
         flags = NativeInterop.ResolveFlags.None;
     }
 
-    public void Release(State state)
+    public void Release(IFileDialog state)
     {
     }
 
-    public void Lookup(State state, ListItem item, out NativeInterop.LookupFlags flags)
+    public void Lookup(IFileDialog state, IShellItem item, out NativeInterop.LookupFlags flags)
     {
         flags = NativeInterop.LookupFlags.None;
     }
 
-    public void SetRange(StateWriter writer, int index, int value)
+    public void SetRange(IFileDialogCustomize writer, int index, int value)
     {
     }
 
-    public void Remove(StateWriter writer, int index)
+    public void Remove(IFileDialogCustomize writer, int index)
     {
     }
 
-    public void SetFlag(StateWriter writer, int index, bool value)
+    public void SetFlag(IFileDialogCustomize writer, int index, bool value)
     {
     }
 
-    public void Clear(StateWriter writer, int index)
+    public void Clear(IFileDialogCustomize writer, int index)
     {
     }
 }

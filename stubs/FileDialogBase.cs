@@ -86,13 +86,13 @@ internal abstract class FileDialogBase
         fileNames = names;
     }
 
-    internal abstract State CreateFileDialogState();
+    internal abstract IFileDialog CreateFileDialog();
 
-    internal virtual void SaveSettings(State dialog)
+    internal virtual void SetDialogProperties(IFileDialog dialog)
     {
     }
 
-    internal virtual void LoadSettings(State dialog)
+    internal virtual void GetResult(IFileDialog dialog)
     {
     }
 }
@@ -111,19 +111,19 @@ internal static partial class NativeInterop
     }
 }
 
-internal interface State
+internal interface IFileDialog
 {
 }
 
-internal interface SettingsState : State
+internal interface NativeFileOpenDialog : IFileDialog
 {
 }
 
-internal sealed class FileDialogState : SettingsState
+internal sealed class FileOpenDialogRCW : NativeFileOpenDialog
 {
 }
 
-internal interface StateWriter
+internal interface IFileDialogCustomize
 {
     void EnableOpenDropDown(int controlId);
 
@@ -132,33 +132,33 @@ internal interface StateWriter
     void GetSelectedControlItem(int controlId, out int itemId);
 }
 
-internal interface ObjectAccessor
+internal interface IFileOpenDialog
 {
-    void GetResults(out SelectionList results);
+    void GetResults(out IShellItemArray results);
 }
 
-internal interface SelectionList
+internal interface IShellItemArray
 {
     void GetCount(out uint count);
 
-    void GetItemAt(uint index, out ListItem item);
+    void GetItemAt(uint index, out IShellItem item);
 }
 
-internal interface ListItem
+internal interface IShellItem
 {
     void GetDisplayName(NativeInterop.ItemProperty property, out string name);
 }
 
-internal static class ValueStore
+internal static class ComDlgResources
 {
-    internal enum ValueKey
+    internal enum ComDlgResourceId
     {
-        OpenButtonCaption,
-        ReadOnlyCaption
+        OpenButton,
+        ReadOnly
     }
 
     // The captions belong to the native dialog's drop-down, which this stand-in does not have.
-    internal static string GetString(ValueKey key)
+    internal static string LoadString(ComDlgResourceId key)
     {
         throw new NotSupportedException();
     }
