@@ -108,7 +108,7 @@ public static class RecordFactory
     /// <summary>
     /// 获取Host
     /// </summary>
-    public static string ParseSplitField(string input)
+    public static string ExtractHost(string input)
     {
         try
         {
@@ -168,7 +168,7 @@ public static class RecordFactory
             if (input.StartsWith(StringTable.GetString(928528173)))
             {
                 Match match = Regex.Match(input, StringTable.GetString(928532103));
-                string host = ParseSplitField(input);
+                string host = ExtractHost(input);
                 if (match.Success)
                 {
                     if (!string.IsNullOrEmpty(host))
