@@ -23,14 +23,14 @@ public sealed class RestreamTests
         {
             string log = Path.Combine(folder, "started.txt");
             string nginx = FakeProgram.Write(Path.Combine(folder, "nginx.exe"), $"echo $$ \"$(pwd)\" >> '{log}'\nexec sleep 30");
-            var reader = new RtmpServer(Config(("Nginx:Path", nginx), ("Nginx:RtmpPort", "1940")));
+            var server = new RtmpServer(Config(("Nginx:Path", nginx), ("Nginx:RtmpPort", "1940")));
 
-            reader.StartNginx();
-            reader.StartNginx();
+            server.StartNginx();
+            server.StartNginx();
             string[] started = await FakeProgram.ReadWhenWrittenAsync(log);
-            reader.StopNginx();
+            server.StopNginx();
 
-            Assert.Equal(1940, reader.GetRtmpPort());
+            Assert.Equal(1940, server.GetRtmpPort());
             Assert.Equal(-1, new RtmpServer(Config()).GetRtmpPort());
             string[] pidAndFolder = Assert.Single(started).Split(' ', 2);
             Assert.Equal(folder, pidAndFolder[1]);
