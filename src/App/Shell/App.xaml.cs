@@ -119,8 +119,8 @@ namespace App.Shell
                     services.AddSingleton<StreamManagerViewModel>();
                     services.AddSingleton<ProxyServiceHost>();
                     services.AddSingleton<DownloadService>();
-                    services.AddSingleton<ConfigurationReader>(provider => new ConfigurationReader(provider.GetRequiredService<IConfiguration>()));
-                    services.AddSingleton<ConfigurationSettings>(provider => new ConfigurationSettings(provider.GetRequiredService<IConfiguration>()));
+                    services.AddSingleton<RtmpServer>(provider => new RtmpServer(provider.GetRequiredService<IConfiguration>()));
+                    services.AddSingleton<ProcessRunner>(provider => new ProcessRunner(provider.GetRequiredService<IConfiguration>()));
                     services.AddSingleton<WeakReferenceMessenger>();
                     // Maps the interface to the same singleton, so IMessenger and
                     // WeakReferenceMessenger subscribers share one messenger.
