@@ -54,11 +54,9 @@ internal sealed class Sect233Field
         A_1[3] ^= A_0[3];
     }
 
-    public static ulong[] GenerateRandom(dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd n233_curve)
+    public static ulong[] FromBigInteger(dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd value)
     {
-        int num = 233;
-        dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd n233_curve2 = n233_curve;
-        return BigIntHelper.nzi(num, n233_curve2);
+        return BigIntHelper.nzi(233, value);
     }
 
     public static void SquareRoot(ulong[] A_0, ulong[] A_1)

@@ -11,8 +11,7 @@ internal sealed class BaseFactory : BlockCipherBase
 {
     protected override btc CreateEngine(int size)
     {
-        BaseFactory factory = this;
-        return new ckp(new dax(factory.aegk.__n34cb86b642e59755fa9cad93(size)));
+        return new ckp(new dax(aegk.__n34cb86b642e59755fa9cad93(size)));
     }
 
     [System.Runtime.CompilerServices.SpecialName]
@@ -44,8 +43,7 @@ internal sealed class BinaryCurve193 : bgp
 
     public override bool IsValidSize(int size)
     {
-        int value = size;
-        if (value == 6)
+        if (size == 6)
         {
             return true;
         }
@@ -55,8 +53,7 @@ internal sealed class BinaryCurve193 : bgp
     [System.Runtime.CompilerServices.SpecialName]
     public override avs GetRootNode()
     {
-        BinaryCurve193 curve = this;
-        return curve.Root;
+        return Root;
     }
 
     [System.Runtime.CompilerServices.SpecialName]
@@ -67,20 +64,17 @@ internal sealed class BinaryCurve193 : bgp
 
     public override auu ConvertElement(dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd value)
     {
-        dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd element = value;
-        return new crj(element);
+        return new crj(value);
     }
 
     protected internal override avs CreatePoint(auu x, auu y, bool compressed)
     {
-        BinaryCurve193 curve = this;
-        return new hn(curve, x, y, compressed);
+        return new hn(this, x, y, compressed);
     }
 
     protected internal override avs CreatePoint(auu x, auu y, auu[] zs, bool compressed)
     {
-        BinaryCurve193 curve = this;
-        return new hn(curve, x, y, zs, compressed);
+        return new hn(this, x, y, zs, compressed);
     }
 
     [System.Runtime.CompilerServices.SpecialName]
@@ -147,8 +141,7 @@ internal sealed class BinaryCurve193 : bgp
         {
             get
             {
-                BinaryCurve193.PrecomputedTable precomputed = this;
-                return precomputed.count;
+                return count;
             }
         }
 
@@ -196,10 +189,9 @@ internal sealed class BinaryCurve193 : bgp
 
         private avs BuildPoint(ulong[] x, ulong[] y)
         {
-            BinaryCurve193.PrecomputedTable precomputed = this;
             // Table points are affine, so every built point shares the same single-element
             // AffineZs array.
-            return precomputed.curve.CreatePoint(new crj(x), new crj(y), AffineZs, false);
+            return curve.CreatePoint(new crj(x), new crj(y), AffineZs, false);
         }
     }
 }
@@ -211,8 +203,7 @@ public sealed class MessageEventArgs : EventArgs
 
     public CaptureStatus GetPayload()
     {
-        MessageEventArgs args = this;
-        return args.payload;
+        return payload;
     }
 
     internal void SetPayload(CaptureStatus value)
@@ -222,8 +213,7 @@ public sealed class MessageEventArgs : EventArgs
 
     public string GetLabel()
     {
-        MessageEventArgs args = this;
-        return args.label;
+        return label;
     }
 
     internal void SetLabel(string value)
@@ -233,8 +223,7 @@ public sealed class MessageEventArgs : EventArgs
 
     public string GetSource()
     {
-        MessageEventArgs args = this;
-        return args.source;
+        return source;
     }
 
     internal void SetSource(string value)
@@ -385,8 +374,7 @@ internal sealed class KeyMaterialCodec : cov
 
     public override IBigNumber CreateKeyParameters()
     {
-        KeyMaterialCodec codec = this;
-        return codec.Key.__nf483d3fe525d4eb0fd7160b8(codec.Parameters);
+        return Key.__nf483d3fe525d4eb0fd7160b8(Parameters);
     }
 }
 internal sealed class SecretKeyFactory
