@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-internal sealed class PayloadCodec2
+internal sealed class PayloadCodec
 {
     public static byte[] Serialize(byte[] data)
     {

@@ -4,7 +4,7 @@ using System.IO;
 /// Passes every call to the inner stream and copies bytes read into readSink and bytes written into
 /// writeSink. Either sink may be null.
 /// </summary>
-internal sealed class TeeStream2 : System.IO.Stream
+internal sealed class TeeStream : System.IO.Stream
 {
     protected readonly System.IO.Stream inner;
 
@@ -12,7 +12,7 @@ internal sealed class TeeStream2 : System.IO.Stream
 
     protected readonly KeyMaterial writeSink;
 
-    public TeeStream2(System.IO.Stream stream, KeyMaterial readTarget, KeyMaterial writeTarget)
+    public TeeStream(System.IO.Stream stream, KeyMaterial readTarget, KeyMaterial writeTarget)
     {
         inner = stream;
         readSink = readTarget;
@@ -21,16 +21,12 @@ internal sealed class TeeStream2 : System.IO.Stream
 
     public KeyMaterial GetReadSink()
     {
-        TeeStream2 self = this;
-        KeyMaterial sink = self.readSink;
-        return sink;
+        return readSink;
     }
 
     public KeyMaterial GetWriteSink()
     {
-        TeeStream2 self = this;
-        KeyMaterial sink = self.writeSink;
-        return sink;
+        return writeSink;
     }
 
     public override int Read(byte[] buffer, int offset, int count)
@@ -57,26 +53,20 @@ internal sealed class TeeStream2 : System.IO.Stream
 
     public override void Write(byte[] buffer, int offset, int count)
     {
-        TeeStream2 self = this;
-        if (self.writeSink != null && count > 0)
+        if (writeSink != null && count > 0)
         {
-            TeeStream2 target = this;
             // The sink receives the bytes before the inner write, so it has them even if that
             // write throws.
-            target.writeSink.AppendBytes(buffer, offset, count);
+            writeSink.AppendBytes(buffer, offset, count);
         }
         inner.Write(buffer, offset, count);
     }
 
     public override void WriteByte(byte value)
     {
-        TeeStream2 self = this;
-        if (self.writeSink != null)
+        if (writeSink != null)
         {
-            TeeStream2 target = this;
-            KeyMaterial sink = target.writeSink;
-            byte data = value;
-            sink.AppendByte(data);
+            writeSink.AppendByte(value);
         }
         inner.WriteByte(value);
     }
@@ -85,9 +75,7 @@ internal sealed class TeeStream2 : System.IO.Stream
     {
         get
         {
-            TeeStream2 self = this;
-            bool result = self.inner.CanRead;
-            return result;
+            return inner.CanRead;
         }
     }
 
@@ -95,9 +83,7 @@ internal sealed class TeeStream2 : System.IO.Stream
     {
         get
         {
-            TeeStream2 self = this;
-            bool result = self.inner.CanWrite;
-            return result;
+            return inner.CanWrite;
         }
     }
 
@@ -105,9 +91,7 @@ internal sealed class TeeStream2 : System.IO.Stream
     {
         get
         {
-            TeeStream2 self = this;
-            bool result = self.inner.CanSeek;
-            return result;
+            return inner.CanSeek;
         }
     }
 
@@ -115,9 +99,7 @@ internal sealed class TeeStream2 : System.IO.Stream
     {
         get
         {
-            TeeStream2 self = this;
-            long result = self.inner.Length;
-            return result;
+            return inner.Length;
         }
     }
 
@@ -129,16 +111,11 @@ internal sealed class TeeStream2 : System.IO.Stream
     {
         get
         {
-            TeeStream2 self = this;
-            long result = self.inner.Position;
-            return result;
+            return inner.Position;
         }
         set
         {
-            TeeStream2 self = this;
-            System.IO.Stream stream = self.inner;
-            long position = value;
-            stream.Position = position;
+            inner.Position = value;
         }
     }
 
@@ -151,25 +128,16 @@ internal sealed class TeeStream2 : System.IO.Stream
 
     public override void Flush()
     {
-        TeeStream2 self = this;
-        self.inner.Flush();
+        inner.Flush();
     }
 
     public override long Seek(long offset, System.IO.SeekOrigin origin)
     {
-        TeeStream2 self = this;
-        System.IO.Stream stream = self.inner;
-        long target = offset;
-        System.IO.SeekOrigin seekOrigin = origin;
-        long result = stream.Seek(target, seekOrigin);
-        return result;
+        return inner.Seek(offset, origin);
     }
 
     public override void SetLength(long value)
     {
-        TeeStream2 self = this;
-        System.IO.Stream stream = self.inner;
-        long length = value;
-        stream.SetLength(length);
+        inner.SetLength(value);
     }
 }

@@ -1,16 +1,16 @@
 /// <summary>
 /// Wraps an ExtensionSet and exposes its elements as Item values.
 /// </summary>
-internal sealed class SequenceWrapper2 : BaseNode
+internal sealed class SequenceWrapper : BaseNode
 {
     private readonly ExtensionSet elements;
 
-    private SequenceWrapper2(ExtensionSet set)
+    private SequenceWrapper(ExtensionSet set)
     {
         elements = set;
     }
 
-    public SequenceWrapper2(ChunkBuilder builder)
+    public SequenceWrapper(ChunkBuilder builder)
     {
         elements = new ElementWrapper(builder);
     }
@@ -19,19 +19,15 @@ internal sealed class SequenceWrapper2 : BaseNode
     /// An existing wrapper is returned as is, and null gives null. Any other object is converted
     /// through ExtensionSet.jdq.
     /// </summary>
-    public static SequenceWrapper2 FromObject(object obj)
+    public static SequenceWrapper FromObject(object obj)
     {
-        object candidate = obj;
-        if (candidate is SequenceWrapper2)
+        if (obj is SequenceWrapper wrapper)
         {
-            object source = obj;
-            SequenceWrapper2 wrapper = (SequenceWrapper2)source;
             return wrapper;
         }
-        object value = obj;
-        if (value != null)
+        if (obj != null)
         {
-            return new SequenceWrapper2(ExtensionSet.jdq(value));
+            return new SequenceWrapper(ExtensionSet.jdq(obj));
         }
         return null;
     }
@@ -49,8 +45,6 @@ internal sealed class SequenceWrapper2 : BaseNode
 
     public override Asn1Object __ndd21b82c5cac8a20ca9cfab7()
     {
-        SequenceWrapper2 self = this;
-        ExtensionSet set = self.elements;
-        return set;
+        return elements;
     }
 }
