@@ -11,62 +11,62 @@ internal sealed class ServerConnection : ClientConnectionBase
     internal readonly CancellationTokenSource m_cts;
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private readonly String m_port;
+    private readonly String m_originalAddress;
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private string? m_data;
+    private string? m_host;
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private bool m_title = true;
+    private bool m_secure = true;
 
     /// <summary>
     /// Starts as secure on port 443 until SetSecure or SetPort change it.
     /// </summary>
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private int m_cookies = 443;
+    private int m_port = 443;
 
     internal ServerConnection(SessionRefresher refresher, ConnectionState state, CancellationTokenSource cts, string address) : base(refresher, state)
     {
         m_cts = cts;
         // The constructor address is kept separately, so GetOriginalAddress still returns it after
         // SetHost changes the host.
-        m_port = address;
+        m_originalAddress = address;
         SetHost(address);
     }
 
     public string GetOriginalAddress()
     {
-        return m_port;
+        return m_originalAddress;
     }
 
     public bool IsSecure()
     {
-        return m_title;
+        return m_secure;
     }
 
     public void SetSecure(bool secure)
     {
-        m_title = secure;
+        m_secure = secure;
     }
 
     public string? GetHost()
     {
-        return m_data;
+        return m_host;
     }
 
     public void SetHost(string host)
     {
-        m_data = host;
+        m_host = host;
     }
 
     public int GetPort()
     {
-        return m_cookies;
+        return m_port;
     }
 
     public void SetPort(int port)
     {
-        m_cookies = port;
+        m_port = port;
     }
 
     public void Cancel()
