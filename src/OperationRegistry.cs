@@ -23,29 +23,29 @@ internal sealed class OperationRegistry
         // Each curve's name, identifier and holder must all be unique. Register adds the same key
         // to three dictionaries, so a repeated name or identifier fails the Add on the first
         // duplicate.
-        Register(StringTable.Get(928655276), CurveIdentifiers.Prime192v1, OptionSetter.Instance);
-        Register(StringTable.Get(928655291), CurveIdentifiers.Prime192v2, ValueEmitter.Instance);
-        Register(StringTable.Get(928654922), CurveIdentifiers.Prime192v3, LabelSetter.Instance);
-        Register(StringTable.Get(928654937), CurveIdentifiers.Prime239v1, ArgumentSetter.Instance);
-        Register(StringTable.Get(928654952), CurveIdentifiers.Prime239v2, CounterReader.Instance);
-        Register(StringTable.Get(928654967), CurveIdentifiers.Prime239v3, TokenSetter.Instance);
-        Register(StringTable.Get(928654854), CurveIdentifiers.Prime256v1, NameSetter.Instance);
-        Register(StringTable.Get(928654869), CurveIdentifiers.C2Pnb163v1, StreamWriter2.Instance);
-        Register(StringTable.Get(928654884), CurveIdentifiers.C2Pnb163v2, LengthWriter.Instance);
-        Register(StringTable.Get(928654899), CurveIdentifiers.C2Pnb163v3, TimeoutQuery.Instance);
-        Register(StringTable.Get(928655042), CurveIdentifiers.C2Pnb176w1, IndexReader.Instance);
-        Register(StringTable.Get(928655057), CurveIdentifiers.C2Tnb191v1, MarkerWriter.Instance);
-        Register(StringTable.Get(928655072), CurveIdentifiers.C2Tnb191v2, BufferReader.Instance);
-        Register(StringTable.Get(928654991), CurveIdentifiers.C2Tnb191v3, ChecksumReader.Instance);
-        Register(StringTable.Get(928655006), CurveIdentifiers.C2Pnb208w1, PacketBuilder.Instance);
-        Register(StringTable.Get(928655021), CurveIdentifiers.C2Tnb239v1, StatusQuery.Instance);
-        Register(StringTable.Get(928655036), CurveIdentifiers.C2Tnb239v2, FlagReader.Instance);
-        Register(StringTable.Get(928654667), CurveIdentifiers.C2Tnb239v3, ByteWriter.Instance);
-        Register(StringTable.Get(928654682), CurveIdentifiers.C2Pnb272w1, HeaderWriter.Instance);
-        Register(StringTable.Get(928654697), CurveIdentifiers.C2Pnb304w1, PayloadReader.Instance);
-        Register(StringTable.Get(928654712), CurveIdentifiers.C2Tnb359v1, RecordWriter.Instance);
-        Register(StringTable.Get(928654599), CurveIdentifiers.C2Pnb368w1, SegmentBuilder.Instance);
-        Register(StringTable.Get(928654614), CurveIdentifiers.C2Tnb431r1, CacheBuilder.Instance);
+        Register(StringTable.Get(928655276), CurveIdentifiers.Prime192v1, Prime192v1Holder.Instance);
+        Register(StringTable.Get(928655291), CurveIdentifiers.Prime192v2, Prime192v2Holder.Instance);
+        Register(StringTable.Get(928654922), CurveIdentifiers.Prime192v3, Prime192v3Holder.Instance);
+        Register(StringTable.Get(928654937), CurveIdentifiers.Prime239v1, Prime239v1Holder.Instance);
+        Register(StringTable.Get(928654952), CurveIdentifiers.Prime239v2, Prime239v2Holder.Instance);
+        Register(StringTable.Get(928654967), CurveIdentifiers.Prime239v3, Prime239v3Holder.Instance);
+        Register(StringTable.Get(928654854), CurveIdentifiers.Prime256v1, Prime256v1Holder.Instance);
+        Register(StringTable.Get(928654869), CurveIdentifiers.C2Pnb163v1, C2Pnb163v1Holder.Instance);
+        Register(StringTable.Get(928654884), CurveIdentifiers.C2Pnb163v2, C2Pnb163v2Holder.Instance);
+        Register(StringTable.Get(928654899), CurveIdentifiers.C2Pnb163v3, C2Pnb163v3Holder.Instance);
+        Register(StringTable.Get(928655042), CurveIdentifiers.C2Pnb176w1, C2Pnb176w1Holder.Instance);
+        Register(StringTable.Get(928655057), CurveIdentifiers.C2Tnb191v1, C2Tnb191v1Holder.Instance);
+        Register(StringTable.Get(928655072), CurveIdentifiers.C2Tnb191v2, C2Tnb191v2Holder.Instance);
+        Register(StringTable.Get(928654991), CurveIdentifiers.C2Tnb191v3, C2Tnb191v3Holder.Instance);
+        Register(StringTable.Get(928655006), CurveIdentifiers.C2Pnb208w1, C2Pnb208w1Holder.Instance);
+        Register(StringTable.Get(928655021), CurveIdentifiers.C2Tnb239v1, C2Tnb239v1Holder.Instance);
+        Register(StringTable.Get(928655036), CurveIdentifiers.C2Tnb239v2, C2Tnb239v2Holder.Instance);
+        Register(StringTable.Get(928654667), CurveIdentifiers.C2Tnb239v3, C2Tnb239v3Holder.Instance);
+        Register(StringTable.Get(928654682), CurveIdentifiers.C2Pnb272w1, C2Pnb272w1Holder.Instance);
+        Register(StringTable.Get(928654697), CurveIdentifiers.C2Pnb304w1, C2Pnb304w1Holder.Instance);
+        Register(StringTable.Get(928654712), CurveIdentifiers.C2Tnb359v1, C2Tnb359v1Holder.Instance);
+        Register(StringTable.Get(928654599), CurveIdentifiers.C2Pnb368w1, C2Pnb368w1Holder.Instance);
+        Register(StringTable.Get(928654614), CurveIdentifiers.C2Tnb431r1, C2Tnb431r1Holder.Instance);
     }
 
     /// <summary>
@@ -136,9 +136,9 @@ internal sealed class OperationRegistry
     /// Builds a binary-field curve with cofactor 4. It supplies no seed, so it uses the
     /// CurveParameters constructor without one.
     /// </summary>
-    internal sealed class StatusQuery : CurveParametersHolder
+    internal sealed class C2Tnb239v1Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new StatusQuery();
+        internal static readonly CurveParametersHolder Instance = new C2Tnb239v1Holder();
 
         protected override CurveParameters BuildResult()
         {
@@ -153,9 +153,9 @@ internal sealed class OperationRegistry
         }
     }
 
-    internal sealed class TimeoutQuery : CurveParametersHolder
+    internal sealed class C2Pnb163v3Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new TimeoutQuery();
+        internal static readonly CurveParametersHolder Instance = new C2Pnb163v3Holder();
 
         protected override CurveParameters BuildResult()
         {
@@ -169,13 +169,13 @@ internal sealed class OperationRegistry
         }
     }
 
-    internal sealed class ArgumentSetter : CurveParametersHolder
+    internal sealed class Prime239v1Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new ArgumentSetter();
+        internal static readonly CurveParametersHolder Instance = new Prime239v1Holder();
 
         protected override CurveParameters BuildResult()
         {
-            // Prime-field builder. It is one of three (this one, TokenSetter and CounterReader)
+            // Prime-field builder. It is one of three (this one, Prime239v3Holder and Prime239v2Holder)
             // that share the same prime and first coefficient strings, and only the second
             // coefficient, base point, order and seed differ.
             BigNumber order = FromHex(StringTable.Get(928660622));
@@ -190,9 +190,9 @@ internal sealed class OperationRegistry
         }
     }
 
-    internal sealed class BufferReader : CurveParametersHolder
+    internal sealed class C2Tnb191v2Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new BufferReader();
+        internal static readonly CurveParametersHolder Instance = new C2Tnb191v2Holder();
 
         protected override CurveParameters BuildResult()
         {
@@ -204,9 +204,9 @@ internal sealed class OperationRegistry
         }
     }
 
-    internal sealed class NameSetter : CurveParametersHolder
+    internal sealed class Prime256v1Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new NameSetter();
+        internal static readonly CurveParametersHolder Instance = new Prime256v1Holder();
 
         protected override CurveParameters BuildResult()
         {
@@ -218,9 +218,9 @@ internal sealed class OperationRegistry
         }
     }
 
-    internal sealed class ByteWriter : CurveParametersHolder
+    internal sealed class C2Tnb239v3Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new ByteWriter();
+        internal static readonly CurveParametersHolder Instance = new C2Tnb239v3Holder();
 
         protected override CurveParameters BuildResult()
         {
@@ -232,25 +232,25 @@ internal sealed class OperationRegistry
         }
     }
 
-    internal sealed class ValueEmitter : CurveParametersHolder
+    internal sealed class Prime192v2Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new ValueEmitter();
+        internal static readonly CurveParametersHolder Instance = new Prime192v2Holder();
 
         protected override CurveParameters BuildResult()
         {
             BigNumber order = FromHex(StringTable.Get(928660826));
             BigNumber cofactor = BigNumber.One;
-            // The prime and first coefficient strings are shared with OptionSetter and
-            // LabelSetter. Unlike ArgumentSetter's group, the prime is hex-decoded here.
+            // The prime and first coefficient strings are shared with Prime192v1Holder and
+            // Prime192v3Holder. Unlike Prime239v1Holder's group, the prime is hex-decoded here.
             Curve curve = ConfigureCurve(new PrimeCurve(FromHex(StringTable.Get(928754549)), FromHex(StringTable.Get(928661104)), FromHex(StringTable.Get(928660739)), order, cofactor));
             EncodedPoint basePoint = ConfigureBasePoint(curve, StringTable.Get(928660940));
             return new CurveParameters(curve, basePoint, order, cofactor, HexEncoding.Decode(StringTable.Get(928660979)));
         }
     }
 
-    internal sealed class ChecksumReader : CurveParametersHolder
+    internal sealed class C2Tnb191v3Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new ChecksumReader();
+        internal static readonly CurveParametersHolder Instance = new C2Tnb191v3Holder();
 
         protected override CurveParameters BuildResult()
         {
@@ -262,9 +262,9 @@ internal sealed class OperationRegistry
         }
     }
 
-    internal sealed class LengthWriter : CurveParametersHolder
+    internal sealed class C2Pnb163v2Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new LengthWriter();
+        internal static readonly CurveParametersHolder Instance = new C2Pnb163v2Holder();
 
         protected override CurveParameters BuildResult()
         {
@@ -276,9 +276,9 @@ internal sealed class OperationRegistry
         }
     }
 
-    internal sealed class PacketBuilder : CurveParametersHolder
+    internal sealed class C2Pnb208w1Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new PacketBuilder();
+        internal static readonly CurveParametersHolder Instance = new C2Pnb208w1Holder();
 
         protected override CurveParameters BuildResult()
         {
@@ -293,9 +293,9 @@ internal sealed class OperationRegistry
         }
     }
 
-    internal sealed class HeaderWriter : CurveParametersHolder
+    internal sealed class C2Pnb272w1Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new HeaderWriter();
+        internal static readonly CurveParametersHolder Instance = new C2Pnb272w1Holder();
 
         protected override CurveParameters BuildResult()
         {
@@ -307,9 +307,9 @@ internal sealed class OperationRegistry
         }
     }
 
-    internal sealed class OptionSetter : CurveParametersHolder
+    internal sealed class Prime192v1Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new OptionSetter();
+        internal static readonly CurveParametersHolder Instance = new Prime192v1Holder();
 
         protected override CurveParameters BuildResult()
         {
@@ -321,9 +321,9 @@ internal sealed class OperationRegistry
         }
     }
 
-    internal sealed class FlagReader : CurveParametersHolder
+    internal sealed class C2Tnb239v2Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new FlagReader();
+        internal static readonly CurveParametersHolder Instance = new C2Tnb239v2Holder();
 
         protected override CurveParameters BuildResult()
         {
@@ -335,9 +335,9 @@ internal sealed class OperationRegistry
         }
     }
 
-    internal sealed class SegmentBuilder : CurveParametersHolder
+    internal sealed class C2Pnb368w1Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new SegmentBuilder();
+        internal static readonly CurveParametersHolder Instance = new C2Pnb368w1Holder();
 
         protected override CurveParameters BuildResult()
         {
@@ -349,9 +349,9 @@ internal sealed class OperationRegistry
         }
     }
 
-    internal sealed class TokenSetter : CurveParametersHolder
+    internal sealed class Prime239v3Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new TokenSetter();
+        internal static readonly CurveParametersHolder Instance = new Prime239v3Holder();
 
         protected override CurveParameters BuildResult()
         {
@@ -363,9 +363,9 @@ internal sealed class OperationRegistry
         }
     }
 
-    internal sealed class RecordWriter : CurveParametersHolder
+    internal sealed class C2Tnb359v1Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new RecordWriter();
+        internal static readonly CurveParametersHolder Instance = new C2Tnb359v1Holder();
 
         protected override CurveParameters BuildResult()
         {
@@ -377,9 +377,9 @@ internal sealed class OperationRegistry
         }
     }
 
-    internal sealed class LabelSetter : CurveParametersHolder
+    internal sealed class Prime192v3Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new LabelSetter();
+        internal static readonly CurveParametersHolder Instance = new Prime192v3Holder();
 
         protected override CurveParameters BuildResult()
         {
@@ -391,9 +391,9 @@ internal sealed class OperationRegistry
         }
     }
 
-    internal sealed class CounterReader : CurveParametersHolder
+    internal sealed class Prime239v2Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new CounterReader();
+        internal static readonly CurveParametersHolder Instance = new Prime239v2Holder();
 
         protected override CurveParameters BuildResult()
         {
@@ -405,9 +405,9 @@ internal sealed class OperationRegistry
         }
     }
 
-    internal sealed class StreamWriter2 : CurveParametersHolder
+    internal sealed class C2Pnb163v1Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new StreamWriter2();
+        internal static readonly CurveParametersHolder Instance = new C2Pnb163v1Holder();
 
         protected override CurveParameters BuildResult()
         {
@@ -415,14 +415,14 @@ internal sealed class OperationRegistry
             BigNumber cofactor = BigNumber.Two;
             Curve curve = ConfigureCurve(new BinaryCurve(163, 1, 2, 8, FromHex(StringTable.Get(928763775)), FromHex(StringTable.Get(928763694)), order, cofactor));
             EncodedPoint basePoint = ConfigureBasePoint(curve, StringTable.Get(928763869));
-            // Among the binary curves, only this builder and MarkerWriter also pass a seed.
+            // Among the binary curves, only this builder and C2Tnb191v1Holder also pass a seed.
             return new CurveParameters(curve, basePoint, order, cofactor, HexEncoding.Decode(StringTable.Get(928763786)));
         }
     }
 
-    internal sealed class IndexReader : CurveParametersHolder
+    internal sealed class C2Pnb176w1Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new IndexReader();
+        internal static readonly CurveParametersHolder Instance = new C2Pnb176w1Holder();
 
         protected override CurveParameters BuildResult()
         {
@@ -434,9 +434,9 @@ internal sealed class OperationRegistry
         }
     }
 
-    internal sealed class CacheBuilder : CurveParametersHolder
+    internal sealed class C2Tnb431r1Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new CacheBuilder();
+        internal static readonly CurveParametersHolder Instance = new C2Tnb431r1Holder();
 
         protected override CurveParameters BuildResult()
         {
@@ -449,9 +449,9 @@ internal sealed class OperationRegistry
         }
     }
 
-    internal sealed class MarkerWriter : CurveParametersHolder
+    internal sealed class C2Tnb191v1Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new MarkerWriter();
+        internal static readonly CurveParametersHolder Instance = new C2Tnb191v1Holder();
 
         protected override CurveParameters BuildResult()
         {
@@ -463,9 +463,9 @@ internal sealed class OperationRegistry
         }
     }
 
-    internal sealed class PayloadReader : CurveParametersHolder
+    internal sealed class C2Pnb304w1Holder : CurveParametersHolder
     {
-        internal static readonly CurveParametersHolder Instance = new PayloadReader();
+        internal static readonly CurveParametersHolder Instance = new C2Pnb304w1Holder();
 
         protected override CurveParameters BuildResult()
         {
