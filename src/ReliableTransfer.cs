@@ -142,7 +142,7 @@ internal sealed partial class ReliableTransfer
             resendTimer = null;
             outbound.Clear();
         }
-        Packet2 packet = new Packet2(nextSendSeq++, type, body);
+        Message packet = new Message(nextSendSeq++, type, body);
         outbound.Add(packet);
         WriteMessage(packet);
         // Digest is fed after sending, in send order, which both sides must match.
@@ -151,7 +151,7 @@ internal sealed partial class ReliableTransfer
 
     internal byte[] ReceiveExpected(short type)
     {
-        Packet2 packet = AwaitPacket();
+        Message packet = AwaitPacket();
         if (packet.GetPacketType() != type)
         {
             // A message of the wrong type fails the handshake with alert code 10.
@@ -160,7 +160,7 @@ internal sealed partial class ReliableTransfer
         return packet.GetData();
     }
 
-    internal Packet2 AwaitPacket()
+    internal Message AwaitPacket()
     {
         // Starting a receive phase moves the current inbound map to previous so retransmissions of
         // the peer's last flight can still be detected.
@@ -178,7 +178,7 @@ internal sealed partial class ReliableTransfer
             {
                 throw new CryptoFailure((short)90);
             }
-            Packet2 pending = GetPendingMessage();
+            Message pending = GetPendingMessage();
             if (pending != null)
             {
                 return pending;
@@ -252,7 +252,7 @@ internal sealed partial class ReliableTransfer
         }
     }
 
-    private Packet2 GetPendingMessage()
+    private Message GetPendingMessage()
     {
         mr reassembler = (mr)currentInbound[nextReceiveSeq];
         if (reassembler != null)
@@ -263,7 +263,7 @@ internal sealed partial class ReliableTransfer
                 previousInbound = null;
                 // Messages are handed out strictly in sequence; clearing previous stops answering
                 // the peer's old flight once its new one arrives.
-                return UpdateHandshakeMessagesDigest(new Packet2(nextReceiveSeq++, reassembler.hsj(), body));
+                return UpdateHandshakeMessagesDigest(new Message(nextReceiveSeq++, reassembler.hsj(), body));
             }
         }
         return null;
@@ -344,7 +344,7 @@ internal sealed partial class ReliableTransfer
     private void ResendOutboundFlight()
     {
         transport.__n0512346cada03871d58c3427();
-        foreach (Packet2 packet in outbound)
+        foreach (Message packet in outbound)
         {
             WriteMessage(packet);
         }
@@ -353,7 +353,7 @@ internal sealed partial class ReliableTransfer
         resendTimer = new car(resendTimeout);
     }
 
-    private Packet2 UpdateHandshakeMessagesDigest(Packet2 packet)
+    private Message UpdateHandshakeMessagesDigest(Message packet)
     {
         short type = packet.GetPacketType();
         switch (type)
@@ -378,7 +378,7 @@ internal sealed partial class ReliableTransfer
         return packet;
     }
 
-    private void WriteMessage(Packet2 packet)
+    private void WriteMessage(Message packet)
     {
         // Each fragment must fit the transport limit after its 12-byte header; failing that is
         // alert 80.
@@ -399,7 +399,7 @@ internal sealed partial class ReliableTransfer
         while (fragmentOffset < bodyLength);
     }
 
-    private void WriteHandshakeFragment(Packet2 packet, int fragmentOffset, int fragmentLength)
+    private void WriteHandshakeFragment(Message packet, int fragmentOffset, int fragmentLength)
     {
         // Header fields are written in wire order: type, total length, sequence, fragment offset,
         // fragment length.
@@ -460,13 +460,13 @@ internal sealed partial class ReliableTransfer
         }
     }
 
-    internal sealed class Packet2
+    internal sealed class Message
     {
         private readonly int sequence;
         private readonly short packetType;
         private readonly byte[] data;
 
-        internal Packet2(int sequence, short packetType, byte[] data)
+        internal Message(int sequence, short packetType, byte[] data)
         {
             this.sequence = sequence;
             this.packetType = packetType;
