@@ -216,14 +216,14 @@ internal static class Http2Relay
                     if (httpRequest != null)
                     {
                         HeaderField method = pseudoHeaders.GetMethodValue();
-                        HeaderField path = pseudoHeaders.GetAuthorityValue();
+                        HeaderField path = pseudoHeaders.GetPathValue();
                         if (method.GetLength() == 0 || path.GetLength() == 0)
                             throw new Exception(StringTable.Decode(928527501));
 
                         httpRequest.SetFormatVersion(HttpVersion.Version20);
                         httpRequest.SetMethod(HeaderEncoding.ToText(method));
                         httpRequest.SetSecure(pseudoHeaders.GetProtocolName() == SessionRefresher.HttpsScheme);
-                        httpRequest.SetAuthority(pseudoHeaders.GetSchemeValue());
+                        httpRequest.SetAuthority(pseudoHeaders.GetAuthorityValue());
                         httpRequest.SetPath(path);
                     }
                     else
@@ -231,9 +231,9 @@ internal static class Http2Relay
                         HeaderStore httpResponse = (HeaderStore)content;
                         httpResponse.SetFormatVersion(HttpVersion.Version20);
 
-                        string statueCodeString = Header3.GetEncoding().GetString(pseudoHeaders.GetPathValue().GetSpan());
-                        int.TryParse(statueCodeString, out int statueCode);
-                        httpResponse.StatusCode = statueCode;
+                        string statusCodeString = Header3.GetEncoding().GetString(pseudoHeaders.GetStatusValue().GetSpan());
+                        int.TryParse(statusCodeString, out int statusCode);
+                        httpResponse.StatusCode = statusCode;
                         httpResponse.SetReasonPhrase(string.Empty);
                     }
                 }
@@ -461,10 +461,10 @@ internal static class Http2Relay
     {
         private readonly Action<HeaderField, HeaderField> onHeader;
         private HeaderField methodValue;
-        private HeaderField pathValue;
-        private HeaderField schemeValue;
-        private HeaderField protocolValue;
+        private HeaderField statusValue;
         private HeaderField authorityValue;
+        private HeaderField schemeValue;
+        private HeaderField pathValue;
 
         public PseudoHeaders(Action<HeaderField, HeaderField> onHeader)
         {
@@ -476,14 +476,9 @@ internal static class Http2Relay
             return methodValue;
         }
 
-        public HeaderField GetPathValue()
+        public HeaderField GetStatusValue()
         {
-            return pathValue;
-        }
-
-        public HeaderField GetSchemeValue()
-        {
-            return schemeValue;
+            return statusValue;
         }
 
         public HeaderField GetAuthorityValue()
@@ -491,11 +486,16 @@ internal static class Http2Relay
             return authorityValue;
         }
 
+        public HeaderField GetPathValue()
+        {
+            return pathValue;
+        }
+
         public string GetProtocolName()
         {
-            if (protocolValue.Equals(SessionRefresher.HttpSchemeBytes))
+            if (schemeValue.Equals(SessionRefresher.HttpSchemeBytes))
                 return SessionRefresher.HttpScheme;
-            if (protocolValue.Equals(SessionRefresher.HttpsSchemeBytes))
+            if (schemeValue.Equals(SessionRefresher.HttpsSchemeBytes))
                 return SessionRefresher.HttpsScheme;
             return string.Empty;
         }
@@ -512,22 +512,22 @@ internal static class Http2Relay
                 }
                 if (pseudoName == StringTable.Decode(928528212))
                 {
-                    schemeValue = value;
+                    authorityValue = value;
                     return;
                 }
                 if (pseudoName == StringTable.Decode(928528137))
                 {
-                    protocolValue = value;
+                    schemeValue = value;
                     return;
                 }
                 if (pseudoName == StringTable.Decode(928528245))
                 {
-                    authorityValue = value;
+                    pathValue = value;
                     return;
                 }
                 if (pseudoName == StringTable.Decode(928528155))
                 {
-                    pathValue = value;
+                    statusValue = value;
                     return;
                 }
             }
@@ -537,20 +537,20 @@ internal static class Http2Relay
 
         public Uri BuildUri()
         {
-            if (GetSchemeValue().GetLength() == 0)
+            if (GetAuthorityValue().GetLength() == 0)
             {
-                schemeValue = (HeaderField)Header3.GetEncoding().GetBytes(StringTable.Decode(928527243));
+                authorityValue = (HeaderField)Header3.GetEncoding().GetBytes(StringTable.Decode(928527243));
             }
 
-            byte[] uriBytes = new byte[protocolValue.GetLength() + 3 + GetSchemeValue().GetLength() + GetAuthorityValue().GetLength()];
-            protocolValue.GetSpan().CopyTo(uriBytes);
-            int position = protocolValue.GetLength();
+            byte[] uriBytes = new byte[schemeValue.GetLength() + 3 + GetAuthorityValue().GetLength() + GetPathValue().GetLength()];
+            schemeValue.GetSpan().CopyTo(uriBytes);
+            int position = schemeValue.GetLength();
             uriBytes[position++] = (byte)':';
             uriBytes[position++] = (byte)'/';
             uriBytes[position++] = (byte)'/';
-            GetSchemeValue().GetSpan().CopyTo(uriBytes.AsSpan(position, GetSchemeValue().GetLength()));
-            position += GetSchemeValue().GetLength();
             GetAuthorityValue().GetSpan().CopyTo(uriBytes.AsSpan(position, GetAuthorityValue().GetLength()));
+            position += GetAuthorityValue().GetLength();
+            GetPathValue().GetSpan().CopyTo(uriBytes.AsSpan(position, GetPathValue().GetLength()));
 
             return new Uri(Header3.GetEncoding().GetString(uriBytes));
         }
