@@ -19,16 +19,7 @@ internal sealed class SizeTracker : IOutputStream
     /// </summary>
     public string Description()
     {
-        int bits;
-        string prefix = StringTable.GetString(928703995);
-        int firstBits = writer.xns() * 8;
-        bits = firstBits;
-        string first = bits.ToString();
-        string separator = StringTable.GetString(928654135);
-        int secondBits = writer.xnr() * 8;
-        bits = secondBits;
-        string text = prefix + first + separator + bits.ToString();
-        return text;
+        return StringTable.GetString(928703995) + (writer.xns() * 8).ToString() + StringTable.GetString(928654135) + (writer.xnr() * 8).ToString();
     }
 
     /// <summary>
@@ -60,42 +51,27 @@ internal sealed class SizeTracker : IOutputStream
 
     public int BitLength()
     {
-        SizeTracker self = this;
         // This returns the raw xnr() value, while Description multiplies the same value by 8.
-        int result = self.writer.xnr();
-        return result;
+        return writer.xnr();
     }
 
     public void Finish()
     {
-        SizeTracker self = this;
-        self.writer.Finish();
+        writer.Finish();
     }
 
     public void AppendByte(byte value)
     {
-        SizeTracker self = this;
-        BitWriter target = self.writer;
-        byte data = value;
-        target.xoa(data);
+        writer.xoa(value);
     }
 
     public void AppendBytes(byte[] buffer, int offset, int count)
     {
-        SizeTracker self = this;
-        BitWriter target = self.writer;
-        byte[] data = buffer;
-        int start = offset;
-        target.xoa(data, start, count);
+        writer.xoa(buffer, offset, count);
     }
 
     public int IndexOfBytes(byte[] output, int offset)
     {
-        SizeTracker self = this;
-        BitWriter target = self.writer;
-        byte[] data = output;
-        int start = offset;
-        int result = target.xob(data, start);
-        return result;
+        return writer.xob(output, offset);
     }
 }

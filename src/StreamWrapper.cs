@@ -6,27 +6,27 @@ internal class StreamWrapper
 	protected EntityPart cipher;
 	protected Stream stream;
 
-	protected StreamWrapper(Stream A_0)
+	protected StreamWrapper(Stream input)
 	{
-		if (A_0 == null)
+		if (input == null)
 		{
 			throw new ArgumentNullException(StringTable.GetString(928651668));
 		}
-		stream = A_0;
+		stream = input;
 		// One ASN.1 object is read at construction. Read errors and an unexpected object type both
 		// surface as CryptoException2 with the cause attached.
 		try
 		{
-			Asn1InputStream inputStream = new Asn1InputStream(A_0);
+			Asn1InputStream inputStream = new Asn1InputStream(input);
 			this.cipher = new EntityPart((ProviderSource)inputStream.__n428b2676d08cf5902410e53b());
 		}
-		catch (IOException lhs_ex)
+		catch (IOException ex)
 		{
-			throw new CryptoException2(StringTable.GetString(928651689), lhs_ex);
+			throw new CryptoException2(StringTable.GetString(928651689), ex);
 		}
-		catch (InvalidCastException lhs_ex2)
+		catch (InvalidCastException ex)
 		{
-			throw new CryptoException2(StringTable.GetString(928651334), lhs_ex2);
+			throw new CryptoException2(StringTable.GetString(928651334), ex);
 		}
 	}
 
