@@ -30,12 +30,12 @@ internal sealed class PathBuilder
                 获取从用户证书到待验证证书间的完整路径对象 = null;
                 // This list is shared by all top-level candidates. Failed attempts remove their
                 // entries, so each candidate starts with an empty list.
-                IList among = ListFactory.whm();
+                IList certPathSoFar = ListFactory.whm();
                 IEnumerator enumerator = certSet.GetEnumerator();
                 while (enumerator.MoveNext())
                 {
                         object 证书 = enumerator.Current;
-                        获取从用户证书到待验证证书间的完整路径对象 = BuildPathNode((IPolicy)证书, parameters, among);
+                        获取从用户证书到待验证证书间的完整路径对象 = BuildPathNode((IPolicy)证书, parameters, certPathSoFar);
                         if (获取从用户证书到待验证证书间的完整路径对象 != null) break;
                 }
 

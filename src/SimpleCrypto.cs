@@ -144,14 +144,13 @@ internal sealed class ProtocolHeader : BaseNode
 
     public static ProtocolHeader GetInstance(object value)
     {
-        object obj = value;
-        if (obj is ProtocolHeader result)
+        if (value is ProtocolHeader result)
         {
             return result;
         }
 
         // A null input yields null rather than throwing.
-        if (obj == null)
+        if (value == null)
         {
             return null;
         }
@@ -343,7 +342,7 @@ internal sealed class FieldDescriptorList : ReadOnlyCollection<PlatformAdapter>
         {
             lock (this)
             {
-                List<PlatformAdapter> list = (List<PlatformAdapter>)(object)Items;
+                List<PlatformAdapter> list = (List<PlatformAdapter>)Items;
                 // Name matches take precedence over description matches; a missing entry throws
                 // rather than returning null.
                 PlatformAdapter item = list.Find((PlatformAdapter entry) => entry.Name == name) ?? list.Find((PlatformAdapter entry) => entry.Description == name);
