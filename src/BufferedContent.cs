@@ -240,7 +240,7 @@ public abstract class BufferedContent {
         }
         byte[]? data = GetBytes();
         if (fileName != null && data != null) {
-            data = EncodeWith(KeyProvider2.Resolve(fileName), data);
+            data = EncodeWith(ContentEncodingNames.Resolve(fileName), data);
             // A formatted body keeps no length header, so only an unformatted one gets the encoded
             // size, for example 4096 bytes becoming 1200.
             if (!formatted) {

@@ -36,9 +36,9 @@ public sealed partial class CaptureViewModel : ObservableObject
                 GetServiceHost().AddRequestHandler(OnRequestReceivedAsync);
                 GetServiceHost().Start(ListenPort);
                 // The system proxy is set from the first entry of the list returned by GetEndPoints, so
-                // that list must hold at least one SendNotifier before this line runs.
+                // that list must hold at least one ExplicitEndPoint before this line runs.
                 if (appSettings != null && appSettings.AutoSetSystemProxy)
-                    GetServiceHost().GetProxy().SetAsSystemProxy((SendNotifier)GetServiceHost().GetProxy().GetEndPoints()[0], ProxyMode2.AllHttp);//系统代理
+                    GetServiceHost().GetProxy().SetAsSystemProxy((ExplicitEndPoint)GetServiceHost().GetProxy().GetEndPoints()[0], ProxyProtocolType.AllHttp);//系统代理
 
                 string Mstr = await proxyServer.UpdatePortAsync(ListenPort);
                 // A result beginning with this prefix is treated as a start failure: the proxy just

@@ -11,7 +11,7 @@ internal sealed class ChunkedStream : Stream
 {
 	private readonly IAsyncPacketReader reader;
 
-	private readonly ISecureBuffer bufferPool;
+	private readonly IBufferPool bufferPool;
 
 	private readonly bool isChunked;
 
@@ -23,7 +23,7 @@ internal sealed class ChunkedStream : Stream
 
 	private bool chunkStarted;
 
-	internal ChunkedStream(IAsyncPacketReader reader, ISecureBuffer bufferPool, bool isChunked, long contentLength)
+	internal ChunkedStream(IAsyncPacketReader reader, IBufferPool bufferPool, bool isChunked, long contentLength)
 	{
 		this.reader = reader;
 		this.bufferPool = bufferPool;
@@ -82,7 +82,7 @@ internal sealed class ChunkedStream : Stream
 		}
 		if (!int.TryParse(text, NumberStyles.HexNumber, null, out var result))
 		{
-			throw new ProtocolException2(StringTable.GetString(928635484) + text + StringTable.GetString(928724114), null, null);
+			throw new ProxyHttpException(StringTable.GetString(928635484) + text + StringTable.GetString(928724114), null, null);
 		}
 		remaining = result;
 		// A zero-size chunk ends the body, and one more line is taken off the reader before
@@ -123,7 +123,7 @@ internal sealed class ChunkedStream : Stream
 		}
 		if (!int.TryParse(text, NumberStyles.HexNumber, null, out var result))
 		{
-			throw new ProtocolException2(StringTable.GetString(928635484) + text + StringTable.GetString(928724114), null, null);
+			throw new ProxyHttpException(StringTable.GetString(928635484) + text + StringTable.GetString(928724114), null, null);
 		}
 		remaining = result;
 		if (result == 0)

@@ -17,7 +17,7 @@ public sealed class FrameReader
     /// </summary>
     private long backupLength;
 
-    internal FrameReader(ISecureBuffer profile)
+    internal FrameReader(IBufferPool profile)
         => backupBuffer = new byte[profile.GetLength()];
 
     /// <summary>

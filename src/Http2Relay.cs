@@ -84,7 +84,7 @@ internal static class Http2Relay
                 buffer = new byte[localLimits.GetLargeBufferSize()];
 
             if (readSize > localLimits.GetLargeBufferSize())
-                throw new ProtocolException2("Frame size exceeds maximum: " + readSize.ToString(), null, null);
+                throw new ProxyHttpException("Frame size exceeds maximum: " + readSize.ToString(), null, null);
 
             readFrameResult = await ReadFullyAsync(fromStream, buffer, 0, readSize, cancellationToken);
             if (readFrameResult != readSize)
@@ -101,7 +101,7 @@ internal static class Http2Relay
                 if (streamIdClientSessions.TryGetValue(frameId, out matchTarget) == false)
                 {
                     if (readFrameType == FrameKind.PushPromise & isLocalInitiative)
-                        throw new ProtocolException2(StringTable.Decode(928527397), null, matchTarget);
+                        throw new ProxyHttpException(StringTable.Decode(928527397), null, matchTarget);
                 }
             }
 
@@ -239,7 +239,7 @@ internal static class Http2Relay
                 }
                 catch (Exception exception)
                 {
-                    tunnelingHandler?.Invoke(new ProtocolException2("Tunneling do abort and exception throw.", exception, matchTarget));
+                    tunnelingHandler?.Invoke(new ProxyHttpException("Tunneling do abort and exception throw.", exception, matchTarget));
                 }
 
                 if (endHeaders)
@@ -266,7 +266,7 @@ internal static class Http2Relay
             else if (readFrameType == FrameKind.Settings)
             {
                 if ((readSize % 6) != 0)
-                    throw new ProtocolException2(StringTable.Decode(928527171), null, null);
+                    throw new ProxyHttpException(StringTable.Decode(928527171), null, null);
 
                 int settingsId, settingsValue;
                 for (int totalProcessedSize = 0; totalProcessedSize < readSize;)
@@ -279,7 +279,7 @@ internal static class Http2Relay
                     else if (settingsId == 0x05)
                     {
                         if (settingsValue < 16384 || settingsValue > 16777215)
-                            throw new ProtocolException2("Invalid max frame size: " + settingsValue.ToString(), null, null);
+                            throw new ProxyHttpException("Invalid max frame size: " + settingsValue.ToString(), null, null);
                         peerLimits.SetLargeBufferSize(settingsValue);
                     }
                 }
@@ -290,14 +290,14 @@ internal static class Http2Relay
                 int resetReason = (buffer[0] << 24) + (buffer[1] << 16) + (buffer[2] << 8) + buffer[3];
                 if (frameId == 0)
                 {
-                    tunnelingHandler?.Invoke(new ProtocolException2("Fatal reset, id: " + resetReason.ToString(), null, matchTarget));
+                    tunnelingHandler?.Invoke(new ProxyHttpException("Fatal reset, id: " + resetReason.ToString(), null, matchTarget));
                     break;
                 }
                 streamIdClientSessions.TryRemove(frameId, out _);
 
                 if (resetReason != 0x8)
                 {
-                    tunnelingHandler?.Invoke(new ProtocolException2("Connection reset, id: " + resetReason.ToString(), null, matchTarget));
+                    tunnelingHandler?.Invoke(new ProxyHttpException("Connection reset, id: " + resetReason.ToString(), null, matchTarget));
                 }
             }
 
@@ -311,7 +311,7 @@ internal static class Http2Relay
                     {
                         using (MemoryStream memoryStreamBuffer = new MemoryStream())
                         {
-                            using (Stream decompressionStream = BodyDecompressor.Create(KeyProvider2.Resolve(content.FileName), new MemoryStream(buffers), true))
+                            using (Stream decompressionStream = BodyDecompressor.Create(ContentEncodingNames.Resolve(content.FileName), new MemoryStream(buffers), true))
                             {
                                 decompressionStream.CopyTo(memoryStreamBuffer);
                             }

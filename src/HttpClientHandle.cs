@@ -30,14 +30,14 @@ internal sealed class BodyDecompressor
 
 public sealed partial class HttpClientHandle
 {
-  private CertificateChain2? context;
+  private TcpServerConnection? context;
   private bool running;
   private readonly ContentResponse settings;
   private HeaderStore responseInfo = null!;
   private Lazy<int> lazyCounter = null!;
   private readonly EntryList entries = new EntryList();
 
-  internal HttpClientHandle(TargetAddress? target, ContentResponse settings, Lazy<int> counter)
+  internal HttpClientHandle(ConnectRequest? target, ContentResponse settings, Lazy<int> counter)
   {
     this.State = target;
     this.settings = settings;
@@ -45,7 +45,7 @@ public sealed partial class HttpClientHandle
     this.SetLazyCounter(counter);
   }
 
-  internal CertificateChain2 GetContext()
+  internal TcpServerConnection GetContext()
   {
     if (this.context == null)
       throw new Exception(StringTable.GetString(928629698));
@@ -64,7 +64,7 @@ public sealed partial class HttpClientHandle
 
   public IPEndPoint? RemoteEndPoint { get; set; }
 
-  public TargetAddress? State { get; }
+  public ConnectRequest? State { get; }
 
   public ContentResponse GetSettings() => this.settings;
 
@@ -78,7 +78,7 @@ public sealed partial class HttpClientHandle
 
   public bool IsSettingsValid() => this.GetSettings().IsSecure();
 
-  internal void AttachContext(CertificateChain2 value)
+  internal void AttachContext(TcpServerConnection value)
   {
     // The context is stamped with the current UTC time before it becomes visible through
     // GetContext.
@@ -100,7 +100,7 @@ public sealed partial class HttpClientHandle
     {
       isPlain = false;
     }
-    RequestHandler handler = this.GetContext().GetStream();
+    HttpServerStream handler = this.GetContext().GetStream();
     string? userName = null;
     string? password = null;
     string target;
@@ -167,7 +167,7 @@ public sealed partial class HttpClientHandle
     this.GetResponseInfo().SetFormatVersion(status.Version);
     this.GetResponseInfo().StatusCode = status.StatusCode;
     this.GetResponseInfo().SetMessage(status.Description);
-    await RequestDispatcher2.ReadHeadersAsync(this.GetContext().GetStream(), this.GetResponseInfo().Headers(), cancellationToken);
+    await HeaderParser.ReadHeadersAsync(this.GetContext().GetStream(), this.GetResponseInfo().Headers(), cancellationToken);
   }
 
   internal void Reset()

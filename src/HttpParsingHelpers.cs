@@ -144,7 +144,7 @@ internal static class HttpParsingHelpers
     /// follows three or more letters or '-'. End of stream, a disallowed byte, or no space within
     /// 20 bytes gives Invalid.
     /// </summary>
-    public static async ValueTask<Connection> ReadMethodAsync(ByteSource source, ISecureBuffer buffer, CancellationToken cancellationToken)
+    public static async ValueTask<Connection> ReadMethodAsync(ByteSource source, IBufferPool buffer, CancellationToken cancellationToken)
     {
         if (buffer.GetLength() < 20)
         {

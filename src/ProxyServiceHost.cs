@@ -40,7 +40,7 @@ public sealed class ProxyServiceHost
     /// </summary>
     public void Start(int port)
     {
-        SendNotifier endPoint = new SendNotifier(IPAddress.Any, port);
+        ExplicitEndPoint endPoint = new ExplicitEndPoint(IPAddress.Any, port);
         proxy.AddEndPoint(endPoint);
         try
         {
@@ -56,7 +56,7 @@ public sealed class ProxyServiceHost
     public void Stop()
     {
         proxy.Stop();
-        foreach (NotifierBase endPoint in proxy.GetEndPoints().ToList())
+        foreach (ProxyEndPoint endPoint in proxy.GetEndPoints().ToList())
         {
             proxy.RemoveEndPoint(endPoint);
         }

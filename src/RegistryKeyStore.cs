@@ -16,7 +16,7 @@ internal sealed class RegistryKeyStore
         serverAddress,
         int
         serverPort,
-        ProxyMode2
+        ProxyProtocolType
         protocol)
     {
         Microsoft.Win32.
@@ -53,24 +53,24 @@ internal sealed class RegistryKeyStore
                 RemoveAll
                 (entry => (protocol & entry.GetProtocol()) != 0);
             if ((protocol &
-                ProxyMode2.Http) !=
+                ProxyProtocolType.Http) !=
                 0)
             {
                 proxyServerList.
                     Add(new
                         KeyEntry(serverAddress,
                             serverPort,
-                            ProxyMode2.Http));
+                            ProxyProtocolType.Http));
             }
             if ((protocol &
-                ProxyMode2.Https) !=
+                ProxyProtocolType.Https) !=
                 0)
             {
                 proxyServerList.
                     Add(new
                         KeyEntry(serverAddress,
                             serverPort,
-                            ProxyMode2.Https));
+                            ProxyProtocolType.Https));
             }
             // Removes the value that LoadEntry reads as the PAC URL. savedConfig still holds the
             // original if one was set.
@@ -114,7 +114,7 @@ internal sealed class RegistryKeyStore
     }
     internal
     void
-    UpdateFlags(ProxyMode2 protocol,
+    UpdateFlags(ProxyProtocolType protocol,
         bool
         appendMode)
     {

@@ -19,7 +19,7 @@ public sealed partial class SessionRefresher
     {
         CancellationTokenSource cancelSource = new CancellationTokenSource();
         CancellationToken cancelToken = cancelSource.Token;
-        return ConnectRelayAsync((ClientOptions)target, context, target.Port, cancelSource, cancelToken);
+        return ConnectRelayAsync((TransparentEndPointBase)target, context, target.Port, cancelSource, cancelToken);
     }
 
     async Task HandshakeAsync(SocksEndPoint request, global::ConnectionState context)
@@ -142,6 +142,6 @@ public sealed partial class SessionRefresher
             // touched after this.
             GetBufferPool().SetBytes(buffer);
         }
-        await ConnectRelayAsync((ClientOptions)request, context, port, cancelSource, cancelToken);
+        await ConnectRelayAsync((TransparentEndPointBase)request, context, port, cancelSource, cancelToken);
     }
 }

@@ -35,7 +35,7 @@ public sealed partial class SessionRefresher : IDisposable
             }
             else
             {
-                Logger2.Invalidate(request.GetContext().GetEntries());
+                WindowsAuthenticator.Invalidate(request.GetContext().GetEntries());
             }
         }
 
@@ -47,7 +47,7 @@ public sealed partial class SessionRefresher : IDisposable
 
         // The headers are read again because the calls above can replace the response.
         headers = request.GetContext().GetResponseInfo();
-        ProxyCredentials credentials = request.GetPeerRegistry();
+        HttpClientStream credentials = request.GetPeerRegistry();
         if (headers.IsTransferred())
         {
             await credentials.SendRequestAsync(headers, cancellationToken);
@@ -78,7 +78,7 @@ public sealed partial class SessionRefresher : IDisposable
         }
 
         headers.SetTransferred(true);
-        if (!request.HasDnsState() && !request.HasNkState())
+        if (!request.IsTransparent() && !request.IsSocks())
         {
             headers.Headers().MoveValue();
         }
@@ -92,7 +92,7 @@ public sealed partial class SessionRefresher : IDisposable
             }
             else
             {
-                RequestHandler handler = request.GetContext().GetContext().GetStream();
+                HttpServerStream handler = request.GetContext().GetContext().GetStream();
                 await handler.CopyBodyAsync(headers, false, credentials, ReconnectMode.None, false, request, cancellationToken);
             }
 

@@ -11,12 +11,12 @@ public sealed partial class SessionRefresher : IDisposable
         /// Reuses the owner's settings for this connection; the false argument and Protocol,
         /// Enabled and Token pass through unchanged.
         /// </summary>
-        internal Task<CertificateChain2> Connect()
+        internal Task<TcpServerConnection> Connect()
         {
             return Owner.GetConnectionFactory().GetServerConnectionAsync(Owner, Connection, false, Protocol, Enabled, Token);
         }
 
-        internal async Task<bool> ProcessResponseAsync(CertificateChain2 response)
+        internal async Task<bool> ProcessResponseAsync(TcpServerConnection response)
         {
             Connection.GetContext().AttachContext(response);
             // The timestamp is written before branching, so both outcomes below see it recorded.
@@ -100,12 +100,12 @@ public sealed partial class SessionRefresher : IDisposable
             // The body is built before LoginAsync runs, so it reflects the content as it stood before
             // that call.
             byte[] body = content.BuildBody();
-            await Session.GetContext().LoginAsync(Client.IsContinueEnabled(), Session.HasDnsState(), token);
+            await Session.GetContext().LoginAsync(Client.IsContinueEnabled(), Session.IsTransparent(), token);
             // The status line and headers are written only when IsExpectationSucceeded() holds, and always before any
             // body bytes.
             if (content.IsExpectationSucceeded())
             {
-                ProxyCredentials credentials = Session.GetPeerRegistry();
+                HttpClientStream credentials = Session.GetPeerRegistry();
                 HeaderStore header = Session.GetContext().GetResponseInfo();
                 RecordWriter writer = new RecordWriter();
                 writer.WriteVersion(header.GetFormatVersion(), header.StatusCode, header.GetMessage());

@@ -12,7 +12,7 @@ using System.Threading;
 /// </summary>
 public abstract class SocketConnection : ClientConnectionBase, IDisposable
 {
-        protected readonly ISecureBuffer transport;
+        protected readonly IBufferPool transport;
 
         internal readonly CancellationTokenSource cancellationSource;
 
@@ -23,7 +23,7 @@ public abstract class SocketConnection : ClientConnectionBase, IDisposable
         private bool connected;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private readonly ProxyCredentials peerRegistry;
+        private readonly HttpClientStream peerRegistry;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private readonly Dictionary<string, DateTime> lastSeenTimes;
@@ -38,12 +38,12 @@ public abstract class SocketConnection : ClientConnectionBase, IDisposable
         private SettingsBase? credentials;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private readonly NotifierBase state;
+        private readonly ProxyEndPoint state;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private Exception? lastError;
 
-    private protected SocketConnection(SessionRefresher server, NotifierBase state, ProxyCredentials peerRegistry, TargetAddress? target, ContentResponse request, CancellationTokenSource cancellationSource) : base(server, peerRegistry.GetConnectionInfo())
+    private protected SocketConnection(SessionRefresher server, ProxyEndPoint state, HttpClientStream peerRegistry, ConnectRequest? target, ContentResponse request, CancellationTokenSource cancellationSource) : base(server, peerRegistry.GetConnectionInfo())
     {
         transport = server.GetBufferPool();
         errorCallback = server.ErrorHandler;
@@ -60,7 +60,7 @@ public abstract class SocketConnection : ClientConnectionBase, IDisposable
         return PlatformDetector.IsWindows();
     }
 
-    internal CertificateChain2 GetSessionInfo()
+    internal TcpServerConnection GetSessionInfo()
     {
         return GetContext().GetContext();
     }
@@ -70,7 +70,7 @@ public abstract class SocketConnection : ClientConnectionBase, IDisposable
         return GetPeerRegistry().GetConnectionInfo();
     }
 
-    internal ProxyCredentials GetPeerRegistry()
+    internal HttpClientStream GetPeerRegistry()
     {
         return peerRegistry;
     }
@@ -186,22 +186,22 @@ public abstract class SocketConnection : ClientConnectionBase, IDisposable
         }
     }
 
-    public NotifierBase GetState()
+    public ProxyEndPoint GetState()
     {
         return state;
     }
 
-    public NotifierBase GetStateOrDefault()
+    public ProxyEndPoint GetStateOrDefault()
     {
         return GetState();
     }
 
-    public bool HasDnsState()
+    public bool IsTransparent()
     {
         return GetState() is TransparentEndPoint;
     }
 
-    public bool HasNkState()
+    public bool IsSocks()
     {
         return GetState() is SocksEndPoint;
     }

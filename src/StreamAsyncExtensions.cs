@@ -9,13 +9,13 @@ using Serilog;
 
 internal static class StreamAsyncExtensions
 {
-    internal static Task CopyToAsync(this Stream source, Stream destination, Action<byte[], int, int> chunkCallback, ISecureBuffer options)
+    internal static Task CopyToAsync(this Stream source, Stream destination, Action<byte[], int, int> chunkCallback, IBufferPool options)
     {
         var copyTask = CopyToAsync(source, destination, chunkCallback, options, CancellationToken.None);
         return copyTask;
     }
 
-    internal static async Task CopyToAsync(this Stream source, Stream destination, Action<byte[], int, int> chunkCallback, ISecureBuffer options, CancellationToken token)
+    internal static async Task CopyToAsync(this Stream source, Stream destination, Action<byte[], int, int> chunkCallback, IBufferPool options, CancellationToken token)
     {
         // 32768 bytes per chunk.
         byte[] buffer = new byte[32768];

@@ -1,6 +1,6 @@
 // Stand-in for the proxy library's certificate manager and TLS hello records, which the build lacks:
 // a root CA and per-host server certificates made with .NET's CertificateRequest and kept through
-// FileCertificateStore, the ClientHello/ServerHello records PageFileReader fills, and the platform
+// FileCertificateStore, the ClientHello/ServerHello records TlsHelloReader fills, and the platform
 // checks. Written from the callers in src/; only the members they use.
 #nullable enable
 using System;
@@ -132,7 +132,7 @@ public sealed class CertificateManager
 }
 
 /// <summary>What a TLS ClientHello tells.</summary>
-internal sealed record ChunkData(int HandshakeVersion, int MajorVersion, int MinorVersion, byte[] Random, byte[] SessionId, int[] Ciphers, int Length)
+internal sealed record ClientHelloInfo(int HandshakeVersion, int MajorVersion, int MinorVersion, byte[] Random, byte[] SessionId, int[] Ciphers, int Length)
 {
     internal int ExtensionsStartPosition { get; private set; }
 
@@ -147,7 +147,7 @@ internal sealed record ChunkData(int HandshakeVersion, int MajorVersion, int Min
 }
 
 /// <summary>What a TLS ServerHello tells.</summary>
-internal sealed record PageData(int HandshakeVersion, int MajorVersion, int MinorVersion, byte[] Random, byte[] SessionId, int CipherSuite, int Length)
+internal sealed record ServerHelloInfo(int HandshakeVersion, int MajorVersion, int MinorVersion, byte[] Random, byte[] SessionId, int CipherSuite, int Length)
 {
     internal byte CompressionMethod { get; private set; }
 

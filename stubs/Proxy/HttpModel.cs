@@ -142,9 +142,9 @@ internal enum ReconnectMode
     None = 0,
 }
 
-internal sealed class ProtocolException2 : Exception
+internal sealed class ProxyHttpException : Exception
 {
-    internal ProtocolException2(string message, Exception? innerException, ConnectionRequest? session) : base(message, innerException)
+    internal ProxyHttpException(string message, Exception? innerException, ConnectionRequest? session) : base(message, innerException)
     {
     }
 }
@@ -157,7 +157,7 @@ internal sealed class MessageFormatException : Exception
 }
 
 /// <summary>A request line as the client sent it.</summary>
-internal struct HandshakeOutcome
+internal struct RequestLine
 {
     private string? method;
     private HeaderField requestUri;
@@ -233,7 +233,7 @@ internal sealed class RecordWriter
     internal string GetText(Encoding encoding) => encoding.GetString(buffer.ToArray());
 }
 
-internal static class RequestDispatcher2
+internal static class HeaderParser
 {
     /// <summary>Reads header lines up to the blank line that ends the head.</summary>
     internal static async Task ReadHeadersAsync(IPacketReader reader, NamedItemCollection headers, CancellationToken cancellationToken)
@@ -244,7 +244,7 @@ internal static class RequestDispatcher2
             int colon = line.IndexOf(':');
             if (colon <= 0)
             {
-                throw new ProtocolException2("Invalid header line: " + line, null, null);
+                throw new ProxyHttpException("Invalid header line: " + line, null, null);
             }
             headers.Add(line.Substring(0, colon), line.Substring(colon + 1).Trim());
         }
@@ -350,7 +350,7 @@ public class ContentResponse : BufferedContent
         string[] parts = line.Split(' ');
         if (parts.Length < 2 || parts.Length > 3)
         {
-            throw new ProtocolException2("Invalid request line: " + line, null, null);
+            throw new ProxyHttpException("Invalid request line: " + line, null, null);
         }
         method = parts[0];
         uri = HeaderEncoding.FromText(parts[1]);
@@ -359,7 +359,7 @@ public class ContentResponse : BufferedContent
         {
             if (!parts[2].StartsWith("HTTP/", StringComparison.OrdinalIgnoreCase) || !Version.TryParse(parts[2].Substring(5), out Version? parsed))
             {
-                throw new ProtocolException2("Invalid request line: " + line, null, null);
+                throw new ProxyHttpException("Invalid request line: " + line, null, null);
             }
             version = parsed;
         }
@@ -367,7 +367,7 @@ public class ContentResponse : BufferedContent
 }
 
 /// <summary>The CONNECT request that opened a tunnel.</summary>
-public sealed class TargetAddress : ContentResponse
+public sealed class ConnectRequest : ContentResponse
 {
     private TunnelKind tunnelKind;
 
@@ -439,7 +439,7 @@ internal static class BodyCompressor
     }
 }
 
-internal static class KeyProvider2
+internal static class ContentEncodingNames
 {
     /// <summary>Maps a Content-Encoding value to the codec.</summary>
     internal static ContentEncoding Resolve(string name)

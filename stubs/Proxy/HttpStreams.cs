@@ -28,7 +28,7 @@ internal interface ByteSource
     byte ByteAt(int index);
 }
 
-internal sealed class DefaultBufferPool : ISecureBuffer
+internal sealed class DefaultBufferPool : IBufferPool
 {
     private const int BufferSize = 8192;
 
@@ -52,14 +52,14 @@ internal sealed class DefaultBufferPool : ISecureBuffer
 internal class PayloadReader : Stream, IAsyncPacketReader, IAsyncByteSink, ByteSource
 {
     private readonly Stream stream;
-    private readonly ISecureBuffer bufferPool;
+    private readonly IBufferPool bufferPool;
     private readonly bool leaveOpen;
     private byte[] buffer;
     private int start;
     private int end;
     private bool closed;
 
-    internal PayloadReader(SessionRefresher server, Stream stream, ISecureBuffer bufferPool, CancellationToken cancellationToken, bool leaveOpen)
+    internal PayloadReader(SessionRefresher server, Stream stream, IBufferPool bufferPool, CancellationToken cancellationToken, bool leaveOpen)
     {
         this.stream = stream;
         this.bufferPool = bufferPool;
@@ -347,9 +347,9 @@ internal class PayloadReader : Stream, IAsyncPacketReader, IAsyncByteSink, ByteS
 }
 
 /// <summary>The stream to a server: status line, headers and bodies of its responses.</summary>
-internal sealed class RequestHandler : PayloadReader
+internal sealed class HttpServerStream : PayloadReader
 {
-    internal RequestHandler(SessionRefresher server, Stream stream, ISecureBuffer bufferPool, CancellationToken cancellationToken) : base(server, stream, bufferPool, cancellationToken, false)
+    internal HttpServerStream(SessionRefresher server, Stream stream, IBufferPool bufferPool, CancellationToken cancellationToken) : base(server, stream, bufferPool, cancellationToken, false)
     {
     }
 

@@ -18,8 +18,8 @@ using System.Threading.Tasks;
 
 public sealed partial class SessionRefresher
 {
-    private readonly List<NotifierBase> endPoints = new List<NotifierBase>();
-    private readonly ISecureBuffer bufferPool = new DefaultBufferPool();
+    private readonly List<ProxyEndPoint> endPoints = new List<ProxyEndPoint>();
+    private readonly IBufferPool bufferPool = new DefaultBufferPool();
     private readonly ServerConnectionFactory connectionFactory = new ServerConnectionFactory();
     private readonly CertificateManager certificateManager = new CertificateManager(new FileCertificateStore());
     // The system proxy settings it writes exist on Windows only.
@@ -40,11 +40,11 @@ public sealed partial class SessionRefresher
     /// <summary>Checks SOCKS credentials (session, user name, password); none is set, so SOCKS needs none.</summary>
     public Func<ConnectionRequest?, string?, string?, Task<bool>>? CredentialCheck { get; set; }
 
-    public IReadOnlyList<NotifierBase> GetEndPoints() => endPoints;
+    public IReadOnlyList<ProxyEndPoint> GetEndPoints() => endPoints;
 
     public CertificateManager GetCertificateManager() => certificateManager;
 
-    internal ISecureBuffer GetBufferPool() => bufferPool;
+    internal IBufferPool GetBufferPool() => bufferPool;
 
     internal ServerConnectionFactory GetConnectionFactory() => connectionFactory;
 
@@ -65,7 +65,7 @@ public sealed partial class SessionRefresher
 
     public bool IsRunning() => stopSource != null;
 
-    public void AddEndPoint(NotifierBase endPoint)
+    public void AddEndPoint(ProxyEndPoint endPoint)
     {
         endPoints.Add(endPoint);
         if (IsRunning())
@@ -74,7 +74,7 @@ public sealed partial class SessionRefresher
         }
     }
 
-    public void RemoveEndPoint(NotifierBase endPoint)
+    public void RemoveEndPoint(ProxyEndPoint endPoint)
     {
         if (endPoints.Remove(endPoint))
         {
@@ -94,7 +94,7 @@ public sealed partial class SessionRefresher
         stopSource = new CancellationTokenSource();
         try
         {
-            foreach (NotifierBase endPoint in endPoints)
+            foreach (ProxyEndPoint endPoint in endPoints)
             {
                 Listen(endPoint);
             }
@@ -113,17 +113,17 @@ public sealed partial class SessionRefresher
         {
             return;
         }
-        foreach (NotifierBase endPoint in endPoints)
+        foreach (ProxyEndPoint endPoint in endPoints)
         {
             endPoint.Listener?.Stop();
             endPoint.Listener = null;
         }
-        List<SendNotifier> systemProxies = endPoints.OfType<SendNotifier>().Where(e => e.GetIsRunning() || e.GetIsPaused()).ToList();
+        List<ExplicitEndPoint> systemProxies = endPoints.OfType<ExplicitEndPoint>().Where(e => e.GetIsRunning() || e.GetIsPaused()).ToList();
         if (registryStore != null && systemProxies.Count > 0)
         {
             registryStore.SaveCachedEntry();
         }
-        foreach (SendNotifier endPoint in systemProxies)
+        foreach (ExplicitEndPoint endPoint in systemProxies)
         {
             endPoint.SetIsRunning(false);
             endPoint.SetIsPaused(false);
@@ -136,7 +136,7 @@ public sealed partial class SessionRefresher
     public void Dispose() => Stop();
 
     /// <summary>Points the Windows system proxy at the endpoint for the given protocols.</summary>
-    public void SetAsSystemProxy(SendNotifier endPoint, ProxyMode2 protocol)
+    public void SetAsSystemProxy(ExplicitEndPoint endPoint, ProxyProtocolType protocol)
     {
         if (registryStore == null)
         {
@@ -144,17 +144,17 @@ public sealed partial class SessionRefresher
         }
         IPAddress address = endPoint.IpAddress.Equals(IPAddress.Any) || endPoint.IpAddress.Equals(IPAddress.IPv6Any) ? IPAddress.Loopback : endPoint.IpAddress;
         registryStore.ApplyRule(address.ToString(), endPoint.Port, protocol);
-        if ((protocol & ProxyMode2.Http) != 0)
+        if ((protocol & ProxyProtocolType.Http) != 0)
         {
             endPoint.SetIsRunning(true);
         }
-        if ((protocol & ProxyMode2.Https) != 0)
+        if ((protocol & ProxyProtocolType.Https) != 0)
         {
             endPoint.SetIsPaused(true);
         }
     }
 
-    private void Listen(NotifierBase endPoint)
+    private void Listen(ProxyEndPoint endPoint)
     {
         TcpListener listener = new TcpListener(endPoint.IpAddress, endPoint.Port);
         listener.Start();
@@ -163,7 +163,7 @@ public sealed partial class SessionRefresher
         _ = AcceptAsync(endPoint, listener, stopSource!.Token);
     }
 
-    private async Task AcceptAsync(NotifierBase endPoint, TcpListener listener, CancellationToken stopToken)
+    private async Task AcceptAsync(ProxyEndPoint endPoint, TcpListener listener, CancellationToken stopToken)
     {
         while (!stopToken.IsCancellationRequested)
         {
@@ -181,14 +181,14 @@ public sealed partial class SessionRefresher
         }
     }
 
-    private async Task HandleClientAsync(NotifierBase endPoint, Socket socket, CancellationToken stopToken)
+    private async Task HandleClientAsync(ProxyEndPoint endPoint, Socket socket, CancellationToken stopToken)
     {
         using ConnectionState client = new ConnectionState(this, socket);
         try
         {
             switch (endPoint)
             {
-                case SendNotifier explicitEndPoint:
+                case ExplicitEndPoint explicitEndPoint:
                     await HandleExplicitClientAsync(explicitEndPoint, client, stopToken);
                     break;
                 case TransparentEndPoint transparentEndPoint:
@@ -209,22 +209,22 @@ public sealed partial class SessionRefresher
     /// A client that names its targets: plain requests, or CONNECT, answered with "200 Connection
     /// established"; a tunnel that then starts a TLS handshake is intercepted.
     /// </summary>
-    private async Task HandleExplicitClientAsync(SendNotifier endPoint, ConnectionState client, CancellationToken stopToken)
+    private async Task HandleExplicitClientAsync(ExplicitEndPoint endPoint, ConnectionState client, CancellationToken stopToken)
     {
         using CancellationTokenSource cancellationSource = CancellationTokenSource.CreateLinkedTokenSource(stopToken);
         CancellationToken token = cancellationSource.Token;
-        ProxyCredentials clientStream = new ProxyCredentials(this, client, client.GetStream(), bufferPool, token);
+        HttpClientStream clientStream = new HttpClientStream(this, client, client.GetStream(), bufferPool, token);
         Command? connectArgs = null;
         string? authority = null;
         bool isHttps = false;
         if (await HttpParsingHelpers.ReadMethodAsync(clientStream, bufferPool, token) == Connection.Connect)
         {
-            HandshakeOutcome line = await clientStream.ReadVersionAsync(token);
-            TargetAddress connect = new TargetAddress();
+            RequestLine line = await clientStream.ReadVersionAsync(token);
+            ConnectRequest connect = new ConnectRequest();
             connect.SetMethod(line.GetMethod()!);
             connect.SetPath(line.GetRequestUri());
             connect.SetFormatVersion(line.Version);
-            await RequestDispatcher2.ReadHeadersAsync(clientStream, connect.Headers(), token);
+            await HeaderParser.ReadHeadersAsync(clientStream, connect.Headers(), token);
             connectArgs = new Command(this, endPoint, connect, clientStream, cancellationSource);
             await endPoint.SendAsync(this, connectArgs, ErrorHandler);
 
@@ -234,7 +234,7 @@ public sealed partial class SessionRefresher
             await clientStream.SendRequestAsync(established, token);
 
             authority = connect.GetPathText();
-            bool isClientHello = await PageFileReader.ReadChunkAsync(clientStream, bufferPool, token) != null;
+            bool isClientHello = await TlsHelloReader.ReadChunkAsync(clientStream, bufferPool, token) != null;
             await endPoint.SendWithNotifyAsync(this, connectArgs, ErrorHandler, isClientHello);
             if (isClientHello)
             {
@@ -250,10 +250,10 @@ public sealed partial class SessionRefresher
     /// Continues a transparent or SOCKS client: a TLS handshake is intercepted under the name the
     /// client asks for (SNI), or else the address it connected to.
     /// </summary>
-    private async Task ConnectRelayAsync(ClientOptions endPoint, ConnectionState client, int port, CancellationTokenSource cancellationSource, CancellationToken token)
+    private async Task ConnectRelayAsync(TransparentEndPointBase endPoint, ConnectionState client, int port, CancellationTokenSource cancellationSource, CancellationToken token)
     {
-        ProxyCredentials clientStream = new ProxyCredentials(this, client, client.GetStream(), bufferPool, token);
-        ChunkData? hello = await PageFileReader.ReadChunkAsync(clientStream, bufferPool, token);
+        HttpClientStream clientStream = new HttpClientStream(this, client, client.GetStream(), bufferPool, token);
+        ClientHelloInfo? hello = await TlsHelloReader.ReadChunkAsync(clientStream, bufferPool, token);
         string host = hello?.GetServerName() ?? ((IPEndPoint)client.LocalEndPoint!).Address.ToString();
         if (hello != null)
         {
@@ -263,7 +263,7 @@ public sealed partial class SessionRefresher
     }
 
     /// <summary>Completes the client's TLS handshake with a certificate for host made by the root certificate.</summary>
-    private async Task<ProxyCredentials> AuthenticateClientAsync(ConnectionState client, ProxyCredentials clientStream, string host, CancellationToken token)
+    private async Task<HttpClientStream> AuthenticateClientAsync(ConnectionState client, HttpClientStream clientStream, string host, CancellationToken token)
     {
         X509Certificate2 certificate = certificateManager.GetCertificate(HttpParsingHelpers.NormalizeHostName(host, false));
         SslStream sslStream = new SslStream(clientStream, false);
@@ -274,20 +274,20 @@ public sealed partial class SessionRefresher
             ClientCertificateRequired = false,
         }, token);
         client.SetNegotiatedProtocol(sslStream.NegotiatedApplicationProtocol);
-        return new ProxyCredentials(this, client, sslStream, bufferPool, token);
+        return new HttpClientStream(this, client, sslStream, bufferPool, token);
     }
 
     /// <summary>
     /// Reads requests from the client one after another while the connection can be kept. A request
     /// without a full URL is completed from the tunnel's target, else from its Host header.
     /// </summary>
-    private async Task HandleRequestsAsync(NotifierBase endPoint, ProxyCredentials clientStream, CancellationTokenSource cancellationSource, Command? connectArgs, bool isHttps, string? defaultAuthority)
+    private async Task HandleRequestsAsync(ProxyEndPoint endPoint, HttpClientStream clientStream, CancellationTokenSource cancellationSource, Command? connectArgs, bool isHttps, string? defaultAuthority)
     {
         CancellationToken token = cancellationSource.Token;
-        TargetAddress? connect = connectArgs?.GetContext().State;
+        ConnectRequest? connect = connectArgs?.GetContext().State;
         while (true)
         {
-            HandshakeOutcome line = await clientStream.ReadVersionAsync(token);
+            RequestLine line = await clientStream.ReadVersionAsync(token);
             if (line.GetMethod() == null)
             {
                 return;
@@ -297,7 +297,7 @@ public sealed partial class SessionRefresher
             request.SetPath(line.GetRequestUri());
             request.SetFormatVersion(line.Version);
             request.SetSecure(isHttps);
-            await RequestDispatcher2.ReadHeadersAsync(clientStream, request.Headers(), token);
+            await HeaderParser.ReadHeadersAsync(clientStream, request.Headers(), token);
             request.SetAuthority(connect != null ? defaultAuthority : request.Headers().FindFirst("Host")?.Value ?? defaultAuthority);
 
             using ConnectionRequest session = new ConnectionRequest(this, endPoint, clientStream, connect, request, cancellationSource);
@@ -321,7 +321,7 @@ public sealed partial class SessionRefresher
     }
 
     /// <summary>One request: the before-request event, then an answer of a handler's own or the server's.</summary>
-    private async Task<bool> HandleExchangeAsync(ConnectionRequest session, ProxyCredentials clientStream, CancellationToken token)
+    private async Task<bool> HandleExchangeAsync(ConnectionRequest session, HttpClientStream clientStream, CancellationToken token)
     {
         ContentResponse request = session.GetContext().GetSettings();
         if (BeforeRequest != null)
@@ -396,7 +396,7 @@ public sealed partial class SessionRefresher
     }
 
     /// <summary>Connects to the server (unless a connection is given) and runs the exchange on it.</summary>
-    internal async Task<ApiResult> HandleSessionRequestAsync(ConnectionRequest session, CertificateChain2? serverConnection, SslApplicationProtocol protocol, CancellationToken token, CancellationTokenSource tokenSource)
+    internal async Task<ApiResult> HandleSessionRequestAsync(ConnectionRequest session, TcpServerConnection? serverConnection, SslApplicationProtocol protocol, CancellationToken token, CancellationTokenSource tokenSource)
     {
         ConnectionAttempt attempt = new ConnectionAttempt
         {
@@ -407,7 +407,7 @@ public sealed partial class SessionRefresher
             Token = token,
             TokenSource = tokenSource,
         };
-        CertificateChain2 connection = serverConnection ?? await attempt.Connect();
+        TcpServerConnection connection = serverConnection ?? await attempt.Connect();
         await attempt.ProcessResponseAsync(connection);
         return new ApiResult(connection);
     }
@@ -421,17 +421,17 @@ public sealed partial class SessionRefresher
     }
 
     /// <summary>Passes a WebSocket upgrade on, then relays both directions as they are.</summary>
-    private async Task HandleWebSocketAsync(ConnectionRequest session, ProxyCredentials clientStream, CertificateChain2 serverConnection, CancellationTokenSource tokenSource, CancellationToken token)
+    private async Task HandleWebSocketAsync(ConnectionRequest session, HttpClientStream clientStream, TcpServerConnection serverConnection, CancellationTokenSource tokenSource, CancellationToken token)
     {
         HttpClientHandle exchange = session.GetContext();
-        await exchange.LoginAsync(false, session.HasDnsState(), token);
+        await exchange.LoginAsync(false, session.IsTransparent(), token);
         await exchange.SyncAsync(token);
         await RaiseBeforeResponseAsync(session);
         HeaderStore response = exchange.GetResponseInfo();
         await clientStream.SendRequestAsync(response, token);
         if (response.StatusCode == (int)HttpStatusCode.SwitchingProtocols)
         {
-            await StreamCopier2.CopyStreamsAsync(clientStream, serverConnection.GetStream(), bufferPool, null, null, tokenSource, ErrorHandler);
+            await StreamRelay.CopyStreamsAsync(clientStream, serverConnection.GetStream(), bufferPool, null, null, tokenSource, ErrorHandler);
         }
     }
 
@@ -454,20 +454,20 @@ public sealed partial class SessionRefresher
 
 internal sealed class ApiResult
 {
-    private readonly CertificateChain2? latestConnection;
+    private readonly TcpServerConnection? latestConnection;
 
-    internal ApiResult(CertificateChain2? latestConnection)
+    internal ApiResult(TcpServerConnection? latestConnection)
     {
         this.latestConnection = latestConnection;
     }
 
-    internal CertificateChain2? GetLatestConnection() => latestConnection;
+    internal TcpServerConnection? GetLatestConnection() => latestConnection;
 }
 
 /// <summary>Opens a new connection to the server of each request; connections are not pooled.</summary>
 internal sealed class ServerConnectionFactory
 {
-    internal async Task<CertificateChain2> GetServerConnectionAsync(SessionRefresher server, ConnectionRequest session, bool isConnect, List<SslApplicationProtocol>? protocols, bool noCache, CancellationToken token)
+    internal async Task<TcpServerConnection> GetServerConnectionAsync(SessionRefresher server, ConnectionRequest session, bool isConnect, List<SslApplicationProtocol>? protocols, bool noCache, CancellationToken token)
     {
         ContentResponse request = session.GetContext().GetSettings();
         Uri uri = request.GetUri();
@@ -489,8 +489,8 @@ internal sealed class ServerConnectionFactory
                 negotiated = sslStream.NegotiatedApplicationProtocol;
                 stream = sslStream;
             }
-            RequestHandler handler = new RequestHandler(server, stream, server.GetBufferPool(), token);
-            return new CertificateChain2(server, socket, handler, uri.DnsSafeHost, uri.Port, secure, negotiated, request.GetFormatVersion(), null, socket.RemoteEndPoint as IPEndPoint, uri.Authority);
+            HttpServerStream handler = new HttpServerStream(server, stream, server.GetBufferPool(), token);
+            return new TcpServerConnection(server, socket, handler, uri.DnsSafeHost, uri.Port, secure, negotiated, request.GetFormatVersion(), null, socket.RemoteEndPoint as IPEndPoint, uri.Authority);
         }
         catch
         {
@@ -499,7 +499,7 @@ internal sealed class ServerConnectionFactory
         }
     }
 
-    internal Task ReleaseAsync(CertificateChain2 connection, bool close)
+    internal Task ReleaseAsync(TcpServerConnection connection, bool close)
     {
         connection.Dispose();
         return Task.CompletedTask;

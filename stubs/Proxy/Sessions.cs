@@ -116,9 +116,9 @@ public abstract class ClientConnectionBase : EventArgs
 }
 
 /// <summary>Where the proxy listens.</summary>
-public abstract class NotifierBase
+public abstract class ProxyEndPoint
 {
-    private protected NotifierBase(IPAddress ipAddress, int port)
+    private protected ProxyEndPoint(IPAddress ipAddress, int port)
     {
         IpAddress = ipAddress;
         Port = port;
@@ -133,21 +133,21 @@ public abstract class NotifierBase
 }
 
 /// <summary>An endpoint whose clients do not name the target themselves.</summary>
-public abstract class ClientOptions : NotifierBase
+public abstract class TransparentEndPointBase : ProxyEndPoint
 {
-    private protected ClientOptions(IPAddress ipAddress, int port) : base(ipAddress, port)
+    private protected TransparentEndPointBase(IPAddress ipAddress, int port) : base(ipAddress, port)
     {
     }
 }
 
-public sealed class TransparentEndPoint : ClientOptions
+public sealed class TransparentEndPoint : TransparentEndPointBase
 {
     public TransparentEndPoint(IPAddress ipAddress, int port) : base(ipAddress, port)
     {
     }
 }
 
-public sealed class SocksEndPoint : ClientOptions
+public sealed class SocksEndPoint : TransparentEndPointBase
 {
     public SocksEndPoint(IPAddress ipAddress, int port) : base(ipAddress, port)
     {
@@ -159,7 +159,7 @@ public sealed class Command : SocketConnection
 {
     private bool httpsConnect;
 
-    internal Command(SessionRefresher server, NotifierBase endPoint, TargetAddress connectRequest, ProxyCredentials clientStream, CancellationTokenSource cancellationSource)
+    internal Command(SessionRefresher server, ProxyEndPoint endPoint, ConnectRequest connectRequest, HttpClientStream clientStream, CancellationTokenSource cancellationSource)
         : base(server, endPoint, clientStream, connectRequest, connectRequest, cancellationSource)
     {
     }
@@ -172,7 +172,7 @@ public sealed class ConnectionRequest : SocketConnection
 {
     private bool reRequest;
 
-    internal ConnectionRequest(SessionRefresher server, NotifierBase endPoint, ProxyCredentials clientStream, TargetAddress? connectRequest, ContentResponse request, CancellationTokenSource cancellationSource)
+    internal ConnectionRequest(SessionRefresher server, ProxyEndPoint endPoint, HttpClientStream clientStream, ConnectRequest? connectRequest, ContentResponse request, CancellationTokenSource cancellationSource)
         : base(server, endPoint, clientStream, connectRequest, request, cancellationSource)
     {
     }
@@ -248,7 +248,7 @@ public sealed class ConnectionRequest : SocketConnection
             if (response.FileName != null)
             {
                 using MemoryStream output = new MemoryStream();
-                using (Stream decoder = BodyDecompressor.OpenDecompressor(KeyProvider2.Resolve(response.FileName), new MemoryStream(body), false))
+                using (Stream decoder = BodyDecompressor.OpenDecompressor(ContentEncodingNames.Resolve(response.FileName), new MemoryStream(body), false))
                 {
                     await decoder.CopyToAsync(output, cancellationToken);
                 }
@@ -273,7 +273,7 @@ public sealed class ConnectionRequest : SocketConnection
 
     internal void SendResponse(HttpStatusCode statusCode, byte[] body, NamedItemCollection headers, bool closeServerConnection)
     {
-        HeaderStore response = new HttpStatusException(statusCode);
+        HeaderStore response = new StatusCodeResponse(statusCode);
         response.SetFormatVersion(GetContext().GetSettings().GetFormatVersion());
         response.Headers().AddRange(headers);
         response.SetBytes(body);

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 [Flags]
-public enum ProxyMode2
+public enum ProxyProtocolType
 {
     None = 0,
     Http = 1,
@@ -19,16 +19,16 @@ internal sealed class KeyEntry
 {
     private readonly string host;
     private readonly int port;
-    private readonly ProxyMode2 protocol;
+    private readonly ProxyProtocolType protocol;
 
-    internal KeyEntry(string host, int port, ProxyMode2 protocol)
+    internal KeyEntry(string host, int port, ProxyProtocolType protocol)
     {
         this.host = host;
         this.port = port;
         this.protocol = protocol;
     }
 
-    internal ProxyMode2 GetProtocol() => protocol;
+    internal ProxyProtocolType GetProtocol() => protocol;
 
     /// <summary>As WinINet writes it: "http=host:port", "https=host:port", or "host:port" for every protocol.</summary>
     public override string ToString()
@@ -36,8 +36,8 @@ internal sealed class KeyEntry
         string address = host + ":" + port;
         return protocol switch
         {
-            ProxyMode2.Http => "http=" + address,
-            ProxyMode2.Https => "https=" + address,
+            ProxyProtocolType.Http => "http=" + address,
+            ProxyProtocolType.Https => "https=" + address,
             _ => address,
         };
     }
@@ -74,19 +74,19 @@ internal sealed class ProxyConfig
         List<KeyEntry> entries = new List<KeyEntry>();
         foreach (string item in (value ?? string.Empty).Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
         {
-            ProxyMode2 protocol = ProxyMode2.AllHttp;
+            ProxyProtocolType protocol = ProxyProtocolType.AllHttp;
             string address = item;
             int equals = item.IndexOf('=');
             if (equals >= 0)
             {
                 string name = item.Substring(0, equals);
-                protocol = name.Equals("http", StringComparison.OrdinalIgnoreCase) ? ProxyMode2.Http
-                    : name.Equals("https", StringComparison.OrdinalIgnoreCase) ? ProxyMode2.Https
-                    : ProxyMode2.None;
+                protocol = name.Equals("http", StringComparison.OrdinalIgnoreCase) ? ProxyProtocolType.Http
+                    : name.Equals("https", StringComparison.OrdinalIgnoreCase) ? ProxyProtocolType.Https
+                    : ProxyProtocolType.None;
                 address = item.Substring(equals + 1);
             }
             int colon = address.LastIndexOf(':');
-            if (protocol != ProxyMode2.None && colon > 0 && int.TryParse(address.AsSpan(colon + 1), out int port))
+            if (protocol != ProxyProtocolType.None && colon > 0 && int.TryParse(address.AsSpan(colon + 1), out int port))
             {
                 entries.Add(new KeyEntry(address.Substring(0, colon), port, protocol));
             }

@@ -1,6 +1,6 @@
-// Stand-in for the SSPI declarations that src/Logger2.cs (the proxy library's Windows-authentication
+// Stand-in for the SSPI declarations that src/WindowsAuthenticator.cs (the proxy library's Windows-authentication
 // helper) needs and the build lacks: the handle, time and buffer structures, the per-session state
-// and the buffer release. Written from the calls in Logger2.cs; nothing in the program turns Windows
+// and the buffer release. Written from the calls in WindowsAuthenticator.cs; nothing in the program turns Windows
 // authentication on.
 #nullable enable
 using System;
@@ -87,7 +87,7 @@ internal sealed class ProxyModes
     internal void MarkUpdated() => LastUpdated = DateTime.UtcNow;
 }
 
-internal sealed partial class Logger2
+internal sealed partial class WindowsAuthenticator
 {
     private static void ReleaseBuffer(SspiNative.SecurityBufferSet set)
     {

@@ -7,12 +7,12 @@ using System.Threading.Tasks;
 /// <summary>
 /// 握手记录解析器（SSLv2 / TLS Hello）
 /// </summary>
-internal sealed class PageFileReader
+internal sealed class TlsHelloReader
 {
     /// <summary>
     /// 读取客户端Hello，无法识别时返回null
     /// </summary>
-    public static async Task<ChunkData?> ReadChunkAsync(ByteSource source, ISecureBuffer options, CancellationToken token)
+    public static async Task<ClientHelloInfo?> ReadChunkAsync(ByteSource source, IBufferPool options, CancellationToken token)
     {
         int recordType = await source.PeekByteAsync(0, token);
         if (recordType == -1)
@@ -61,7 +61,7 @@ internal sealed class PageFileReader
             byte[] random = reader.ReadBytes(randomLength);
 
             // The leading 2 marks the SSLv2 format, and the TLS branch passes 3.
-            return new ChunkData(2, majorVersion, minorVersion, random, sessionId, ciphers, reader.GetPosition());
+            return new ClientHelloInfo(2, majorVersion, minorVersion, random, sessionId, ciphers, reader.GetPosition());
         }
 
         if (recordType == 22)
@@ -127,7 +127,7 @@ internal sealed class PageFileReader
                 extensions = await ReadEntriesAsync(majorVersion, minorVersion, reader, token);
             }
 
-            var result = new ChunkData(3, majorVersion, minorVersion, random, sessionId, ciphers, reader.GetPosition());
+            var result = new ClientHelloInfo(3, majorVersion, minorVersion, random, sessionId, ciphers, reader.GetPosition());
             result.SetExtensionsStartPosition(extensionsStartPosition);
             result.CompressionData = compressionData;
             result.Extensions = extensions;
@@ -140,7 +140,7 @@ internal sealed class PageFileReader
     /// <summary>
     /// 是否能读取到服务端Hello
     /// </summary>
-    public static async Task<bool> HasPageAsync(ByteSource source, ISecureBuffer options, CancellationToken token)
+    public static async Task<bool> HasPageAsync(ByteSource source, IBufferPool options, CancellationToken token)
     {
         var page = await ReadPageAsync(source, options, token);
         return page != null;
@@ -149,7 +149,7 @@ internal sealed class PageFileReader
     /// <summary>
     /// 读取服务端Hello，无法识别时返回null
     /// </summary>
-    public static async Task<PageData?> ReadPageAsync(ByteSource source, ISecureBuffer options, CancellationToken token)
+    public static async Task<ServerHelloInfo?> ReadPageAsync(ByteSource source, IBufferPool options, CancellationToken token)
     {
         int recordType = await source.PeekByteAsync(0, token);
         if (recordType == -1)
@@ -181,7 +181,7 @@ internal sealed class PageFileReader
             byte[] sessionId = reader.ReadBytes(1);
             int cipherSuite = reader.ReadUInt16();
 
-            return new PageData(2, majorVersion, minorVersion, random, sessionId, cipherSuite, reader.GetPosition());
+            return new ServerHelloInfo(2, majorVersion, minorVersion, random, sessionId, cipherSuite, reader.GetPosition());
         }
 
         if (recordType == 22)
@@ -220,7 +220,7 @@ internal sealed class PageFileReader
                 extensions = await ReadEntriesAsync(majorVersion, minorVersion, reader, token);
             }
 
-            var result = new PageData(3, majorVersion, minorVersion, random, sessionId, cipherSuite, reader.GetPosition());
+            var result = new ServerHelloInfo(3, majorVersion, minorVersion, random, sessionId, cipherSuite, reader.GetPosition());
             result.SetCompressionMethod(compressionMethod);
             result.SetExtensionsStartPosition(extensionsStartPosition);
             result.Extensions = extensions;

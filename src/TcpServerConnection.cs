@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 /// <summary>
 /// An outbound connection with its socket, stream and negotiated settings.
 /// </summary>
-internal sealed class CertificateChain2 : IDisposable
+internal sealed class TcpServerConnection : IDisposable
 {
     private bool disposed;
     /// <summary>
@@ -23,7 +23,7 @@ internal sealed class CertificateChain2 : IDisposable
     private SslApplicationProtocol alpnProtocol;
     private IPEndPoint? remoteEndPoint;
     private readonly Socket socket;
-    private readonly RequestHandler stream;
+    private readonly HttpServerStream stream;
     private DateTime createdUtc;
     private string name;
     private bool closing;
@@ -36,7 +36,7 @@ internal sealed class CertificateChain2 : IDisposable
     /// </summary>
     private Version protocolVersion = Header3.GetDefaultVersion();
 
-    internal CertificateChain2(SessionRefresher refresher, Socket socket, RequestHandler stream, string host, int port, bool secure, SslApplicationProtocol alpnProtocol, Version protocolVersion, SettingsBase? remoteCertificate, IPEndPoint? remoteEndPoint, string name)
+    internal TcpServerConnection(SessionRefresher refresher, Socket socket, HttpServerStream stream, string host, int port, bool secure, SslApplicationProtocol alpnProtocol, Version protocolVersion, SettingsBase? remoteCertificate, IPEndPoint? remoteEndPoint, string name)
     {
         this.socket = socket;
         SetCreatedUtc(DateTime.UtcNow);
@@ -109,7 +109,7 @@ internal sealed class CertificateChain2 : IDisposable
 
     internal Socket GetSocket() => socket;
 
-    internal RequestHandler GetStream() => stream;
+    internal HttpServerStream GetStream() => stream;
 
     internal DateTime GetCreatedUtc() => createdUtc;
 

@@ -1,11 +1,11 @@
 using System.Threading.Tasks;
 
-public sealed class SendNotifier : NotifierBase
+public sealed class ExplicitEndPoint : ProxyEndPoint
 {
     private bool isRunning;
     private bool isPaused;
 
-    public SendNotifier(System.Net.IPAddress ipAddress, int port) : base(ipAddress, port)
+    public ExplicitEndPoint(System.Net.IPAddress ipAddress, int port) : base(ipAddress, port)
     {
     }
 

@@ -4,7 +4,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 
-internal sealed class StreamCopier2
+internal sealed class StreamRelay
 {
     /// <summary>
     /// Swaps the two bytes inside each 16-bit half without moving the halves, so 0xAABBCCDD becomes
@@ -15,7 +15,7 @@ internal sealed class StreamCopier2
     private static async Task CopyBothWaysAsync(
               Stream streamA,
               Stream streamB,
-              ISecureBuffer buffer,
+              IBufferPool buffer,
               Action<byte[], int, int>? progressAtoB,
               Action<byte[], int, int>? progressBtoA,
               CancellationTokenSource cancellation)
@@ -34,7 +34,7 @@ internal sealed class StreamCopier2
     internal static Task CopyStreamsAsync(
               Stream streamA,
               Stream streamB,
-              ISecureBuffer buffer,
+              IBufferPool buffer,
               Action<byte[], int, int>? progressAtoB,
               Action<byte[], int, int>? progressBtoA,
               CancellationTokenSource cancellation,

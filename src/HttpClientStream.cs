@@ -3,9 +3,9 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 
-sealed class ProxyCredentials : PayloadReader {
+sealed class HttpClientStream : PayloadReader {
 	readonly ConnectionState connectionState;
-	internal ProxyCredentials(SessionRefresher session, ConnectionState connectionState, Stream output, ISecureBuffer buffer, CancellationToken cancellationToken) :
+	internal HttpClientStream(SessionRefresher session, ConnectionState connectionState, Stream output, IBufferPool buffer, CancellationToken cancellationToken) :
 		base(session, output, buffer, cancellationToken, false) {
 		this.connectionState = connectionState;
 	}
@@ -16,13 +16,13 @@ sealed class ProxyCredentials : PayloadReader {
 	/// A null or empty read returns a default outcome. Callers must treat that as no response
 	/// rather than as a parsed version.
 	/// </summary>
-	internal async ValueTask<HandshakeOutcome> ReadVersionAsync(CancellationToken cancellationToken) {
+	internal async ValueTask<RequestLine> ReadVersionAsync(CancellationToken cancellationToken) {
 		string text = await this.ReadLineAsync(cancellationToken);
 		if (string.IsNullOrEmpty(text)) {
 			return default;
 		}
 		ContentResponse.ParseRequestLine(text, out string name, out HeaderField field, out Version version);
-		HandshakeOutcome outcome = default;
+		RequestLine outcome = default;
 		outcome.SetMethod(name);
 		outcome.SetRequestUri(field);
 		outcome.Version = version;

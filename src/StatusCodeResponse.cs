@@ -1,11 +1,11 @@
 using System.Net;
 
-internal sealed class HttpStatusException : HeaderStore
+internal sealed class StatusCodeResponse : HeaderStore
 {
 	/// <summary>
 	/// The enum is cast to its numeric code, and the phrase is looked up from that code.
 	/// </summary>
-	public HttpStatusException(HttpStatusCode httpStatusCode)
+	public StatusCodeResponse(HttpStatusCode httpStatusCode)
 	{
 		StatusCode = (int)httpStatusCode;
 		// Codes without a table entry yield null, so the message falls back to empty.
@@ -16,7 +16,7 @@ internal sealed class HttpStatusException : HeaderStore
 	/// The given phrase is used as is, with no table lookup, so it can differ from the standard
 	/// phrase.
 	/// </summary>
-	public HttpStatusException(int statusCode, string reasonPhrase)
+	public StatusCodeResponse(int statusCode, string reasonPhrase)
 	{
 		StatusCode = statusCode;
 		SetMessage(reasonPhrase);

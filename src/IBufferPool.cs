@@ -4,7 +4,7 @@ using System;
 /// The only public contract in this file. Dispose ends the buffer's lifetime, so GetBytes should
 /// not be called after it.
 /// </summary>
-public interface ISecureBuffer : IDisposable
+public interface IBufferPool : IDisposable
 {
     int GetLength();
     byte[] GetBytes();

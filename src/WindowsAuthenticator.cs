@@ -8,7 +8,7 @@ using System.Security.Principal;
 /// Obtains Windows single sign-on tokens through SSPI and tracks the
 /// handshake state of a session.
 /// </summary>
-internal sealed partial class Logger2
+internal sealed partial class WindowsAuthenticator
 {
     /// <summary>
     /// Credential use value handed to AcquireCredentialsHandle; the credentials are for outbound
