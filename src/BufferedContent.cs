@@ -25,7 +25,7 @@ public abstract class BufferedContent {
     private bool transferred;
     private bool cloned;
     private bool synced;
-    private Version formatVersion = Header3.GetUnknownVersion();
+    private Version formatVersion = HttpHeader.GetUnknownVersion();
     private readonly NamedItemCollection headers = new NamedItemCollection();
 
     public abstract string Describe();
@@ -100,12 +100,12 @@ public abstract class BufferedContent {
 
     /// <summary>
     /// A negative length removes the header under both keys. A non-negative length is written under ConfigKeys.Known05
-    /// once the format version reaches Header3.GetLegacyVersion(), otherwise under ConfigKeys.Known04, and then
+    /// once the format version reaches HttpHeader.GetLegacyVersion(), otherwise under ConfigKeys.Known04, and then
     /// clears the formatted flag.
     /// </summary>
     public void SetContentLength(long length) {
         if (length >= 0L) {
-            Headers().SetValue(GetFormatVersion() >= Header3.GetLegacyVersion() ? ConfigKeys.Known05 : ConfigKeys.Known04, length.ToString());
+            Headers().SetValue(GetFormatVersion() >= HttpHeader.GetLegacyVersion() ? ConfigKeys.Known05 : ConfigKeys.Known04, length.ToString());
             SetFormatted(false);
         } else {
             Headers().Remove(ConfigKeys.Known04);

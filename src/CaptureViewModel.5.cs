@@ -98,9 +98,9 @@ public sealed partial class CaptureViewModel : ObservableObject
         }
     }
 
-    private Task OnRequestReceivedAsync(object sender, ConnectionRequest e) => ExportCertificateAsync(e);
+    private Task OnRequestReceivedAsync(object sender, SessionEventArgs e) => ExportCertificateAsync(e);
 
-    private async Task ExportCertificateAsync(ConnectionRequest request)
+    private async Task ExportCertificateAsync(SessionEventArgs request)
     {
         try
         {
@@ -124,8 +124,8 @@ public sealed partial class CaptureViewModel : ObservableObject
                 var extraHeaders = new NamedItemCollection();
                 // "Connection: close" plus an exact Content-Length lets the device know where the
                 // certificate body ends.
-                extraHeaders.Add(new Header3("Connection", "close"));
-                extraHeaders.Add(new Header3("Content-Length", certBytes.Length.ToString()));
+                extraHeaders.Add(new HttpHeader("Connection", "close"));
+                extraHeaders.Add(new HttpHeader("Content-Length", certBytes.Length.ToString()));
 
                 request.SendResponse(certBytes, extraHeaders, false);
             }

@@ -172,7 +172,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         StartSelectedCapture();
     }
 
-    private async Task OnResponseReceivedAsync(object sender, ConnectionRequest context)
+    private async Task OnResponseReceivedAsync(object sender, SessionEventArgs context)
     {
         RequestRecord record;
         try

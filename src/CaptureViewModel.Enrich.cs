@@ -35,7 +35,7 @@ public sealed partial class CaptureViewModel
         StatusMessage = string.Empty;
     }
 
-    private async Task OnResponseReceivedAsync(object sender, ConnectionRequest e)
+    private async Task OnResponseReceivedAsync(object sender, SessionEventArgs e)
     {
         // Handle null responses gracefully (expired sessions)
         SessionFlow session = GetServiceHost().FindSession(e.HttpClient.Request.Url);

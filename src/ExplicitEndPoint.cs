@@ -2,54 +2,54 @@ using System.Threading.Tasks;
 
 public sealed class ExplicitEndPoint : ProxyEndPoint
 {
-    private bool isRunning;
-    private bool isPaused;
+    private bool systemHttpProxy;
+    private bool systemHttpsProxy;
 
     public ExplicitEndPoint(System.Net.IPAddress ipAddress, int port) : base(ipAddress, port)
     {
     }
 
-    public event MulticastHandler<Command>? Sending;
+    public event MulticastHandler<TunnelConnectSessionEventArgs>? BeforeTunnelConnectRequest;
 
-    public event MulticastHandler<Command>? Sent;
+    public event MulticastHandler<TunnelConnectSessionEventArgs>? BeforeTunnelConnectResponse;
 
-    internal bool GetIsRunning()
+    internal bool IsSystemHttpProxy()
     {
-        return isRunning;
+        return systemHttpProxy;
     }
 
-    internal void SetIsRunning(bool value)
+    internal void SetSystemHttpProxy(bool value)
     {
-        isRunning = value;
+        systemHttpProxy = value;
     }
 
-    internal bool GetIsPaused()
+    internal bool IsSystemHttpsProxy()
     {
-        return isPaused;
+        return systemHttpsProxy;
     }
 
-    internal void SetIsPaused(bool value)
+    internal void SetSystemHttpsProxy(bool value)
     {
-        isPaused = value;
+        systemHttpsProxy = value;
     }
 
-    internal async Task SendAsync(SessionRefresher context, Command command, ErrorCallback? reporter)
+    internal async Task RaiseBeforeTunnelConnectRequestAsync(ProxyServer server, TunnelConnectSessionEventArgs args, ErrorCallback? errorCallback)
     {
         // The event is awaited only when it has subscribers.
-        if (Sending != null)
+        if (BeforeTunnelConnectRequest != null)
         {
-            await RequestDispatcher.InvokeAsync<Command>(Sending, context, command, reporter);
+            await RequestDispatcher.InvokeAsync(BeforeTunnelConnectRequest, server, args, errorCallback);
         }
     }
 
-    internal async Task SendWithNotifyAsync(SessionRefresher context, Command command, ErrorCallback? reporter, bool flag)
+    internal async Task RaiseBeforeTunnelConnectResponseAsync(ProxyServer server, TunnelConnectSessionEventArgs args, ErrorCallback? errorCallback, bool isHttpsConnect)
     {
-        if (Sent != null)
+        if (BeforeTunnelConnectResponse != null)
         {
-            // The flag is set on the command only when Sent has subscribers; with none, the
-            // command is left unchanged.
-            command.SetHttpsConnect(flag);
-            await RequestDispatcher.InvokeAsync<Command>(Sent, context, command, reporter);
+            // The flag is set on the session only when BeforeTunnelConnectResponse has subscribers; with
+            // none, the session is left unchanged.
+            args.SetHttpsConnect(isHttpsConnect);
+            await RequestDispatcher.InvokeAsync(BeforeTunnelConnectResponse, server, args, errorCallback);
         }
     }
 }

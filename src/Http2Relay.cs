@@ -19,9 +19,9 @@ internal static class Http2Relay
     internal static async Task RunPumpAsync(
     Stream appStreamA,
     Stream appStreamB,
-    Func<ConnectionRequest> getSession,
-    Func<ConnectionRequest, Task> localTunnelBHandler,
-    Func<ConnectionRequest, Task> localTunnelAHandler,
+    Func<SessionEventArgs> getSession,
+    Func<SessionEventArgs, Task> localTunnelBHandler,
+    Func<SessionEventArgs, Task> localTunnelAHandler,
     CancellationTokenSource cts,
     Guid guid,
     ErrorCallback tunnelingHandler)
@@ -29,7 +29,7 @@ internal static class Http2Relay
         FrameSizeLimits limitsA = new FrameSizeLimits();
         FrameSizeLimits limitsB = new FrameSizeLimits();
 
-        ConcurrentDictionary<int, ConnectionRequest> streamIdClientSessions = new();
+        ConcurrentDictionary<int, SessionEventArgs> streamIdClientSessions = new();
 
         Task processingTaskTunnelA = ProcessingFrameAsync(appStreamA, appStreamB, limitsA, limitsB, getSession, streamIdClientSessions, localTunnelBHandler, guid, true, cts.Token, tunnelingHandler);
         Task processingTaskTunnelB = ProcessingFrameAsync(appStreamB, appStreamA, limitsB, limitsA, getSession, streamIdClientSessions, localTunnelAHandler, guid, false, cts.Token, tunnelingHandler);
@@ -46,9 +46,9 @@ internal static class Http2Relay
     Stream toStream,
     FrameSizeLimits localLimits,
     FrameSizeLimits peerLimits,
-    Func<ConnectionRequest> getSession,
-    ConcurrentDictionary<int, ConnectionRequest> streamIdClientSessions,
-    Func<ConnectionRequest, Task> tunnelHandlerWhenHasHeaders,
+    Func<SessionEventArgs> getSession,
+    ConcurrentDictionary<int, SessionEventArgs> streamIdClientSessions,
+    Func<SessionEventArgs, Task> tunnelHandlerWhenHasHeaders,
     Guid guid,
     bool isLocalInitiative,
     CancellationToken cancellationToken,
@@ -62,7 +62,7 @@ internal static class Http2Relay
 
         while (true)
         {
-            ConnectionRequest matchTarget = null;
+            SessionEventArgs matchTarget = null;
 
             int readFrameResult = await ReadFullyAsync(fromStream, frameHeader, 0, 9, cancellationToken);
             if (readFrameResult != 9)
@@ -198,7 +198,7 @@ internal static class Http2Relay
                 PseudoHeaders pseudoHeaders = new PseudoHeaders((name, value) =>
                 {
                     NamedItemCollection headers = isLocalInitiative ? matchTarget.GetExchange().GetRequest().Headers() : matchTarget.GetExchange().GetResponse().Headers();
-                    headers.Add(new Header3(name, value));
+                    headers.Add(new HttpHeader(name, value));
                 });
 
                 try
@@ -212,7 +212,7 @@ internal static class Http2Relay
                     hpackDecoder.Decode(new BinaryReader(new MemoryStream(buffer, processedSize, headerBlockLength)), pseudoHeaders);
                     hpackDecoder.Complete();
 
-                    ContentResponse httpRequest = content as ContentResponse;
+                    HttpRequest httpRequest = content as HttpRequest;
                     if (httpRequest != null)
                     {
                         HeaderField method = pseudoHeaders.GetMethodValue();
@@ -222,16 +222,16 @@ internal static class Http2Relay
 
                         httpRequest.SetFormatVersion(HttpVersion.Version20);
                         httpRequest.SetMethod(HeaderEncoding.ToText(method));
-                        httpRequest.SetSecure(pseudoHeaders.GetProtocolName() == SessionRefresher.HttpsScheme);
+                        httpRequest.SetSecure(pseudoHeaders.GetProtocolName() == ProxyServer.HttpsScheme);
                         httpRequest.SetAuthority(pseudoHeaders.GetSchemeValue());
                         httpRequest.SetPath(path);
                     }
                     else
                     {
-                        HeaderStore httpResponse = (HeaderStore)content;
+                        HttpResponse httpResponse = (HttpResponse)content;
                         httpResponse.SetFormatVersion(HttpVersion.Version20);
 
-                        string statueCodeString = Header3.GetEncoding().GetString(pseudoHeaders.GetPathValue().GetSpan());
+                        string statueCodeString = HttpHeader.GetEncoding().GetString(pseudoHeaders.GetPathValue().GetSpan());
                         int.TryParse(statueCodeString, out int statueCode);
                         httpResponse.StatusCode = statueCode;
                         httpResponse.SetReasonPhrase(string.Empty);
@@ -376,7 +376,7 @@ internal static class Http2Relay
             writer.Write((byte)knownLength);
         }
 
-        ContentResponse httpRequest = content as ContentResponse;
+        HttpRequest httpRequest = content as HttpRequest;
         if (httpRequest != null)
         {
             Uri uri = httpRequest.GetUri();
@@ -387,11 +387,11 @@ internal static class Http2Relay
         }
         else
         {
-            HeaderStore httpResponse = (HeaderStore)content;
+            HttpResponse httpResponse = (HttpResponse)content;
             hpackEncoder.EncodeHeader(writer, HeaderNames.Status, HeaderEncoding.FromText(httpResponse.StatusCode.ToString()), false, HeaderFormat.Indexing.Incremental, true);
         }
 
-        foreach (Header3 header in content.Headers())
+        foreach (HttpHeader header in content.Headers())
         {
             hpackEncoder.EncodeHeader(writer, header.GetName(), header.GetValue(), false, HeaderFormat.Indexing.Incremental, true);
         }
@@ -493,10 +493,10 @@ internal static class Http2Relay
 
         public string GetProtocolName()
         {
-            if (protocolValue.Equals(SessionRefresher.HttpSchemeBytes))
-                return SessionRefresher.HttpScheme;
-            if (protocolValue.Equals(SessionRefresher.HttpsSchemeBytes))
-                return SessionRefresher.HttpsScheme;
+            if (protocolValue.Equals(ProxyServer.HttpSchemeBytes))
+                return ProxyServer.HttpScheme;
+            if (protocolValue.Equals(ProxyServer.HttpsSchemeBytes))
+                return ProxyServer.HttpsScheme;
             return string.Empty;
         }
 
@@ -539,7 +539,7 @@ internal static class Http2Relay
         {
             if (GetSchemeValue().GetLength() == 0)
             {
-                schemeValue = (HeaderField)Header3.GetEncoding().GetBytes(StringTable.Decode(928527243));
+                schemeValue = (HeaderField)HttpHeader.GetEncoding().GetBytes(StringTable.Decode(928527243));
             }
 
             byte[] uriBytes = new byte[protocolValue.GetLength() + 3 + GetSchemeValue().GetLength() + GetAuthorityValue().GetLength()];
@@ -552,7 +552,7 @@ internal static class Http2Relay
             position += GetSchemeValue().GetLength();
             GetAuthorityValue().GetSpan().CopyTo(uriBytes.AsSpan(position, GetAuthorityValue().GetLength()));
 
-            return new Uri(Header3.GetEncoding().GetString(uriBytes));
+            return new Uri(HttpHeader.GetEncoding().GetString(uriBytes));
         }
     }
 

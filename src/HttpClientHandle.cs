@@ -32,16 +32,16 @@ public sealed partial class HttpClientHandle
 {
   private TcpServerConnection? context;
   private bool running;
-  private readonly ContentResponse settings;
-  private HeaderStore responseInfo = null!;
+  private readonly HttpRequest settings;
+  private HttpResponse responseInfo = null!;
   private Lazy<int> lazyCounter = null!;
   private readonly EntryList entries = new EntryList();
 
-  internal HttpClientHandle(ConnectRequest? target, ContentResponse settings, Lazy<int> counter)
+  internal HttpClientHandle(ConnectRequest? target, HttpRequest settings, Lazy<int> counter)
   {
     this.State = target;
     this.settings = settings;
-    this.SetResponseInfo(new HeaderStore());
+    this.SetResponseInfo(new HttpResponse());
     this.SetLazyCounter(counter);
   }
 
@@ -66,11 +66,11 @@ public sealed partial class HttpClientHandle
 
   public ConnectRequest? State { get; }
 
-  public ContentResponse GetSettings() => this.settings;
+  public HttpRequest GetSettings() => this.settings;
 
-  public HeaderStore GetResponseInfo() => this.responseInfo;
+  public HttpResponse GetResponseInfo() => this.responseInfo;
 
-  internal void SetResponseInfo(HeaderStore value) => this.responseInfo = value;
+  internal void SetResponseInfo(HttpResponse value) => this.responseInfo = value;
 
   public Lazy<int> GetLazyCounter() => this.lazyCounter;
 
@@ -88,7 +88,7 @@ public sealed partial class HttpClientHandle
 
   internal async Task LoginAsync(bool requireVerify, bool requireAuth, CancellationToken cancellationToken)
   {
-    SettingsBase? certificate = this.GetContext().RemoteCertificate;
+    IExternalProxy? certificate = this.GetContext().RemoteCertificate;
     bool isPlain;
     // Plain mode needs a certificate whose check returns 0 on a connection that is not secure. In
     // every other case, including a null certificate, isPlain stays false.

@@ -4,12 +4,12 @@ using System.Threading;
 using System.Threading.Tasks;
 
 sealed class HttpClientStream : PayloadReader {
-	readonly ConnectionState connectionState;
-	internal HttpClientStream(SessionRefresher session, ConnectionState connectionState, Stream output, IBufferPool buffer, CancellationToken cancellationToken) :
+	readonly TcpClientConnection connectionState;
+	internal HttpClientStream(ProxyServer session, TcpClientConnection connectionState, Stream output, IBufferPool buffer, CancellationToken cancellationToken) :
 		base(session, output, buffer, cancellationToken, false) {
 		this.connectionState = connectionState;
 	}
-	public ConnectionState GetConnectionInfo() {
+	public TcpClientConnection GetConnectionInfo() {
 		return connectionState;
 	}
 	/// <summary>
@@ -21,14 +21,14 @@ sealed class HttpClientStream : PayloadReader {
 		if (string.IsNullOrEmpty(text)) {
 			return default;
 		}
-		ContentResponse.ParseRequestLine(text, out string name, out HeaderField field, out Version version);
+		HttpRequest.ParseRequestLine(text, out string name, out HeaderField field, out Version version);
 		RequestLine outcome = default;
 		outcome.SetMethod(name);
 		outcome.SetRequestUri(field);
 		outcome.Version = version;
 		return outcome;
 	}
-	internal async ValueTask SendRequestAsync(HeaderStore request, CancellationToken cancellationToken) {
+	internal async ValueTask SendRequestAsync(HttpResponse request, CancellationToken cancellationToken) {
 		RecordWriter writer = new RecordWriter();
 		// The first line goes into the writer before WriteMessageAsync writes the rest of the request through
 		// it.

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 internal static class HttpParsingHelpers
 {
     /// <summary>
-    /// Falls back to Header3.DefaultEncoding when mediaType is null, has no ConfigKeys.Known07
+    /// Falls back to HttpHeader.DefaultEncoding when mediaType is null, has no ConfigKeys.Known07
     /// parameter, or names an encoding that Encoding.GetEncoding rejects. The empty catch turns
     /// that exception into the fallback.
     /// </summary>
@@ -17,7 +17,7 @@ internal static class HttpParsingHelpers
         {
             if (mediaType == null)
             {
-                return Header3.DefaultEncoding;
+                return HttpHeader.DefaultEncoding;
             }
 
             var builder = new SegmentEnumerator(mediaType.AsMemory());
@@ -57,7 +57,7 @@ internal static class HttpParsingHelpers
         {
         }
 
-        return Header3.DefaultEncoding;
+        return HttpHeader.DefaultEncoding;
     }
 
     /// <summary>

@@ -12,5 +12,5 @@ internal interface IAsyncPacketReader : IPacketReader
     /// The length bounds how much is sent, and keepAlive is passed along with the request;
     /// cancellation can stop the send before it finishes.
     /// </summary>
-    Task SendAsync(IAsyncByteSink sink, bool flush, long length, bool keepAlive, ConnectionRequest request, CancellationToken cancellationToken);
+    Task SendAsync(IAsyncByteSink sink, bool flush, long length, bool keepAlive, SessionEventArgs request, CancellationToken cancellationToken);
 }

@@ -8,42 +8,42 @@ using System.Linq;
 
 #nullable enable
 [TypeConverter(typeof(ExpandableObjectConverter))]
-public sealed class NamedItemCollection : IEnumerable<Header3>
+public sealed class NamedItemCollection : IEnumerable<HttpHeader>
 {
-    private readonly Dictionary<string, Header3> singleItems;
+    private readonly Dictionary<string, HttpHeader> singleItems;
 
-    private readonly Dictionary<string, List<Header3>> multiItems;
-
-    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private readonly ReadOnlyDictionary<string, Header3> singleItemsView;
+    private readonly Dictionary<string, List<HttpHeader>> multiItems;
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private readonly ReadOnlyDictionary<string, List<Header3>> multiItemsView;
+    private readonly ReadOnlyDictionary<string, HttpHeader> singleItemsView;
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private readonly ReadOnlyDictionary<string, List<HttpHeader>> multiItemsView;
 
     public NamedItemCollection()
     {
-        singleItems = new Dictionary<string, Header3>(StringComparer.OrdinalIgnoreCase);
-        multiItems = new Dictionary<string, List<Header3>>(StringComparer.OrdinalIgnoreCase);
+        singleItems = new Dictionary<string, HttpHeader>(StringComparer.OrdinalIgnoreCase);
+        multiItems = new Dictionary<string, List<HttpHeader>>(StringComparer.OrdinalIgnoreCase);
 
-        singleItemsView = new ReadOnlyDictionary<string, Header3>(singleItems);
-        multiItemsView = new ReadOnlyDictionary<string, List<Header3>>(multiItems);
+        singleItemsView = new ReadOnlyDictionary<string, HttpHeader>(singleItems);
+        multiItemsView = new ReadOnlyDictionary<string, List<HttpHeader>>(multiItems);
     }
 
-    public ReadOnlyDictionary<string, Header3> GetItemsByNameView()
+    public ReadOnlyDictionary<string, HttpHeader> GetItemsByNameView()
     {
         return singleItemsView;
     }
 
-    public ReadOnlyDictionary<string, List<Header3>> GetItemGroupsByNameView()
+    public ReadOnlyDictionary<string, List<HttpHeader>> GetItemGroupsByNameView()
     {
         return multiItemsView;
     }
 
-    public IEnumerator<Header3> GetEnumerator()
+    public IEnumerator<HttpHeader> GetEnumerator()
     {
         // Yields all single entries before all grouped entries, so overall order is not insertion
         // order across names.
-        return singleItems.Values.Concat(multiItems.Values.SelectMany((List<Header3> list) => list)).GetEnumerator();
+        return singleItems.Values.Concat(multiItems.Values.SelectMany((List<HttpHeader> list) => list)).GetEnumerator();
     }
 
     IEnumerator IEnumerable.GetEnumerator()
@@ -63,13 +63,13 @@ public sealed class NamedItemCollection : IEnumerable<Header3>
     /// Returns a new list each call, so callers may modify it without affecting the collection;
     /// null means the name is absent, not an empty list.
     /// </summary>
-    public List<Header3>? GetAllNamed(string name)
+    public List<HttpHeader>? GetAllNamed(string name)
     {
         bool num = singleItems.ContainsKey(name);
-        List<Header3>? result;
+        List<HttpHeader>? result;
         if (num)
         {
-            result = new List<Header3>
+            result = new List<HttpHeader>
             {
                 singleItems[name]
             };
@@ -79,7 +79,7 @@ public sealed class NamedItemCollection : IEnumerable<Header3>
             bool num2 = multiItems.ContainsKey(name);
             if (num2)
             {
-                result = new List<Header3>(multiItems[name]);
+                result = new List<HttpHeader>(multiItems[name]);
             }
             else
             {
@@ -90,10 +90,10 @@ public sealed class NamedItemCollection : IEnumerable<Header3>
         return result;
     }
 
-    public Header3? FindFirst(string name)
+    public HttpHeader? FindFirst(string name)
     {
         bool num = singleItems.TryGetValue(name, out var value);
-        Header3? result;
+        HttpHeader? result;
         if (num)
         {
             result = value;
@@ -103,7 +103,7 @@ public sealed class NamedItemCollection : IEnumerable<Header3>
             bool num2 = multiItems.TryGetValue(name, out var value2);
             if (num2)
             {
-                // A group can become empty after Remove(Header3) deletes all its matches, so this
+                // A group can become empty after Remove(HttpHeader) deletes all its matches, so this
                 // may yield null even though the name is still a key.
                 result = Enumerable.FirstOrDefault(value2);
             }
@@ -116,10 +116,10 @@ public sealed class NamedItemCollection : IEnumerable<Header3>
         return result;
     }
 
-    internal Header3? FindFirst(HeaderName name)
+    internal HttpHeader? FindFirst(HeaderName name)
     {
         bool num = singleItems.TryGetValue(name.Value, out var value);
-        Header3? result;
+        HttpHeader? result;
         if (num)
         {
             result = value;
@@ -140,30 +140,30 @@ public sealed class NamedItemCollection : IEnumerable<Header3>
         return result;
     }
 
-    public List<Header3> ToList()
+    public List<HttpHeader> ToList()
     {
-        List<Header3> list = new List<Header3>();
-        list.AddRange(singleItems.Select((KeyValuePair<string, Header3> pair) => pair.Value));
-        list.AddRange(multiItems.SelectMany((KeyValuePair<string, List<Header3>> pair) => pair.Value));
+        List<HttpHeader> list = new List<HttpHeader>();
+        list.AddRange(singleItems.Select((KeyValuePair<string, HttpHeader> pair) => pair.Value));
+        list.AddRange(multiItems.SelectMany((KeyValuePair<string, List<HttpHeader>> pair) => pair.Value));
         return list;
     }
 
     public void Add(string name, string value)
     {
-        Add(new Header3(name, value));
+        Add(new HttpHeader(name, value));
     }
 
     internal void Add(HeaderName name, string value)
     {
-        Add(new Header3(name, value));
+        Add(new HttpHeader(name, value));
     }
 
     internal void Add(HeaderName name, HeaderName value)
     {
-        Add(new Header3(name, value));
+        Add(new HttpHeader(name, value));
     }
 
-    public void Add(Header3 item)
+    public void Add(HttpHeader item)
     {
         // An existing group takes precedence: once a name has two entries it stays in the multi
         // map, so single and multi never hold the same name.
@@ -180,7 +180,7 @@ public sealed class NamedItemCollection : IEnumerable<Header3>
                 // Promotes a single entry to a group on the second add, keeping the earlier item
                 // first so FindFirst still returns it.
                 singleItems.Remove(item.Name);
-                multiItems.Add(item.Name, new List<Header3>
+                multiItems.Add(item.Name, new List<HttpHeader>
                 {
                     value2,
                     item
@@ -193,12 +193,12 @@ public sealed class NamedItemCollection : IEnumerable<Header3>
         }
     }
 
-    public void AddRange(IEnumerable<Header3>? items)
+    public void AddRange(IEnumerable<HttpHeader>? items)
     {
         bool num = items == null;
         if (!num)
         {
-            foreach (Header3 item in items!)
+            foreach (HttpHeader item in items!)
             {
                 Add(item);
             }
@@ -217,12 +217,12 @@ public sealed class NamedItemCollection : IEnumerable<Header3>
         }
     }
 
-    public void AddRange(IEnumerable<KeyValuePair<string, Header3>>? items)
+    public void AddRange(IEnumerable<KeyValuePair<string, HttpHeader>>? items)
     {
         bool num = items == null;
         if (!num)
         {
-            foreach (KeyValuePair<string, Header3> keyValuePair in items!)
+            foreach (KeyValuePair<string, HttpHeader> keyValuePair in items!)
             {
                 // The key must equal the item's name exactly; a key differing only in case is
                 // rejected here even though lookups ignore case.
@@ -269,7 +269,7 @@ public sealed class NamedItemCollection : IEnumerable<Header3>
     /// Only entries equal to the item are removed; a group left empty stays in the multi map, so
     /// Contains still reports the name.
     /// </summary>
-    public bool Remove(Header3 item)
+    public bool Remove(HttpHeader item)
     {
         bool num = singleItems.ContainsKey(item.Name);
         if (num)
@@ -287,7 +287,7 @@ public sealed class NamedItemCollection : IEnumerable<Header3>
             if (num3)
             {
                 // Removes every equal entry in the group, not just the first.
-                bool num4 = multiItems[item.Name].RemoveAll((Header3 entry) => entry.Equals(item)) > 0;
+                bool num4 = multiItems[item.Name].RemoveAll((HttpHeader entry) => entry.Equals(item)) > 0;
                 if (num4)
                 {
                     return true;
@@ -344,7 +344,7 @@ public sealed class NamedItemCollection : IEnumerable<Header3>
             {
                 // Adds straight to the single map, so this throws if the name already has a group
                 // in the multi map.
-                singleItems.Add(name.Value, new Header3(name, value!));
+                singleItems.Add(name.Value, new HttpHeader(name, value!));
             }
         }
     }
@@ -359,7 +359,7 @@ public sealed class NamedItemCollection : IEnumerable<Header3>
         else
         {
             // Same rule as above: a name already grouped in the multi map makes this Add throw.
-            singleItems.Add(name.Value, new Header3(name, value));
+            singleItems.Add(name.Value, new HttpHeader(name, value));
         }
     }
 

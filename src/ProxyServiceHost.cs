@@ -7,29 +7,29 @@ using System.Net;
 /// </summary>
 public sealed class ProxyServiceHost
 {
-    private readonly SessionRefresher proxy = new SessionRefresher();
+    private readonly ProxyServer proxy = new ProxyServer();
 
     public bool IsRunning()
     {
         return proxy.IsRunning();
     }
 
-    public void AddRequestHandler(MulticastHandler<ConnectionRequest> handler)
+    public void AddRequestHandler(MulticastHandler<SessionEventArgs> handler)
     {
         proxy.BeforeRequest += handler;
     }
 
-    public void RemoveRequestHandler(MulticastHandler<ConnectionRequest> handler)
+    public void RemoveRequestHandler(MulticastHandler<SessionEventArgs> handler)
     {
         proxy.BeforeRequest -= handler;
     }
 
-    public void AddResponseHandler(MulticastHandler<ConnectionRequest> handler)
+    public void AddResponseHandler(MulticastHandler<SessionEventArgs> handler)
     {
         proxy.BeforeResponse += handler;
     }
 
-    public void RemoveResponseHandler(MulticastHandler<ConnectionRequest> handler)
+    public void RemoveResponseHandler(MulticastHandler<SessionEventArgs> handler)
     {
         proxy.BeforeResponse -= handler;
     }
@@ -62,7 +62,7 @@ public sealed class ProxyServiceHost
         }
     }
 
-    public SessionRefresher GetProxy()
+    public ProxyServer GetProxy()
     {
         return proxy;
     }

@@ -76,12 +76,12 @@ public sealed class RequestRecord : NetworkData
 		}
 	}
 
-	public async Task ExecuteAsync(ConnectionRequest session)
+	public async Task ExecuteAsync(SessionEventArgs session)
 	{
 		try
 		{
-			ContentResponse url = session.GetContext().GetSettings();
-			HeaderStore response = session.GetContext().GetResponseInfo();
+			HttpRequest url = session.GetContext().GetSettings();
+			HttpResponse response = session.GetContext().GetResponseInfo();
 			// A missing response yields status code zero, which keeps the status text on its
 			// fallback value.
 			int statusCode = ((response != null) ? response.StatusCode : 0);
@@ -92,14 +92,14 @@ public sealed class RequestRecord : NetworkData
 			base.Protocol = ((url.GetFormatVersion().Major == 2) ? StringTable.las(928560817) : url.GetUri().Scheme);
 			// Repeated header names are merged into one entry, their values joined by a separator,
 			// so the dictionary never sees duplicate keys.
-			base.RequestHeaders = url.Headers().ToLookup((Header3 a) => a.Name, (Header3 a) => a.Value).ToDictionary((IGrouping<string, string> a) => a.Key, (IGrouping<string, string> a) => string.Join(StringTable.las(928722562), a));
+			base.RequestHeaders = url.Headers().ToLookup((HttpHeader a) => a.Name, (HttpHeader a) => a.Value).ToDictionary((IGrouping<string, string> a) => a.Key, (IGrouping<string, string> a) => string.Join(StringTable.las(928722562), a));
 			// Size stays -1 when no length is known: no response, no declared length, or no
 			// buffered body.
 			long size = -1L;
 			if (response != null)
 			{
 				base.StatusCode = ((statusCode != 0) ? (statusCode + StringTable.las(928700857) + response.GetMessage()) : StringTable.las(928654135));
-				base.ResponseHeaders = response.Headers().ToLookup((Header3 a) => a.Name, (Header3 a) => a.Value).ToDictionary((IGrouping<string, string> a) => a.Key, (IGrouping<string, string> a) => string.Join(StringTable.las(928722562), a));
+				base.ResponseHeaders = response.Headers().ToLookup((HttpHeader a) => a.Name, (HttpHeader a) => a.Value).ToDictionary((IGrouping<string, string> a) => a.Key, (IGrouping<string, string> a) => string.Join(StringTable.las(928722562), a));
 				base.ContentType = response.ContentType ?? string.Empty;
 				// A declared length wins; the buffered body length is used only when no length is
 				// declared (-1).

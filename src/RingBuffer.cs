@@ -4,7 +4,7 @@ internal sealed class RingBuffer
 {
     private int head;
     private int tail;
-    private Header3?[] buffer = Array.Empty<Header3?>();
+    private HttpHeader?[] buffer = Array.Empty<HttpHeader?>();
     private int capacity = -1;
 
     public RingBuffer(int capacity)
@@ -35,7 +35,7 @@ internal sealed class RingBuffer
         return head - tail;
     }
 
-    public Header3 PeekAt(int index)
+    public HttpHeader PeekAt(int index)
     {
         if (index <= 0 || index > GetCount())
         {
@@ -52,7 +52,7 @@ internal sealed class RingBuffer
         return buffer[position]!;
     }
 
-    public void Enqueue(Header3 item)
+    public void Enqueue(HttpHeader item)
     {
         int itemSize = item.Size;
         // An item larger than the whole capacity can never fit, so the buffer is emptied and the
@@ -77,9 +77,9 @@ internal sealed class RingBuffer
         }
     }
 
-    public Header3? Dequeue()
+    public HttpHeader? Dequeue()
     {
-        Header3? item = buffer[tail];
+        HttpHeader? item = buffer[tail];
         // An empty slot at tail means nothing is queued, so Size is left unchanged.
         if (item == null)
         {
@@ -150,7 +150,7 @@ internal sealed class RingBuffer
             return;
         }
 
-        var newBuffer = new Header3?[length];
+        var newBuffer = new HttpHeader?[length];
         int count = GetCount();
         int source = tail;
         // Live items are copied oldest first from tail, so afterwards they start at slot zero and

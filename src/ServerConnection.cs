@@ -6,7 +6,7 @@ using System.Threading;
 /// Holds per-connection host, port and security state plus the token source used to cancel the
 /// connection's work.
 /// </summary>
-internal sealed class ServerConnection : ClientConnectionBase
+internal sealed class ServerConnection : ProxyEventArgsBase
 {
     internal readonly CancellationTokenSource m_cts;
 
@@ -25,7 +25,7 @@ internal sealed class ServerConnection : ClientConnectionBase
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private int m_cookies = 443;
 
-    internal ServerConnection(SessionRefresher refresher, ConnectionState state, CancellationTokenSource cts, string address) : base(refresher, state)
+    internal ServerConnection(ProxyServer refresher, TcpClientConnection state, CancellationTokenSource cts, string address) : base(refresher, state)
     {
         m_cts = cts;
         // The constructor address is kept separately, so GetOriginalAddress still returns it after

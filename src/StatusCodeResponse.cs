@@ -1,6 +1,6 @@
 using System.Net;
 
-internal sealed class StatusCodeResponse : HeaderStore
+internal sealed class StatusCodeResponse : HttpResponse
 {
 	/// <summary>
 	/// The enum is cast to its numeric code, and the phrase is looked up from that code.

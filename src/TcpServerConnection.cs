@@ -15,8 +15,8 @@ internal sealed class TcpServerConnection : IDisposable
     /// <summary>
     /// Marked active when the connection is built, and inactive only after disposal.
     /// </summary>
-    private readonly SessionRefresher refresher;
-    private SettingsBase? remoteCertificate;
+    private readonly ProxyServer refresher;
+    private IExternalProxy? remoteCertificate;
     private string host;
     private int port;
     private bool secure;
@@ -34,9 +34,9 @@ internal sealed class TcpServerConnection : IDisposable
     /// <summary>
     /// Replaced by the constructor argument.
     /// </summary>
-    private Version protocolVersion = Header3.GetDefaultVersion();
+    private Version protocolVersion = HttpHeader.GetDefaultVersion();
 
-    internal TcpServerConnection(SessionRefresher refresher, Socket socket, HttpServerStream stream, string host, int port, bool secure, SslApplicationProtocol alpnProtocol, Version protocolVersion, SettingsBase? remoteCertificate, IPEndPoint? remoteEndPoint, string name)
+    internal TcpServerConnection(ProxyServer refresher, Socket socket, HttpServerStream stream, string host, int port, bool secure, SslApplicationProtocol alpnProtocol, Version protocolVersion, IExternalProxy? remoteCertificate, IPEndPoint? remoteEndPoint, string name)
     {
         this.socket = socket;
         SetCreatedUtc(DateTime.UtcNow);
@@ -56,11 +56,11 @@ internal sealed class TcpServerConnection : IDisposable
 
     public Guid Id => id;
 
-    private SessionRefresher GetRefresher() => refresher;
+    private ProxyServer GetRefresher() => refresher;
 
     internal bool IsConnected() => GetStream().IsAlive();
 
-    internal SettingsBase? RemoteCertificate
+    internal IExternalProxy? RemoteCertificate
     {
         get => remoteCertificate;
         set => remoteCertificate = value;

@@ -29,7 +29,7 @@ internal sealed partial class WindowsAuthenticator
     /// </summary>
     [DllImport("secur32.dll", EntryPoint = "InitializeSecurityContext", SetLastError = true)]
     private static extern int InitializeSecurityContext(
-        ref SspiNative.CacheBucket credential,
+        ref SspiNative.SecurityHandle credential,
         nint context,
         string targetName,
         int contextRequirements,
@@ -37,7 +37,7 @@ internal sealed partial class WindowsAuthenticator
         int targetDataRepresentation,
         ref SspiNative.SecurityBufferSet input,
         int reserved2,
-        out SspiNative.CacheBucket newContext,
+        out SspiNative.SecurityHandle newContext,
         out SspiNative.SecurityBufferSet output,
         out uint contextAttributes,
         out SspiNative.TimeStamp expiry);
@@ -47,15 +47,15 @@ internal sealed partial class WindowsAuthenticator
     /// </summary>
     [DllImport("secur32", EntryPoint = "InitializeSecurityContext", CharSet = CharSet.Auto, SetLastError = true)]
     private static extern int InitializeSecurityContext(
-        ref SspiNative.CacheBucket credential,
-        ref SspiNative.CacheBucket context,
+        ref SspiNative.SecurityHandle credential,
+        ref SspiNative.SecurityHandle context,
         string targetName,
         int contextRequirements,
         int reserved1,
         int targetDataRepresentation,
         ref SspiNative.SecurityBufferSet input,
         int reserved2,
-        out SspiNative.CacheBucket newContext,
+        out SspiNative.SecurityHandle newContext,
         out SspiNative.SecurityBufferSet output,
         out uint contextAttributes,
         out SspiNative.TimeStamp expiry);
@@ -69,7 +69,7 @@ internal sealed partial class WindowsAuthenticator
         nint authData,
         int getKeyFunction,
         nint getKeyArgument,
-        ref SspiNative.CacheBucket credential,
+        ref SspiNative.SecurityHandle credential,
         ref SspiNative.TimeStamp expiry);
 
     /// <summary>
@@ -78,22 +78,22 @@ internal sealed partial class WindowsAuthenticator
     /// </summary>
     internal static byte[]? AcquireToken(string target, string package, EntryList entries)
     {
-        ProxyModes context;
+        AuthenticationState context;
         byte[] token;
         SspiNative.SecurityBufferSet input = default;
         // Allocated before the try block so the finally block can always release it.
         SspiNative.SecurityBufferSet output = new SspiNative.SecurityBufferSet(TokenBufferSize);
         try
         {
-            context = new ProxyModes();
+            context = new AuthenticationState();
             // Credentials are acquired under the name of the current Windows identity. Any nonzero
             // status means the package refused, and no context is stored.
-            int result = AcquireCredentialsHandle(WindowsIdentity.GetCurrent().Name, package, CredentialsOutbound, IntPtr.Zero, IntPtr.Zero, 0, IntPtr.Zero, ref context.entries, ref SspiNative.Expiry);
+            int result = AcquireCredentialsHandle(WindowsIdentity.GetCurrent().Name, package, CredentialsOutbound, IntPtr.Zero, IntPtr.Zero, 0, IntPtr.Zero, ref context.credentialHandle, ref SspiNative.Expiry);
             if (result != 0)
                 return null;
 
             // Empty input buffers, because this is the first step of the handshake.
-            result = InitializeSecurityContext(ref context.entries, IntPtr.Zero, target, ContextRequirements, 0, NativeDataRepresentation, ref input, 0, out context.pages, out output, out SspiNative.ContextAttributes, out SspiNative.Expiry);
+            result = InitializeSecurityContext(ref context.credentialHandle, IntPtr.Zero, target, ContextRequirements, 0, NativeDataRepresentation, ref input, 0, out context.contextHandle, out output, out SspiNative.ContextAttributes, out SspiNative.Expiry);
             // Only the continue status is accepted. A status of zero, meaning the handshake
             // finished in one step, also returns null.
             if (result != ContinueNeeded)
@@ -101,7 +101,7 @@ internal sealed partial class WindowsAuthenticator
 
             // State is set before the context is stored, so later readers never see it in its
             // initial state.
-            context.state = ProxyModes.ProxyMode.InProgress;
+            context.state = AuthenticationState.Phase.InProgress;
             token = output.GetBytes();
             entries.Add(StringTable.GetString(928524152), context);
         }
@@ -117,21 +117,21 @@ internal sealed partial class WindowsAuthenticator
     /// <summary>
     /// Tells whether the session's handshake state fits the requested mode.
     /// </summary>
-    internal static bool IsStateAllowed(EntryList entries, ProxyModes.ProxyMode mode)
+    internal static bool IsStateAllowed(EntryList entries, AuthenticationState.Phase mode)
     {
         // Each session holds at most one context, stored under this key by AcquireToken.
-        bool found = entries.TryGet<ProxyModes>(StringTable.GetString(928524152), out ProxyModes? context);
-        if (mode == ProxyModes.ProxyMode.None)
+        bool found = entries.TryGet<AuthenticationState>(StringTable.GetString(928524152), out AuthenticationState? context);
+        if (mode == AuthenticationState.Phase.None)
         {
             // A new handshake may start when there is no context, when none has begun, or when the
             // last one was closed.
-            return !found || context!.state == ProxyModes.ProxyMode.None || context.state == ProxyModes.ProxyMode.Closed;
+            return !found || context!.state == AuthenticationState.Phase.None || context.state == AuthenticationState.Phase.Closed;
         }
-        if (mode == ProxyModes.ProxyMode.InProgress)
+        if (mode == AuthenticationState.Phase.InProgress)
         {
             // Continuing requires a stored context. A closed context also counts, so a session can
             // still finish after Invalidate.
-            return found && (context!.state == ProxyModes.ProxyMode.InProgress || context.state == ProxyModes.ProxyMode.Closed);
+            return found && (context!.state == AuthenticationState.Phase.InProgress || context.state == AuthenticationState.Phase.Closed);
         }
         // Only None and InProgress can be checked; any other mode throws.
         throw new Exception(StringTable.GetString(928524040));
@@ -143,9 +143,9 @@ internal sealed partial class WindowsAuthenticator
     internal static void Invalidate(EntryList entries)
     {
         // Does nothing when the session has no context.
-        if (entries.TryGet<ProxyModes>(StringTable.GetString(928524152), out ProxyModes? context))
+        if (entries.TryGet<AuthenticationState>(StringTable.GetString(928524152), out AuthenticationState? context))
         {
-            context!.state = ProxyModes.ProxyMode.Closed;
+            context!.state = AuthenticationState.Phase.Closed;
             context.MarkUpdated();
         }
     }

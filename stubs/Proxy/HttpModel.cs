@@ -26,22 +26,22 @@ public sealed class HeaderName
     public override string ToString() => Value;
 }
 
-public sealed class Header3
+public sealed class HttpHeader
 {
     // Header bytes are ISO-8859-1 on the wire.
     public static readonly Encoding DefaultEncoding = Encoding.Latin1;
 
-    public Header3(string name, string value)
+    public HttpHeader(string name, string value)
     {
         Name = name;
         Value = value;
     }
 
-    internal Header3(HeaderName name, string value) : this(name.Value, value)
+    internal HttpHeader(HeaderName name, string value) : this(name.Value, value)
     {
     }
 
-    internal Header3(HeaderName name, HeaderName value) : this(name.Value, value.Value)
+    internal HttpHeader(HeaderName name, HeaderName value) : this(name.Value, value.Value)
     {
     }
 
@@ -61,7 +61,7 @@ public sealed class Header3
 
     public static Version GetLegacyVersion() => new Version(2, 0);
 
-    public override bool Equals(object? obj) => obj is Header3 other && string.Equals(Name, other.Name, StringComparison.OrdinalIgnoreCase) && Value == other.Value;
+    public override bool Equals(object? obj) => obj is HttpHeader other && string.Equals(Name, other.Name, StringComparison.OrdinalIgnoreCase) && Value == other.Value;
 
     public override int GetHashCode() => StringComparer.OrdinalIgnoreCase.GetHashCode(Name);
 
@@ -92,9 +92,9 @@ public readonly struct HeaderField
 
 internal static class HeaderEncoding
 {
-    internal static string ToText(HeaderField field) => Header3.GetEncoding().GetString(field.GetSpan());
+    internal static string ToText(HeaderField field) => HttpHeader.GetEncoding().GetString(field.GetSpan());
 
-    internal static HeaderField FromText(string text) => new HeaderField(Header3.GetEncoding().GetBytes(text));
+    internal static HeaderField FromText(string text) => new HeaderField(HttpHeader.GetEncoding().GetBytes(text));
 }
 
 internal static class ByteFormatter
@@ -144,7 +144,7 @@ internal enum ReconnectMode
 
 internal sealed class ProxyHttpException : Exception
 {
-    internal ProxyHttpException(string message, Exception? innerException, ConnectionRequest? session) : base(message, innerException)
+    internal ProxyHttpException(string message, Exception? innerException, SessionEventArgs? session) : base(message, innerException)
     {
     }
 }
@@ -190,7 +190,7 @@ internal sealed class RecordWriter
 
     private void WriteLine(string line)
     {
-        byte[] bytes = Header3.GetEncoding().GetBytes(line + "\r\n");
+        byte[] bytes = HttpHeader.GetEncoding().GetBytes(line + "\r\n");
         buffer.Write(bytes, 0, bytes.Length);
     }
 
@@ -212,7 +212,7 @@ internal sealed class RecordWriter
     /// </summary>
     internal void WriteEntries(NamedItemCollection headers, bool sendProxyAuthorization, string? userName, string? password)
     {
-        foreach (Header3 header in headers)
+        foreach (HttpHeader header in headers)
         {
             if (!sendProxyAuthorization && ConfigKeys.Known16.Equals(header.Name.AsSpan()))
             {
@@ -255,7 +255,7 @@ internal static class HeaderParser
 /// An HTTP request. Whether it has a body and how long it is are read from the protocol's own
 /// header names, so relaying does not depend on a hidden string.
 /// </summary>
-public class ContentResponse : BufferedContent
+public class HttpRequest : BufferedContent
 {
     private string method = string.Empty;
     private HeaderField path;
@@ -325,7 +325,7 @@ public class ContentResponse : BufferedContent
         RecordWriter writer = new RecordWriter();
         writer.WriteHeader(GetMethod(), GetPathText(), GetFormatVersion());
         writer.WriteEntries(Headers(), true, null, null);
-        return writer.GetText(Header3.GetEncoding());
+        return writer.GetText(HttpHeader.GetEncoding());
     }
 
     internal override void PrepareContent(bool force)
@@ -354,7 +354,7 @@ public class ContentResponse : BufferedContent
         }
         method = parts[0];
         uri = HeaderEncoding.FromText(parts[1]);
-        version = Header3.GetCurrentVersion();
+        version = HttpHeader.GetCurrentVersion();
         if (parts.Length == 3)
         {
             if (!parts[2].StartsWith("HTTP/", StringComparison.OrdinalIgnoreCase) || !Version.TryParse(parts[2].Substring(5), out Version? parsed))
@@ -367,7 +367,7 @@ public class ContentResponse : BufferedContent
 }
 
 /// <summary>The CONNECT request that opened a tunnel.</summary>
-public sealed class ConnectRequest : ContentResponse
+public sealed class ConnectRequest : HttpRequest
 {
     private TunnelKind tunnelKind;
 
@@ -398,13 +398,13 @@ internal static class BodyFraming
         return UntilClose;
     }
 
-    internal static long GetRequestLength(ContentResponse request)
+    internal static long GetRequestLength(HttpRequest request)
     {
         long length = GetDeclaredLength(request);
         return length == UntilClose ? 0 : length;
     }
 
-    internal static long GetResponseLength(HeaderStore response, string requestMethod)
+    internal static long GetResponseLength(HttpResponse response, string requestMethod)
     {
         int status = response.StatusCode;
         if (ByteFormatter.EqualsIgnoreCase(requestMethod, "HEAD") || (status >= 100 && status < 200) || status == 204 || status == 304)

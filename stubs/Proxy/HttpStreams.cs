@@ -59,7 +59,7 @@ internal class PayloadReader : Stream, IAsyncPacketReader, IAsyncByteSink, ByteS
     private int end;
     private bool closed;
 
-    internal PayloadReader(SessionRefresher server, Stream stream, IBufferPool bufferPool, CancellationToken cancellationToken, bool leaveOpen)
+    internal PayloadReader(ProxyServer server, Stream stream, IBufferPool bufferPool, CancellationToken cancellationToken, bool leaveOpen)
     {
         this.stream = stream;
         this.bufferPool = bufferPool;
@@ -122,7 +122,7 @@ internal class PayloadReader : Stream, IAsyncPacketReader, IAsyncByteSink, ByteS
                 {
                     length--;
                 }
-                string line = Header3.GetEncoding().GetString(buffer, start, length);
+                string line = HttpHeader.GetEncoding().GetString(buffer, start, length);
                 start = newline + 1;
                 return line;
             }
@@ -133,7 +133,7 @@ internal class PayloadReader : Stream, IAsyncPacketReader, IAsyncByteSink, ByteS
                 {
                     return null;
                 }
-                string rest = Header3.GetEncoding().GetString(buffer, start, end - start);
+                string rest = HttpHeader.GetEncoding().GetString(buffer, start, end - start);
                 start = end;
                 return rest;
             }
@@ -210,7 +210,7 @@ internal class PayloadReader : Stream, IAsyncPacketReader, IAsyncByteSink, ByteS
 
     public ValueTask WriteLineAsync(string line, CancellationToken cancellationToken)
     {
-        return stream.WriteAsync(Header3.GetEncoding().GetBytes(line + "\r\n"), cancellationToken);
+        return stream.WriteAsync(HttpHeader.GetEncoding().GetBytes(line + "\r\n"), cancellationToken);
     }
 
     internal async Task WriteHeadersAsync(RecordWriter writer, CancellationToken cancellationToken)
@@ -256,7 +256,7 @@ internal class PayloadReader : Stream, IAsyncPacketReader, IAsyncByteSink, ByteS
     /// Relays one body from this stream to sink: chunked (re-chunked as it is read), a known
     /// length, or, with length -1, everything up to the end of the stream.
     /// </summary>
-    public async Task SendAsync(IAsyncByteSink sink, bool isChunked, long length, bool isRequest, ConnectionRequest session, CancellationToken cancellationToken)
+    public async Task SendAsync(IAsyncByteSink sink, bool isChunked, long length, bool isRequest, SessionEventArgs session, CancellationToken cancellationToken)
     {
         ChunkedStream body = new ChunkedStream(this, bufferPool, isChunked, length);
         byte[] chunk = bufferPool.GetBytes();
@@ -289,11 +289,11 @@ internal class PayloadReader : Stream, IAsyncPacketReader, IAsyncByteSink, ByteS
     }
 
     /// <summary>Relays the body of message, delimited as its headers say.</summary>
-    internal Task CopyBodyAsync(BufferedContent message, bool useOriginalHeaderValues, IAsyncByteSink writer, ReconnectMode mode, bool isRequest, ConnectionRequest session, CancellationToken cancellationToken)
+    internal Task CopyBodyAsync(BufferedContent message, bool useOriginalHeaderValues, IAsyncByteSink writer, ReconnectMode mode, bool isRequest, SessionEventArgs session, CancellationToken cancellationToken)
     {
         long length = isRequest
-            ? BodyFraming.GetRequestLength((ContentResponse)message)
-            : BodyFraming.GetResponseLength((HeaderStore)message, session.GetContext().GetSettings().GetMethod());
+            ? BodyFraming.GetRequestLength((HttpRequest)message)
+            : BodyFraming.GetResponseLength((HttpResponse)message, session.GetContext().GetSettings().GetMethod());
         if (length == 0)
         {
             return Task.CompletedTask;
@@ -303,7 +303,7 @@ internal class PayloadReader : Stream, IAsyncPacketReader, IAsyncByteSink, ByteS
     }
 
     /// <summary>Reads the body of message, delimited as its headers say.</summary>
-    internal async Task<byte[]> ReadBodyAsync(BufferedContent message, bool isRequest, ConnectionRequest session, CancellationToken cancellationToken)
+    internal async Task<byte[]> ReadBodyAsync(BufferedContent message, bool isRequest, SessionEventArgs session, CancellationToken cancellationToken)
     {
         MemoryStream output = new MemoryStream();
         await CopyBodyAsync(message, false, new BodySink(output), ReconnectMode.None, isRequest, session, cancellationToken);
@@ -349,7 +349,7 @@ internal class PayloadReader : Stream, IAsyncPacketReader, IAsyncByteSink, ByteS
 /// <summary>The stream to a server: status line, headers and bodies of its responses.</summary>
 internal sealed class HttpServerStream : PayloadReader
 {
-    internal HttpServerStream(SessionRefresher server, Stream stream, IBufferPool bufferPool, CancellationToken cancellationToken) : base(server, stream, bufferPool, cancellationToken, false)
+    internal HttpServerStream(ProxyServer server, Stream stream, IBufferPool bufferPool, CancellationToken cancellationToken) : base(server, stream, bufferPool, cancellationToken, false)
     {
     }
 
@@ -360,7 +360,7 @@ internal sealed class HttpServerStream : PayloadReader
         {
             throw new IOException("The server closed the connection without a response.");
         }
-        HeaderStore.ParseHeader(line, out Version version, out int statusCode, out string message);
+        HttpResponse.ParseHeader(line, out Version version, out int statusCode, out string message);
         return new StatusInfo { Version = version, StatusCode = statusCode, Description = message };
     }
 

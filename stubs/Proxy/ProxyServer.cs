@@ -1,8 +1,8 @@
-// Stand-in for the missing core of the proxy library's server (SessionRefresher): endpoints and their
+// Stand-in for the missing core of the proxy library's server (ProxyServer): endpoints and their
 // listeners and accept loops, the explicit endpoint's CONNECT with its "200 Connection established",
 // TLS interception with SslStream offering http/1.1 only, the request loop, the events, the server
-// connections and the system proxy. Written from the callers in src/ (SessionRefresher.cs,
-// SessionRefresher.Conn.cs, SessionRefresher.Response.cs, CaptureViewModel); only what they use.
+// connections and the system proxy. Written from the callers in src/ (ProxyServer.Request.cs,
+// ProxyServer.TransparentAndSocks.cs, ProxyServer.Response.cs, CaptureViewModel); only what they use.
 #nullable enable
 using System;
 using System.Collections.Generic;
@@ -16,29 +16,29 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 
-public sealed partial class SessionRefresher
+public sealed partial class ProxyServer
 {
     private readonly List<ProxyEndPoint> endPoints = new List<ProxyEndPoint>();
     private readonly IBufferPool bufferPool = new DefaultBufferPool();
     private readonly ServerConnectionFactory connectionFactory = new ServerConnectionFactory();
     private readonly CertificateManager certificateManager = new CertificateManager(new FileCertificateStore());
     // The system proxy settings it writes exist on Windows only.
-    private readonly RegistryKeyStore? registryStore = PlatformDetector.IsWindows() ? new RegistryKeyStore() : null;
+    private readonly SystemProxyManager? registryStore = PlatformDetector.IsWindows() ? new SystemProxyManager() : null;
     // Nothing in the program sets a request queue.
     private readonly object? requestQueue = null;
     private CancellationTokenSource? stopSource;
     private int serverConnectionCount;
 
-    public event MulticastHandler<ConnectionRequest>? BeforeRequest;
+    public event MulticastHandler<SessionEventArgs>? BeforeRequest;
 
-    public event MulticastHandler<ConnectionRequest>? BeforeResponse;
+    public event MulticastHandler<SessionEventArgs>? BeforeResponse;
 
-    public event MulticastHandler<ConnectionRequest>? AfterResponse;
+    public event MulticastHandler<SessionEventArgs>? AfterResponse;
 
     public ErrorCallback? ErrorHandler { get; set; }
 
     /// <summary>Checks SOCKS credentials (session, user name, password); none is set, so SOCKS needs none.</summary>
-    public Func<ConnectionRequest?, string?, string?, Task<bool>>? CredentialCheck { get; set; }
+    public Func<SessionEventArgs?, string?, string?, Task<bool>>? CredentialCheck { get; set; }
 
     public IReadOnlyList<ProxyEndPoint> GetEndPoints() => endPoints;
 
@@ -118,15 +118,15 @@ public sealed partial class SessionRefresher
             endPoint.Listener?.Stop();
             endPoint.Listener = null;
         }
-        List<ExplicitEndPoint> systemProxies = endPoints.OfType<ExplicitEndPoint>().Where(e => e.GetIsRunning() || e.GetIsPaused()).ToList();
+        List<ExplicitEndPoint> systemProxies = endPoints.OfType<ExplicitEndPoint>().Where(e => e.IsSystemHttpProxy() || e.IsSystemHttpsProxy()).ToList();
         if (registryStore != null && systemProxies.Count > 0)
         {
             registryStore.SaveCachedEntry();
         }
         foreach (ExplicitEndPoint endPoint in systemProxies)
         {
-            endPoint.SetIsRunning(false);
-            endPoint.SetIsPaused(false);
+            endPoint.SetSystemHttpProxy(false);
+            endPoint.SetSystemHttpsProxy(false);
         }
         stopSource.Cancel();
         stopSource.Dispose();
@@ -146,11 +146,11 @@ public sealed partial class SessionRefresher
         registryStore.ApplyRule(address.ToString(), endPoint.Port, protocol);
         if ((protocol & ProxyProtocolType.Http) != 0)
         {
-            endPoint.SetIsRunning(true);
+            endPoint.SetSystemHttpProxy(true);
         }
         if ((protocol & ProxyProtocolType.Https) != 0)
         {
-            endPoint.SetIsPaused(true);
+            endPoint.SetSystemHttpsProxy(true);
         }
     }
 
@@ -183,7 +183,7 @@ public sealed partial class SessionRefresher
 
     private async Task HandleClientAsync(ProxyEndPoint endPoint, Socket socket, CancellationToken stopToken)
     {
-        using ConnectionState client = new ConnectionState(this, socket);
+        using TcpClientConnection client = new TcpClientConnection(this, socket);
         try
         {
             switch (endPoint)
@@ -209,12 +209,12 @@ public sealed partial class SessionRefresher
     /// A client that names its targets: plain requests, or CONNECT, answered with "200 Connection
     /// established"; a tunnel that then starts a TLS handshake is intercepted.
     /// </summary>
-    private async Task HandleExplicitClientAsync(ExplicitEndPoint endPoint, ConnectionState client, CancellationToken stopToken)
+    private async Task HandleExplicitClientAsync(ExplicitEndPoint endPoint, TcpClientConnection client, CancellationToken stopToken)
     {
         using CancellationTokenSource cancellationSource = CancellationTokenSource.CreateLinkedTokenSource(stopToken);
         CancellationToken token = cancellationSource.Token;
         HttpClientStream clientStream = new HttpClientStream(this, client, client.GetStream(), bufferPool, token);
-        Command? connectArgs = null;
+        TunnelConnectSessionEventArgs? connectArgs = null;
         string? authority = null;
         bool isHttps = false;
         if (await HttpParsingHelpers.ReadMethodAsync(clientStream, bufferPool, token) == Connection.Connect)
@@ -225,17 +225,17 @@ public sealed partial class SessionRefresher
             connect.SetPath(line.GetRequestUri());
             connect.SetFormatVersion(line.Version);
             await HeaderParser.ReadHeadersAsync(clientStream, connect.Headers(), token);
-            connectArgs = new Command(this, endPoint, connect, clientStream, cancellationSource);
-            await endPoint.SendAsync(this, connectArgs, ErrorHandler);
+            connectArgs = new TunnelConnectSessionEventArgs(this, endPoint, connect, clientStream, cancellationSource);
+            await endPoint.RaiseBeforeTunnelConnectRequestAsync(this, connectArgs, ErrorHandler);
 
-            HeaderStore established = new HeaderStore { StatusCode = 200 };
+            HttpResponse established = new HttpResponse { StatusCode = 200 };
             established.SetMessage("Connection established");
             established.SetFormatVersion(line.Version);
             await clientStream.SendRequestAsync(established, token);
 
             authority = connect.GetPathText();
             bool isClientHello = await TlsHelloReader.ReadChunkAsync(clientStream, bufferPool, token) != null;
-            await endPoint.SendWithNotifyAsync(this, connectArgs, ErrorHandler, isClientHello);
+            await endPoint.RaiseBeforeTunnelConnectResponseAsync(this, connectArgs, ErrorHandler, isClientHello);
             if (isClientHello)
             {
                 string host = new Uri(Uri.UriSchemeHttps + Uri.SchemeDelimiter + authority).DnsSafeHost;
@@ -250,7 +250,7 @@ public sealed partial class SessionRefresher
     /// Continues a transparent or SOCKS client: a TLS handshake is intercepted under the name the
     /// client asks for (SNI), or else the address it connected to.
     /// </summary>
-    private async Task ConnectRelayAsync(TransparentEndPointBase endPoint, ConnectionState client, int port, CancellationTokenSource cancellationSource, CancellationToken token)
+    private async Task ConnectRelayAsync(TransparentEndPointBase endPoint, TcpClientConnection client, int port, CancellationTokenSource cancellationSource, CancellationToken token)
     {
         HttpClientStream clientStream = new HttpClientStream(this, client, client.GetStream(), bufferPool, token);
         ClientHelloInfo? hello = await TlsHelloReader.ReadChunkAsync(clientStream, bufferPool, token);
@@ -263,7 +263,7 @@ public sealed partial class SessionRefresher
     }
 
     /// <summary>Completes the client's TLS handshake with a certificate for host made by the root certificate.</summary>
-    private async Task<HttpClientStream> AuthenticateClientAsync(ConnectionState client, HttpClientStream clientStream, string host, CancellationToken token)
+    private async Task<HttpClientStream> AuthenticateClientAsync(TcpClientConnection client, HttpClientStream clientStream, string host, CancellationToken token)
     {
         X509Certificate2 certificate = certificateManager.GetCertificate(HttpParsingHelpers.NormalizeHostName(host, false));
         SslStream sslStream = new SslStream(clientStream, false);
@@ -281,7 +281,7 @@ public sealed partial class SessionRefresher
     /// Reads requests from the client one after another while the connection can be kept. A request
     /// without a full URL is completed from the tunnel's target, else from its Host header.
     /// </summary>
-    private async Task HandleRequestsAsync(ProxyEndPoint endPoint, HttpClientStream clientStream, CancellationTokenSource cancellationSource, Command? connectArgs, bool isHttps, string? defaultAuthority)
+    private async Task HandleRequestsAsync(ProxyEndPoint endPoint, HttpClientStream clientStream, CancellationTokenSource cancellationSource, TunnelConnectSessionEventArgs? connectArgs, bool isHttps, string? defaultAuthority)
     {
         CancellationToken token = cancellationSource.Token;
         ConnectRequest? connect = connectArgs?.GetContext().State;
@@ -292,7 +292,7 @@ public sealed partial class SessionRefresher
             {
                 return;
             }
-            ContentResponse request = new ContentResponse();
+            HttpRequest request = new HttpRequest();
             request.SetMethod(line.GetMethod()!);
             request.SetPath(line.GetRequestUri());
             request.SetFormatVersion(line.Version);
@@ -300,7 +300,7 @@ public sealed partial class SessionRefresher
             await HeaderParser.ReadHeadersAsync(clientStream, request.Headers(), token);
             request.SetAuthority(connect != null ? defaultAuthority : request.Headers().FindFirst("Host")?.Value ?? defaultAuthority);
 
-            using ConnectionRequest session = new ConnectionRequest(this, endPoint, clientStream, connect, request, cancellationSource);
+            using SessionEventArgs session = new SessionEventArgs(this, endPoint, clientStream, connect, request, cancellationSource);
             bool keepAlive;
             try
             {
@@ -321,19 +321,19 @@ public sealed partial class SessionRefresher
     }
 
     /// <summary>One request: the before-request event, then an answer of a handler's own or the server's.</summary>
-    private async Task<bool> HandleExchangeAsync(ConnectionRequest session, HttpClientStream clientStream, CancellationToken token)
+    private async Task<bool> HandleExchangeAsync(SessionEventArgs session, HttpClientStream clientStream, CancellationToken token)
     {
-        ContentResponse request = session.GetContext().GetSettings();
+        HttpRequest request = session.GetContext().GetSettings();
         if (BeforeRequest != null)
         {
             await RequestDispatcher.InvokeAsync(BeforeRequest, this, session, ErrorHandler);
         }
-        HeaderStore response = session.GetContext().GetResponseInfo();
+        HttpResponse response = session.GetContext().GetResponseInfo();
         if (!response.IsTransferred() && IsOwnAddress(request.GetUri()))
         {
             // Sent on, a request to the proxy's own address would come back to it without end.
             NamedItemCollection headers = new NamedItemCollection();
-            headers.Add(new Header3("Content-Length", "0"));
+            headers.Add(new HttpHeader("Content-Length", "0"));
             session.SendResponse(HttpStatusCode.NotFound, Array.Empty<byte>(), headers, false);
             response = session.GetContext().GetResponseInfo();
         }
@@ -381,8 +381,8 @@ public sealed partial class SessionRefresher
             && NetworkInterface.GetAllNetworkInterfaces().Any(i => i.GetIPProperties().UnicastAddresses.Any(a => a.Address.Equals(address)));
     }
 
-    /// <summary>Sends the request through the state machine in SessionRefresher.cs.</summary>
-    internal Task HandleSessionRequestAsync(ConnectionRequest session)
+    /// <summary>Sends the request through the state machine in ProxyServer.Request.cs.</summary>
+    internal Task HandleSessionRequestAsync(SessionEventArgs session)
     {
         SendStateMachine machine = new SendStateMachine
         {
@@ -396,7 +396,7 @@ public sealed partial class SessionRefresher
     }
 
     /// <summary>Connects to the server (unless a connection is given) and runs the exchange on it.</summary>
-    internal async Task<ApiResult> HandleSessionRequestAsync(ConnectionRequest session, TcpServerConnection? serverConnection, SslApplicationProtocol protocol, CancellationToken token, CancellationTokenSource tokenSource)
+    internal async Task<RetryResult> HandleSessionRequestAsync(SessionEventArgs session, TcpServerConnection? serverConnection, SslApplicationProtocol protocol, CancellationToken token, CancellationTokenSource tokenSource)
     {
         ConnectionAttempt attempt = new ConnectionAttempt
         {
@@ -409,10 +409,10 @@ public sealed partial class SessionRefresher
         };
         TcpServerConnection connection = serverConnection ?? await attempt.Connect();
         await attempt.ProcessResponseAsync(connection);
-        return new ApiResult(connection);
+        return new RetryResult(connection);
     }
 
-    private async Task RaiseBeforeResponseAsync(ConnectionRequest session)
+    private async Task RaiseBeforeResponseAsync(SessionEventArgs session)
     {
         if (BeforeResponse != null)
         {
@@ -421,13 +421,13 @@ public sealed partial class SessionRefresher
     }
 
     /// <summary>Passes a WebSocket upgrade on, then relays both directions as they are.</summary>
-    private async Task HandleWebSocketAsync(ConnectionRequest session, HttpClientStream clientStream, TcpServerConnection serverConnection, CancellationTokenSource tokenSource, CancellationToken token)
+    private async Task HandleWebSocketAsync(SessionEventArgs session, HttpClientStream clientStream, TcpServerConnection serverConnection, CancellationTokenSource tokenSource, CancellationToken token)
     {
         HttpClientHandle exchange = session.GetContext();
         await exchange.LoginAsync(false, session.IsTransparent(), token);
         await exchange.SyncAsync(token);
         await RaiseBeforeResponseAsync(session);
-        HeaderStore response = exchange.GetResponseInfo();
+        HttpResponse response = exchange.GetResponseInfo();
         await clientStream.SendRequestAsync(response, token);
         if (response.StatusCode == (int)HttpStatusCode.SwitchingProtocols)
         {
@@ -439,12 +439,12 @@ public sealed partial class SessionRefresher
     /// Windows authentication against the server (SSPI) is not part of the stand-in; nothing in the
     /// program turns it on, and a 401 goes to the client as it came.
     /// </summary>
-    private Task HandleUnauthorizedAsync(ConnectionRequest session) => Task.CompletedTask;
+    private Task HandleUnauthorizedAsync(SessionEventArgs session) => Task.CompletedTask;
 
     private sealed partial class ConnectionAttempt
     {
-        internal SessionRefresher Owner = null!;
-        internal ConnectionRequest Connection = null!;
+        internal ProxyServer Owner = null!;
+        internal SessionEventArgs Connection = null!;
         internal List<SslApplicationProtocol>? Protocol;
         internal bool Enabled;
         internal CancellationToken Token;
@@ -452,11 +452,11 @@ public sealed partial class SessionRefresher
     }
 }
 
-internal sealed class ApiResult
+internal sealed class RetryResult
 {
     private readonly TcpServerConnection? latestConnection;
 
-    internal ApiResult(TcpServerConnection? latestConnection)
+    internal RetryResult(TcpServerConnection? latestConnection)
     {
         this.latestConnection = latestConnection;
     }
@@ -467,9 +467,9 @@ internal sealed class ApiResult
 /// <summary>Opens a new connection to the server of each request; connections are not pooled.</summary>
 internal sealed class ServerConnectionFactory
 {
-    internal async Task<TcpServerConnection> GetServerConnectionAsync(SessionRefresher server, ConnectionRequest session, bool isConnect, List<SslApplicationProtocol>? protocols, bool noCache, CancellationToken token)
+    internal async Task<TcpServerConnection> GetServerConnectionAsync(ProxyServer server, SessionEventArgs session, bool isConnect, List<SslApplicationProtocol>? protocols, bool noCache, CancellationToken token)
     {
-        ContentResponse request = session.GetContext().GetSettings();
+        HttpRequest request = session.GetContext().GetSettings();
         Uri uri = request.GetUri();
         bool secure = uri.Scheme == Uri.UriSchemeHttps;
         Socket socket = new Socket(SocketType.Stream, ProtocolType.Tcp);

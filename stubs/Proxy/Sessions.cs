@@ -1,5 +1,5 @@
 // Stand-in for the proxy library's session and endpoint types, which the build lacks: the
-// per-request session (ConnectionRequest) and the CONNECT session (Command) over SocketConnection,
+// per-request session (SessionEventArgs) and the CONNECT session (TunnelConnectSessionEventArgs) over SessionEventArgsBase,
 // the client connection, the endpoints, the async event type and its invoker, and the missing
 // members of HttpClientHandle. Written from the callers in src/; only the members they use.
 #nullable enable
@@ -50,7 +50,7 @@ public sealed class DataEventArgs : EventArgs
 }
 
 /// <summary>An upstream proxy; nothing in the program sets one.</summary>
-public interface SettingsBase
+public interface IExternalProxy
 {
     int GetProxyType();
 
@@ -75,13 +75,13 @@ public sealed partial class HttpClientHandle
 }
 
 /// <summary>A client's TCP connection to the proxy.</summary>
-internal sealed class ConnectionState : IDisposable
+internal sealed class TcpClientConnection : IDisposable
 {
     private readonly Socket socket;
     private readonly NetworkStream stream;
     private SslApplicationProtocol negotiatedProtocol;
 
-    internal ConnectionState(SessionRefresher server, Socket socket)
+    internal TcpClientConnection(ProxyServer server, Socket socket)
     {
         this.socket = socket;
         stream = new NetworkStream(socket, true);
@@ -102,17 +102,17 @@ internal sealed class ConnectionState : IDisposable
     public void Dispose() => stream.Dispose();
 }
 
-public abstract class ClientConnectionBase : EventArgs
+public abstract class ProxyEventArgsBase : EventArgs
 {
-    private protected ClientConnectionBase(SessionRefresher server, ConnectionState client)
+    private protected ProxyEventArgsBase(ProxyServer server, TcpClientConnection client)
     {
         Server = server;
         Client = client;
     }
 
-    internal SessionRefresher Server { get; }
+    internal ProxyServer Server { get; }
 
-    internal ConnectionState Client { get; }
+    internal TcpClientConnection Client { get; }
 }
 
 /// <summary>Where the proxy listens.</summary>
@@ -155,11 +155,11 @@ public sealed class SocksEndPoint : TransparentEndPointBase
 }
 
 /// <summary>A CONNECT request from a client of the explicit endpoint.</summary>
-public sealed class Command : SocketConnection
+public sealed class TunnelConnectSessionEventArgs : SessionEventArgsBase
 {
     private bool httpsConnect;
 
-    internal Command(SessionRefresher server, ProxyEndPoint endPoint, ConnectRequest connectRequest, HttpClientStream clientStream, CancellationTokenSource cancellationSource)
+    internal TunnelConnectSessionEventArgs(ProxyServer server, ProxyEndPoint endPoint, ConnectRequest connectRequest, HttpClientStream clientStream, CancellationTokenSource cancellationSource)
         : base(server, endPoint, clientStream, connectRequest, connectRequest, cancellationSource)
     {
     }
@@ -168,11 +168,11 @@ public sealed class Command : SocketConnection
 }
 
 /// <summary>One request and its response as they pass through the proxy.</summary>
-public sealed class ConnectionRequest : SocketConnection
+public sealed class SessionEventArgs : SessionEventArgsBase
 {
     private bool reRequest;
 
-    internal ConnectionRequest(SessionRefresher server, ProxyEndPoint endPoint, HttpClientStream clientStream, ConnectRequest? connectRequest, ContentResponse request, CancellationTokenSource cancellationSource)
+    internal SessionEventArgs(ProxyServer server, ProxyEndPoint endPoint, HttpClientStream clientStream, ConnectRequest? connectRequest, HttpRequest request, CancellationTokenSource cancellationSource)
         : base(server, endPoint, clientStream, connectRequest, request, cancellationSource)
     {
     }
@@ -185,7 +185,7 @@ public sealed class ConnectionRequest : SocketConnection
     internal async Task ClearResponseAsync(CancellationToken cancellationToken)
     {
         await SyphonOutBodyAsync(false, cancellationToken);
-        GetContext().SetResponseInfo(new HeaderStore());
+        GetContext().SetResponseInfo(new HttpResponse());
     }
 
     /// <summary>Reads a body that is neither read nor relayed yet and drops it.</summary>
@@ -204,14 +204,14 @@ public sealed class ConnectionRequest : SocketConnection
 
     internal async Task CopyRequestBodyAsync(IAsyncByteSink writer, ReconnectMode mode, CancellationToken cancellationToken)
     {
-        ContentResponse request = GetContext().GetSettings();
+        HttpRequest request = GetContext().GetSettings();
         await GetPeerRegistry().CopyBodyAsync(request, false, writer, mode, true, this, cancellationToken);
         request.SetCloned(true);
     }
 
     public async Task<byte[]> GetRequestBody(CancellationToken cancellationToken = default)
     {
-        ContentResponse request = GetContext().GetSettings();
+        HttpRequest request = GetContext().GetSettings();
         // A body already relayed unread (a response handler asking for it) gives what was kept of it.
         if (!request.IsPrepared() && !request.IsCloned())
         {
@@ -224,7 +224,7 @@ public sealed class ConnectionRequest : SocketConnection
 
     public void SetRequestBody(byte[] body)
     {
-        ContentResponse request = GetContext().GetSettings();
+        HttpRequest request = GetContext().GetSettings();
         // After the request went to the server the body is only kept on the session.
         if (!request.IsTransferred() && !request.IsPrepared() && request.HasContent())
         {
@@ -237,7 +237,7 @@ public sealed class ConnectionRequest : SocketConnection
     /// <summary>Reads the response body; a Content-Encoding the program knows is undone.</summary>
     public async Task<byte[]> GetResponseBody(CancellationToken cancellationToken = default)
     {
-        HeaderStore response = GetContext().GetResponseInfo();
+        HttpResponse response = GetContext().GetResponseInfo();
         if (!response.IsPrepared())
         {
             if (response.IsCloned())
@@ -273,7 +273,7 @@ public sealed class ConnectionRequest : SocketConnection
 
     internal void SendResponse(HttpStatusCode statusCode, byte[] body, NamedItemCollection headers, bool closeServerConnection)
     {
-        HeaderStore response = new StatusCodeResponse(statusCode);
+        HttpResponse response = new StatusCodeResponse(statusCode);
         response.SetFormatVersion(GetContext().GetSettings().GetFormatVersion());
         response.Headers().AddRange(headers);
         response.SetBytes(body);

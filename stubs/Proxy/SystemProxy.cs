@@ -1,6 +1,6 @@
 // Stand-in for the proxy library's Windows system-proxy types, which the build lacks: the protocol
 // flags, one "protocol=host:port" entry of the WinINet proxy list, the saved settings, and the
-// WinINet/user32 calls. Written from the callers in src/RegistryKeyStore.cs; only what it uses.
+// WinINet/user32 calls. Written from the callers in src/SystemProxyManager.cs; only what it uses.
 #nullable enable
 using System;
 using System.Collections.Generic;
@@ -15,13 +15,13 @@ public enum ProxyProtocolType
     AllHttp = Http | Https,
 }
 
-internal sealed class KeyEntry
+internal sealed class HttpSystemProxyValue
 {
     private readonly string host;
     private readonly int port;
     private readonly ProxyProtocolType protocol;
 
-    internal KeyEntry(string host, int port, ProxyProtocolType protocol)
+    internal HttpSystemProxyValue(string host, int port, ProxyProtocolType protocol)
     {
         this.host = host;
         this.port = port;
@@ -69,9 +69,9 @@ internal sealed class ProxyConfig
     internal string? GetBypassList() => bypassList;
 
     /// <summary>Splits a WinINet proxy list ("http=a:80;https=b:443" or "a:80"); entries it cannot read are left out.</summary>
-    internal static List<KeyEntry> ParseServers(string? value)
+    internal static List<HttpSystemProxyValue> ParseServers(string? value)
     {
-        List<KeyEntry> entries = new List<KeyEntry>();
+        List<HttpSystemProxyValue> entries = new List<HttpSystemProxyValue>();
         foreach (string item in (value ?? string.Empty).Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
         {
             ProxyProtocolType protocol = ProxyProtocolType.AllHttp;
@@ -88,7 +88,7 @@ internal sealed class ProxyConfig
             int colon = address.LastIndexOf(':');
             if (protocol != ProxyProtocolType.None && colon > 0 && int.TryParse(address.AsSpan(colon + 1), out int port))
             {
-                entries.Add(new KeyEntry(address.Substring(0, colon), port, protocol));
+                entries.Add(new HttpSystemProxyValue(address.Substring(0, colon), port, protocol));
             }
         }
         return entries;

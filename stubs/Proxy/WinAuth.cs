@@ -10,7 +10,7 @@ internal static class SspiNative
 {
     /// <summary>An SSPI handle (credentials or context).</summary>
     [StructLayout(LayoutKind.Sequential)]
-    internal struct CacheBucket
+    internal struct SecurityHandle
     {
         public IntPtr Lower;
         public IntPtr Upper;
@@ -69,18 +69,18 @@ internal static class SspiNative
 }
 
 /// <summary>A session's handshake with the server.</summary>
-internal sealed class ProxyModes
+internal sealed class AuthenticationState
 {
-    internal enum ProxyMode
+    internal enum Phase
     {
         None,
         InProgress,
         Closed,
     }
 
-    internal SspiNative.CacheBucket entries;
-    internal SspiNative.CacheBucket pages;
-    internal ProxyMode state;
+    internal SspiNative.SecurityHandle credentialHandle;
+    internal SspiNative.SecurityHandle contextHandle;
+    internal Phase state;
 
     internal DateTime LastUpdated { get; private set; } = DateTime.UtcNow;
 

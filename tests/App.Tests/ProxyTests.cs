@@ -33,13 +33,13 @@ public sealed class ProxyTests : IDisposable
 
     private int ProxyPort => host.GetProxy().GetEndPoints().First().Port;
 
-    private Task OnRequestReceivedAsync(object sender, ConnectionRequest session)
+    private Task OnRequestReceivedAsync(object sender, SessionEventArgs session)
     {
         Interlocked.Increment(ref requestsSeen);
         return Task.CompletedTask;
     }
 
-    private async Task OnResponseReceivedAsync(object sender, ConnectionRequest session)
+    private async Task OnResponseReceivedAsync(object sender, SessionEventArgs session)
     {
         RequestRecord record = new RequestRecord();
         await record.ExecuteAsync(session);
@@ -194,7 +194,7 @@ public sealed class ProxyTests : IDisposable
     [Fact]
     public void Http2BodyLengthIsReadBackAndDroppedWhenTheBodyTurnsChunked()
     {
-        HeaderStore response = new HeaderStore();
+        HttpResponse response = new HttpResponse();
         response.SetFormatVersion(HttpVersion.Version20);
         response.SetContentLength(5);
         Assert.Equal(5, response.GetContentLength());

@@ -3,16 +3,16 @@ using System.ComponentModel;
 using System.Globalization;
 
 [TypeConverter(typeof(ExpandableObjectConverter))]
-public class HeaderStore : BufferedContent
+public class HttpResponse : BufferedContent
 {
     private string detail;
     private string message = string.Empty;
 
-    public HeaderStore()
+    public HttpResponse()
     {
     }
 
-    public HeaderStore(byte[] bytes)
+    public HttpResponse(byte[] bytes)
     {
         SetBytes(bytes);
     }
@@ -57,10 +57,10 @@ public class HeaderStore : BufferedContent
 
         // Reaching here means the length is negative (unknown), the message is not formatted and
         // it is transient.
-        if (GetContentLength() == -1L && GetFormatVersion() == Header3.GetLegacyVersion())
+        if (GetContentLength() == -1L && GetFormatVersion() == HttpHeader.GetLegacyVersion())
             return true;
 
-        return IsTransient() && GetFormatVersion() == Header3.GetCurrentVersion();
+        return IsTransient() && GetFormatVersion() == HttpHeader.GetCurrentVersion();
     }
 
     public bool IsTransient()
@@ -77,7 +77,7 @@ public class HeaderStore : BufferedContent
         // Writes the status line before the headers.
         writer.WriteVersion(GetFormatVersion(), StatusCode, GetMessage());
         writer.WriteEntries(Headers(), true, null, null);
-        return writer.GetText(Header3.GetEncoding());
+        return writer.GetText(HttpHeader.GetEncoding());
     }
 
     internal override void PrepareContent(bool requirePrepared = true)
@@ -109,9 +109,9 @@ public class HeaderStore : BufferedContent
         ReadOnlySpan<char> prefix = line.AsSpan(0, first);
         // Any prefix other than the one string-table value (compared ignoring case) keeps the
         // default version.
-        version = Header3.GetDefaultVersion();
+        version = HttpHeader.GetDefaultVersion();
         if (ByteFormatter.EqualsIgnoreCase(prefix, StringTable.GetString(928632621).AsSpan()))
-            version = Header3.GetCurrentVersion();
+            version = HttpHeader.GetCurrentVersion();
 
         int second = line.IndexOf(' ', first + 1);
         if (second != -1)

@@ -4,13 +4,13 @@ using System.Threading.Tasks;
 
 #pragma warning disable
 
-public sealed partial class SessionRefresher : IDisposable
+public sealed partial class ProxyServer : IDisposable
 {
     /// <summary>
     /// Finishes one exchange: reads the response head, then either hands the exchange to the
     /// request's own follow-up path or writes the response back to the client.
     /// </summary>
-    private async Task HandleResponseAsync(ConnectionRequest request)
+    private async Task HandleResponseAsync(SessionEventArgs request)
     {
         CancellationToken cancellationToken = request.cancellationSource.Token;
         await request.GetContext().SyncAsync(cancellationToken);
@@ -25,7 +25,7 @@ public sealed partial class SessionRefresher : IDisposable
         // This timestamp is set after any interim reply is passed, so it marks the arrival of the
         // final response.
         request.GetLastSeenTimes()[StringTable.las(928523656)] = DateTime.UtcNow;
-        HeaderStore headers = request.GetContext().GetResponseInfo();
+        HttpResponse headers = request.GetContext().GetResponseInfo();
         request.SetReRequest(false);
         if (request.IsConnected())
         {
@@ -68,7 +68,7 @@ public sealed partial class SessionRefresher : IDisposable
             }
 
             await request.ClearResponseAsync(cancellationToken);
-            ApiResult result = await HandleSessionRequestAsync(request, null, request.GetPeer().GetNegotiatedProtocol(), cancellationToken, request.cancellationSource);
+            RetryResult result = await HandleSessionRequestAsync(request, null, request.GetPeer().GetNegotiatedProtocol(), cancellationToken, request.cancellationSource);
             if (result.GetLatestConnection() != null)
             {
                 request.GetContext().AttachContext(result.GetLatestConnection());

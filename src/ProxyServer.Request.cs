@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 
-public sealed partial class SessionRefresher : IDisposable
+public sealed partial class ProxyServer : IDisposable
 {
     private sealed partial class ConnectionAttempt
     {
@@ -40,7 +40,7 @@ public sealed partial class SessionRefresher : IDisposable
 
     private sealed class PrefixMatcher
     {
-        public Header3 Source;
+        public HttpHeader Source;
 
         internal bool MatchesPrefix(string prefix)
         {
@@ -56,8 +56,8 @@ public sealed partial class SessionRefresher : IDisposable
     {
         public int State;
         public AsyncTaskMethodBuilder Builder;
-        public ConnectionRequest Session;
-        public SessionRefresher Client;
+        public SessionEventArgs Session;
+        public ProxyServer Client;
         private Task running;
 
         void IAsyncStateMachine.MoveNext()
@@ -96,7 +96,7 @@ public sealed partial class SessionRefresher : IDisposable
         private async Task SendAsync()
         {
             CancellationToken token = Session.cancellationSource.Token;
-            ContentResponse content = Session.GetContext().GetSettings();
+            HttpRequest content = Session.GetContext().GetSettings();
             // The body is built before LoginAsync runs, so it reflects the content as it stood before
             // that call.
             byte[] body = content.BuildBody();
@@ -106,7 +106,7 @@ public sealed partial class SessionRefresher : IDisposable
             if (content.IsExpectationSucceeded())
             {
                 HttpClientStream credentials = Session.GetPeerRegistry();
-                HeaderStore header = Session.GetContext().GetResponseInfo();
+                HttpResponse header = Session.GetContext().GetResponseInfo();
                 RecordWriter writer = new RecordWriter();
                 writer.WriteVersion(header.GetFormatVersion(), header.StatusCode, header.GetMessage());
                 writer.WriteEntries(header.Headers(), true, null, null);

@@ -10,7 +10,7 @@ using System.Threading;
 /// Base for socket connections. It exposes peer and session details, raises traffic events, and
 /// routes handler failures to an optional error callback instead of throwing.
 /// </summary>
-public abstract class SocketConnection : ClientConnectionBase, IDisposable
+public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
 {
         protected readonly IBufferPool transport;
 
@@ -32,10 +32,10 @@ public abstract class SocketConnection : ClientConnectionBase, IDisposable
         private readonly HttpClientHandle context;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private SettingsBase? configuration;
+        private IExternalProxy? configuration;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private SettingsBase? credentials;
+        private IExternalProxy? credentials;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private readonly ProxyEndPoint state;
@@ -43,7 +43,7 @@ public abstract class SocketConnection : ClientConnectionBase, IDisposable
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private Exception? lastError;
 
-    private protected SocketConnection(SessionRefresher server, ProxyEndPoint state, HttpClientStream peerRegistry, ConnectRequest? target, ContentResponse request, CancellationTokenSource cancellationSource) : base(server, peerRegistry.GetConnectionInfo())
+    private protected SessionEventArgsBase(ProxyServer server, ProxyEndPoint state, HttpClientStream peerRegistry, ConnectRequest? target, HttpRequest request, CancellationTokenSource cancellationSource) : base(server, peerRegistry.GetConnectionInfo())
     {
         transport = server.GetBufferPool();
         errorCallback = server.ErrorHandler;
@@ -65,7 +65,7 @@ public abstract class SocketConnection : ClientConnectionBase, IDisposable
         return GetContext().GetContext();
     }
 
-    internal ConnectionState GetPeer()
+    internal TcpClientConnection GetPeer()
     {
         return GetPeerRegistry().GetConnectionInfo();
     }
@@ -160,7 +160,7 @@ public abstract class SocketConnection : ClientConnectionBase, IDisposable
         return GetContext();
     }
 
-    public SettingsBase? Configuration
+    public IExternalProxy? Configuration
     {
         get
         {
@@ -173,7 +173,7 @@ public abstract class SocketConnection : ClientConnectionBase, IDisposable
         }
     }
 
-    public SettingsBase? Credentials
+    public IExternalProxy? Credentials
     {
         get
         {

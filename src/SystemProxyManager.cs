@@ -2,11 +2,11 @@
 /// Changes the current user's proxy settings. The values seen before the first change are kept in
 /// savedConfig so that SaveCachedEntry can write them back.
 /// </summary>
-internal sealed class RegistryKeyStore
+internal sealed class SystemProxyManager
 {
     private ProxyConfig
         savedConfig;
-    internal RegistryKeyStore()
+    internal SystemProxyManager()
     {
         // Puts the user's own settings back when the process ends.
         System.AppDomain.CurrentDomain.ProcessExit += OnExit;
@@ -43,7 +43,7 @@ internal sealed class RegistryKeyStore
                             GetString(928629849)) as
                         string;
             System.Collections.Generic.
-                List<KeyEntry>
+                List<HttpSystemProxyValue>
                 proxyServerList =
                     ProxyConfig.
                         ParseServers(proxyServerStr);
@@ -58,7 +58,7 @@ internal sealed class RegistryKeyStore
             {
                 proxyServerList.
                     Add(new
-                        KeyEntry(serverAddress,
+                        HttpSystemProxyValue(serverAddress,
                             serverPort,
                             ProxyProtocolType.Http));
             }
@@ -68,7 +68,7 @@ internal sealed class RegistryKeyStore
             {
                 proxyServerList.
                     Add(new
-                        KeyEntry(serverAddress,
+                        HttpSystemProxyValue(serverAddress,
                             serverPort,
                             ProxyProtocolType.Https));
             }
@@ -119,7 +119,7 @@ internal sealed class RegistryKeyStore
         appendMode)
     {
         System.Collections.Generic.
-            List<KeyEntry>
+            List<HttpSystemProxyValue>
             proxyServerList;
         Microsoft.Win32.
             RegistryKey

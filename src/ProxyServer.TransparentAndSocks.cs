@@ -3,9 +3,9 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 
-public sealed partial class SessionRefresher
+public sealed partial class ProxyServer
 {
-    async Task ConnectOnceAsync(ConnectionRequest request)
+    async Task ConnectOnceAsync(SessionEventArgs request)
     {
         if (AfterResponse != null) await RequestDispatcher.InvokeAsync(AfterResponse, this, request, ErrorHandler!);
     }
@@ -15,14 +15,14 @@ public sealed partial class SessionRefresher
         return requestQueue != null;
     }
 
-    private Task ConnectToPortAsync(TransparentEndPoint target, global::ConnectionState context)
+    private Task ConnectToPortAsync(TransparentEndPoint target, global::TcpClientConnection context)
     {
         CancellationTokenSource cancelSource = new CancellationTokenSource();
         CancellationToken cancelToken = cancelSource.Token;
         return ConnectRelayAsync((TransparentEndPointBase)target, context, target.Port, cancelSource, cancelToken);
     }
 
-    async Task HandshakeAsync(SocksEndPoint request, global::ConnectionState context)
+    async Task HandshakeAsync(SocksEndPoint request, global::TcpClientConnection context)
     {
         CancellationTokenSource cancelSource = new();
         CancellationToken cancelToken = cancelSource.Token;
