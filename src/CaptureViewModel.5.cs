@@ -109,7 +109,7 @@ public sealed partial class CaptureViewModel : ObservableObject
             await Task.Yield();
             // Only requests whose path ends with this suffix get the certificate; all others pass
             // through with no response sent here.
-            if (request.GetContext().GetSettings().GetUri().AbsolutePath.EndsWith(StringTable.Get(928555268)))
+            if (request.GetExchange().GetRequest().GetUri().AbsolutePath.EndsWith(StringTable.Get(928555268)))
             {
                 var certBytes = GetServiceHost()?.GetProxy()?.GetCertificateManager()?.RootCertificate?.Export(X509ContentType.Cert);
 

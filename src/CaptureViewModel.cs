@@ -578,8 +578,8 @@ public sealed partial class CaptureViewModel : ObservableObject
                 }
                 else
                 {
-                    RequestSummary = record?.HttpClient.GetSettings().Describe() ?? string.Empty;
-                    ResponseSummary = record?.HttpClient.GetResponseInfo()?.Describe() ?? string.Empty;
+                    RequestSummary = record?.HttpClient.GetRequest().Describe() ?? string.Empty;
+                    ResponseSummary = record?.HttpClient.GetResponse()?.Describe() ?? string.Empty;
                     if (record?.ResponseBody != null)
                     {
                         try

@@ -30,29 +30,29 @@ internal sealed class BodyDecompressor
 
 public sealed partial class HttpClientHandle
 {
-  private TcpServerConnection? context;
+  private TcpServerConnection? connection;
   private bool running;
-  private readonly HttpRequest settings;
-  private HttpResponse responseInfo = null!;
+  private readonly HttpRequest request;
+  private HttpResponse response = null!;
   private Lazy<int> lazyCounter = null!;
   private readonly EntryList entries = new EntryList();
 
-  internal HttpClientHandle(ConnectRequest? target, HttpRequest settings, Lazy<int> counter)
+  internal HttpClientHandle(ConnectRequest? target, HttpRequest request, Lazy<int> counter)
   {
     this.State = target;
-    this.settings = settings;
-    this.SetResponseInfo(new HttpResponse());
+    this.request = request;
+    this.SetResponse(new HttpResponse());
     this.SetLazyCounter(counter);
   }
 
-  internal TcpServerConnection GetContext()
+  internal TcpServerConnection GetConnection()
   {
-    if (this.context == null)
+    if (this.connection == null)
       throw new Exception(StringTable.GetString(928629698));
-    return this.context;
+    return this.connection;
   }
 
-  internal bool HasContext() => this.context != null;
+  internal bool HasConnection() => this.connection != null;
 
   internal bool IsRunning() => this.running;
 
@@ -66,69 +66,70 @@ public sealed partial class HttpClientHandle
 
   public ConnectRequest? State { get; }
 
-  public HttpRequest GetSettings() => this.settings;
+  public HttpRequest GetRequest() => this.request;
 
-  public HttpResponse GetResponseInfo() => this.responseInfo;
+  public HttpResponse GetResponse() => this.response;
 
-  internal void SetResponseInfo(HttpResponse value) => this.responseInfo = value;
+  internal void SetResponse(HttpResponse value) => this.response = value;
 
   public Lazy<int> GetLazyCounter() => this.lazyCounter;
 
   internal void SetLazyCounter(Lazy<int> value) => this.lazyCounter = value;
 
-  public bool IsSettingsValid() => this.GetSettings().IsSecure();
+  public bool IsHttps() => this.GetRequest().IsSecure();
 
-  internal void AttachContext(TcpServerConnection value)
+  internal void SetConnection(TcpServerConnection value)
   {
-    // The context is stamped with the current UTC time before it becomes visible through
-    // GetContext.
+    // The connection is stamped with the current UTC time before it becomes visible through
+    // GetConnection.
     value.SetCreatedUtc(DateTime.UtcNow);
-    this.context = value;
+    this.connection = value;
   }
 
-  internal async Task LoginAsync(bool requireVerify, bool requireAuth, CancellationToken cancellationToken)
+  internal async Task SendRequestAsync(bool continueEnabled, bool isTransparent, CancellationToken cancellationToken)
   {
-    IExternalProxy? certificate = this.GetContext().RemoteCertificate;
-    bool isPlain;
-    // Plain mode needs a certificate whose check returns 0 on a connection that is not secure. In
-    // every other case, including a null certificate, isPlain stays false.
-    if (certificate != null && certificate.GetProxyType() == 0)
+    IExternalProxy? upstreamProxy = this.GetConnection().UpstreamProxy;
+    bool useUpstreamProxy;
+    // The upstream proxy is sent the full URL when its type is 0 and the connection is not secure. In
+    // every other case, including no upstream proxy, useUpstreamProxy stays false.
+    if (upstreamProxy != null && upstreamProxy.GetProxyType() == 0)
     {
-      isPlain = !this.GetContext().GetSecure();
+      useUpstreamProxy = !this.GetConnection().GetSecure();
     }
     else
     {
-      isPlain = false;
+      useUpstreamProxy = false;
     }
-    HttpServerStream handler = this.GetContext().GetStream();
+    HttpServerStream serverStream = this.GetConnection().GetStream();
     string? userName = null;
     string? password = null;
     string target;
-    // Auth requests use GetPathText(). Other non-plain requests use GetPathText() only when GetPath() has no scheme
-    // and authority, otherwise just the path and query. Plain requests send the full GetUri() string.
-    if (requireAuth)
+    // Transparent requests use GetPathText(). Other requests not sent to an upstream proxy use GetPathText()
+    // only when GetPath() has no scheme and authority, otherwise just the path and query. Requests to an
+    // upstream proxy send the full GetUri() string.
+    if (isTransparent)
     {
-      target = this.GetSettings().GetPathText();
+      target = this.GetRequest().GetPathText();
     }
-    else if (!isPlain)
+    else if (!useUpstreamProxy)
     {
-      if (UriHelpers.ExtractSchemeAuthority(this.GetSettings().GetPath()).GetLength() == 0)
+      if (UriHelpers.ExtractSchemeAuthority(this.GetRequest().GetPath()).GetLength() == 0)
       {
-        target = this.GetSettings().GetPathText();
+        target = this.GetRequest().GetPathText();
       }
       else
       {
-        target = UriHelpers.GetPathAndQuery(this.GetSettings().GetUri());
+        target = UriHelpers.GetPathAndQuery(this.GetRequest().GetUri());
       }
     }
     else
     {
-      target = this.GetSettings().GetUri().ToString();
+      target = this.GetRequest().GetUri().ToString();
       // Credentials are added only when the user name is non-empty and the password is non-null.
-      if (!string.IsNullOrEmpty(certificate!.GetUserName()) && certificate.Password != null)
+      if (!string.IsNullOrEmpty(upstreamProxy!.GetUserName()) && upstreamProxy.Password != null)
       {
-        userName = certificate.GetUserName();
-        password = certificate.Password;
+        userName = upstreamProxy.GetUserName();
+        password = upstreamProxy.Password;
       }
     }
     // An empty target is replaced by a fixed value so the request line always has a target.
@@ -137,47 +138,47 @@ public sealed partial class HttpClientHandle
       target = StringTable.GetString(928655926);
     }
     RecordWriter writer = new RecordWriter();
-    writer.WriteHeader(this.GetSettings().GetMethod(), target, this.GetSettings().GetFormatVersion());
-    writer.WriteEntries(this.GetSettings().Headers(), !requireAuth, userName, password);
-    await handler.WriteHeadersAsync(writer, cancellationToken);
+    writer.WriteHeader(this.GetRequest().GetMethod(), target, this.GetRequest().GetFormatVersion());
+    writer.WriteEntries(this.GetRequest().Headers(), !isTransparent, userName, password);
+    await serverStream.WriteHeadersAsync(writer, cancellationToken);
     // After a 100 reply, SetExpectationSucceeded is called; any other status calls SetExpectationFailed. The reply read here stays in
-    // ResponseInfo.
-    if (requireVerify && this.GetSettings().IsExpectContinue())
+    // GetResponse().
+    if (continueEnabled && this.GetRequest().IsExpectContinue())
     {
-      await this.SyncAsync(cancellationToken);
-      if (this.GetResponseInfo().StatusCode == 100)
+      await this.ReceiveResponseAsync(cancellationToken);
+      if (this.GetResponse().StatusCode == 100)
       {
-        this.GetSettings().SetExpectationSucceeded(true);
+        this.GetRequest().SetExpectationSucceeded(true);
       }
       else
       {
-        this.GetSettings().SetExpectationFailed(true);
+        this.GetRequest().SetExpectationFailed(true);
       }
     }
   }
 
-  internal async Task SyncAsync(CancellationToken cancellationToken)
+  internal async Task ReceiveResponseAsync(CancellationToken cancellationToken)
   {
     // A non-zero status means the reply was already parsed, so repeated calls read nothing more
     // from the stream.
-    if (this.GetResponseInfo().StatusCode != 0)
+    if (this.GetResponse().StatusCode != 0)
       return;
-    this.GetResponseInfo().SetDetail(this.GetSettings().GetMethod());
-    StatusInfo status = await this.GetContext().GetStream().ReadResponseStatusAsync(cancellationToken);
-    this.GetResponseInfo().SetFormatVersion(status.Version);
-    this.GetResponseInfo().StatusCode = status.StatusCode;
-    this.GetResponseInfo().SetMessage(status.Description);
-    await HeaderParser.ReadHeadersAsync(this.GetContext().GetStream(), this.GetResponseInfo().Headers(), cancellationToken);
+    this.GetResponse().SetDetail(this.GetRequest().GetMethod());
+    StatusInfo status = await this.GetConnection().GetStream().ReadResponseStatusAsync(cancellationToken);
+    this.GetResponse().SetFormatVersion(status.Version);
+    this.GetResponse().StatusCode = status.StatusCode;
+    this.GetResponse().SetMessage(status.Description);
+    await HeaderParser.ReadHeadersAsync(this.GetConnection().GetStream(), this.GetResponse().Headers(), cancellationToken);
   }
 
   internal void Reset()
   {
-    // Clearing the context makes HasContext false, and GetContext then throws until AttachContext
+    // Clearing the connection makes HasConnection false, and GetConnection then throws until SetConnection
     // runs again.
-    this.context = null;
+    this.connection = null;
     this.State?.ResetIfNotCached();
-    this.GetSettings()?.ResetIfNotCached();
-    this.GetResponseInfo()?.ResetIfNotCached();
+    this.GetRequest()?.ResetIfNotCached();
+    this.GetResponse()?.ResetIfNotCached();
     this.GetEntries().Clear();
     this.UserData = null;
   }

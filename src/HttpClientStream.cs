@@ -13,10 +13,10 @@ sealed class HttpClientStream : PayloadReader {
 		return connectionState;
 	}
 	/// <summary>
-	/// A null or empty read returns a default outcome. Callers must treat that as no response
-	/// rather than as a parsed version.
+	/// A null or empty read returns a default outcome. Callers must treat that as no request
+	/// rather than as a parsed request line.
 	/// </summary>
-	internal async ValueTask<RequestLine> ReadVersionAsync(CancellationToken cancellationToken) {
+	internal async ValueTask<RequestLine> ReadRequestLineAsync(CancellationToken cancellationToken) {
 		string text = await this.ReadLineAsync(cancellationToken);
 		if (string.IsNullOrEmpty(text)) {
 			return default;
@@ -28,11 +28,11 @@ sealed class HttpClientStream : PayloadReader {
 		outcome.Version = version;
 		return outcome;
 	}
-	internal async ValueTask SendRequestAsync(HttpResponse request, CancellationToken cancellationToken) {
+	internal async ValueTask WriteResponseAsync(HttpResponse response, CancellationToken cancellationToken) {
 		RecordWriter writer = new RecordWriter();
-		// The first line goes into the writer before WriteMessageAsync writes the rest of the request through
+		// The first line goes into the writer before WriteMessageAsync writes the rest of the response through
 		// it.
-		writer.WriteVersion(request.GetFormatVersion(), request.StatusCode, request.GetMessage());
-		await this.WriteMessageAsync((BufferedContent)request, writer, cancellationToken);
+		writer.WriteVersion(response.GetFormatVersion(), response.StatusCode, response.GetMessage());
+		await this.WriteMessageAsync(response, writer, cancellationToken);
 	}
 }

@@ -18,19 +18,19 @@ public sealed partial class ProxyServer : IDisposable
 
         internal async Task<bool> ProcessResponseAsync(TcpServerConnection response)
         {
-            Connection.GetContext().AttachContext(response);
+            Connection.GetExchange().SetConnection(response);
             // The timestamp is written before branching, so both outcomes below see it recorded.
-            Connection.GetLastSeenTimes()[StringTable.GetString(928524091)] = DateTime.UtcNow;
+            Connection.GetTimeLine()[StringTable.GetString(928524091)] = DateTime.UtcNow;
             // When IsWebSocketUpgrade() holds, the response is handed to HandleWebSocketAsync and false tells the
             // caller not to continue; otherwise HandleSessionRequestAsync runs and true is returned.
-            if (Connection.GetContext().GetSettings().IsWebSocketUpgrade())
+            if (Connection.GetExchange().GetRequest().IsWebSocketUpgrade())
             {
                 // State is optional, so it is only signalled when present.
-                if (Connection.GetContext().State != null)
+                if (Connection.GetExchange().State != null)
                 {
-                    Connection.GetContext().State.SetTunnelKind((TunnelKind)2);
+                    Connection.GetExchange().State.SetTunnelKind((TunnelKind)2);
                 }
-                await Owner.HandleWebSocketAsync(Connection, Connection.GetPeerRegistry(), response, TokenSource, Token);
+                await Owner.HandleWebSocketAsync(Connection, Connection.GetClientStream(), response, TokenSource, Token);
                 return false;
             }
             await Owner.HandleSessionRequestAsync(Connection);
@@ -96,17 +96,17 @@ public sealed partial class ProxyServer : IDisposable
         private async Task SendAsync()
         {
             CancellationToken token = Session.cancellationSource.Token;
-            HttpRequest content = Session.GetContext().GetSettings();
-            // The body is built before LoginAsync runs, so it reflects the content as it stood before
+            HttpRequest content = Session.GetExchange().GetRequest();
+            // The body is built before SendRequestAsync runs, so it reflects the content as it stood before
             // that call.
             byte[] body = content.BuildBody();
-            await Session.GetContext().LoginAsync(Client.IsContinueEnabled(), Session.IsTransparent(), token);
+            await Session.GetExchange().SendRequestAsync(Client.IsContinueEnabled(), Session.IsTransparent(), token);
             // The status line and headers are written only when IsExpectationSucceeded() holds, and always before any
             // body bytes.
             if (content.IsExpectationSucceeded())
             {
-                HttpClientStream credentials = Session.GetPeerRegistry();
-                HttpResponse header = Session.GetContext().GetResponseInfo();
+                HttpClientStream credentials = Session.GetClientStream();
+                HttpResponse header = Session.GetExchange().GetResponse();
                 RecordWriter writer = new RecordWriter();
                 writer.WriteVersion(header.GetFormatVersion(), header.StatusCode, header.GetMessage());
                 writer.WriteEntries(header.Headers(), true, null, null);
@@ -117,16 +117,16 @@ public sealed partial class ProxyServer : IDisposable
             {
                 if (content.IsPrepared())
                 {
-                    await Session.GetContext().GetContext().GetStream().WriteBodyAsync(body, content.IsFormatted(), token);
+                    await Session.GetExchange().GetConnection().GetStream().WriteBodyAsync(body, content.IsFormatted(), token);
                 }
                 else if (!content.IsExpectationFailed())
                 {
-                    await Session.CopyRequestBodyAsync(Session.GetContext().GetContext().GetStream(), default(ReconnectMode), token);
+                    await Session.CopyRequestBodyAsync(Session.GetExchange().GetConnection().GetStream(), default(ReconnectMode), token);
                 }
             }
             // Recorded after all writes have been awaited, so it marks when sending finished
             // rather than when it started.
-            Session.GetLastSeenTimes()[StringTable.GetString(928523771)] = DateTime.UtcNow;
+            Session.GetTimeLine()[StringTable.GetString(928523771)] = DateTime.UtcNow;
             await Client.HandleResponseAsync(Session);
         }
 

@@ -13,21 +13,21 @@ public sealed partial class ProxyServer : IDisposable
     private async Task HandleResponseAsync(SessionEventArgs request)
     {
         CancellationToken cancellationToken = request.cancellationSource.Token;
-        await request.GetContext().SyncAsync(cancellationToken);
+        await request.GetExchange().ReceiveResponseAsync(cancellationToken);
         // A 100 status is only an interim reply, so the request is sent on and the next head read
         // in its place; only one such reply is skipped.
-        if (request.GetContext().GetResponseInfo().StatusCode == 100)
+        if (request.GetExchange().GetResponse().StatusCode == 100)
         {
             await request.ClearResponseAsync(cancellationToken);
-            await request.GetContext().SyncAsync(cancellationToken);
+            await request.GetExchange().ReceiveResponseAsync(cancellationToken);
         }
 
         // This timestamp is set after any interim reply is passed, so it marks the arrival of the
         // final response.
-        request.GetLastSeenTimes()[StringTable.las(928523656)] = DateTime.UtcNow;
-        HttpResponse headers = request.GetContext().GetResponseInfo();
+        request.GetTimeLine()[StringTable.las(928523656)] = DateTime.UtcNow;
+        HttpResponse headers = request.GetExchange().GetResponse();
         request.SetReRequest(false);
-        if (request.IsConnected())
+        if (request.IsWinAuthEnabled())
         {
             if (headers.StatusCode == 401)
             {
@@ -35,7 +35,7 @@ public sealed partial class ProxyServer : IDisposable
             }
             else
             {
-                WindowsAuthenticator.Invalidate(request.GetContext().GetEntries());
+                WindowsAuthenticator.Invalidate(request.GetExchange().GetEntries());
             }
         }
 
@@ -46,12 +46,12 @@ public sealed partial class ProxyServer : IDisposable
         }
 
         // The headers are read again because the calls above can replace the response.
-        headers = request.GetContext().GetResponseInfo();
-        HttpClientStream credentials = request.GetPeerRegistry();
+        headers = request.GetExchange().GetResponse();
+        HttpClientStream credentials = request.GetClientStream();
         if (headers.IsTransferred())
         {
-            await credentials.SendRequestAsync(headers, cancellationToken);
-            if (request.GetContext().HasContext() && !request.GetContext().CloseServerConnection)
+            await credentials.WriteResponseAsync(headers, cancellationToken);
+            if (request.GetExchange().HasConnection() && !request.GetExchange().CloseServerConnection)
             {
                 await request.SyphonOutBodyAsync(false, cancellationToken);
             }
@@ -62,16 +62,16 @@ public sealed partial class ProxyServer : IDisposable
 
         if (request.IsReRequest())
         {
-            if (request.GetContext().HasContext())
+            if (request.GetExchange().HasConnection())
             {
-                await GetConnectionFactory().ReleaseAsync(request.GetContext().GetContext(), false);
+                await GetConnectionFactory().ReleaseAsync(request.GetExchange().GetConnection(), false);
             }
 
             await request.ClearResponseAsync(cancellationToken);
-            RetryResult result = await HandleSessionRequestAsync(request, null, request.GetPeer().GetNegotiatedProtocol(), cancellationToken, request.cancellationSource);
+            RetryResult result = await HandleSessionRequestAsync(request, null, request.GetClientConnection().GetNegotiatedProtocol(), cancellationToken, request.cancellationSource);
             if (result.GetLatestConnection() != null)
             {
-                request.GetContext().AttachContext(result.GetLatestConnection());
+                request.GetExchange().SetConnection(result.GetLatestConnection());
             }
 
             return;
@@ -83,7 +83,7 @@ public sealed partial class ProxyServer : IDisposable
             headers.Headers().MoveValue();
         }
 
-        await credentials.SendRequestAsync(headers, cancellationToken);
+        await credentials.WriteResponseAsync(headers, cancellationToken);
         if (headers.IsCompleted())
         {
             if (headers.IsSynced())
@@ -92,7 +92,7 @@ public sealed partial class ProxyServer : IDisposable
             }
             else
             {
-                HttpServerStream handler = request.GetContext().GetContext().GetStream();
+                HttpServerStream handler = request.GetExchange().GetConnection().GetStream();
                 await handler.CopyBodyAsync(headers, false, credentials, ReconnectMode.None, false, request, cancellationToken);
             }
 
@@ -100,6 +100,6 @@ public sealed partial class ProxyServer : IDisposable
         }
 
         // Written last, after the body has been forwarded or reconnect handling is done.
-        request.GetLastSeenTimes()[StringTable.las(928523664)] = DateTime.UtcNow;
+        request.GetTimeLine()[StringTable.las(928523664)] = DateTime.UtcNow;
     }
 }

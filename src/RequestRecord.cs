@@ -80,8 +80,8 @@ public sealed class RequestRecord : NetworkData
 	{
 		try
 		{
-			HttpRequest url = session.GetContext().GetSettings();
-			HttpResponse response = session.GetContext().GetResponseInfo();
+			HttpRequest url = session.GetExchange().GetRequest();
+			HttpResponse response = session.GetExchange().GetResponse();
 			// A missing response yields status code zero, which keeps the status text on its
 			// fallback value.
 			int statusCode = ((response != null) ? response.StatusCode : 0);
@@ -115,7 +115,7 @@ public sealed class RequestRecord : NetworkData
 			}
 			base.Size = size;
 			base.Path = url.GetUri().PathAndQuery;
-			HttpClient = session.GetContext();
+			HttpClient = session.GetExchange();
 			// The body is fetched only for a matching request content type and when the response
 			// reports the extra condition; both awaits must finish before the request bytes are
 			// handed back.

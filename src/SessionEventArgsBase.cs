@@ -7,12 +7,12 @@ using System.Threading;
 #nullable enable
 
 /// <summary>
-/// Base for socket connections. It exposes peer and session details, raises traffic events, and
+/// Base for proxy sessions. It exposes client and server connection details, raises traffic events, and
 /// routes handler failures to an optional error callback instead of throwing.
 /// </summary>
 public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
 {
-        protected readonly IBufferPool transport;
+        protected readonly IBufferPool bufferPool;
 
         internal readonly CancellationTokenSource cancellationSource;
 
@@ -20,16 +20,16 @@ public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
 
         private bool disposed;
 
-        private bool connected;
+        private bool winAuthEnabled;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private readonly HttpClientStream peerRegistry;
+        private readonly HttpClientStream clientStream;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private readonly Dictionary<string, DateTime> lastSeenTimes;
+        private readonly Dictionary<string, DateTime> timeLine;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private readonly HttpClientHandle context;
+        private readonly HttpClientHandle exchange;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private IExternalProxy? configuration;
@@ -38,21 +38,21 @@ public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
         private IExternalProxy? credentials;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private readonly ProxyEndPoint state;
+        private readonly ProxyEndPoint endPoint;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private Exception? lastError;
 
-    private protected SessionEventArgsBase(ProxyServer server, ProxyEndPoint state, HttpClientStream peerRegistry, ConnectRequest? target, HttpRequest request, CancellationTokenSource cancellationSource) : base(server, peerRegistry.GetConnectionInfo())
+    private protected SessionEventArgsBase(ProxyServer server, ProxyEndPoint endPoint, HttpClientStream clientStream, ConnectRequest? target, HttpRequest request, CancellationTokenSource cancellationSource) : base(server, clientStream.GetConnectionInfo())
     {
-        transport = server.GetBufferPool();
+        bufferPool = server.GetBufferPool();
         errorCallback = server.ErrorHandler;
         this.cancellationSource = cancellationSource;
-        this.peerRegistry = peerRegistry;
-        lastSeenTimes = new Dictionary<string, DateTime>();
+        this.clientStream = clientStream;
+        timeLine = new Dictionary<string, DateTime>();
         // Nothing reads the client's process id, so it is not looked up.
-        context = new HttpClientHandle(target, request, new Lazy<int>(() => -1));
-        this.state = state;
+        exchange = new HttpClientHandle(target, request, new Lazy<int>(() => -1));
+        this.endPoint = endPoint;
     }
 
     private static bool IsSupportedPlatform()
@@ -60,86 +60,86 @@ public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
         return PlatformDetector.IsWindows();
     }
 
-    internal TcpServerConnection GetSessionInfo()
+    internal TcpServerConnection GetServerConnection()
     {
-        return GetContext().GetContext();
+        return GetExchange().GetConnection();
     }
 
-    internal TcpClientConnection GetPeer()
+    internal TcpClientConnection GetClientConnection()
     {
-        return GetPeerRegistry().GetConnectionInfo();
+        return GetClientStream().GetConnectionInfo();
     }
 
-    internal HttpClientStream GetPeerRegistry()
+    internal HttpClientStream GetClientStream()
     {
-        return peerRegistry;
+        return clientStream;
     }
 
     public Guid GetPeerId()
     {
-        return GetPeer().Id;
+        return GetClientConnection().Id;
     }
 
     public Guid GetSessionId()
     {
         // When the context reports no session, Guid.Empty is returned rather than reading session
         // info.
-        if (GetContext().HasContext())
+        if (GetExchange().HasConnection())
         {
-            return GetSessionInfo().Id;
+            return GetServerConnection().Id;
         }
 
         return Guid.Empty;
     }
 
-    public Dictionary<string, DateTime> GetLastSeenTimes()
+    public Dictionary<string, DateTime> GetTimeLine()
     {
-        return lastSeenTimes;
+        return timeLine;
     }
 
     public object? UserData
     {
         get
         {
-            return GetContext().UserData;
+            return GetExchange().UserData;
         }
 
         set
         {
-            GetContext().UserData = value;
+            GetExchange().UserData = value;
         }
     }
 
-    public bool IsConnected()
+    public bool IsWinAuthEnabled()
     {
-        return connected;
+        return winAuthEnabled;
     }
 
-    public void SetConnected(bool value)
+    public void SetWinAuthEnabled(bool value)
     {
-        // Only switching to connected is platform-checked; clearing the flag is always allowed, so
-        // a connection can still be marked down anywhere.
+        // Only turning Windows authentication on is platform-checked; turning it off is always allowed,
+        // on any platform.
         if (value && !IsSupportedPlatform())
         {
             throw new Exception(StringTable.las(928634893));
         }
 
-        connected = value;
+        winAuthEnabled = value;
     }
 
-    public bool IsReady()
+    public bool IsHttps()
     {
-        return GetContext().GetSettings().IsSecure();
+        return GetExchange().GetRequest().IsSecure();
     }
 
     public IPEndPoint? GetLocalEndPoint()
     {
-        return (IPEndPoint?)GetPeer().LocalEndPoint;
+        return (IPEndPoint?)GetClientConnection().LocalEndPoint;
     }
 
     public IPEndPoint? GetRemoteEndPoint()
     {
-        return (IPEndPoint?)GetPeer().RemoteEndPoint;
+        return (IPEndPoint?)GetClientConnection().RemoteEndPoint;
     }
 
     /// <summary>
@@ -150,14 +150,14 @@ public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
         return GetRemoteEndPoint();
     }
 
-    public HttpClientHandle GetContext()
+    public HttpClientHandle GetExchange()
     {
-        return context;
+        return exchange;
     }
 
     public HttpClientHandle GetContextAccess()
     {
-        return GetContext();
+        return GetExchange();
     }
 
     public IExternalProxy? Configuration
@@ -186,24 +186,24 @@ public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
         }
     }
 
-    public ProxyEndPoint GetState()
+    public ProxyEndPoint GetEndPoint()
     {
-        return state;
+        return endPoint;
     }
 
-    public ProxyEndPoint GetStateOrDefault()
+    public ProxyEndPoint GetEndPointOrDefault()
     {
-        return GetState();
+        return GetEndPoint();
     }
 
     public bool IsTransparent()
     {
-        return GetState() is TransparentEndPoint;
+        return GetEndPoint() is TransparentEndPoint;
     }
 
     public bool IsSocks()
     {
-        return GetState() is SocksEndPoint;
+        return GetEndPoint() is SocksEndPoint;
     }
 
     public Exception? LastError
@@ -247,7 +247,7 @@ public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
         if (disposing)
         {
             Credentials = null;
-            GetContext().Reset();
+            GetExchange().Reset();
         }
 
         // Event subscribers and the last error are dropped on every path, so no handler outlives

@@ -13,10 +13,10 @@ internal sealed class TcpServerConnection : IDisposable
 {
     private bool disposed;
     /// <summary>
-    /// Marked active when the connection is built, and inactive only after disposal.
+    /// Counts this connection from when it is built until after disposal.
     /// </summary>
-    private readonly ProxyServer refresher;
-    private IExternalProxy? remoteCertificate;
+    private readonly ProxyServer server;
+    private IExternalProxy? upstreamProxy;
     private string host;
     private int port;
     private bool secure;
@@ -36,34 +36,34 @@ internal sealed class TcpServerConnection : IDisposable
     /// </summary>
     private Version protocolVersion = HttpHeader.GetDefaultVersion();
 
-    internal TcpServerConnection(ProxyServer refresher, Socket socket, HttpServerStream stream, string host, int port, bool secure, SslApplicationProtocol alpnProtocol, Version protocolVersion, IExternalProxy? remoteCertificate, IPEndPoint? remoteEndPoint, string name)
+    internal TcpServerConnection(ProxyServer server, Socket socket, HttpServerStream stream, string host, int port, bool secure, SslApplicationProtocol alpnProtocol, Version protocolVersion, IExternalProxy? upstreamProxy, IPEndPoint? remoteEndPoint, string name)
     {
         this.socket = socket;
         SetCreatedUtc(DateTime.UtcNow);
-        this.refresher = refresher;
-        // The refresher stays active until the delayed cleanup in DisposeCore runs.
-        GetRefresher().SetActive(true);
+        this.server = server;
+        // The server counts this connection until the delayed cleanup in DisposeCore runs.
+        GetServer().UpdateServerConnectionCount(true);
         this.stream = stream;
         SetHost(host);
         SetPort(port);
         SetSecure(secure);
         SetAlpnProtocol(alpnProtocol);
         SetProtocolVersion(protocolVersion);
-        RemoteCertificate = remoteCertificate;
+        UpstreamProxy = upstreamProxy;
         RemoteEndPoint = remoteEndPoint;
         SetName(name);
     }
 
     public Guid Id => id;
 
-    private ProxyServer GetRefresher() => refresher;
+    private ProxyServer GetServer() => server;
 
     internal bool IsConnected() => GetStream().IsAlive();
 
-    internal IExternalProxy? RemoteCertificate
+    internal IExternalProxy? UpstreamProxy
     {
-        get => remoteCertificate;
-        set => remoteCertificate = value;
+        get => upstreamProxy;
+        set => upstreamProxy = value;
     }
 
     internal string GetHost() => host;
@@ -152,8 +152,8 @@ internal sealed class TcpServerConnection : IDisposable
         Task.Run(async () =>
         {
             await Task.Delay(1000);
-            GetRefresher().SetActive(false);
-            // When disposing is false, the refresher is deactivated but the stream and socket are
+            GetServer().UpdateServerConnectionCount(false);
+            // When disposing is false, the server stops counting it but the stream and socket are
             // left untouched.
             if (disposing)
             {

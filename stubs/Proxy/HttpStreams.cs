@@ -293,7 +293,7 @@ internal class PayloadReader : Stream, IAsyncPacketReader, IAsyncByteSink, ByteS
     {
         long length = isRequest
             ? BodyFraming.GetRequestLength((HttpRequest)message)
-            : BodyFraming.GetResponseLength((HttpResponse)message, session.GetContext().GetSettings().GetMethod());
+            : BodyFraming.GetResponseLength((HttpResponse)message, session.GetExchange().GetRequest().GetMethod());
         if (length == 0)
         {
             return Task.CompletedTask;

@@ -51,9 +51,9 @@ public sealed partial class ProxyServer
     /// <summary>Nothing in the program has the proxy answer "Expect: 100-continue" itself.</summary>
     internal bool IsContinueEnabled() => false;
 
-    internal void SetActive(bool active)
+    internal void UpdateServerConnectionCount(bool increment)
     {
-        if (active)
+        if (increment)
         {
             Interlocked.Increment(ref serverConnectionCount);
         }
@@ -219,7 +219,7 @@ public sealed partial class ProxyServer
         bool isHttps = false;
         if (await HttpParsingHelpers.ReadMethodAsync(clientStream, bufferPool, token) == Connection.Connect)
         {
-            RequestLine line = await clientStream.ReadVersionAsync(token);
+            RequestLine line = await clientStream.ReadRequestLineAsync(token);
             ConnectRequest connect = new ConnectRequest();
             connect.SetMethod(line.GetMethod()!);
             connect.SetPath(line.GetRequestUri());
@@ -231,7 +231,7 @@ public sealed partial class ProxyServer
             HttpResponse established = new HttpResponse { StatusCode = 200 };
             established.SetMessage("Connection established");
             established.SetFormatVersion(line.Version);
-            await clientStream.SendRequestAsync(established, token);
+            await clientStream.WriteResponseAsync(established, token);
 
             authority = connect.GetPathText();
             bool isClientHello = await TlsHelloReader.ReadChunkAsync(clientStream, bufferPool, token) != null;
@@ -284,10 +284,10 @@ public sealed partial class ProxyServer
     private async Task HandleRequestsAsync(ProxyEndPoint endPoint, HttpClientStream clientStream, CancellationTokenSource cancellationSource, TunnelConnectSessionEventArgs? connectArgs, bool isHttps, string? defaultAuthority)
     {
         CancellationToken token = cancellationSource.Token;
-        ConnectRequest? connect = connectArgs?.GetContext().State;
+        ConnectRequest? connect = connectArgs?.GetExchange().State;
         while (true)
         {
-            RequestLine line = await clientStream.ReadVersionAsync(token);
+            RequestLine line = await clientStream.ReadRequestLineAsync(token);
             if (line.GetMethod() == null)
             {
                 return;
@@ -308,9 +308,9 @@ public sealed partial class ProxyServer
             }
             finally
             {
-                if (session.GetContext().HasContext())
+                if (session.GetExchange().HasConnection())
                 {
-                    await connectionFactory.ReleaseAsync(session.GetContext().GetContext(), true);
+                    await connectionFactory.ReleaseAsync(session.GetExchange().GetConnection(), true);
                 }
             }
             if (!keepAlive)
@@ -323,19 +323,19 @@ public sealed partial class ProxyServer
     /// <summary>One request: the before-request event, then an answer of a handler's own or the server's.</summary>
     private async Task<bool> HandleExchangeAsync(SessionEventArgs session, HttpClientStream clientStream, CancellationToken token)
     {
-        HttpRequest request = session.GetContext().GetSettings();
+        HttpRequest request = session.GetExchange().GetRequest();
         if (BeforeRequest != null)
         {
             await RequestDispatcher.InvokeAsync(BeforeRequest, this, session, ErrorHandler);
         }
-        HttpResponse response = session.GetContext().GetResponseInfo();
+        HttpResponse response = session.GetExchange().GetResponse();
         if (!response.IsTransferred() && IsOwnAddress(request.GetUri()))
         {
             // Sent on, a request to the proxy's own address would come back to it without end.
             NamedItemCollection headers = new NamedItemCollection();
             headers.Add(new HttpHeader("Content-Length", "0"));
             session.SendResponse(HttpStatusCode.NotFound, Array.Empty<byte>(), headers, false);
-            response = session.GetContext().GetResponseInfo();
+            response = session.GetExchange().GetResponse();
         }
         if (response.IsTransferred())
         {
@@ -347,19 +347,19 @@ public sealed partial class ProxyServer
         }
 
         request.SetTransferred(true);
-        await HandleSessionRequestAsync(session, null, session.GetPeer().GetNegotiatedProtocol(), token, session.cancellationSource);
+        await HandleSessionRequestAsync(session, null, session.GetClientConnection().GetNegotiatedProtocol(), token, session.cancellationSource);
         if (request.IsWebSocketUpgrade())
         {
             return false;
         }
 
-        response = session.GetContext().GetResponseInfo();
+        response = session.GetExchange().GetResponse();
         long length = BodyFraming.GetResponseLength(response, request.GetMethod());
         if (!response.IsCloned() && !response.IsPrepared())
         {
             // HandleResponseAsync relays a body only when the response says it has one, which it
             // reads from hidden header names; here the body is relayed as the protocol delimits it.
-            await session.GetContext().GetContext().GetStream().CopyBodyAsync(response, false, clientStream, ReconnectMode.None, false, session, token);
+            await session.GetExchange().GetConnection().GetStream().CopyBodyAsync(response, false, clientStream, ReconnectMode.None, false, session, token);
             response.SetCloned(true);
         }
         await ConnectOnceAsync(session);
@@ -423,12 +423,12 @@ public sealed partial class ProxyServer
     /// <summary>Passes a WebSocket upgrade on, then relays both directions as they are.</summary>
     private async Task HandleWebSocketAsync(SessionEventArgs session, HttpClientStream clientStream, TcpServerConnection serverConnection, CancellationTokenSource tokenSource, CancellationToken token)
     {
-        HttpClientHandle exchange = session.GetContext();
-        await exchange.LoginAsync(false, session.IsTransparent(), token);
-        await exchange.SyncAsync(token);
+        HttpClientHandle exchange = session.GetExchange();
+        await exchange.SendRequestAsync(false, session.IsTransparent(), token);
+        await exchange.ReceiveResponseAsync(token);
         await RaiseBeforeResponseAsync(session);
-        HttpResponse response = exchange.GetResponseInfo();
-        await clientStream.SendRequestAsync(response, token);
+        HttpResponse response = exchange.GetResponse();
+        await clientStream.WriteResponseAsync(response, token);
         if (response.StatusCode == (int)HttpStatusCode.SwitchingProtocols)
         {
             await StreamRelay.CopyStreamsAsync(clientStream, serverConnection.GetStream(), bufferPool, null, null, tokenSource, ErrorHandler);
@@ -469,7 +469,7 @@ internal sealed class ServerConnectionFactory
 {
     internal async Task<TcpServerConnection> GetServerConnectionAsync(ProxyServer server, SessionEventArgs session, bool isConnect, List<SslApplicationProtocol>? protocols, bool noCache, CancellationToken token)
     {
-        HttpRequest request = session.GetContext().GetSettings();
+        HttpRequest request = session.GetExchange().GetRequest();
         Uri uri = request.GetUri();
         bool secure = uri.Scheme == Uri.UriSchemeHttps;
         Socket socket = new Socket(SocketType.Stream, ProtocolType.Tcp);

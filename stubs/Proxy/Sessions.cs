@@ -185,37 +185,37 @@ public sealed class SessionEventArgs : SessionEventArgsBase
     internal async Task ClearResponseAsync(CancellationToken cancellationToken)
     {
         await SyphonOutBodyAsync(false, cancellationToken);
-        GetContext().SetResponseInfo(new HttpResponse());
+        GetExchange().SetResponse(new HttpResponse());
     }
 
     /// <summary>Reads a body that is neither read nor relayed yet and drops it.</summary>
     internal async Task SyphonOutBodyAsync(bool isRequest, CancellationToken cancellationToken)
     {
-        HttpClientHandle exchange = GetContext();
-        BufferedContent message = isRequest ? exchange.GetSettings() : exchange.GetResponseInfo();
-        if (message.IsPrepared() || message.IsCloned() || (!isRequest && !exchange.HasContext()))
+        HttpClientHandle exchange = GetExchange();
+        BufferedContent message = isRequest ? exchange.GetRequest() : exchange.GetResponse();
+        if (message.IsPrepared() || message.IsCloned() || (!isRequest && !exchange.HasConnection()))
         {
             return;
         }
-        PayloadReader reader = isRequest ? GetPeerRegistry() : exchange.GetContext().GetStream();
+        PayloadReader reader = isRequest ? GetClientStream() : exchange.GetConnection().GetStream();
         await reader.CopyBodyAsync(message, false, new PayloadReader.BodySink(Stream.Null), ReconnectMode.None, isRequest, this, cancellationToken);
         message.SetCloned(true);
     }
 
     internal async Task CopyRequestBodyAsync(IAsyncByteSink writer, ReconnectMode mode, CancellationToken cancellationToken)
     {
-        HttpRequest request = GetContext().GetSettings();
-        await GetPeerRegistry().CopyBodyAsync(request, false, writer, mode, true, this, cancellationToken);
+        HttpRequest request = GetExchange().GetRequest();
+        await GetClientStream().CopyBodyAsync(request, false, writer, mode, true, this, cancellationToken);
         request.SetCloned(true);
     }
 
     public async Task<byte[]> GetRequestBody(CancellationToken cancellationToken = default)
     {
-        HttpRequest request = GetContext().GetSettings();
+        HttpRequest request = GetExchange().GetRequest();
         // A body already relayed unread (a response handler asking for it) gives what was kept of it.
         if (!request.IsPrepared() && !request.IsCloned())
         {
-            request.SetBytes(await GetPeerRegistry().ReadBodyAsync(request, true, this, cancellationToken));
+            request.SetBytes(await GetClientStream().ReadBodyAsync(request, true, this, cancellationToken));
             request.SetPrepared(true);
             request.SetCloned(true);
         }
@@ -224,7 +224,7 @@ public sealed class SessionEventArgs : SessionEventArgsBase
 
     public void SetRequestBody(byte[] body)
     {
-        HttpRequest request = GetContext().GetSettings();
+        HttpRequest request = GetExchange().GetRequest();
         // After the request went to the server the body is only kept on the session.
         if (!request.IsTransferred() && !request.IsPrepared() && request.HasContent())
         {
@@ -237,14 +237,14 @@ public sealed class SessionEventArgs : SessionEventArgsBase
     /// <summary>Reads the response body; a Content-Encoding the program knows is undone.</summary>
     public async Task<byte[]> GetResponseBody(CancellationToken cancellationToken = default)
     {
-        HttpResponse response = GetContext().GetResponseInfo();
+        HttpResponse response = GetExchange().GetResponse();
         if (!response.IsPrepared())
         {
             if (response.IsCloned())
             {
                 throw new InvalidOperationException("The response body has already been sent on.");
             }
-            byte[] body = await GetContext().GetContext().GetStream().ReadBodyAsync(response, false, this, cancellationToken);
+            byte[] body = await GetExchange().GetConnection().GetStream().ReadBodyAsync(response, false, this, cancellationToken);
             if (response.FileName != null)
             {
                 using MemoryStream output = new MemoryStream();
@@ -264,7 +264,7 @@ public sealed class SessionEventArgs : SessionEventArgsBase
     public async Task<string> GetResponseBodyAsString(CancellationToken cancellationToken = default)
     {
         await GetResponseBody(cancellationToken);
-        return GetContext().GetResponseInfo().GetText();
+        return GetExchange().GetResponse().GetText();
     }
 
     /// <summary>Answers the client with body and headers of one's own; the server is not asked, or its answer is dropped.</summary>
@@ -274,12 +274,12 @@ public sealed class SessionEventArgs : SessionEventArgsBase
     internal void SendResponse(HttpStatusCode statusCode, byte[] body, NamedItemCollection headers, bool closeServerConnection)
     {
         HttpResponse response = new StatusCodeResponse(statusCode);
-        response.SetFormatVersion(GetContext().GetSettings().GetFormatVersion());
+        response.SetFormatVersion(GetExchange().GetRequest().GetFormatVersion());
         response.Headers().AddRange(headers);
         response.SetBytes(body);
         response.SetPrepared(true);
         response.SetTransferred(true);
-        GetContext().SetResponseInfo(response);
-        GetContext().CloseServerConnection = closeServerConnection;
+        GetExchange().SetResponse(response);
+        GetExchange().CloseServerConnection = closeServerConnection;
     }
 }
