@@ -39,7 +39,7 @@ public sealed partial class HttpClientHandle
 
   internal HttpClientHandle(ConnectRequest? target, HttpRequest request, Lazy<int> counter)
   {
-    this.State = target;
+    this.ConnectRequest = target;
     this.request = request;
     this.SetResponse(new HttpResponse());
     this.SetLazyCounter(counter);
@@ -64,7 +64,7 @@ public sealed partial class HttpClientHandle
 
   public IPEndPoint? RemoteEndPoint { get; set; }
 
-  public ConnectRequest? State { get; }
+  public ConnectRequest? ConnectRequest { get; }
 
   public HttpRequest GetRequest() => this.request;
 
@@ -176,7 +176,7 @@ public sealed partial class HttpClientHandle
     // Clearing the connection makes HasConnection false, and GetConnection then throws until SetConnection
     // runs again.
     this.connection = null;
-    this.State?.ResetIfNotCached();
+    this.ConnectRequest?.ResetIfNotCached();
     this.GetRequest()?.ResetIfNotCached();
     this.GetResponse()?.ResetIfNotCached();
     this.GetEntries().Clear();

@@ -9,31 +9,31 @@ public sealed partial class ProxyServer : IDisposable
     {
         /// <summary>
         /// Reuses the owner's settings for this connection; the false argument and Protocol,
-        /// Enabled and Token pass through unchanged.
+        /// NoCache and Token pass through unchanged.
         /// </summary>
         internal Task<TcpServerConnection> Connect()
         {
-            return Owner.GetConnectionFactory().GetServerConnectionAsync(Owner, Connection, false, Protocol, Enabled, Token);
+            return Owner.GetConnectionFactory().GetServerConnectionAsync(Owner, Session, false, Protocol, NoCache, Token);
         }
 
-        internal async Task<bool> ProcessResponseAsync(TcpServerConnection response)
+        internal async Task<bool> ProcessResponseAsync(TcpServerConnection connection)
         {
-            Connection.GetExchange().SetConnection(response);
+            Session.GetExchange().SetConnection(connection);
             // The timestamp is written before branching, so both outcomes below see it recorded.
-            Connection.GetTimeLine()[StringTable.GetString(928524091)] = DateTime.UtcNow;
+            Session.GetTimeLine()[StringTable.GetString(928524091)] = DateTime.UtcNow;
             // When IsWebSocketUpgrade() holds, the response is handed to HandleWebSocketAsync and false tells the
             // caller not to continue; otherwise HandleSessionRequestAsync runs and true is returned.
-            if (Connection.GetExchange().GetRequest().IsWebSocketUpgrade())
+            if (Session.GetExchange().GetRequest().IsWebSocketUpgrade())
             {
-                // State is optional, so it is only signalled when present.
-                if (Connection.GetExchange().State != null)
+                // The CONNECT request is optional, so it is only signalled when present.
+                if (Session.GetExchange().ConnectRequest != null)
                 {
-                    Connection.GetExchange().State.SetTunnelKind((TunnelKind)2);
+                    Session.GetExchange().ConnectRequest.SetTunnelKind(TunnelKind.WebSocket);
                 }
-                await Owner.HandleWebSocketAsync(Connection, Connection.GetClientStream(), response, TokenSource, Token);
+                await Owner.HandleWebSocketAsync(Session, Session.GetClientStream(), connection, TokenSource, Token);
                 return false;
             }
-            await Owner.HandleSessionRequestAsync(Connection);
+            await Owner.HandleSessionRequestAsync(Session);
             return true;
         }
     }
@@ -57,7 +57,7 @@ public sealed partial class ProxyServer : IDisposable
         public int State;
         public AsyncTaskMethodBuilder Builder;
         public SessionEventArgs Session;
-        public ProxyServer Client;
+        public ProxyServer Server;
         private Task running;
 
         void IAsyncStateMachine.MoveNext()
@@ -100,7 +100,7 @@ public sealed partial class ProxyServer : IDisposable
             // The body is built before SendRequestAsync runs, so it reflects the content as it stood before
             // that call.
             byte[] body = content.BuildBody();
-            await Session.GetExchange().SendRequestAsync(Client.IsContinueEnabled(), Session.IsTransparent(), token);
+            await Session.GetExchange().SendRequestAsync(Server.IsContinueEnabled(), Session.IsTransparent(), token);
             // The status line and headers are written only when IsExpectationSucceeded() holds, and always before any
             // body bytes.
             if (content.IsExpectationSucceeded())
@@ -127,7 +127,7 @@ public sealed partial class ProxyServer : IDisposable
             // Recorded after all writes have been awaited, so it marks when sending finished
             // rather than when it started.
             Session.GetTimeLine()[StringTable.GetString(928523771)] = DateTime.UtcNow;
-            await Client.HandleResponseAsync(Session);
+            await Server.HandleResponseAsync(Session);
         }
 
         /// <summary>

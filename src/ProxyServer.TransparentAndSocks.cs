@@ -5,9 +5,9 @@ using System.Threading.Tasks;
 
 public sealed partial class ProxyServer
 {
-    async Task ConnectOnceAsync(SessionEventArgs request)
+    async Task RaiseAfterResponseAsync(SessionEventArgs session)
     {
-        if (AfterResponse != null) await RequestDispatcher.InvokeAsync(AfterResponse, this, request, ErrorHandler!);
+        if (AfterResponse != null) await RequestDispatcher.InvokeAsync(AfterResponse, this, session, ErrorHandler!);
     }
 
     internal bool HasRequestQueue()
@@ -15,24 +15,23 @@ public sealed partial class ProxyServer
         return requestQueue != null;
     }
 
-    private Task ConnectToPortAsync(TransparentEndPoint target, global::TcpClientConnection context)
+    private Task HandleTransparentClientAsync(TransparentEndPoint endPoint, TcpClientConnection client)
     {
         CancellationTokenSource cancelSource = new CancellationTokenSource();
         CancellationToken cancelToken = cancelSource.Token;
-        return ConnectRelayAsync((TransparentEndPointBase)target, context, target.Port, cancelSource, cancelToken);
+        return ConnectRelayAsync(endPoint, client, endPoint.Port, cancelSource, cancelToken);
     }
 
-    async Task HandshakeAsync(SocksEndPoint request, global::TcpClientConnection context)
+    async Task HandleSocksClientAsync(SocksEndPoint endPoint, TcpClientConnection client)
     {
         CancellationTokenSource cancelSource = new();
         CancellationToken cancelToken = cancelSource.Token;
-        Stream stream = context.GetStream();
+        Stream stream = client.GetStream();
         byte[] buffer = GetBufferPool().GetBytes();
         int port = 0;
         try
         {
-            int readCount = await stream.ReadAsync(buffer, 0, buffer.Length, cancelToken);
-            int received = readCount;
+            int received = await stream.ReadAsync(buffer, 0, buffer.Length, cancelToken);
             // Too short for any greeting, so the connection ends without a reply.
             if (received < 3) return;
             if (buffer[0] == 4)
@@ -75,8 +74,7 @@ public sealed partial class ProxyServer
                 if (chosenMethod == 255) return;
                 if (chosenMethod == 2)
                 {
-                    int authReadCount = await stream.ReadAsync(buffer, 0, buffer.Length, cancelToken);
-                    received = authReadCount;
+                    received = await stream.ReadAsync(buffer, 0, buffer.Length, cancelToken);
                     if (received < 3 || buffer[0] != 1) return;
                     int hostLength = buffer[1];
                     if (received < 3 + hostLength) return;
@@ -87,8 +85,7 @@ public sealed partial class ProxyServer
                     bool authorized = true;
                     if (this.CredentialCheck != null)
                     {
-                        bool allowed = await this.CredentialCheck(null, host, portText);
-                        authorized = allowed;
+                        authorized = await this.CredentialCheck(null, host, portText);
                     }
                     buffer[1] = authorized ? (byte)0 : (byte)1;
                     await stream.WriteAsync(buffer, 0, 2, cancelToken);
@@ -96,8 +93,7 @@ public sealed partial class ProxyServer
                     host = null;
                     portText = null;
                 }
-                int commandReadCount = await stream.ReadAsync(buffer, 0, buffer.Length, cancelToken);
-                received = commandReadCount;
+                received = await stream.ReadAsync(buffer, 0, buffer.Length, cancelToken);
                 if (received < 10 || buffer[1] != 1) return;
                 int addressLength;
                 byte addressType = buffer[3];
@@ -112,7 +108,7 @@ public sealed partial class ProxyServer
                         // For a domain the header, length byte and name come first, so a 11-byte
                         // name puts the port at offset 16.
                         addressLength = buffer[4] + 5;
-                        var address = new HeaderField((ReadOnlyMemory<byte>)buffer.AsMemory(5, (int)buffer[4]));
+                        var address = new HeaderField(buffer.AsMemory(5, buffer[4]));
                         var domain = HeaderEncoding.ToText(address);
                         break;
                     case 4:
@@ -142,6 +138,6 @@ public sealed partial class ProxyServer
             // touched after this.
             GetBufferPool().SetBytes(buffer);
         }
-        await ConnectRelayAsync((TransparentEndPointBase)request, context, port, cancelSource, cancelToken);
+        await ConnectRelayAsync(endPoint, client, port, cancelSource, cancelToken);
     }
 }

@@ -40,7 +40,6 @@ internal sealed class StreamRelay
               CancellationTokenSource cancellation,
               ErrorCallback? onError)
     {
-        Task on = CopyBothWaysAsync(streamA, streamB, buffer, progressAtoB, progressBtoA, cancellation);
-        return on;
+        return CopyBothWaysAsync(streamA, streamB, buffer, progressAtoB, progressBtoA, cancellation);
     }
 }

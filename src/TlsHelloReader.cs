@@ -12,7 +12,7 @@ internal sealed class TlsHelloReader
     /// <summary>
     /// 读取客户端Hello，无法识别时返回null
     /// </summary>
-    public static async Task<ClientHelloInfo?> ReadChunkAsync(ByteSource source, IBufferPool options, CancellationToken token)
+    public static async Task<ClientHelloInfo?> ReadClientHelloAsync(ByteSource source, IBufferPool bufferPool, CancellationToken token)
     {
         int recordType = await source.PeekByteAsync(0, token);
         if (recordType == -1)
@@ -140,16 +140,15 @@ internal sealed class TlsHelloReader
     /// <summary>
     /// 是否能读取到服务端Hello
     /// </summary>
-    public static async Task<bool> HasPageAsync(ByteSource source, IBufferPool options, CancellationToken token)
+    public static async Task<bool> IsServerHelloAsync(ByteSource source, IBufferPool bufferPool, CancellationToken token)
     {
-        var page = await ReadPageAsync(source, options, token);
-        return page != null;
+        return await ReadServerHelloAsync(source, bufferPool, token) != null;
     }
 
     /// <summary>
     /// 读取服务端Hello，无法识别时返回null
     /// </summary>
-    public static async Task<ServerHelloInfo?> ReadPageAsync(ByteSource source, IBufferPool options, CancellationToken token)
+    public static async Task<ServerHelloInfo?> ReadServerHelloAsync(ByteSource source, IBufferPool bufferPool, CancellationToken token)
     {
         int recordType = await source.PeekByteAsync(0, token);
         if (recordType == -1)

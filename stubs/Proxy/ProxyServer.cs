@@ -192,10 +192,10 @@ public sealed partial class ProxyServer
                     await HandleExplicitClientAsync(explicitEndPoint, client, stopToken);
                     break;
                 case TransparentEndPoint transparentEndPoint:
-                    await ConnectToPortAsync(transparentEndPoint, client);
+                    await HandleTransparentClientAsync(transparentEndPoint, client);
                     break;
                 case SocksEndPoint socksEndPoint:
-                    await HandshakeAsync(socksEndPoint, client);
+                    await HandleSocksClientAsync(socksEndPoint, client);
                     break;
             }
         }
@@ -234,7 +234,7 @@ public sealed partial class ProxyServer
             await clientStream.WriteResponseAsync(established, token);
 
             authority = connect.GetPathText();
-            bool isClientHello = await TlsHelloReader.ReadChunkAsync(clientStream, bufferPool, token) != null;
+            bool isClientHello = await TlsHelloReader.ReadClientHelloAsync(clientStream, bufferPool, token) != null;
             await endPoint.RaiseBeforeTunnelConnectResponseAsync(this, connectArgs, ErrorHandler, isClientHello);
             if (isClientHello)
             {
@@ -253,7 +253,7 @@ public sealed partial class ProxyServer
     private async Task ConnectRelayAsync(TransparentEndPointBase endPoint, TcpClientConnection client, int port, CancellationTokenSource cancellationSource, CancellationToken token)
     {
         HttpClientStream clientStream = new HttpClientStream(this, client, client.GetStream(), bufferPool, token);
-        ClientHelloInfo? hello = await TlsHelloReader.ReadChunkAsync(clientStream, bufferPool, token);
+        ClientHelloInfo? hello = await TlsHelloReader.ReadClientHelloAsync(clientStream, bufferPool, token);
         string host = hello?.GetServerName() ?? ((IPEndPoint)client.LocalEndPoint!).Address.ToString();
         if (hello != null)
         {
@@ -284,7 +284,7 @@ public sealed partial class ProxyServer
     private async Task HandleRequestsAsync(ProxyEndPoint endPoint, HttpClientStream clientStream, CancellationTokenSource cancellationSource, TunnelConnectSessionEventArgs? connectArgs, bool isHttps, string? defaultAuthority)
     {
         CancellationToken token = cancellationSource.Token;
-        ConnectRequest? connect = connectArgs?.GetExchange().State;
+        ConnectRequest? connect = connectArgs?.GetExchange().ConnectRequest;
         while (true)
         {
             RequestLine line = await clientStream.ReadRequestLineAsync(token);
@@ -342,7 +342,7 @@ public sealed partial class ProxyServer
             // A handler, or the check above, answered; the request body is not sent on and the connection ends after.
             await session.SyphonOutBodyAsync(true, token);
             await HandleResponseAsync(session);
-            await ConnectOnceAsync(session);
+            await RaiseAfterResponseAsync(session);
             return false;
         }
 
@@ -362,7 +362,7 @@ public sealed partial class ProxyServer
             await session.GetExchange().GetConnection().GetStream().CopyBodyAsync(response, false, clientStream, ReconnectMode.None, false, session, token);
             response.SetCloned(true);
         }
-        await ConnectOnceAsync(session);
+        await RaiseAfterResponseAsync(session);
         return length != BodyFraming.UntilClose && !response.IsPrepared() && !BodyFraming.AsksToClose(request) && !BodyFraming.AsksToClose(response);
     }
 
@@ -389,7 +389,7 @@ public sealed partial class ProxyServer
             State = -1,
             Builder = AsyncTaskMethodBuilder.Create(),
             Session = session,
-            Client = this,
+            Server = this,
         };
         machine.Builder.Start(ref machine);
         return machine.Builder.Task;
@@ -401,9 +401,9 @@ public sealed partial class ProxyServer
         ConnectionAttempt attempt = new ConnectionAttempt
         {
             Owner = this,
-            Connection = session,
+            Session = session,
             Protocol = protocol == default ? null : new List<SslApplicationProtocol> { protocol },
-            Enabled = false,
+            NoCache = false,
             Token = token,
             TokenSource = tokenSource,
         };
@@ -444,9 +444,9 @@ public sealed partial class ProxyServer
     private sealed partial class ConnectionAttempt
     {
         internal ProxyServer Owner = null!;
-        internal SessionEventArgs Connection = null!;
+        internal SessionEventArgs Session = null!;
         internal List<SslApplicationProtocol>? Protocol;
-        internal bool Enabled;
+        internal bool NoCache;
         internal CancellationToken Token;
         internal CancellationTokenSource TokenSource = null!;
     }
