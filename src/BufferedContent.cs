@@ -21,7 +21,7 @@ public abstract class BufferedContent {
     private long sizeHint;
     private bool encoded;
     private bool cached;
-    private bool prepared;
+    private bool bodyRead;
     private bool transferred;
     private bool cloned;
     private bool synced;
@@ -101,12 +101,12 @@ public abstract class BufferedContent {
     /// <summary>
     /// A negative length removes the header under both keys. A non-negative length is written under ConfigKeys.Known05
     /// once the format version reaches HttpHeader.GetLegacyVersion(), otherwise under ConfigKeys.Known04, and then
-    /// clears the formatted flag.
+    /// clears the chunked flag.
     /// </summary>
     public void SetContentLength(long length) {
         if (length >= 0L) {
             Headers().SetValue(GetFormatVersion() >= HttpHeader.GetLegacyVersion() ? ConfigKeys.Known05 : ConfigKeys.Known04, length.ToString());
-            SetFormatted(false);
+            SetChunked(false);
         } else {
             Headers().Remove(ConfigKeys.Known04);
             Headers().Remove(ConfigKeys.Known05);
@@ -133,16 +133,16 @@ public abstract class BufferedContent {
         }
     }
 
-    public bool IsFormatted() {
+    public bool IsChunked() {
         string? value = Headers().GetValue(ConfigKeys.Known26);
         return value != null && ByteFormatter.ContainsIgnoreCase(value, ConfigKeys.Known27.Value);
     }
 
     /// <summary>
-    /// Turning the flag on also removes the length header, since a formatted body has no fixed
+    /// Turning the flag on also removes the length header, since a chunked body has no fixed
     /// length; turning it off leaves the length header untouched.
     /// </summary>
-    public void SetFormatted(bool value) {
+    public void SetChunked(bool value) {
         if (value) {
             Headers().SetValue(ConfigKeys.Known26, ConfigKeys.Known27);
             SetContentLength(-1L);
@@ -175,12 +175,12 @@ public abstract class BufferedContent {
         return cachedText;
     }
 
-    public bool IsPrepared() {
-        return prepared;
+    public bool IsBodyRead() {
+        return bodyRead;
     }
 
-    internal void SetPrepared(bool value) {
-        prepared = value;
+    internal void SetBodyRead(bool value) {
+        bodyRead = value;
     }
 
     internal bool IsTransferred() {
@@ -223,15 +223,15 @@ public abstract class BufferedContent {
     }
 
     /// <summary>
-    /// Returns null when nothing has been prepared or buffered. An empty body sets the length to 0
+    /// Returns null when no body has been read or buffered. An empty body sets the length to 0
     /// and also returns null.
     /// </summary>
     internal byte[]? BuildBody() {
-        if (!IsPrepared() && Bytes == null) {
+        if (!IsBodyRead() && Bytes == null) {
             return null;
         }
-        bool formatted = IsFormatted();
-        // Both the formatted flag and the file name are read before HasContent and GetBytes run,
+        bool chunked = IsChunked();
+        // Both the chunked flag and the file name are read before HasContent and GetBytes run,
         // since those calls may change the headers.
         string? fileName = FileName;
         if (!HasContent()) {
@@ -241,9 +241,9 @@ public abstract class BufferedContent {
         byte[]? data = GetBytes();
         if (fileName != null && data != null) {
             data = EncodeWith(ContentEncodingNames.Resolve(fileName), data);
-            // A formatted body keeps no length header, so only an unformatted one gets the encoded
+            // A chunked body keeps no length header, so only an unchunked one gets the encoded
             // size, for example 4096 bytes becoming 1200.
-            if (!formatted) {
+            if (!chunked) {
                 SetContentLength(data.Length);
             } else {
                 SetContentLength(-1L);
@@ -254,7 +254,7 @@ public abstract class BufferedContent {
 
     internal void UpdateLength() {
         int length;
-        if (!IsFormatted()) {
+        if (!IsChunked()) {
             byte[]? bytes = Bytes;
             length = bytes == null ? 0 : bytes.Length;
         } else {
@@ -270,7 +270,7 @@ public abstract class BufferedContent {
     internal void Refresh() {
         SetCompleted(HasContent());
         SetSizeHint(GetContentLength());
-        SetEncoded(IsFormatted());
+        SetEncoded(IsChunked());
         CachedFileName = FileName;
     }
 

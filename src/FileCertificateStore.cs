@@ -80,8 +80,7 @@ internal sealed class FileCertificateStore : CertificateStoreBase
         {
             try
             {
-                var data = File.ReadAllBytes(fileNameAndPath);
-                certData = data;
+                certData = File.ReadAllBytes(fileNameAndPath);
             }
             catch (IOException) // File disappeared
             {

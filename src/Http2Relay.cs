@@ -323,7 +323,7 @@ internal static class Http2Relay
                         content.SetBytes(buffers);
                 }
 
-                content.SetPrepared(true);
+                content.SetBodyRead(true);
                 content.SetCloned(true);
 
                 TaskCompletionSource<bool> writeCompletion = content.writeCompletion;
@@ -416,9 +416,9 @@ internal static class Http2Relay
     {
         byte[] dataBytes = content.BuildBody();
 
-        await WriteHeadersFrameAsync(limits, frameHeaderWriter, frameHeader, content, !content.HasContent() || !content.IsPrepared(), toStream, false);
+        await WriteHeadersFrameAsync(limits, frameHeaderWriter, frameHeader, content, !content.HasContent() || !content.IsBodyRead(), toStream, false);
 
-        if (content.HasContent() && content.IsPrepared())
+        if (content.HasContent() && content.IsBodyRead())
         {
             int totalProcessedSize = 0;
             while (totalProcessedSize < dataBytes.Length)

@@ -40,7 +40,7 @@ public class HttpResponse : BufferedContent
     }
 
     /// <summary>
-    /// A zero length always means no body. A positive length, a formatted message or a
+    /// A zero length always means no body. A positive length, a chunked message or a
     /// non-transient one always means a body.
     /// </summary>
     public override bool HasContent()
@@ -52,10 +52,10 @@ public class HttpResponse : BufferedContent
         if (length == 0L)
             return false;
 
-        if (IsFormatted() || length > 0L || !IsTransient())
+        if (IsChunked() || length > 0L || !IsTransient())
             return true;
 
-        // Reaching here means the length is negative (unknown), the message is not formatted and
+        // Reaching here means the length is negative (unknown), the message is not chunked and
         // it is transient.
         if (GetContentLength() == -1L && GetFormatVersion() == HttpHeader.GetLegacyVersion())
             return true;
@@ -89,9 +89,9 @@ public class HttpResponse : BufferedContent
         if (!HasContent())
             throw new MessageFormatException(StringTable.GetString(928632627));
 
-        // The non-short-circuit '&' always calls IsPrepared; this throws only when it is
-        // unprepared and requirePrepared is true.
-        if (!IsPrepared() & requirePrepared)
+        // The non-short-circuit '&' always calls IsBodyRead; this throws only when the body
+        // is unread and requirePrepared is true.
+        if (!IsBodyRead() & requirePrepared)
             throw new Exception(StringTable.GetString(928632785));
     }
 

@@ -48,15 +48,12 @@ public sealed class NamedItemCollection : IEnumerable<HttpHeader>
 
     IEnumerator IEnumerable.GetEnumerator()
     {
-        IEnumerator enumerator = GetEnumerator();
-        return enumerator;
+        return GetEnumerator();
     }
 
     public bool Contains(string name)
     {
-        bool num = singleItems.ContainsKey(name) || multiItems.ContainsKey(name);
-        bool result = num;
-        return result;
+        return singleItems.ContainsKey(name) || multiItems.ContainsKey(name);
     }
 
     /// <summary>
@@ -226,8 +223,7 @@ public sealed class NamedItemCollection : IEnumerable<HttpHeader>
             {
                 // The key must equal the item's name exactly; a key differing only in case is
                 // rejected here even though lookups ignore case.
-                bool num2 = keyValuePair.Key != keyValuePair.Value.Name;
-                if (num2)
+                if (keyValuePair.Key != keyValuePair.Value.Name)
                 {
                     throw new Exception(StringTable.las(928629936));
                 }
@@ -248,8 +244,7 @@ public sealed class NamedItemCollection : IEnumerable<HttpHeader>
             num = true;
         }
 
-        bool result = num;
-        return result;
+        return num;
     }
 
     public bool Remove(HeaderName name)
@@ -261,8 +256,7 @@ public sealed class NamedItemCollection : IEnumerable<HttpHeader>
             num = true;
         }
 
-        bool result = num;
-        return result;
+        return num;
     }
 
     /// <summary>

@@ -115,9 +115,9 @@ public sealed partial class ProxyServer : IDisposable
             }
             if (content.HasContent())
             {
-                if (content.IsPrepared())
+                if (content.IsBodyRead())
                 {
-                    await Session.GetExchange().GetConnection().GetStream().WriteBodyAsync(body, content.IsFormatted(), token);
+                    await Session.GetExchange().GetConnection().GetStream().WriteBodyAsync(body, content.IsChunked(), token);
                 }
                 else if (!content.IsExpectationFailed())
                 {

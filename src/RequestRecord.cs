@@ -107,7 +107,7 @@ public sealed class RequestRecord : NetworkData
 				{
 					size = response.GetContentLength();
 				}
-				else if (response.IsPrepared() && response.GetBytes() != null)
+				else if (response.IsBodyRead() && response.GetBytes() != null)
 				{
 					size = response.GetBytes().Length;
 				}

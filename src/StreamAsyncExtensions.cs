@@ -11,8 +11,7 @@ internal static class StreamAsyncExtensions
 {
     internal static Task CopyToAsync(this Stream source, Stream destination, Action<byte[], int, int> chunkCallback, IBufferPool options)
     {
-        var copyTask = CopyToAsync(source, destination, chunkCallback, options, CancellationToken.None);
-        return copyTask;
+        return CopyToAsync(source, destination, chunkCallback, options, CancellationToken.None);
     }
 
     internal static async Task CopyToAsync(this Stream source, Stream destination, Action<byte[], int, int> chunkCallback, IBufferPool options, CancellationToken token)

@@ -47,19 +47,15 @@ public sealed class TlsExtension
     {
         // This calls the hiding GetType above and yields the extension number.
         int number = GetType();
-        ReadOnlySpan<byte> localSpan = content.Span;
-        string resultString = FormatNumber(number, localSpan);
-        return resultString;
+        return FormatNumber(number, content.Span);
     }
     internal List<SslApplicationProtocol> GetProtocols()
     {
-        var resultReference = ParseProtocols(content.Span);
-        return resultReference;
+        return ParseProtocols(content.Span);
     }
     internal List<string> GetVersions()
     {
-        var resultReference = ParseVersions(content.Span);
-        return resultReference;
+        return ParseVersions(content.Span);
     }
     /// <summary>获取扩展长度</summary>
     public int GetLength() { return length; }

@@ -338,7 +338,7 @@ public class HttpRequest : BufferedContent
         {
             throw new MessageFormatException("The request has no body.");
         }
-        if (!IsPrepared() && force)
+        if (!IsBodyRead() && force)
         {
             throw new InvalidOperationException("The request body has not been read.");
         }

@@ -247,7 +247,7 @@ internal class PayloadReader : Stream, IAsyncPacketReader, IAsyncByteSink, ByteS
         await WriteHeadersAsync(writer, cancellationToken);
         if (body != null)
         {
-            await WriteBodyAsync(body, message.IsFormatted(), cancellationToken);
+            await WriteBodyAsync(body, message.IsChunked(), cancellationToken);
             message.SetSynced(true);
         }
     }

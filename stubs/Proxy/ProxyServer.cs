@@ -355,7 +355,7 @@ public sealed partial class ProxyServer
 
         response = session.GetExchange().GetResponse();
         long length = BodyFraming.GetResponseLength(response, request.GetMethod());
-        if (!response.IsCloned() && !response.IsPrepared())
+        if (!response.IsCloned() && !response.IsBodyRead())
         {
             // HandleResponseAsync relays a body only when the response says it has one, which it
             // reads from hidden header names; here the body is relayed as the protocol delimits it.
@@ -363,7 +363,7 @@ public sealed partial class ProxyServer
             response.SetCloned(true);
         }
         await RaiseAfterResponseAsync(session);
-        return length != BodyFraming.UntilClose && !response.IsPrepared() && !BodyFraming.AsksToClose(request) && !BodyFraming.AsksToClose(response);
+        return length != BodyFraming.UntilClose && !response.IsBodyRead() && !BodyFraming.AsksToClose(request) && !BodyFraming.AsksToClose(response);
     }
 
     /// <summary>Whether a URL names an endpoint of this proxy: its port at an address of this machine.</summary>

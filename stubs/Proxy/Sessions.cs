@@ -193,7 +193,7 @@ public sealed class SessionEventArgs : SessionEventArgsBase
     {
         HttpClientHandle exchange = GetExchange();
         BufferedContent message = isRequest ? exchange.GetRequest() : exchange.GetResponse();
-        if (message.IsPrepared() || message.IsCloned() || (!isRequest && !exchange.HasConnection()))
+        if (message.IsBodyRead() || message.IsCloned() || (!isRequest && !exchange.HasConnection()))
         {
             return;
         }
@@ -213,10 +213,10 @@ public sealed class SessionEventArgs : SessionEventArgsBase
     {
         HttpRequest request = GetExchange().GetRequest();
         // A body already relayed unread (a response handler asking for it) gives what was kept of it.
-        if (!request.IsPrepared() && !request.IsCloned())
+        if (!request.IsBodyRead() && !request.IsCloned())
         {
             request.SetBytes(await GetClientStream().ReadBodyAsync(request, true, this, cancellationToken));
-            request.SetPrepared(true);
+            request.SetBodyRead(true);
             request.SetCloned(true);
         }
         return request.GetBytes() ?? Array.Empty<byte>();
@@ -226,19 +226,19 @@ public sealed class SessionEventArgs : SessionEventArgsBase
     {
         HttpRequest request = GetExchange().GetRequest();
         // After the request went to the server the body is only kept on the session.
-        if (!request.IsTransferred() && !request.IsPrepared() && request.HasContent())
+        if (!request.IsTransferred() && !request.IsBodyRead() && request.HasContent())
         {
             throw new InvalidOperationException("Read the request body before replacing it.");
         }
         request.SetBytes(body);
-        request.SetPrepared(true);
+        request.SetBodyRead(true);
     }
 
     /// <summary>Reads the response body; a Content-Encoding the program knows is undone.</summary>
     public async Task<byte[]> GetResponseBody(CancellationToken cancellationToken = default)
     {
         HttpResponse response = GetExchange().GetResponse();
-        if (!response.IsPrepared())
+        if (!response.IsBodyRead())
         {
             if (response.IsCloned())
             {
@@ -255,7 +255,7 @@ public sealed class SessionEventArgs : SessionEventArgsBase
                 body = output.ToArray();
             }
             response.SetBytes(body);
-            response.SetPrepared(true);
+            response.SetBodyRead(true);
             response.SetCloned(true);
         }
         return response.GetBytes() ?? Array.Empty<byte>();
@@ -277,7 +277,7 @@ public sealed class SessionEventArgs : SessionEventArgsBase
         response.SetFormatVersion(GetExchange().GetRequest().GetFormatVersion());
         response.Headers().AddRange(headers);
         response.SetBytes(body);
-        response.SetPrepared(true);
+        response.SetBodyRead(true);
         response.SetTransferred(true);
         GetExchange().SetResponse(response);
         GetExchange().CloseServerConnection = closeServerConnection;

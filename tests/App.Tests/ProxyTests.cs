@@ -198,7 +198,7 @@ public sealed class ProxyTests : IDisposable
         response.SetFormatVersion(HttpVersion.Version20);
         response.SetContentLength(5);
         Assert.Equal(5, response.GetContentLength());
-        response.SetFormatted(true);
+        response.SetChunked(true);
         Assert.Equal(-1, response.GetContentLength());
         Assert.DoesNotContain(response.Headers(), header => header.Name == ConfigKeys.Known05.Value);
     }
