@@ -98,9 +98,9 @@ public sealed partial class CaptureViewModel : ObservableObject
         }
     }
 
-    private Task OnRequestReceivedAsync(object sender, ConnectionRequest e) => ExportCertificateAsync(e);
+    private Task OnRequestReceivedAsync(object sender, SessionEventArgs e) => ExportCertificateAsync(e);
 
-    private async Task ExportCertificateAsync(ConnectionRequest request)
+    private async Task ExportCertificateAsync(SessionEventArgs request)
     {
         try
         {
@@ -109,7 +109,7 @@ public sealed partial class CaptureViewModel : ObservableObject
             await Task.Yield();
             // Only requests whose path ends with this suffix get the certificate; all others pass
             // through with no response sent here.
-            if (request.GetContext().GetSettings().GetUri().AbsolutePath.EndsWith(StringTable.Get(928555268)))
+            if (request.GetExchange().GetRequest().GetUri().AbsolutePath.EndsWith(StringTable.Get(928555268)))
             {
                 var certBytes = GetServiceHost()?.GetProxy()?.GetCertificateManager()?.RootCertificate?.Export(X509ContentType.Cert);
 
@@ -124,8 +124,8 @@ public sealed partial class CaptureViewModel : ObservableObject
                 var extraHeaders = new NamedItemCollection();
                 // "Connection: close" plus an exact Content-Length lets the device know where the
                 // certificate body ends.
-                extraHeaders.Add(new Header3("Connection", "close"));
-                extraHeaders.Add(new Header3("Content-Length", certBytes.Length.ToString()));
+                extraHeaders.Add(new HttpHeader("Connection", "close"));
+                extraHeaders.Add(new HttpHeader("Content-Length", certBytes.Length.ToString()));
 
                 request.SendResponse(certBytes, extraHeaders, false);
             }

@@ -19,9 +19,9 @@ internal static class Http2Relay
     internal static async Task RunPumpAsync(
     Stream appStreamA,
     Stream appStreamB,
-    Func<ConnectionRequest> getSession,
-    Func<ConnectionRequest, Task> localTunnelBHandler,
-    Func<ConnectionRequest, Task> localTunnelAHandler,
+    Func<SessionEventArgs> getSession,
+    Func<SessionEventArgs, Task> localTunnelBHandler,
+    Func<SessionEventArgs, Task> localTunnelAHandler,
     CancellationTokenSource cts,
     Guid guid,
     ErrorCallback tunnelingHandler)
@@ -29,7 +29,7 @@ internal static class Http2Relay
         FrameSizeLimits limitsA = new FrameSizeLimits();
         FrameSizeLimits limitsB = new FrameSizeLimits();
 
-        ConcurrentDictionary<int, ConnectionRequest> streamIdClientSessions = new();
+        ConcurrentDictionary<int, SessionEventArgs> streamIdClientSessions = new();
 
         Task processingTaskTunnelA = ProcessingFrameAsync(appStreamA, appStreamB, limitsA, limitsB, getSession, streamIdClientSessions, localTunnelBHandler, guid, true, cts.Token, tunnelingHandler);
         Task processingTaskTunnelB = ProcessingFrameAsync(appStreamB, appStreamA, limitsB, limitsA, getSession, streamIdClientSessions, localTunnelAHandler, guid, false, cts.Token, tunnelingHandler);
@@ -46,9 +46,9 @@ internal static class Http2Relay
     Stream toStream,
     FrameSizeLimits localLimits,
     FrameSizeLimits peerLimits,
-    Func<ConnectionRequest> getSession,
-    ConcurrentDictionary<int, ConnectionRequest> streamIdClientSessions,
-    Func<ConnectionRequest, Task> tunnelHandlerWhenHasHeaders,
+    Func<SessionEventArgs> getSession,
+    ConcurrentDictionary<int, SessionEventArgs> streamIdClientSessions,
+    Func<SessionEventArgs, Task> tunnelHandlerWhenHasHeaders,
     Guid guid,
     bool isLocalInitiative,
     CancellationToken cancellationToken,
@@ -62,7 +62,7 @@ internal static class Http2Relay
 
         while (true)
         {
-            ConnectionRequest matchTarget = null;
+            SessionEventArgs matchTarget = null;
 
             int readFrameResult = await ReadFullyAsync(fromStream, frameHeader, 0, 9, cancellationToken);
             if (readFrameResult != 9)
@@ -84,7 +84,7 @@ internal static class Http2Relay
                 buffer = new byte[localLimits.GetLargeBufferSize()];
 
             if (readSize > localLimits.GetLargeBufferSize())
-                throw new ProtocolException2("Frame size exceeds maximum: " + readSize.ToString(), null, null);
+                throw new ProxyHttpException("Frame size exceeds maximum: " + readSize.ToString(), null, null);
 
             readFrameResult = await ReadFullyAsync(fromStream, buffer, 0, readSize, cancellationToken);
             if (readFrameResult != readSize)
@@ -101,7 +101,7 @@ internal static class Http2Relay
                 if (streamIdClientSessions.TryGetValue(frameId, out matchTarget) == false)
                 {
                     if (readFrameType == FrameKind.PushPromise & isLocalInitiative)
-                        throw new ProtocolException2(StringTable.Decode(928527397), null, matchTarget);
+                        throw new ProxyHttpException(StringTable.Decode(928527397), null, matchTarget);
                 }
             }
 
@@ -198,7 +198,7 @@ internal static class Http2Relay
                 PseudoHeaders pseudoHeaders = new PseudoHeaders((name, value) =>
                 {
                     NamedItemCollection headers = isLocalInitiative ? matchTarget.GetExchange().GetRequest().Headers() : matchTarget.GetExchange().GetResponse().Headers();
-                    headers.Add(new Header3(name, value));
+                    headers.Add(new HttpHeader(name, value));
                 });
 
                 try
@@ -212,7 +212,7 @@ internal static class Http2Relay
                     hpackDecoder.Decode(new BinaryReader(new MemoryStream(buffer, processedSize, headerBlockLength)), pseudoHeaders);
                     hpackDecoder.Complete();
 
-                    ContentResponse httpRequest = content as ContentResponse;
+                    HttpRequest httpRequest = content as HttpRequest;
                     if (httpRequest != null)
                     {
                         HeaderField method = pseudoHeaders.GetMethodValue();
@@ -222,16 +222,16 @@ internal static class Http2Relay
 
                         httpRequest.SetFormatVersion(HttpVersion.Version20);
                         httpRequest.SetMethod(HeaderEncoding.ToText(method));
-                        httpRequest.SetSecure(pseudoHeaders.GetProtocolName() == SessionRefresher.HttpsScheme);
+                        httpRequest.SetSecure(pseudoHeaders.GetProtocolName() == ProxyServer.HttpsScheme);
                         httpRequest.SetAuthority(pseudoHeaders.GetAuthorityValue());
                         httpRequest.SetPath(path);
                     }
                     else
                     {
-                        HeaderStore httpResponse = (HeaderStore)content;
+                        HttpResponse httpResponse = (HttpResponse)content;
                         httpResponse.SetFormatVersion(HttpVersion.Version20);
 
-                        string statusCodeString = Header3.GetEncoding().GetString(pseudoHeaders.GetStatusValue().GetSpan());
+                        string statusCodeString = HttpHeader.GetEncoding().GetString(pseudoHeaders.GetStatusValue().GetSpan());
                         int.TryParse(statusCodeString, out int statusCode);
                         httpResponse.StatusCode = statusCode;
                         httpResponse.SetReasonPhrase(string.Empty);
@@ -239,7 +239,7 @@ internal static class Http2Relay
                 }
                 catch (Exception exception)
                 {
-                    tunnelingHandler?.Invoke(new ProtocolException2("Tunneling do abort and exception throw.", exception, matchTarget));
+                    tunnelingHandler?.Invoke(new ProxyHttpException("Tunneling do abort and exception throw.", exception, matchTarget));
                 }
 
                 if (endHeaders)
@@ -266,7 +266,7 @@ internal static class Http2Relay
             else if (readFrameType == FrameKind.Settings)
             {
                 if ((readSize % 6) != 0)
-                    throw new ProtocolException2(StringTable.Decode(928527171), null, null);
+                    throw new ProxyHttpException(StringTable.Decode(928527171), null, null);
 
                 int settingsId, settingsValue;
                 for (int totalProcessedSize = 0; totalProcessedSize < readSize;)
@@ -279,7 +279,7 @@ internal static class Http2Relay
                     else if (settingsId == 0x05)
                     {
                         if (settingsValue < 16384 || settingsValue > 16777215)
-                            throw new ProtocolException2("Invalid max frame size: " + settingsValue.ToString(), null, null);
+                            throw new ProxyHttpException("Invalid max frame size: " + settingsValue.ToString(), null, null);
                         peerLimits.SetLargeBufferSize(settingsValue);
                     }
                 }
@@ -290,14 +290,14 @@ internal static class Http2Relay
                 int resetReason = (buffer[0] << 24) + (buffer[1] << 16) + (buffer[2] << 8) + buffer[3];
                 if (frameId == 0)
                 {
-                    tunnelingHandler?.Invoke(new ProtocolException2("Fatal reset, id: " + resetReason.ToString(), null, matchTarget));
+                    tunnelingHandler?.Invoke(new ProxyHttpException("Fatal reset, id: " + resetReason.ToString(), null, matchTarget));
                     break;
                 }
                 streamIdClientSessions.TryRemove(frameId, out _);
 
                 if (resetReason != 0x8)
                 {
-                    tunnelingHandler?.Invoke(new ProtocolException2("Connection reset, id: " + resetReason.ToString(), null, matchTarget));
+                    tunnelingHandler?.Invoke(new ProxyHttpException("Connection reset, id: " + resetReason.ToString(), null, matchTarget));
                 }
             }
 
@@ -311,7 +311,7 @@ internal static class Http2Relay
                     {
                         using (MemoryStream memoryStreamBuffer = new MemoryStream())
                         {
-                            using (Stream decompressionStream = BodyDecompressor.Create(KeyProvider2.Resolve(content.FileName), new MemoryStream(buffers), true))
+                            using (Stream decompressionStream = BodyDecompressor.Create(ContentEncodingNames.Resolve(content.FileName), new MemoryStream(buffers), true))
                             {
                                 decompressionStream.CopyTo(memoryStreamBuffer);
                             }
@@ -323,7 +323,7 @@ internal static class Http2Relay
                         content.SetBytes(buffers);
                 }
 
-                content.SetPrepared(true);
+                content.SetBodyRead(true);
                 content.SetCloned(true);
 
                 TaskCompletionSource<bool> writeCompletion = content.writeCompletion;
@@ -376,7 +376,7 @@ internal static class Http2Relay
             writer.Write((byte)knownLength);
         }
 
-        ContentResponse httpRequest = content as ContentResponse;
+        HttpRequest httpRequest = content as HttpRequest;
         if (httpRequest != null)
         {
             Uri uri = httpRequest.GetUri();
@@ -387,11 +387,11 @@ internal static class Http2Relay
         }
         else
         {
-            HeaderStore httpResponse = (HeaderStore)content;
+            HttpResponse httpResponse = (HttpResponse)content;
             hpackEncoder.EncodeHeader(writer, HeaderNames.Status, HeaderEncoding.FromText(httpResponse.StatusCode.ToString()), false, HeaderFormat.Indexing.Incremental, true);
         }
 
-        foreach (Header3 header in content.Headers())
+        foreach (HttpHeader header in content.Headers())
         {
             hpackEncoder.EncodeHeader(writer, header.GetName(), header.GetValue(), false, HeaderFormat.Indexing.Incremental, true);
         }
@@ -416,9 +416,9 @@ internal static class Http2Relay
     {
         byte[] dataBytes = content.BuildBody();
 
-        await WriteHeadersFrameAsync(limits, frameHeaderWriter, frameHeader, content, !content.HasContent() || !content.IsPrepared(), toStream, false);
+        await WriteHeadersFrameAsync(limits, frameHeaderWriter, frameHeader, content, !content.HasContent() || !content.IsBodyRead(), toStream, false);
 
-        if (content.HasContent() && content.IsPrepared())
+        if (content.HasContent() && content.IsBodyRead())
         {
             int totalProcessedSize = 0;
             while (totalProcessedSize < dataBytes.Length)
@@ -493,10 +493,10 @@ internal static class Http2Relay
 
         public string GetProtocolName()
         {
-            if (schemeValue.Equals(SessionRefresher.HttpSchemeBytes))
-                return SessionRefresher.HttpScheme;
-            if (schemeValue.Equals(SessionRefresher.HttpsSchemeBytes))
-                return SessionRefresher.HttpsScheme;
+            if (schemeValue.Equals(ProxyServer.HttpSchemeBytes))
+                return ProxyServer.HttpScheme;
+            if (schemeValue.Equals(ProxyServer.HttpsSchemeBytes))
+                return ProxyServer.HttpsScheme;
             return string.Empty;
         }
 
@@ -539,7 +539,7 @@ internal static class Http2Relay
         {
             if (GetAuthorityValue().GetLength() == 0)
             {
-                authorityValue = (HeaderField)Header3.GetEncoding().GetBytes(StringTable.Decode(928527243));
+                authorityValue = (HeaderField)HttpHeader.GetEncoding().GetBytes(StringTable.Decode(928527243));
             }
 
             byte[] uriBytes = new byte[schemeValue.GetLength() + 3 + GetAuthorityValue().GetLength() + GetPathValue().GetLength()];
@@ -552,7 +552,7 @@ internal static class Http2Relay
             position += GetAuthorityValue().GetLength();
             GetPathValue().GetSpan().CopyTo(uriBytes.AsSpan(position, GetPathValue().GetLength()));
 
-            return new Uri(Header3.GetEncoding().GetString(uriBytes));
+            return new Uri(HttpHeader.GetEncoding().GetString(uriBytes));
         }
     }
 

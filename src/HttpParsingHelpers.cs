@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 internal static class HttpParsingHelpers
 {
     /// <summary>
-    /// Falls back to Header3.DefaultEncoding when mediaType is null, has no ConfigKeys.Known07
+    /// Falls back to HttpHeader.DefaultEncoding when mediaType is null, has no ConfigKeys.Known07
     /// parameter, or names an encoding that Encoding.GetEncoding rejects. The empty catch turns
     /// that exception into the fallback.
     /// </summary>
@@ -17,7 +17,7 @@ internal static class HttpParsingHelpers
         {
             if (mediaType == null)
             {
-                return Header3.DefaultEncoding;
+                return HttpHeader.DefaultEncoding;
             }
 
             var builder = new SegmentEnumerator(mediaType.AsMemory());
@@ -57,7 +57,7 @@ internal static class HttpParsingHelpers
         {
         }
 
-        return Header3.DefaultEncoding;
+        return HttpHeader.DefaultEncoding;
     }
 
     /// <summary>
@@ -144,7 +144,7 @@ internal static class HttpParsingHelpers
     /// follows three or more letters or '-'. End of stream, a disallowed byte, or no space within
     /// 20 bytes gives Invalid.
     /// </summary>
-    public static async ValueTask<Connection> ReadMethodAsync(ByteSource source, ISecureBuffer buffer, CancellationToken cancellationToken)
+    public static async ValueTask<Connection> ReadMethodAsync(ByteSource source, IBufferPool buffer, CancellationToken cancellationToken)
     {
         if (buffer.GetLength() < 20)
         {

@@ -1,8 +1,8 @@
-// Stand-in for the missing core of the proxy library's server (SessionRefresher): endpoints and their
+// Stand-in for the missing core of the proxy library's server (ProxyServer): endpoints and their
 // listeners and accept loops, the explicit endpoint's CONNECT with its "200 Connection established",
 // TLS interception with SslStream offering http/1.1 only, the request loop, the events, the server
-// connections and the system proxy. Written from the callers in src/ (SessionRefresher.cs,
-// SessionRefresher.Conn.cs, SessionRefresher.Response.cs, CaptureViewModel); only what they use.
+// connections and the system proxy. Written from the callers in src/ (ProxyServer.Request.cs,
+// ProxyServer.TransparentAndSocks.cs, ProxyServer.Response.cs, CaptureViewModel); only what they use.
 #nullable enable
 using System;
 using System.Collections.Generic;
@@ -16,44 +16,44 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 
-public sealed partial class SessionRefresher
+public sealed partial class ProxyServer
 {
-    private readonly List<NotifierBase> endPoints = new List<NotifierBase>();
-    private readonly ISecureBuffer bufferPool = new DefaultBufferPool();
+    private readonly List<ProxyEndPoint> endPoints = new List<ProxyEndPoint>();
+    private readonly IBufferPool bufferPool = new DefaultBufferPool();
     private readonly ServerConnectionFactory connectionFactory = new ServerConnectionFactory();
     private readonly CertificateManager certificateManager = new CertificateManager(new FileCertificateStore());
     // The system proxy settings it writes exist on Windows only.
-    private readonly RegistryKeyStore? registryStore = PlatformDetector.IsWindows() ? new RegistryKeyStore() : null;
+    private readonly SystemProxyManager? registryStore = PlatformDetector.IsWindows() ? new SystemProxyManager() : null;
     // Nothing in the program sets a request queue.
     private readonly object? requestQueue = null;
     private CancellationTokenSource? stopSource;
     private int serverConnectionCount;
 
-    public event MulticastHandler<ConnectionRequest>? BeforeRequest;
+    public event MulticastHandler<SessionEventArgs>? BeforeRequest;
 
-    public event MulticastHandler<ConnectionRequest>? BeforeResponse;
+    public event MulticastHandler<SessionEventArgs>? BeforeResponse;
 
-    public event MulticastHandler<ConnectionRequest>? AfterResponse;
+    public event MulticastHandler<SessionEventArgs>? AfterResponse;
 
     public ErrorCallback? ErrorHandler { get; set; }
 
     /// <summary>Checks SOCKS credentials (session, user name, password); none is set, so SOCKS needs none.</summary>
-    public Func<ConnectionRequest?, string?, string?, Task<bool>>? CredentialCheck { get; set; }
+    public Func<SessionEventArgs?, string?, string?, Task<bool>>? CredentialCheck { get; set; }
 
-    public IReadOnlyList<NotifierBase> GetEndPoints() => endPoints;
+    public IReadOnlyList<ProxyEndPoint> GetEndPoints() => endPoints;
 
     public CertificateManager GetCertificateManager() => certificateManager;
 
-    internal ISecureBuffer GetBufferPool() => bufferPool;
+    internal IBufferPool GetBufferPool() => bufferPool;
 
     internal ServerConnectionFactory GetConnectionFactory() => connectionFactory;
 
     /// <summary>Nothing in the program has the proxy answer "Expect: 100-continue" itself.</summary>
     internal bool IsContinueEnabled() => false;
 
-    internal void SetActive(bool active)
+    internal void UpdateServerConnectionCount(bool increment)
     {
-        if (active)
+        if (increment)
         {
             Interlocked.Increment(ref serverConnectionCount);
         }
@@ -65,7 +65,7 @@ public sealed partial class SessionRefresher
 
     public bool IsRunning() => stopSource != null;
 
-    public void AddEndPoint(NotifierBase endPoint)
+    public void AddEndPoint(ProxyEndPoint endPoint)
     {
         endPoints.Add(endPoint);
         if (IsRunning())
@@ -74,7 +74,7 @@ public sealed partial class SessionRefresher
         }
     }
 
-    public void RemoveEndPoint(NotifierBase endPoint)
+    public void RemoveEndPoint(ProxyEndPoint endPoint)
     {
         if (endPoints.Remove(endPoint))
         {
@@ -94,7 +94,7 @@ public sealed partial class SessionRefresher
         stopSource = new CancellationTokenSource();
         try
         {
-            foreach (NotifierBase endPoint in endPoints)
+            foreach (ProxyEndPoint endPoint in endPoints)
             {
                 Listen(endPoint);
             }
@@ -113,20 +113,20 @@ public sealed partial class SessionRefresher
         {
             return;
         }
-        foreach (NotifierBase endPoint in endPoints)
+        foreach (ProxyEndPoint endPoint in endPoints)
         {
             endPoint.Listener?.Stop();
             endPoint.Listener = null;
         }
-        List<SendNotifier> systemProxies = endPoints.OfType<SendNotifier>().Where(e => e.GetIsRunning() || e.GetIsPaused()).ToList();
+        List<ExplicitEndPoint> systemProxies = endPoints.OfType<ExplicitEndPoint>().Where(e => e.IsSystemHttpProxy() || e.IsSystemHttpsProxy()).ToList();
         if (registryStore != null && systemProxies.Count > 0)
         {
             registryStore.SaveCachedEntry();
         }
-        foreach (SendNotifier endPoint in systemProxies)
+        foreach (ExplicitEndPoint endPoint in systemProxies)
         {
-            endPoint.SetIsRunning(false);
-            endPoint.SetIsPaused(false);
+            endPoint.SetSystemHttpProxy(false);
+            endPoint.SetSystemHttpsProxy(false);
         }
         stopSource.Cancel();
         stopSource.Dispose();
@@ -136,7 +136,7 @@ public sealed partial class SessionRefresher
     public void Dispose() => Stop();
 
     /// <summary>Points the Windows system proxy at the endpoint for the given protocols.</summary>
-    public void SetAsSystemProxy(SendNotifier endPoint, ProxyMode2 protocol)
+    public void SetAsSystemProxy(ExplicitEndPoint endPoint, ProxyProtocolType protocol)
     {
         if (registryStore == null)
         {
@@ -144,17 +144,17 @@ public sealed partial class SessionRefresher
         }
         IPAddress address = endPoint.IpAddress.Equals(IPAddress.Any) || endPoint.IpAddress.Equals(IPAddress.IPv6Any) ? IPAddress.Loopback : endPoint.IpAddress;
         registryStore.ApplyRule(address.ToString(), endPoint.Port, protocol);
-        if ((protocol & ProxyMode2.Http) != 0)
+        if ((protocol & ProxyProtocolType.Http) != 0)
         {
-            endPoint.SetIsRunning(true);
+            endPoint.SetSystemHttpProxy(true);
         }
-        if ((protocol & ProxyMode2.Https) != 0)
+        if ((protocol & ProxyProtocolType.Https) != 0)
         {
-            endPoint.SetIsPaused(true);
+            endPoint.SetSystemHttpsProxy(true);
         }
     }
 
-    private void Listen(NotifierBase endPoint)
+    private void Listen(ProxyEndPoint endPoint)
     {
         TcpListener listener = new TcpListener(endPoint.IpAddress, endPoint.Port);
         listener.Start();
@@ -163,7 +163,7 @@ public sealed partial class SessionRefresher
         _ = AcceptAsync(endPoint, listener, stopSource!.Token);
     }
 
-    private async Task AcceptAsync(NotifierBase endPoint, TcpListener listener, CancellationToken stopToken)
+    private async Task AcceptAsync(ProxyEndPoint endPoint, TcpListener listener, CancellationToken stopToken)
     {
         while (!stopToken.IsCancellationRequested)
         {
@@ -181,21 +181,21 @@ public sealed partial class SessionRefresher
         }
     }
 
-    private async Task HandleClientAsync(NotifierBase endPoint, Socket socket, CancellationToken stopToken)
+    private async Task HandleClientAsync(ProxyEndPoint endPoint, Socket socket, CancellationToken stopToken)
     {
-        using ConnectionState client = new ConnectionState(this, socket);
+        using TcpClientConnection client = new TcpClientConnection(this, socket);
         try
         {
             switch (endPoint)
             {
-                case SendNotifier explicitEndPoint:
+                case ExplicitEndPoint explicitEndPoint:
                     await HandleExplicitClientAsync(explicitEndPoint, client, stopToken);
                     break;
                 case TransparentEndPoint transparentEndPoint:
-                    await ConnectToPortAsync(transparentEndPoint, client);
+                    await HandleTransparentClientAsync(transparentEndPoint, client);
                     break;
                 case SocksEndPoint socksEndPoint:
-                    await HandshakeAsync(socksEndPoint, client);
+                    await HandleSocksClientAsync(socksEndPoint, client);
                     break;
             }
         }
@@ -209,33 +209,33 @@ public sealed partial class SessionRefresher
     /// A client that names its targets: plain requests, or CONNECT, answered with "200 Connection
     /// established"; a tunnel that then starts a TLS handshake is intercepted.
     /// </summary>
-    private async Task HandleExplicitClientAsync(SendNotifier endPoint, ConnectionState client, CancellationToken stopToken)
+    private async Task HandleExplicitClientAsync(ExplicitEndPoint endPoint, TcpClientConnection client, CancellationToken stopToken)
     {
         using CancellationTokenSource cancellationSource = CancellationTokenSource.CreateLinkedTokenSource(stopToken);
         CancellationToken token = cancellationSource.Token;
-        ProxyCredentials clientStream = new ProxyCredentials(this, client, client.GetStream(), bufferPool, token);
-        Command? connectArgs = null;
+        HttpClientStream clientStream = new HttpClientStream(this, client, client.GetStream(), bufferPool, token);
+        TunnelConnectSessionEventArgs? connectArgs = null;
         string? authority = null;
         bool isHttps = false;
         if (await HttpParsingHelpers.ReadMethodAsync(clientStream, bufferPool, token) == Connection.Connect)
         {
-            HandshakeOutcome line = await clientStream.ReadVersionAsync(token);
-            TargetAddress connect = new TargetAddress();
+            RequestLine line = await clientStream.ReadRequestLineAsync(token);
+            ConnectRequest connect = new ConnectRequest();
             connect.SetMethod(line.GetMethod()!);
             connect.SetPath(line.GetRequestUri());
             connect.SetFormatVersion(line.Version);
-            await RequestDispatcher2.ReadHeadersAsync(clientStream, connect.Headers(), token);
-            connectArgs = new Command(this, endPoint, connect, clientStream, cancellationSource);
-            await endPoint.SendAsync(this, connectArgs, ErrorHandler);
+            await HeaderParser.ReadHeadersAsync(clientStream, connect.Headers(), token);
+            connectArgs = new TunnelConnectSessionEventArgs(this, endPoint, connect, clientStream, cancellationSource);
+            await endPoint.RaiseBeforeTunnelConnectRequestAsync(this, connectArgs, ErrorHandler);
 
-            HeaderStore established = new HeaderStore { StatusCode = 200 };
+            HttpResponse established = new HttpResponse { StatusCode = 200 };
             established.SetMessage("Connection established");
             established.SetFormatVersion(line.Version);
-            await clientStream.SendRequestAsync(established, token);
+            await clientStream.WriteResponseAsync(established, token);
 
             authority = connect.GetPathText();
-            bool isClientHello = await PageFileReader.ReadChunkAsync(clientStream, bufferPool, token) != null;
-            await endPoint.SendWithNotifyAsync(this, connectArgs, ErrorHandler, isClientHello);
+            bool isClientHello = await TlsHelloReader.ReadClientHelloAsync(clientStream, bufferPool, token) != null;
+            await endPoint.RaiseBeforeTunnelConnectResponseAsync(this, connectArgs, ErrorHandler, isClientHello);
             if (isClientHello)
             {
                 string host = new Uri(Uri.UriSchemeHttps + Uri.SchemeDelimiter + authority).DnsSafeHost;
@@ -250,10 +250,10 @@ public sealed partial class SessionRefresher
     /// Continues a transparent or SOCKS client: a TLS handshake is intercepted under the name the
     /// client asks for (SNI), or else the address it connected to.
     /// </summary>
-    private async Task ConnectRelayAsync(ClientOptions endPoint, ConnectionState client, int port, CancellationTokenSource cancellationSource, CancellationToken token)
+    private async Task ConnectRelayAsync(TransparentEndPointBase endPoint, TcpClientConnection client, int port, CancellationTokenSource cancellationSource, CancellationToken token)
     {
-        ProxyCredentials clientStream = new ProxyCredentials(this, client, client.GetStream(), bufferPool, token);
-        ChunkData? hello = await PageFileReader.ReadChunkAsync(clientStream, bufferPool, token);
+        HttpClientStream clientStream = new HttpClientStream(this, client, client.GetStream(), bufferPool, token);
+        ClientHelloInfo? hello = await TlsHelloReader.ReadClientHelloAsync(clientStream, bufferPool, token);
         string host = hello?.GetServerName() ?? ((IPEndPoint)client.LocalEndPoint!).Address.ToString();
         if (hello != null)
         {
@@ -263,7 +263,7 @@ public sealed partial class SessionRefresher
     }
 
     /// <summary>Completes the client's TLS handshake with a certificate for host made by the root certificate.</summary>
-    private async Task<ProxyCredentials> AuthenticateClientAsync(ConnectionState client, ProxyCredentials clientStream, string host, CancellationToken token)
+    private async Task<HttpClientStream> AuthenticateClientAsync(TcpClientConnection client, HttpClientStream clientStream, string host, CancellationToken token)
     {
         X509Certificate2 certificate = certificateManager.GetCertificate(HttpParsingHelpers.NormalizeHostName(host, false));
         SslStream sslStream = new SslStream(clientStream, false);
@@ -274,33 +274,33 @@ public sealed partial class SessionRefresher
             ClientCertificateRequired = false,
         }, token);
         client.SetNegotiatedProtocol(sslStream.NegotiatedApplicationProtocol);
-        return new ProxyCredentials(this, client, sslStream, bufferPool, token);
+        return new HttpClientStream(this, client, sslStream, bufferPool, token);
     }
 
     /// <summary>
     /// Reads requests from the client one after another while the connection can be kept. A request
     /// without a full URL is completed from the tunnel's target, else from its Host header.
     /// </summary>
-    private async Task HandleRequestsAsync(NotifierBase endPoint, ProxyCredentials clientStream, CancellationTokenSource cancellationSource, Command? connectArgs, bool isHttps, string? defaultAuthority)
+    private async Task HandleRequestsAsync(ProxyEndPoint endPoint, HttpClientStream clientStream, CancellationTokenSource cancellationSource, TunnelConnectSessionEventArgs? connectArgs, bool isHttps, string? defaultAuthority)
     {
         CancellationToken token = cancellationSource.Token;
-        TargetAddress? connect = connectArgs?.GetContext().State;
+        ConnectRequest? connect = connectArgs?.GetExchange().ConnectRequest;
         while (true)
         {
-            HandshakeOutcome line = await clientStream.ReadVersionAsync(token);
+            RequestLine line = await clientStream.ReadRequestLineAsync(token);
             if (line.GetMethod() == null)
             {
                 return;
             }
-            ContentResponse request = new ContentResponse();
+            HttpRequest request = new HttpRequest();
             request.SetMethod(line.GetMethod()!);
             request.SetPath(line.GetRequestUri());
             request.SetFormatVersion(line.Version);
             request.SetSecure(isHttps);
-            await RequestDispatcher2.ReadHeadersAsync(clientStream, request.Headers(), token);
+            await HeaderParser.ReadHeadersAsync(clientStream, request.Headers(), token);
             request.SetAuthority(connect != null ? defaultAuthority : request.Headers().FindFirst("Host")?.Value ?? defaultAuthority);
 
-            using ConnectionRequest session = new ConnectionRequest(this, endPoint, clientStream, connect, request, cancellationSource);
+            using SessionEventArgs session = new SessionEventArgs(this, endPoint, clientStream, connect, request, cancellationSource);
             bool keepAlive;
             try
             {
@@ -308,9 +308,9 @@ public sealed partial class SessionRefresher
             }
             finally
             {
-                if (session.GetContext().HasContext())
+                if (session.GetExchange().HasConnection())
                 {
-                    await connectionFactory.ReleaseAsync(session.GetContext().GetContext(), true);
+                    await connectionFactory.ReleaseAsync(session.GetExchange().GetConnection(), true);
                 }
             }
             if (!keepAlive)
@@ -321,49 +321,49 @@ public sealed partial class SessionRefresher
     }
 
     /// <summary>One request: the before-request event, then an answer of a handler's own or the server's.</summary>
-    private async Task<bool> HandleExchangeAsync(ConnectionRequest session, ProxyCredentials clientStream, CancellationToken token)
+    private async Task<bool> HandleExchangeAsync(SessionEventArgs session, HttpClientStream clientStream, CancellationToken token)
     {
-        ContentResponse request = session.GetContext().GetSettings();
+        HttpRequest request = session.GetExchange().GetRequest();
         if (BeforeRequest != null)
         {
             await RequestDispatcher.InvokeAsync(BeforeRequest, this, session, ErrorHandler);
         }
-        HeaderStore response = session.GetContext().GetResponseInfo();
+        HttpResponse response = session.GetExchange().GetResponse();
         if (!response.IsTransferred() && IsOwnAddress(request.GetUri()))
         {
             // Sent on, a request to the proxy's own address would come back to it without end.
             NamedItemCollection headers = new NamedItemCollection();
-            headers.Add(new Header3("Content-Length", "0"));
+            headers.Add(new HttpHeader("Content-Length", "0"));
             session.SendResponse(HttpStatusCode.NotFound, Array.Empty<byte>(), headers, false);
-            response = session.GetContext().GetResponseInfo();
+            response = session.GetExchange().GetResponse();
         }
         if (response.IsTransferred())
         {
             // A handler, or the check above, answered; the request body is not sent on and the connection ends after.
             await session.SyphonOutBodyAsync(true, token);
             await HandleResponseAsync(session);
-            await ConnectOnceAsync(session);
+            await RaiseAfterResponseAsync(session);
             return false;
         }
 
         request.SetTransferred(true);
-        await HandleSessionRequestAsync(session, null, session.GetPeer().GetNegotiatedProtocol(), token, session.cancellationSource);
+        await HandleSessionRequestAsync(session, null, session.GetClientConnection().GetNegotiatedProtocol(), token, session.cancellationSource);
         if (request.IsWebSocketUpgrade())
         {
             return false;
         }
 
-        response = session.GetContext().GetResponseInfo();
+        response = session.GetExchange().GetResponse();
         long length = BodyFraming.GetResponseLength(response, request.GetMethod());
-        if (!response.IsCloned() && !response.IsPrepared())
+        if (!response.IsCloned() && !response.IsBodyRead())
         {
             // HandleResponseAsync relays a body only when the response says it has one, which it
             // reads from hidden header names; here the body is relayed as the protocol delimits it.
-            await session.GetContext().GetContext().GetStream().CopyBodyAsync(response, false, clientStream, ReconnectMode.None, false, session, token);
+            await session.GetExchange().GetConnection().GetStream().CopyBodyAsync(response, false, clientStream, ReconnectMode.None, false, session, token);
             response.SetCloned(true);
         }
-        await ConnectOnceAsync(session);
-        return length != BodyFraming.UntilClose && !response.IsPrepared() && !BodyFraming.AsksToClose(request) && !BodyFraming.AsksToClose(response);
+        await RaiseAfterResponseAsync(session);
+        return length != BodyFraming.UntilClose && !response.IsBodyRead() && !BodyFraming.AsksToClose(request) && !BodyFraming.AsksToClose(response);
     }
 
     /// <summary>Whether a URL names an endpoint of this proxy: its port at an address of this machine.</summary>
@@ -381,38 +381,38 @@ public sealed partial class SessionRefresher
             && NetworkInterface.GetAllNetworkInterfaces().Any(i => i.GetIPProperties().UnicastAddresses.Any(a => a.Address.Equals(address)));
     }
 
-    /// <summary>Sends the request through the state machine in SessionRefresher.cs.</summary>
-    internal Task HandleSessionRequestAsync(ConnectionRequest session)
+    /// <summary>Sends the request through the state machine in ProxyServer.Request.cs.</summary>
+    internal Task HandleSessionRequestAsync(SessionEventArgs session)
     {
         SendStateMachine machine = new SendStateMachine
         {
             State = -1,
             Builder = AsyncTaskMethodBuilder.Create(),
             Session = session,
-            Client = this,
+            Server = this,
         };
         machine.Builder.Start(ref machine);
         return machine.Builder.Task;
     }
 
     /// <summary>Connects to the server (unless a connection is given) and runs the exchange on it.</summary>
-    internal async Task<ApiResult> HandleSessionRequestAsync(ConnectionRequest session, CertificateChain2? serverConnection, SslApplicationProtocol protocol, CancellationToken token, CancellationTokenSource tokenSource)
+    internal async Task<RetryResult> HandleSessionRequestAsync(SessionEventArgs session, TcpServerConnection? serverConnection, SslApplicationProtocol protocol, CancellationToken token, CancellationTokenSource tokenSource)
     {
         ConnectionAttempt attempt = new ConnectionAttempt
         {
             Owner = this,
-            Connection = session,
+            Session = session,
             Protocol = protocol == default ? null : new List<SslApplicationProtocol> { protocol },
-            Enabled = false,
+            NoCache = false,
             Token = token,
             TokenSource = tokenSource,
         };
-        CertificateChain2 connection = serverConnection ?? await attempt.Connect();
+        TcpServerConnection connection = serverConnection ?? await attempt.Connect();
         await attempt.ProcessResponseAsync(connection);
-        return new ApiResult(connection);
+        return new RetryResult(connection);
     }
 
-    private async Task RaiseBeforeResponseAsync(ConnectionRequest session)
+    private async Task RaiseBeforeResponseAsync(SessionEventArgs session)
     {
         if (BeforeResponse != null)
         {
@@ -421,17 +421,17 @@ public sealed partial class SessionRefresher
     }
 
     /// <summary>Passes a WebSocket upgrade on, then relays both directions as they are.</summary>
-    private async Task HandleWebSocketAsync(ConnectionRequest session, ProxyCredentials clientStream, CertificateChain2 serverConnection, CancellationTokenSource tokenSource, CancellationToken token)
+    private async Task HandleWebSocketAsync(SessionEventArgs session, HttpClientStream clientStream, TcpServerConnection serverConnection, CancellationTokenSource tokenSource, CancellationToken token)
     {
-        HttpClientHandle exchange = session.GetContext();
-        await exchange.LoginAsync(false, session.HasDnsState(), token);
-        await exchange.SyncAsync(token);
+        HttpClientHandle exchange = session.GetExchange();
+        await exchange.SendRequestAsync(false, session.IsTransparent(), token);
+        await exchange.ReceiveResponseAsync(token);
         await RaiseBeforeResponseAsync(session);
-        HeaderStore response = exchange.GetResponseInfo();
-        await clientStream.SendRequestAsync(response, token);
+        HttpResponse response = exchange.GetResponse();
+        await clientStream.WriteResponseAsync(response, token);
         if (response.StatusCode == (int)HttpStatusCode.SwitchingProtocols)
         {
-            await StreamCopier2.CopyStreamsAsync(clientStream, serverConnection.GetStream(), bufferPool, null, null, tokenSource, ErrorHandler);
+            await StreamRelay.CopyStreamsAsync(clientStream, serverConnection.GetStream(), bufferPool, null, null, tokenSource, ErrorHandler);
         }
     }
 
@@ -439,37 +439,37 @@ public sealed partial class SessionRefresher
     /// Windows authentication against the server (SSPI) is not part of the stand-in; nothing in the
     /// program turns it on, and a 401 goes to the client as it came.
     /// </summary>
-    private Task HandleUnauthorizedAsync(ConnectionRequest session) => Task.CompletedTask;
+    private Task HandleUnauthorizedAsync(SessionEventArgs session) => Task.CompletedTask;
 
     private sealed partial class ConnectionAttempt
     {
-        internal SessionRefresher Owner = null!;
-        internal ConnectionRequest Connection = null!;
+        internal ProxyServer Owner = null!;
+        internal SessionEventArgs Session = null!;
         internal List<SslApplicationProtocol>? Protocol;
-        internal bool Enabled;
+        internal bool NoCache;
         internal CancellationToken Token;
         internal CancellationTokenSource TokenSource = null!;
     }
 }
 
-internal sealed class ApiResult
+internal sealed class RetryResult
 {
-    private readonly CertificateChain2? latestConnection;
+    private readonly TcpServerConnection? latestConnection;
 
-    internal ApiResult(CertificateChain2? latestConnection)
+    internal RetryResult(TcpServerConnection? latestConnection)
     {
         this.latestConnection = latestConnection;
     }
 
-    internal CertificateChain2? GetLatestConnection() => latestConnection;
+    internal TcpServerConnection? GetLatestConnection() => latestConnection;
 }
 
 /// <summary>Opens a new connection to the server of each request; connections are not pooled.</summary>
 internal sealed class ServerConnectionFactory
 {
-    internal async Task<CertificateChain2> GetServerConnectionAsync(SessionRefresher server, ConnectionRequest session, bool isConnect, List<SslApplicationProtocol>? protocols, bool noCache, CancellationToken token)
+    internal async Task<TcpServerConnection> GetServerConnectionAsync(ProxyServer server, SessionEventArgs session, bool isConnect, List<SslApplicationProtocol>? protocols, bool noCache, CancellationToken token)
     {
-        ContentResponse request = session.GetContext().GetSettings();
+        HttpRequest request = session.GetExchange().GetRequest();
         Uri uri = request.GetUri();
         bool secure = uri.Scheme == Uri.UriSchemeHttps;
         Socket socket = new Socket(SocketType.Stream, ProtocolType.Tcp);
@@ -489,8 +489,8 @@ internal sealed class ServerConnectionFactory
                 negotiated = sslStream.NegotiatedApplicationProtocol;
                 stream = sslStream;
             }
-            RequestHandler handler = new RequestHandler(server, stream, server.GetBufferPool(), token);
-            return new CertificateChain2(server, socket, handler, uri.DnsSafeHost, uri.Port, secure, negotiated, request.GetFormatVersion(), null, socket.RemoteEndPoint as IPEndPoint, uri.Authority);
+            HttpServerStream handler = new HttpServerStream(server, stream, server.GetBufferPool(), token);
+            return new TcpServerConnection(server, socket, handler, uri.DnsSafeHost, uri.Port, secure, negotiated, request.GetFormatVersion(), null, socket.RemoteEndPoint as IPEndPoint, uri.Authority);
         }
         catch
         {
@@ -499,7 +499,7 @@ internal sealed class ServerConnectionFactory
         }
     }
 
-    internal Task ReleaseAsync(CertificateChain2 connection, bool close)
+    internal Task ReleaseAsync(TcpServerConnection connection, bool close)
     {
         connection.Dispose();
         return Task.CompletedTask;

@@ -1,5 +1,5 @@
 // Stand-in for the proxy library's session and endpoint types, which the build lacks: the
-// per-request session (ConnectionRequest) and the CONNECT session (Command) over SocketConnection,
+// per-request session (SessionEventArgs) and the CONNECT session (TunnelConnectSessionEventArgs) over SessionEventArgsBase,
 // the client connection, the endpoints, the async event type and its invoker, and the missing
 // members of HttpClientHandle. Written from the callers in src/; only the members they use.
 #nullable enable
@@ -50,7 +50,7 @@ public sealed class DataEventArgs : EventArgs
 }
 
 /// <summary>An upstream proxy; nothing in the program sets one.</summary>
-public interface SettingsBase
+public interface IExternalProxy
 {
     int GetProxyType();
 
@@ -75,13 +75,13 @@ public sealed partial class HttpClientHandle
 }
 
 /// <summary>A client's TCP connection to the proxy.</summary>
-internal sealed class ConnectionState : IDisposable
+internal sealed class TcpClientConnection : IDisposable
 {
     private readonly Socket socket;
     private readonly NetworkStream stream;
     private SslApplicationProtocol negotiatedProtocol;
 
-    internal ConnectionState(SessionRefresher server, Socket socket)
+    internal TcpClientConnection(ProxyServer server, Socket socket)
     {
         this.socket = socket;
         stream = new NetworkStream(socket, true);
@@ -102,23 +102,23 @@ internal sealed class ConnectionState : IDisposable
     public void Dispose() => stream.Dispose();
 }
 
-public abstract class ClientConnectionBase : EventArgs
+public abstract class ProxyEventArgsBase : EventArgs
 {
-    private protected ClientConnectionBase(SessionRefresher server, ConnectionState client)
+    private protected ProxyEventArgsBase(ProxyServer server, TcpClientConnection client)
     {
         Server = server;
         Client = client;
     }
 
-    internal SessionRefresher Server { get; }
+    internal ProxyServer Server { get; }
 
-    internal ConnectionState Client { get; }
+    internal TcpClientConnection Client { get; }
 }
 
 /// <summary>Where the proxy listens.</summary>
-public abstract class NotifierBase
+public abstract class ProxyEndPoint
 {
-    private protected NotifierBase(IPAddress ipAddress, int port)
+    private protected ProxyEndPoint(IPAddress ipAddress, int port)
     {
         IpAddress = ipAddress;
         Port = port;
@@ -133,21 +133,21 @@ public abstract class NotifierBase
 }
 
 /// <summary>An endpoint whose clients do not name the target themselves.</summary>
-public abstract class ClientOptions : NotifierBase
+public abstract class TransparentEndPointBase : ProxyEndPoint
 {
-    private protected ClientOptions(IPAddress ipAddress, int port) : base(ipAddress, port)
+    private protected TransparentEndPointBase(IPAddress ipAddress, int port) : base(ipAddress, port)
     {
     }
 }
 
-public sealed class TransparentEndPoint : ClientOptions
+public sealed class TransparentEndPoint : TransparentEndPointBase
 {
     public TransparentEndPoint(IPAddress ipAddress, int port) : base(ipAddress, port)
     {
     }
 }
 
-public sealed class SocksEndPoint : ClientOptions
+public sealed class SocksEndPoint : TransparentEndPointBase
 {
     public SocksEndPoint(IPAddress ipAddress, int port) : base(ipAddress, port)
     {
@@ -155,11 +155,11 @@ public sealed class SocksEndPoint : ClientOptions
 }
 
 /// <summary>A CONNECT request from a client of the explicit endpoint.</summary>
-public sealed class Command : SocketConnection
+public sealed class TunnelConnectSessionEventArgs : SessionEventArgsBase
 {
     private bool httpsConnect;
 
-    internal Command(SessionRefresher server, NotifierBase endPoint, TargetAddress connectRequest, ProxyCredentials clientStream, CancellationTokenSource cancellationSource)
+    internal TunnelConnectSessionEventArgs(ProxyServer server, ProxyEndPoint endPoint, ConnectRequest connectRequest, HttpClientStream clientStream, CancellationTokenSource cancellationSource)
         : base(server, endPoint, clientStream, connectRequest, connectRequest, cancellationSource)
     {
     }
@@ -168,11 +168,11 @@ public sealed class Command : SocketConnection
 }
 
 /// <summary>One request and its response as they pass through the proxy.</summary>
-public sealed class ConnectionRequest : SocketConnection
+public sealed class SessionEventArgs : SessionEventArgsBase
 {
     private bool reRequest;
 
-    internal ConnectionRequest(SessionRefresher server, NotifierBase endPoint, ProxyCredentials clientStream, TargetAddress? connectRequest, ContentResponse request, CancellationTokenSource cancellationSource)
+    internal SessionEventArgs(ProxyServer server, ProxyEndPoint endPoint, HttpClientStream clientStream, ConnectRequest? connectRequest, HttpRequest request, CancellationTokenSource cancellationSource)
         : base(server, endPoint, clientStream, connectRequest, request, cancellationSource)
     {
     }
@@ -185,38 +185,38 @@ public sealed class ConnectionRequest : SocketConnection
     internal async Task ClearResponseAsync(CancellationToken cancellationToken)
     {
         await SyphonOutBodyAsync(false, cancellationToken);
-        GetContext().SetResponseInfo(new HeaderStore());
+        GetExchange().SetResponse(new HttpResponse());
     }
 
     /// <summary>Reads a body that is neither read nor relayed yet and drops it.</summary>
     internal async Task SyphonOutBodyAsync(bool isRequest, CancellationToken cancellationToken)
     {
-        HttpClientHandle exchange = GetContext();
-        BufferedContent message = isRequest ? exchange.GetSettings() : exchange.GetResponseInfo();
-        if (message.IsPrepared() || message.IsCloned() || (!isRequest && !exchange.HasContext()))
+        HttpClientHandle exchange = GetExchange();
+        BufferedContent message = isRequest ? exchange.GetRequest() : exchange.GetResponse();
+        if (message.IsBodyRead() || message.IsCloned() || (!isRequest && !exchange.HasConnection()))
         {
             return;
         }
-        PayloadReader reader = isRequest ? GetPeerRegistry() : exchange.GetContext().GetStream();
+        PayloadReader reader = isRequest ? GetClientStream() : exchange.GetConnection().GetStream();
         await reader.CopyBodyAsync(message, false, new PayloadReader.BodySink(Stream.Null), ReconnectMode.None, isRequest, this, cancellationToken);
         message.SetCloned(true);
     }
 
     internal async Task CopyRequestBodyAsync(IAsyncByteSink writer, ReconnectMode mode, CancellationToken cancellationToken)
     {
-        ContentResponse request = GetContext().GetSettings();
-        await GetPeerRegistry().CopyBodyAsync(request, false, writer, mode, true, this, cancellationToken);
+        HttpRequest request = GetExchange().GetRequest();
+        await GetClientStream().CopyBodyAsync(request, false, writer, mode, true, this, cancellationToken);
         request.SetCloned(true);
     }
 
     public async Task<byte[]> GetRequestBody(CancellationToken cancellationToken = default)
     {
-        ContentResponse request = GetContext().GetSettings();
+        HttpRequest request = GetExchange().GetRequest();
         // A body already relayed unread (a response handler asking for it) gives what was kept of it.
-        if (!request.IsPrepared() && !request.IsCloned())
+        if (!request.IsBodyRead() && !request.IsCloned())
         {
-            request.SetBytes(await GetPeerRegistry().ReadBodyAsync(request, true, this, cancellationToken));
-            request.SetPrepared(true);
+            request.SetBytes(await GetClientStream().ReadBodyAsync(request, true, this, cancellationToken));
+            request.SetBodyRead(true);
             request.SetCloned(true);
         }
         return request.GetBytes() ?? Array.Empty<byte>();
@@ -224,38 +224,38 @@ public sealed class ConnectionRequest : SocketConnection
 
     public void SetRequestBody(byte[] body)
     {
-        ContentResponse request = GetContext().GetSettings();
+        HttpRequest request = GetExchange().GetRequest();
         // After the request went to the server the body is only kept on the session.
-        if (!request.IsTransferred() && !request.IsPrepared() && request.HasContent())
+        if (!request.IsTransferred() && !request.IsBodyRead() && request.HasContent())
         {
             throw new InvalidOperationException("Read the request body before replacing it.");
         }
         request.SetBytes(body);
-        request.SetPrepared(true);
+        request.SetBodyRead(true);
     }
 
     /// <summary>Reads the response body; a Content-Encoding the program knows is undone.</summary>
     public async Task<byte[]> GetResponseBody(CancellationToken cancellationToken = default)
     {
-        HeaderStore response = GetContext().GetResponseInfo();
-        if (!response.IsPrepared())
+        HttpResponse response = GetExchange().GetResponse();
+        if (!response.IsBodyRead())
         {
             if (response.IsCloned())
             {
                 throw new InvalidOperationException("The response body has already been sent on.");
             }
-            byte[] body = await GetContext().GetContext().GetStream().ReadBodyAsync(response, false, this, cancellationToken);
+            byte[] body = await GetExchange().GetConnection().GetStream().ReadBodyAsync(response, false, this, cancellationToken);
             if (response.FileName != null)
             {
                 using MemoryStream output = new MemoryStream();
-                using (Stream decoder = BodyDecompressor.OpenDecompressor(KeyProvider2.Resolve(response.FileName), new MemoryStream(body), false))
+                using (Stream decoder = BodyDecompressor.OpenDecompressor(ContentEncodingNames.Resolve(response.FileName), new MemoryStream(body), false))
                 {
                     await decoder.CopyToAsync(output, cancellationToken);
                 }
                 body = output.ToArray();
             }
             response.SetBytes(body);
-            response.SetPrepared(true);
+            response.SetBodyRead(true);
             response.SetCloned(true);
         }
         return response.GetBytes() ?? Array.Empty<byte>();
@@ -264,7 +264,7 @@ public sealed class ConnectionRequest : SocketConnection
     public async Task<string> GetResponseBodyAsString(CancellationToken cancellationToken = default)
     {
         await GetResponseBody(cancellationToken);
-        return GetContext().GetResponseInfo().GetText();
+        return GetExchange().GetResponse().GetText();
     }
 
     /// <summary>Answers the client with body and headers of one's own; the server is not asked, or its answer is dropped.</summary>
@@ -273,13 +273,13 @@ public sealed class ConnectionRequest : SocketConnection
 
     internal void SendResponse(HttpStatusCode statusCode, byte[] body, NamedItemCollection headers, bool closeServerConnection)
     {
-        HeaderStore response = new HttpStatusException(statusCode);
-        response.SetFormatVersion(GetContext().GetSettings().GetFormatVersion());
+        HttpResponse response = new StatusCodeResponse(statusCode);
+        response.SetFormatVersion(GetExchange().GetRequest().GetFormatVersion());
         response.Headers().AddRange(headers);
         response.SetBytes(body);
-        response.SetPrepared(true);
+        response.SetBodyRead(true);
         response.SetTransferred(true);
-        GetContext().SetResponseInfo(response);
-        GetContext().CloseServerConnection = closeServerConnection;
+        GetExchange().SetResponse(response);
+        GetExchange().CloseServerConnection = closeServerConnection;
     }
 }

@@ -1,13 +1,13 @@
 // Stand-in for the proxy library's Windows system-proxy types, which the build lacks: the protocol
 // flags, one "protocol=host:port" entry of the WinINet proxy list, the saved settings, and the
-// WinINet/user32 calls. Written from the callers in src/RegistryKeyStore.cs; only what it uses.
+// WinINet/user32 calls. Written from the callers in src/SystemProxyManager.cs; only what it uses.
 #nullable enable
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 [Flags]
-public enum ProxyMode2
+public enum ProxyProtocolType
 {
     None = 0,
     Http = 1,
@@ -15,20 +15,20 @@ public enum ProxyMode2
     AllHttp = Http | Https,
 }
 
-internal sealed class KeyEntry
+internal sealed class HttpSystemProxyValue
 {
     private readonly string host;
     private readonly int port;
-    private readonly ProxyMode2 protocol;
+    private readonly ProxyProtocolType protocol;
 
-    internal KeyEntry(string host, int port, ProxyMode2 protocol)
+    internal HttpSystemProxyValue(string host, int port, ProxyProtocolType protocol)
     {
         this.host = host;
         this.port = port;
         this.protocol = protocol;
     }
 
-    internal ProxyMode2 GetProtocol() => protocol;
+    internal ProxyProtocolType GetProtocol() => protocol;
 
     /// <summary>As WinINet writes it: "http=host:port", "https=host:port", or "host:port" for every protocol.</summary>
     public override string ToString()
@@ -36,8 +36,8 @@ internal sealed class KeyEntry
         string address = host + ":" + port;
         return protocol switch
         {
-            ProxyMode2.Http => "http=" + address,
-            ProxyMode2.Https => "https=" + address,
+            ProxyProtocolType.Http => "http=" + address,
+            ProxyProtocolType.Https => "https=" + address,
             _ => address,
         };
     }
@@ -69,26 +69,26 @@ internal sealed class ProxyConfig
     internal string? GetBypassList() => bypassList;
 
     /// <summary>Splits a WinINet proxy list ("http=a:80;https=b:443" or "a:80"); entries it cannot read are left out.</summary>
-    internal static List<KeyEntry> ParseServers(string? value)
+    internal static List<HttpSystemProxyValue> ParseServers(string? value)
     {
-        List<KeyEntry> entries = new List<KeyEntry>();
+        List<HttpSystemProxyValue> entries = new List<HttpSystemProxyValue>();
         foreach (string item in (value ?? string.Empty).Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
         {
-            ProxyMode2 protocol = ProxyMode2.AllHttp;
+            ProxyProtocolType protocol = ProxyProtocolType.AllHttp;
             string address = item;
             int equals = item.IndexOf('=');
             if (equals >= 0)
             {
                 string name = item.Substring(0, equals);
-                protocol = name.Equals("http", StringComparison.OrdinalIgnoreCase) ? ProxyMode2.Http
-                    : name.Equals("https", StringComparison.OrdinalIgnoreCase) ? ProxyMode2.Https
-                    : ProxyMode2.None;
+                protocol = name.Equals("http", StringComparison.OrdinalIgnoreCase) ? ProxyProtocolType.Http
+                    : name.Equals("https", StringComparison.OrdinalIgnoreCase) ? ProxyProtocolType.Https
+                    : ProxyProtocolType.None;
                 address = item.Substring(equals + 1);
             }
             int colon = address.LastIndexOf(':');
-            if (protocol != ProxyMode2.None && colon > 0 && int.TryParse(address.AsSpan(colon + 1), out int port))
+            if (protocol != ProxyProtocolType.None && colon > 0 && int.TryParse(address.AsSpan(colon + 1), out int port))
             {
-                entries.Add(new KeyEntry(address.Substring(0, colon), port, protocol));
+                entries.Add(new HttpSystemProxyValue(address.Substring(0, colon), port, protocol));
             }
         }
         return entries;

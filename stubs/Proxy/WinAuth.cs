@@ -1,6 +1,6 @@
-// Stand-in for the SSPI declarations that src/Logger2.cs (the proxy library's Windows-authentication
+// Stand-in for the SSPI declarations that src/WindowsAuthenticator.cs (the proxy library's Windows-authentication
 // helper) needs and the build lacks: the handle, time and buffer structures, the per-session state
-// and the buffer release. Written from the calls in Logger2.cs; nothing in the program turns Windows
+// and the buffer release. Written from the calls in WindowsAuthenticator.cs; nothing in the program turns Windows
 // authentication on.
 #nullable enable
 using System;
@@ -10,7 +10,7 @@ internal static class SspiNative
 {
     /// <summary>An SSPI handle (credentials or context).</summary>
     [StructLayout(LayoutKind.Sequential)]
-    internal struct CacheBucket
+    internal struct SecurityHandle
     {
         public IntPtr Lower;
         public IntPtr Upper;
@@ -69,25 +69,25 @@ internal static class SspiNative
 }
 
 /// <summary>A session's handshake with the server.</summary>
-internal sealed class ProxyModes
+internal sealed class AuthenticationState
 {
-    internal enum ProxyMode
+    internal enum Phase
     {
         None,
         InProgress,
         Closed,
     }
 
-    internal SspiNative.CacheBucket entries;
-    internal SspiNative.CacheBucket pages;
-    internal ProxyMode state;
+    internal SspiNative.SecurityHandle credentialHandle;
+    internal SspiNative.SecurityHandle contextHandle;
+    internal Phase state;
 
     internal DateTime LastUpdated { get; private set; } = DateTime.UtcNow;
 
     internal void MarkUpdated() => LastUpdated = DateTime.UtcNow;
 }
 
-internal sealed partial class Logger2
+internal sealed partial class WindowsAuthenticator
 {
     private static void ReleaseBuffer(SspiNative.SecurityBufferSet set)
     {

@@ -9,21 +9,21 @@ using System.Threading.Tasks;
 /// <summary>
 /// An outbound connection with its socket, stream and negotiated settings.
 /// </summary>
-internal sealed class CertificateChain2 : IDisposable
+internal sealed class TcpServerConnection : IDisposable
 {
     private bool disposed;
     /// <summary>
-    /// Marked active when the connection is built, and inactive only after disposal.
+    /// Counts this connection from when it is built until after disposal.
     /// </summary>
-    private readonly SessionRefresher refresher;
-    private SettingsBase? remoteCertificate;
+    private readonly ProxyServer server;
+    private IExternalProxy? upstreamProxy;
     private string host;
     private int port;
     private bool secure;
     private SslApplicationProtocol alpnProtocol;
     private IPEndPoint? remoteEndPoint;
     private readonly Socket socket;
-    private readonly RequestHandler stream;
+    private readonly HttpServerStream stream;
     private DateTime createdUtc;
     private string name;
     private bool closing;
@@ -34,36 +34,36 @@ internal sealed class CertificateChain2 : IDisposable
     /// <summary>
     /// Replaced by the constructor argument.
     /// </summary>
-    private Version protocolVersion = Header3.GetDefaultVersion();
+    private Version protocolVersion = HttpHeader.GetDefaultVersion();
 
-    internal CertificateChain2(SessionRefresher refresher, Socket socket, RequestHandler stream, string host, int port, bool secure, SslApplicationProtocol alpnProtocol, Version protocolVersion, SettingsBase? remoteCertificate, IPEndPoint? remoteEndPoint, string name)
+    internal TcpServerConnection(ProxyServer server, Socket socket, HttpServerStream stream, string host, int port, bool secure, SslApplicationProtocol alpnProtocol, Version protocolVersion, IExternalProxy? upstreamProxy, IPEndPoint? remoteEndPoint, string name)
     {
         this.socket = socket;
         SetCreatedUtc(DateTime.UtcNow);
-        this.refresher = refresher;
-        // The refresher stays active until the delayed cleanup in DisposeCore runs.
-        GetRefresher().SetActive(true);
+        this.server = server;
+        // The server counts this connection until the delayed cleanup in DisposeCore runs.
+        GetServer().UpdateServerConnectionCount(true);
         this.stream = stream;
         SetHost(host);
         SetPort(port);
         SetSecure(secure);
         SetAlpnProtocol(alpnProtocol);
         SetProtocolVersion(protocolVersion);
-        RemoteCertificate = remoteCertificate;
+        UpstreamProxy = upstreamProxy;
         RemoteEndPoint = remoteEndPoint;
         SetName(name);
     }
 
     public Guid Id => id;
 
-    private SessionRefresher GetRefresher() => refresher;
+    private ProxyServer GetServer() => server;
 
     internal bool IsConnected() => GetStream().IsAlive();
 
-    internal SettingsBase? RemoteCertificate
+    internal IExternalProxy? UpstreamProxy
     {
-        get => remoteCertificate;
-        set => remoteCertificate = value;
+        get => upstreamProxy;
+        set => upstreamProxy = value;
     }
 
     internal string GetHost() => host;
@@ -109,7 +109,7 @@ internal sealed class CertificateChain2 : IDisposable
 
     internal Socket GetSocket() => socket;
 
-    internal RequestHandler GetStream() => stream;
+    internal HttpServerStream GetStream() => stream;
 
     internal DateTime GetCreatedUtc() => createdUtc;
 
@@ -152,8 +152,8 @@ internal sealed class CertificateChain2 : IDisposable
         Task.Run(async () =>
         {
             await Task.Delay(1000);
-            GetRefresher().SetActive(false);
-            // When disposing is false, the refresher is deactivated but the stream and socket are
+            GetServer().UpdateServerConnectionCount(false);
+            // When disposing is false, the server stops counting it but the stream and socket are
             // left untouched.
             if (disposing)
             {

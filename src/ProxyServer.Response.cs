@@ -4,30 +4,30 @@ using System.Threading.Tasks;
 
 #pragma warning disable
 
-public sealed partial class SessionRefresher : IDisposable
+public sealed partial class ProxyServer : IDisposable
 {
     /// <summary>
     /// Finishes one exchange: reads the response head, then either hands the exchange to the
     /// request's own follow-up path or writes the response back to the client.
     /// </summary>
-    private async Task HandleResponseAsync(ConnectionRequest request)
+    private async Task HandleResponseAsync(SessionEventArgs request)
     {
         CancellationToken cancellationToken = request.cancellationSource.Token;
-        await request.GetContext().SyncAsync(cancellationToken);
+        await request.GetExchange().ReceiveResponseAsync(cancellationToken);
         // A 100 status is only an interim reply, so the request is sent on and the next head read
         // in its place; only one such reply is skipped.
-        if (request.GetContext().GetResponseInfo().StatusCode == 100)
+        if (request.GetExchange().GetResponse().StatusCode == 100)
         {
             await request.ClearResponseAsync(cancellationToken);
-            await request.GetContext().SyncAsync(cancellationToken);
+            await request.GetExchange().ReceiveResponseAsync(cancellationToken);
         }
 
         // This timestamp is set after any interim reply is passed, so it marks the arrival of the
         // final response.
-        request.GetLastSeenTimes()[StringTable.las(928523656)] = DateTime.UtcNow;
-        HeaderStore headers = request.GetContext().GetResponseInfo();
+        request.GetTimeLine()[StringTable.las(928523656)] = DateTime.UtcNow;
+        HttpResponse headers = request.GetExchange().GetResponse();
         request.SetReRequest(false);
-        if (request.IsConnected())
+        if (request.IsWinAuthEnabled())
         {
             if (headers.StatusCode == 401)
             {
@@ -35,7 +35,7 @@ public sealed partial class SessionRefresher : IDisposable
             }
             else
             {
-                Logger2.Invalidate(request.GetContext().GetEntries());
+                WindowsAuthenticator.Invalidate(request.GetExchange().GetEntries());
             }
         }
 
@@ -46,12 +46,12 @@ public sealed partial class SessionRefresher : IDisposable
         }
 
         // The headers are read again because the calls above can replace the response.
-        headers = request.GetContext().GetResponseInfo();
-        ProxyCredentials credentials = request.GetPeerRegistry();
+        headers = request.GetExchange().GetResponse();
+        HttpClientStream credentials = request.GetClientStream();
         if (headers.IsTransferred())
         {
-            await credentials.SendRequestAsync(headers, cancellationToken);
-            if (request.GetContext().HasContext() && !request.GetContext().CloseServerConnection)
+            await credentials.WriteResponseAsync(headers, cancellationToken);
+            if (request.GetExchange().HasConnection() && !request.GetExchange().CloseServerConnection)
             {
                 await request.SyphonOutBodyAsync(false, cancellationToken);
             }
@@ -62,28 +62,28 @@ public sealed partial class SessionRefresher : IDisposable
 
         if (request.IsReRequest())
         {
-            if (request.GetContext().HasContext())
+            if (request.GetExchange().HasConnection())
             {
-                await GetConnectionFactory().ReleaseAsync(request.GetContext().GetContext(), false);
+                await GetConnectionFactory().ReleaseAsync(request.GetExchange().GetConnection(), false);
             }
 
             await request.ClearResponseAsync(cancellationToken);
-            ApiResult result = await HandleSessionRequestAsync(request, null, request.GetPeer().GetNegotiatedProtocol(), cancellationToken, request.cancellationSource);
+            RetryResult result = await HandleSessionRequestAsync(request, null, request.GetClientConnection().GetNegotiatedProtocol(), cancellationToken, request.cancellationSource);
             if (result.GetLatestConnection() != null)
             {
-                request.GetContext().AttachContext(result.GetLatestConnection());
+                request.GetExchange().SetConnection(result.GetLatestConnection());
             }
 
             return;
         }
 
         headers.SetTransferred(true);
-        if (!request.HasDnsState() && !request.HasNkState())
+        if (!request.IsTransparent() && !request.IsSocks())
         {
             headers.Headers().MoveValue();
         }
 
-        await credentials.SendRequestAsync(headers, cancellationToken);
+        await credentials.WriteResponseAsync(headers, cancellationToken);
         if (headers.IsCompleted())
         {
             if (headers.IsSynced())
@@ -92,7 +92,7 @@ public sealed partial class SessionRefresher : IDisposable
             }
             else
             {
-                RequestHandler handler = request.GetContext().GetContext().GetStream();
+                HttpServerStream handler = request.GetExchange().GetConnection().GetStream();
                 await handler.CopyBodyAsync(headers, false, credentials, ReconnectMode.None, false, request, cancellationToken);
             }
 
@@ -100,6 +100,6 @@ public sealed partial class SessionRefresher : IDisposable
         }
 
         // Written last, after the body has been forwarded or reconnect handling is done.
-        request.GetLastSeenTimes()[StringTable.las(928523664)] = DateTime.UtcNow;
+        request.GetTimeLine()[StringTable.las(928523664)] = DateTime.UtcNow;
     }
 }

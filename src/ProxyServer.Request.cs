@@ -3,44 +3,44 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 
-public sealed partial class SessionRefresher : IDisposable
+public sealed partial class ProxyServer : IDisposable
 {
     private sealed partial class ConnectionAttempt
     {
         /// <summary>
         /// Reuses the owner's settings for this connection; the false argument and Protocol,
-        /// Enabled and Token pass through unchanged.
+        /// NoCache and Token pass through unchanged.
         /// </summary>
-        internal Task<CertificateChain2> Connect()
+        internal Task<TcpServerConnection> Connect()
         {
-            return Owner.GetConnectionFactory().GetServerConnectionAsync(Owner, Connection, false, Protocol, Enabled, Token);
+            return Owner.GetConnectionFactory().GetServerConnectionAsync(Owner, Session, false, Protocol, NoCache, Token);
         }
 
-        internal async Task<bool> ProcessResponseAsync(CertificateChain2 response)
+        internal async Task<bool> ProcessResponseAsync(TcpServerConnection connection)
         {
-            Connection.GetContext().AttachContext(response);
+            Session.GetExchange().SetConnection(connection);
             // The timestamp is written before branching, so both outcomes below see it recorded.
-            Connection.GetLastSeenTimes()[StringTable.GetString(928524091)] = DateTime.UtcNow;
+            Session.GetTimeLine()[StringTable.GetString(928524091)] = DateTime.UtcNow;
             // When IsWebSocketUpgrade() holds, the response is handed to HandleWebSocketAsync and false tells the
             // caller not to continue; otherwise HandleSessionRequestAsync runs and true is returned.
-            if (Connection.GetContext().GetSettings().IsWebSocketUpgrade())
+            if (Session.GetExchange().GetRequest().IsWebSocketUpgrade())
             {
-                // State is optional, so it is only signalled when present.
-                if (Connection.GetContext().State != null)
+                // The CONNECT request is optional, so it is only signalled when present.
+                if (Session.GetExchange().ConnectRequest != null)
                 {
-                    Connection.GetContext().State.SetTunnelKind((TunnelKind)2);
+                    Session.GetExchange().ConnectRequest.SetTunnelKind(TunnelKind.WebSocket);
                 }
-                await Owner.HandleWebSocketAsync(Connection, Connection.GetPeerRegistry(), response, TokenSource, Token);
+                await Owner.HandleWebSocketAsync(Session, Session.GetClientStream(), connection, TokenSource, Token);
                 return false;
             }
-            await Owner.HandleSessionRequestAsync(Connection);
+            await Owner.HandleSessionRequestAsync(Session);
             return true;
         }
     }
 
     private sealed class PrefixMatcher
     {
-        public Header3 Source;
+        public HttpHeader Source;
 
         internal bool MatchesPrefix(string prefix)
         {
@@ -56,8 +56,8 @@ public sealed partial class SessionRefresher : IDisposable
     {
         public int State;
         public AsyncTaskMethodBuilder Builder;
-        public ConnectionRequest Session;
-        public SessionRefresher Client;
+        public SessionEventArgs Session;
+        public ProxyServer Server;
         private Task running;
 
         void IAsyncStateMachine.MoveNext()
@@ -96,17 +96,17 @@ public sealed partial class SessionRefresher : IDisposable
         private async Task SendAsync()
         {
             CancellationToken token = Session.cancellationSource.Token;
-            ContentResponse content = Session.GetContext().GetSettings();
-            // The body is built before LoginAsync runs, so it reflects the content as it stood before
+            HttpRequest content = Session.GetExchange().GetRequest();
+            // The body is built before SendRequestAsync runs, so it reflects the content as it stood before
             // that call.
             byte[] body = content.BuildBody();
-            await Session.GetContext().LoginAsync(Client.IsContinueEnabled(), Session.HasDnsState(), token);
+            await Session.GetExchange().SendRequestAsync(Server.IsContinueEnabled(), Session.IsTransparent(), token);
             // The status line and headers are written only when IsExpectationSucceeded() holds, and always before any
             // body bytes.
             if (content.IsExpectationSucceeded())
             {
-                ProxyCredentials credentials = Session.GetPeerRegistry();
-                HeaderStore header = Session.GetContext().GetResponseInfo();
+                HttpClientStream credentials = Session.GetClientStream();
+                HttpResponse header = Session.GetExchange().GetResponse();
                 RecordWriter writer = new RecordWriter();
                 writer.WriteVersion(header.GetFormatVersion(), header.StatusCode, header.GetMessage());
                 writer.WriteEntries(header.Headers(), true, null, null);
@@ -115,19 +115,19 @@ public sealed partial class SessionRefresher : IDisposable
             }
             if (content.HasContent())
             {
-                if (content.IsPrepared())
+                if (content.IsBodyRead())
                 {
-                    await Session.GetContext().GetContext().GetStream().WriteBodyAsync(body, content.IsFormatted(), token);
+                    await Session.GetExchange().GetConnection().GetStream().WriteBodyAsync(body, content.IsChunked(), token);
                 }
                 else if (!content.IsExpectationFailed())
                 {
-                    await Session.CopyRequestBodyAsync(Session.GetContext().GetContext().GetStream(), default(ReconnectMode), token);
+                    await Session.CopyRequestBodyAsync(Session.GetExchange().GetConnection().GetStream(), default(ReconnectMode), token);
                 }
             }
             // Recorded after all writes have been awaited, so it marks when sending finished
             // rather than when it started.
-            Session.GetLastSeenTimes()[StringTable.GetString(928523771)] = DateTime.UtcNow;
-            await Client.HandleResponseAsync(Session);
+            Session.GetTimeLine()[StringTable.GetString(928523771)] = DateTime.UtcNow;
+            await Server.HandleResponseAsync(Session);
         }
 
         /// <summary>

@@ -2,11 +2,11 @@
 /// Changes the current user's proxy settings. The values seen before the first change are kept in
 /// savedConfig so that SaveCachedEntry can write them back.
 /// </summary>
-internal sealed class RegistryKeyStore
+internal sealed class SystemProxyManager
 {
     private ProxyConfig
         savedConfig;
-    internal RegistryKeyStore()
+    internal SystemProxyManager()
     {
         // Puts the user's own settings back when the process ends.
         System.AppDomain.CurrentDomain.ProcessExit += OnExit;
@@ -16,7 +16,7 @@ internal sealed class RegistryKeyStore
         serverAddress,
         int
         serverPort,
-        ProxyMode2
+        ProxyProtocolType
         protocol)
     {
         Microsoft.Win32.
@@ -43,7 +43,7 @@ internal sealed class RegistryKeyStore
                             GetString(928629849)) as
                         string;
             System.Collections.Generic.
-                List<KeyEntry>
+                List<HttpSystemProxyValue>
                 proxyServerList =
                     ProxyConfig.
                         ParseServers(proxyServerStr);
@@ -53,24 +53,24 @@ internal sealed class RegistryKeyStore
                 RemoveAll
                 (entry => (protocol & entry.GetProtocol()) != 0);
             if ((protocol &
-                ProxyMode2.Http) !=
+                ProxyProtocolType.Http) !=
                 0)
             {
                 proxyServerList.
                     Add(new
-                        KeyEntry(serverAddress,
+                        HttpSystemProxyValue(serverAddress,
                             serverPort,
-                            ProxyMode2.Http));
+                            ProxyProtocolType.Http));
             }
             if ((protocol &
-                ProxyMode2.Https) !=
+                ProxyProtocolType.Https) !=
                 0)
             {
                 proxyServerList.
                     Add(new
-                        KeyEntry(serverAddress,
+                        HttpSystemProxyValue(serverAddress,
                             serverPort,
-                            ProxyMode2.Https));
+                            ProxyProtocolType.Https));
             }
             // Removes the value that LoadEntry reads as the PAC URL. savedConfig still holds the
             // original if one was set.
@@ -114,12 +114,12 @@ internal sealed class RegistryKeyStore
     }
     internal
     void
-    UpdateFlags(ProxyMode2 protocol,
+    UpdateFlags(ProxyProtocolType protocol,
         bool
         appendMode)
     {
         System.Collections.Generic.
-            List<KeyEntry>
+            List<HttpSystemProxyValue>
             proxyServerList;
         Microsoft.Win32.
             RegistryKey
