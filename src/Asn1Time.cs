@@ -82,7 +82,7 @@ internal sealed class Asn1Time : BaseNode, IChoiceValue
 		}
 	}
 
-	public override Asn1Object __ndd21b82c5cac8a20ca9cfab7()
+	public override Asn1Object ToAsn1Object()
 	{
 		return time;
 	}

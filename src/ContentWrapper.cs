@@ -50,7 +50,7 @@ internal sealed class ContentWrapper : BaseNode
         return content;
     }
 
-    public override Asn1Object __ndd21b82c5cac8a20ca9cfab7()
+    public override Asn1Object ToAsn1Object()
     {
         ChunkBuilder builder = new ChunkBuilder(new BaseNode[] { contentType });
         // The tagged body is emitted only when present, so a missing body encodes as a one-element

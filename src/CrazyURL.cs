@@ -258,7 +258,7 @@ sealed class EcKeyWrapper : BaseNode {
 	public byte[] GetEncodedKey() {
 		return this.octets.GetOctets();
 	}
-	public override Asn1Object __ndd21b82c5cac8a20ca9cfab7() {
+	public override Asn1Object ToAsn1Object() {
 		// Same order as the array constructor reads, so an encoded value reads back unchanged.
 		BaseNode[] nodes = new BaseNode[2];
 		nodes[0] = this.octets;

@@ -74,7 +74,7 @@ internal sealed class EncodedRecord : BaseNode
         return seal;
     }
 
-    public override Asn1Object __ndd21b82c5cac8a20ca9cfab7()
+    public override Asn1Object ToAsn1Object()
     {
         // The order here must match the order the sequence constructor reads back.
         BaseNode[] parts = new BaseNode[4];

@@ -68,7 +68,7 @@ internal sealed class EncryptedEnvelope : BaseNode
         return extra;
     }
 
-    public override Asn1Object __ndd21b82c5cac8a20ca9cfab7()
+    public override Asn1Object ToAsn1Object()
     {
         // Data and algorithm are always written first, in the order the parsing constructor reads
         // them.

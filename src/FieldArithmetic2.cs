@@ -171,7 +171,7 @@ internal sealed class ResponseReader2 : ReaderBase, IStreamReader
 
   public Stream OpenStream() => new ResponseStream(this.source);
 
-  public Asn1Object __ndd21b82c5cac8a20ca9cfab7()
+  public Asn1Object ToAsn1Object()
   {
     try
     {

@@ -39,7 +39,7 @@ internal sealed class IntegerPair : BaseNode
 	/// <summary>
 	/// Encodes the pair as a two-element node in first, second order.
 	/// </summary>
-	public override Asn1Object __ndd21b82c5cac8a20ca9cfab7()
+	public override Asn1Object ToAsn1Object()
 	{
 		return new BufferAdapter(new BaseNode[2] { first, second });
 	}

@@ -68,7 +68,7 @@ internal sealed class KeyMaterialInfo : BaseNode
     /// Emits the elements in the same order the sequence constructor reads them, so the output
     /// parses back.
     /// </summary>
-    public override Asn1Object __ndd21b82c5cac8a20ca9cfab7()
+    public override Asn1Object ToAsn1Object()
     {
         BaseNode[] elements = new BaseNode[2];
         elements[0] = keyBytes;

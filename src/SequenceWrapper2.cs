@@ -47,7 +47,7 @@ internal sealed class SequenceWrapper2 : BaseNode
         return items;
     }
 
-    public override Asn1Object __ndd21b82c5cac8a20ca9cfab7()
+    public override Asn1Object ToAsn1Object()
     {
         SequenceWrapper2 self = this;
         ExtensionSet set = self.elements;

@@ -65,7 +65,7 @@ internal sealed class SignedEnvelope : BaseNode
         return signature.__n32c388ab90544312a7df30c2();
     }
 
-    public override Asn1Object __ndd21b82c5cac8a20ca9cfab7()
+    public override Asn1Object ToAsn1Object()
     {
         // Encodes in the same order the parsing constructor reads, so a parsed envelope re-encodes
         // with its parts in place.

@@ -61,7 +61,7 @@ internal sealed class AlternativeValue : BaseNode, IChoiceValue
         return first;
     }
 
-    public override Asn1Object __ndd21b82c5cac8a20ca9cfab7()
+    public override Asn1Object ToAsn1Object()
     {
         Asn1Object result;
         // Encodes with the same tag numbers the constructor reads, 0 for first and 1 for second,
@@ -186,7 +186,7 @@ internal sealed class ProtocolHeader : BaseNode
         return extra;
     }
 
-    public override Asn1Object __ndd21b82c5cac8a20ca9cfab7()
+    public override Asn1Object ToAsn1Object()
     {
         ChunkBuilder builder = new ChunkBuilder(new BaseNode[] { version, owner });
         builder.xix(new BaseNode[] { policy, subject });

@@ -127,9 +127,9 @@ internal class StreamReaderBase : StreamBase2 {
             input = new Asn1InputStream(new DefiniteLengthStream(this, length), length, ByteCache);
             if ((tagHeader & 192) != 0) {
                 if ((tagHeader & 64) != 0) {
-                    return new IndefiniteSequenceParser(tagNumber, input).__ndd21b82c5cac8a20ca9cfab7();
+                    return new IndefiniteSequenceParser(tagNumber, input).ToAsn1Object();
                 }
-                return new StreamOpener(true, tagNumber, input).__ndd21b82c5cac8a20ca9cfab7();
+                return new StreamOpener(true, tagNumber, input).ToAsn1Object();
             }
             switch (tagNumber) {
             case 4:
