@@ -1,34 +1,34 @@
 sealed class P384Group : CurveSpecBase {
-	protected readonly dmw pointGroup;
-	public P384Group() : base(BasePoint) {
-		this.pointGroup = new dmw((CurveDefinition)this, (FieldElement)null, (FieldElement)null);
-		uvk = WrapPoint(new dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd(1, BigNumberFactory.afdn(StringTable.GetString(928748211))));
-		uvl = WrapPoint(new dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd(1, BigNumberFactory.afdn(StringTable.GetString(928747903))));
+	protected readonly dmw infinity;
+	public P384Group() : base(Modulus) {
+		this.infinity = new dmw((CurveDefinition)this, (FieldElement)null, (FieldElement)null);
+		uvk = CreateElement(new dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd(1, BigNumberFactory.afdn(StringTable.GetString(928748211))));
+		uvl = CreateElement(new dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd(1, BigNumberFactory.afdn(StringTable.GetString(928747903))));
 		uvm = new dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd(1, BigNumberFactory.afdn(StringTable.GetString(928747913)));
 		uvn = dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd.ajae;
 		uvo = 2;
 	}
-	public static readonly dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd BasePoint = Field384Element.Prime;
+	public static readonly dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd Modulus = Field384Element.Prime;
 	/// <summary>
 	/// One array is shared by every point rebuilt from a table, so nothing may write into it.
 	/// </summary>
 	static readonly FieldElement[] unitZ = new FieldElement[] {new Field384Element(dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd.ajae)};
-	protected override CurveDefinition __n0dcde5dd96f2a4738296563f() {
+	protected override CurveDefinition CloneCurve() {
 		return new P384Group();
 	}
-	public override bool IsValidSize(int size) {
-		return size == 2;
+	public override bool IsValidCode(int code) {
+		return code == 2;
 	}
-	public dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd GetBasePoint() {
-		return BasePoint;
+	public dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd GetModulus() {
+		return Modulus;
 	}
-	public override ECPoint GetPointGroup() {
-		return this.pointGroup;
+	public override ECPoint GetInfinity() {
+		return this.infinity;
 	}
 	public override int GetFieldSize() {
-		return BasePoint.ajbg();
+		return Modulus.ajbg();
 	}
-	public override FieldElement WrapPoint(dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd value) {
+	public override FieldElement CreateElement(dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd value) {
 		return new Field384Element(value);
 	}
 	protected internal override ECPoint CreatePoint(FieldElement x, FieldElement y, bool compressed) {
@@ -54,12 +54,12 @@ sealed class P384Group : CurveSpecBase {
 		}
 		return new P384PointTable(this, table, count);
 	}
-	public override FieldElement DecodePointFromBytes(CipherEngine engine) {
+	public override FieldElement CreateRandomElement(CipherEngine engine) {
 		uint[] words = BigIntHelper.nyz(12);
 		FieldArithmetic3.kkf(engine, words);
 		return new Field384Element(words);
 	}
-	public override FieldElement DecodeCompressedPoint(CipherEngine engine) {
+	public override FieldElement CreateRandomNonZeroElement(CipherEngine engine) {
 		uint[] words = BigIntHelper.nyz(12);
 		FieldArithmetic3.kkg(engine, words);
 		return new Field384Element(words);
@@ -82,7 +82,7 @@ sealed class P384Group : CurveSpecBase {
 		/// Every entry is read whatever the index, so the time taken does not depend on which entry
 		/// is wanted.
 		/// </summary>
-		public override ECPoint ConstantTimeLookup(int index) {
+		public override ECPoint GetPointConstantTime(int index) {
 			int offset, i, j;
 
 			uint[] x = BigIntHelper.nyz(12);
@@ -106,7 +106,7 @@ sealed class P384Group : CurveSpecBase {
 		/// Reads only the chosen entry, so timing follows the index. An index outside [0, Size)
 		/// throws IndexOutOfRangeException from the array access.
 		/// </summary>
-		public override ECPoint GetEntry(int index) {
+		public override ECPoint GetPoint(int index) {
 			uint[] x = BigIntHelper.nyz(12);
 			uint[] y = BigIntHelper.nyz(12);
 			int offset = index * 12 * 2;
@@ -122,33 +122,33 @@ sealed class P384Group : CurveSpecBase {
 	}
 }
 sealed class P192Group : CurveSpecBase {
-	protected readonly ajj pointGroup;
+	protected readonly ajj infinity;
 	public P192Group() : base(Modulus) {
-		this.pointGroup = new ajj((CurveDefinition)this, (FieldElement)null, (FieldElement)null);
-		uvk = WrapPoint(dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd.ajad);
-		uvl = WrapPoint(dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd.ajdq(3L));
+		this.infinity = new ajj((CurveDefinition)this, (FieldElement)null, (FieldElement)null);
+		uvk = CreateElement(dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd.ajad);
+		uvl = CreateElement(dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd.ajdq(3L));
 		uvm = new dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd(1, BigNumberFactory.afdn(StringTable.GetString(928755144)));
 		uvn = dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd.ajae;
 		uvo = 2;
 	}
 	public static readonly dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd Modulus = PrimeFieldElement.Prime;
 	static readonly FieldElement[] unitZ = new FieldElement[] {new PrimeFieldElement(dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd.ajae)};
-	protected override CurveDefinition __n0dcde5dd96f2a4738296563f() {
+	protected override CurveDefinition CloneCurve() {
 		return new P192Group();
 	}
-	public override bool IsValidSize(int size) {
-		return size == 2;
+	public override bool IsValidCode(int code) {
+		return code == 2;
 	}
-	public dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd GetBasePoint() {
+	public dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd GetModulus() {
 		return Modulus;
 	}
-	public override ECPoint GetPointGroup() {
-		return this.pointGroup;
+	public override ECPoint GetInfinity() {
+		return this.infinity;
 	}
 	public override int GetFieldSize() {
 		return Modulus.ajbg();
 	}
-	public override FieldElement WrapPoint(dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd value) {
+	public override FieldElement CreateElement(dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd value) {
 		return new PrimeFieldElement(value);
 	}
 	protected internal override ECPoint CreatePoint(FieldElement x, FieldElement y, bool compressed) {
@@ -171,12 +171,12 @@ sealed class P192Group : CurveSpecBase {
 		}
 		return new P192PointTable(this, table, count);
 	}
-	public override FieldElement DecodePointFromBytes(CipherEngine engine) {
+	public override FieldElement CreateRandomElement(CipherEngine engine) {
 		uint[] words = BigIntCore.qjg();
 		FieldArithmetic2.RandomizeScalar(engine, words);
 		return new PrimeFieldElement(words);
 	}
-	public override FieldElement DecodeCompressedPoint(CipherEngine engine) {
+	public override FieldElement CreateRandomNonZeroElement(CipherEngine engine) {
 		uint[] words = BigIntCore.qjg();
 		FieldArithmetic2.RandomNonZero(engine, words);
 		return new PrimeFieldElement(words);
@@ -195,7 +195,7 @@ sealed class P192Group : CurveSpecBase {
 				return this.size;
 			}
 		}
-		public override ECPoint ConstantTimeLookup(int index) {
+		public override ECPoint GetPointConstantTime(int index) {
 			int offset, i, j;
 
 			uint[] x = BigIntCore.qjg();
@@ -212,7 +212,7 @@ sealed class P192Group : CurveSpecBase {
 			}
 			return CreateTablePoint(x, y);
 		}
-		public override ECPoint GetEntry(int index) {
+		public override ECPoint GetPoint(int index) {
 			uint[] x = BigIntCore.qjg();
 			uint[] y = BigIntCore.qjg();
 			int offset = index * 6 * 2;

@@ -4,16 +4,16 @@
 /// </summary>
 internal sealed class CurveFactory : CurveSpecBase
 {
-    public static readonly BigNumber DefaultParameters = ByteFieldElement.Prime;
+    public static readonly BigNumber Modulus = ByteFieldElement.Prime;
 
     private static readonly FieldElement[] DefaultZs = new FieldElement[] { new ByteFieldElement(BigNumber.One) };
 
-    protected readonly CurveContext Context;
+    protected readonly CurveContext Infinity;
 
     public CurveFactory()
-        : base(DefaultParameters)
+        : base(Modulus)
     {
-        Context = new CurveContext(this, (FieldElement)null, (FieldElement)null);
+        Infinity = new CurveContext(this, (FieldElement)null, (FieldElement)null);
         ParameterA = CreateElement(new BigNumber(1, BigNumberFactory.FromHex(StringTable.GetString(928755318))));
         ParameterB = CreateElement(new BigNumber(1, BigNumberFactory.FromHex(StringTable.GetString(928755239))));
         Order = new BigNumber(1, BigNumberFactory.FromHex(StringTable.GetString(928755337)));
@@ -32,19 +32,19 @@ internal sealed class CurveFactory : CurveSpecBase
         return code == 2;
     }
 
-    public BigNumber GetDefaultParameters()
+    public BigNumber GetModulus()
     {
-        return DefaultParameters;
+        return Modulus;
     }
 
-    public override ECPoint GetContext()
+    public override ECPoint GetInfinity()
     {
-        return Context;
+        return Infinity;
     }
 
-    public override int GetDegree()
+    public override int GetFieldSize()
     {
-        return DefaultParameters.GetBitLength();
+        return Modulus.GetBitLength();
     }
 
     public override FieldElement CreateElement(BigNumber value)
@@ -52,17 +52,17 @@ internal sealed class CurveFactory : CurveSpecBase
         return new ByteFieldElement(value);
     }
 
-    protected internal override ECPoint CreateCurve(FieldElement x, FieldElement y, bool withCompression)
+    protected internal override ECPoint CreatePoint(FieldElement x, FieldElement y, bool withCompression)
     {
         return new CurveContext(this, x, y, withCompression);
     }
 
-    protected internal override ECPoint CreateCurve(FieldElement x, FieldElement y, FieldElement[] zs, bool withCompression)
+    protected internal override ECPoint CreatePoint(FieldElement x, FieldElement y, FieldElement[] zs, bool withCompression)
     {
         return new CurveContext(this, x, y, zs, withCompression);
     }
 
-    public override PointTableProvider CreateTable(ECPoint[] points, int offset, int length)
+    public override PointTableProvider BuildLookupTable(ECPoint[] points, int offset, int length)
     {
         // Each entry takes ten words, x then y, so n points need n * 10 words.
         uint[] table = new uint[length * 5 * 2];
@@ -85,14 +85,14 @@ internal sealed class CurveFactory : CurveSpecBase
         return new EncodedPointTable(this, table, length);
     }
 
-    public override FieldElement CreateFromBytes(CipherEngine random)
+    public override FieldElement CreateRandomElement(CipherEngine random)
     {
         uint[] words = BitOps.Create();
         HashOps.FillRandom(random, words);
         return new ByteFieldElement(words);
     }
 
-    public override FieldElement CreateFromHash(CipherEngine random)
+    public override FieldElement CreateRandomNonZeroElement(CipherEngine random)
     {
         uint[] words = BitOps.Create();
         HashOps.FillRandomNonZero(random, words);
@@ -170,7 +170,7 @@ internal sealed class CurveFactory : CurveSpecBase
         private ECPoint CreatePoint(uint[] x, uint[] y)
         {
             // DefaultZs holds Z = 1, which matches the affine coordinates kept in the table.
-            return _outer.CreateCurve(new ByteFieldElement(x), new ByteFieldElement(y), DefaultZs, false);
+            return _outer.CreatePoint(new ByteFieldElement(x), new ByteFieldElement(y), DefaultZs, false);
         }
     }
 }

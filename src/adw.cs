@@ -37,7 +37,7 @@ internal sealed class BinaryCurve193 : bgp
 
     private static readonly auu[] AffineZs = new auu[] { new crj(dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd.ajae) };
 
-    protected override bov __n0dcde5dd96f2a4738296563f()
+    protected override bov CloneCurve()
     {
         return new BinaryCurve193();
     }
