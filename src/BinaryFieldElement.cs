@@ -50,7 +50,7 @@ internal sealed class BinaryFieldElement : FieldElementBase
                 return aud.qhl(this.Words, 0) == 1;
         }
 
-        public override dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd ToBigInteger()
+        public override dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd ToBigNumber()
         {
                 return aud.qif(this.Words);
         }
@@ -60,7 +60,7 @@ internal sealed class BinaryFieldElement : FieldElementBase
                 return StringTable.GetString(928590675);
         }
 
-        public override int FieldSize()
+        public override int GetBitLength()
         {
                 return FieldModulus.ajbg();
         }
@@ -72,21 +72,21 @@ internal sealed class BinaryFieldElement : FieldElementBase
                 return new BinaryFieldElement(z);
         }
 
-        public override FieldElement Square()
+        public override FieldElement Double()
         {
                 uint[] z = aud.qhe();
                 bnu.ung(this.Words, z);
                 return new BinaryFieldElement(z);
         }
 
-        public override FieldElement Multiply(FieldElement b)
+        public override FieldElement Subtract(FieldElement b)
         {
                 uint[] z = aud.qhe();
                 bnu.unu(this.Words, ((BinaryFieldElement)b).Words, z);
                 return new BinaryFieldElement(z);
         }
 
-        public override FieldElement Subtract(FieldElement b)
+        public override FieldElement Multiply(FieldElement b)
         {
                 uint[] z = aud.qhe();
                 bnu.unl(this.Words, ((BinaryFieldElement)b).Words, z);
@@ -101,7 +101,7 @@ internal sealed class BinaryFieldElement : FieldElementBase
                 return new BinaryFieldElement(z);
         }
 
-        public override FieldElement Cube()
+        public override FieldElement Negate()
         {
                 uint[] z = aud.qhe();
                 bnu.unn(this.Words, z);
@@ -126,7 +126,7 @@ internal sealed class BinaryFieldElement : FieldElementBase
         /// Returns this for zero and one, and null when no square root exists. Each candidate is
         /// accepted only after squaring it back and comparing it with the input.
         /// </summary>
-        public override FieldElement Sqrt()
+        public override FieldElement SquareRoot()
         {
                 uint[] x = this.Words;
                 if (aud.qhp(x) || aud.qhn(x))
@@ -184,15 +184,15 @@ internal sealed class BinaryFieldElement : FieldElementBase
 
         public override bool Equals(object obj)
         {
-                return Equals3(obj as BinaryFieldElement);
+                return IsEqualToElement(obj as BinaryFieldElement);
         }
 
-        public override bool Equals2(FieldElement other)
+        public override bool IsEqualTo(FieldElement other)
         {
-                return Equals3(other as BinaryFieldElement);
+                return IsEqualToElement(other as BinaryFieldElement);
         }
 
-        public bool Equals3(BinaryFieldElement other)
+        public bool IsEqualToElement(BinaryFieldElement other)
         {
                 // The same instance is always equal; otherwise the word arrays are compared, the
                 // same data GetHashCode uses.

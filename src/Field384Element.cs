@@ -102,7 +102,7 @@ internal sealed class Field384Element : FieldElementBase
         return new Field384Element(z);
     }
 
-    public override FieldElement SquareAndMultiply(FieldElement b)
+    public override FieldElement Divide(FieldElement b)
     {
         var z = BigIntHelper.Create(12);
         FieldArithmetic3.Invert(((Field384Element)b).limbs, z);
@@ -124,7 +124,7 @@ internal sealed class Field384Element : FieldElementBase
         return new Field384Element(z);
     }
 
-    public override FieldElement Square()
+    public override FieldElement Invert()
     {
         var z = BigIntHelper.Create(12);
         FieldArithmetic3.Invert(limbs, z);
