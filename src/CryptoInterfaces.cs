@@ -69,7 +69,7 @@ internal interface ICompressionStream
     void Flush();
 }
 
-internal interface IValueConverter2
+internal interface IValueNodeConverter
 {
     ValueNode Convert(ValueNode value);
 }

@@ -191,7 +191,7 @@ internal abstract partial class HandshakeHelper
 		return result;
 	}
 
-	internal static CertificateMessage RequireBgbMessage(HandshakeMessage message)
+	internal static CertificateMessage RequireCertificateMessage(HandshakeMessage message)
 	{
 		if (!(message is CertificateMessage))
 		{
@@ -200,7 +200,7 @@ internal abstract partial class HandshakeHelper
 		return (CertificateMessage)message;
 	}
 
-	internal static ServerHelloMessage RequireHwMessage(HandshakeMessage message)
+	internal static ServerHelloMessage RequireServerHelloMessage(HandshakeMessage message)
 	{
 		if (!(message is ServerHelloMessage))
 		{
@@ -209,7 +209,7 @@ internal abstract partial class HandshakeHelper
 		return (ServerHelloMessage)message;
 	}
 
-	internal static IKeyedCodec RequireWsMessage(HandshakeMessage message)
+	internal static IKeyedCodec RequireKeyedCodec(HandshakeMessage message)
 	{
 		if (!(message is IKeyedCodec))
 		{
@@ -538,9 +538,9 @@ internal abstract partial class HandshakeHelper
 		return ValidateSingleRole(result.__n4180bdff993bfc0b4e3f022f(chain));
 	}
 
-	internal static IKeyedCodec ResolveWsCertificate(HandshakeResult result, CertificateChain chain)
+	internal static IKeyedCodec ResolveKeyedCodec(HandshakeResult result, CertificateChain chain)
 	{
-		return CastOrNullWs(result.__n4180bdff993bfc0b4e3f022f(chain));
+		return CastToKeyedCodec(result.__n4180bdff993bfc0b4e3f022f(chain));
 	}
 
 	internal static void ApplyDictionaryMetadata(SessionState state, IDictionary extensions)
@@ -549,14 +549,14 @@ internal abstract partial class HandshakeHelper
 		state.afsq = atr.qbo(extensions);
 	}
 
-	internal static HandshakeMessage GetBgbFromSource(dfy source)
+	internal static HandshakeMessage GetMessageFromSource(dfy source)
 	{
 		return ValidateSingleRole(source.__n11ec8fcbcc7aaa1ad11c3c41());
 	}
 
-	internal static IKeyedCodec GetWsFromSource(dfy source)
+	internal static IKeyedCodec GetKeyedCodecFromSource(dfy source)
 	{
-		return CastOrNullWs(source.__n11ec8fcbcc7aaa1ad11c3c41());
+		return CastToKeyedCodec(source.__n11ec8fcbcc7aaa1ad11c3c41());
 	}
 
 	internal static void CopyPathState(SessionState state, CertificateChain chain)
@@ -582,7 +582,7 @@ internal abstract partial class HandshakeHelper
 		return message;
 	}
 
-	internal static IKeyedCodec CastOrNullWs(HandshakeMessage message)
+	internal static IKeyedCodec CastToKeyedCodec(HandshakeMessage message)
 	{
 		if (message == null)
 		{
@@ -715,7 +715,7 @@ internal abstract partial class HandshakeHelper
 			{
 				if (value.IsZero())
 				{
-					return options.__n2af635b7a1deded2bd25e2a5(value);
+					return options.CloneNumber(value);
 				}
 			}
 		}

@@ -341,7 +341,7 @@ internal sealed class KeyMaterialCodec : cov
 
     public override void __n16aae670438f4436e7cede3d(HandshakeMessage message)
     {
-        Key = HandshakeHelper.RequireBgbMessage(message);
+        Key = HandshakeHelper.RequireCertificateMessage(message);
     }
 
     public override void ReadParameters(CipherState state)
@@ -361,7 +361,7 @@ internal sealed class KeyMaterialCodec : cov
 
     public override void ReadPublicKey(HandshakeMessage message)
     {
-        Key = HandshakeHelper.RequireBgbMessage(message);
+        Key = HandshakeHelper.RequireCertificateMessage(message);
     }
 
     public override void WritePrivateKeyData(Stream output)
