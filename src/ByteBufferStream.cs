@@ -7,11 +7,11 @@ using System.IO;
 /// </summary>
 internal sealed class ByteBufferStream : Stream
 {
-    private readonly ByteBuffer2 buffer;
+    private readonly ByteQueue buffer;
 
     public ByteBufferStream()
     {
-        buffer = new ByteBuffer2(0);
+        buffer = new ByteQueue(0);
     }
 
     public int AvailableCount()

@@ -90,7 +90,7 @@ internal sealed class PathBuilder
 
                 ajq 获取从用户证书到待验证证书间的完整路径对象 = null;
                 ItemList certSet;
-                ContentSigner 用于构建并验证认证路径的算法对象 = new ContentSigner();
+                CertPathValidator 用于构建并验证认证路径的算法对象 = new CertPathValidator();
                 try
                 {
                         // When Clock.rwy accepts root, the path so far is complete. It is checked
@@ -109,7 +109,7 @@ internal sealed class PathBuilder
 
                                 try
                                 {
-                                        证书验证构建器 = 用于构建并验证认证路径的算法对象.Sign(证书检验上下文对象, parameters);
+                                        证书验证构建器 = 用于构建并验证认证路径的算法对象.Validate(证书检验上下文对象, parameters);
                                 }
                                 catch (Exception e)
                                 {

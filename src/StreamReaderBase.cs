@@ -159,7 +159,7 @@ internal class StreamReaderBase : StreamBase2 {
             }
             result[i] = item;
         }
-        return new BerOctetString(result);
+        return new BerBitString(result);
     }
     /// <summary>
     /// Follows the same rule as above, for ByteSource2 elements.

@@ -4,41 +4,41 @@ using System;
 /// Bit string whose Contents[0] is the pad-bit count. In BER it is written in chunked form when
 /// built from parts or when longer than segmentLimit.
 /// </summary>
-internal sealed class BerOctetString : ResponseReader
+internal sealed class BerBitString : ResponseReader
 {
 	private readonly int segmentLimit;
 
 	private readonly ResponseReader[] elements;
 
-	public BerOctetString(byte data, int padBits)
+	public BerBitString(byte data, int padBits)
 		: base(data, padBits)
 	{
 		elements = null;
 		segmentLimit = 1000;
 	}
 
-	public BerOctetString(byte[] data, int padBits, int limit)
+	public BerBitString(byte[] data, int padBits, int limit)
 		: base(data, padBits)
 	{
 		elements = null;
 		segmentLimit = limit;
 	}
 
-	public BerOctetString(int namedBits)
+	public BerBitString(int namedBits)
 		: base(namedBits)
 	{
 		elements = null;
 		segmentLimit = 1000;
 	}
 
-	public BerOctetString(ResponseReader[] parts, int limit)
+	public BerBitString(ResponseReader[] parts, int limit)
 		: base(Concatenate(parts), false)
 	{
 		elements = parts;
 		segmentLimit = limit;
 	}
 
-	internal BerOctetString(byte[] contents, bool check)
+	internal BerBitString(byte[] contents, bool check)
 		: base(contents, check)
 	{
 		elements = null;

@@ -4,7 +4,7 @@ using System;
 /// A byte queue whose live data is buffer[offset, offset + count). The array constructor refuses
 /// appends, but reads still consume from it.
 /// </summary>
-internal sealed class ByteBuffer2
+internal sealed class ByteQueue
 {
     private byte[] buffer;
 
@@ -14,13 +14,13 @@ internal sealed class ByteBuffer2
 
     private bool readOnly;
 
-    public ByteBuffer2(int capacity)
+    public ByteQueue(int capacity)
     {
         // A capacity of 0 shares Serializer.zyk instead of allocating.
         buffer = ((capacity == 0) ? Serializer.zyk : new byte[capacity]);
     }
 
-    public ByteBuffer2(byte[] data, int dataOffset, int length)
+    public ByteQueue(byte[] data, int dataOffset, int length)
     {
         buffer = data;
         offset = dataOffset;
@@ -75,9 +75,7 @@ internal sealed class ByteBuffer2
 
     public int GetCount()
     {
-        ByteBuffer2 self = this;
-        int result = self.count;
-        return result;
+        return count;
     }
 
     /// <summary>

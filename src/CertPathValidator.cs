@@ -1,11 +1,11 @@
-internal sealed class ContentSigner
+internal sealed class CertPathValidator
 {
     /// <summary>
     /// Walks the chain from its last element, matched to a trust anchor, down to element 0. Every
     /// failure is raised as a ProcessingException that carries the request and the chain index
     /// where it occurred.
     /// </summary>
-    public Outcome Sign(Request request, SearchProfile profile)
+    public Outcome Validate(Request request, SearchProfile profile)
     {
         if (profile.GetItems() == null)
         {

@@ -2,12 +2,12 @@ using System.Diagnostics;
 using System.Windows;
 
 namespace Filtering {
-public sealed partial class AboutWindow2 : Window {
+public sealed partial class AboutWindow : Window {
     /// <summary>
     /// The view model is built after InitializeComponent, so the bindings pick it up once it is
     /// set.
     /// </summary>
-    public AboutWindow2(AboutInfo info, ConfigSource config){
+    public AboutWindow(AboutInfo info, ConfigSource config){
         InitializeComponent();
         DataContext = new AboutViewModel(info, config);
     }
