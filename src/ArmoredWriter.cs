@@ -188,8 +188,8 @@ internal sealed class ArmoredWriter : BaseStream
                 }
                 if (value == 45)
                 {
-                    output.WriteByte((byte)32);
-                    output.WriteByte((byte)45);
+                    output.WriteByte(32);
+                    output.WriteByte(45);
                 }
             }
             if (value == 13 || value == 10 && lastByte != 13)

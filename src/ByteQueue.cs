@@ -83,8 +83,7 @@ internal sealed class ByteQueue
     /// </summary>
     public void WriteTo(System.IO.Stream output, int length)
     {
-        int requested = length;
-        if (requested <= count)
+        if (length <= count)
         {
             output.Write(buffer, offset, length);
             return;
@@ -96,8 +95,7 @@ internal sealed class ByteQueue
     {
         if (destination.Length - destinationOffset < length)
         {
-            int destinationLength = destination.Length;
-            throw new System.ArgumentException(StringTable.GetString(928593367) + destinationLength + StringTable.GetString(928593377) + length + StringTable.GetString(928708120));
+            throw new System.ArgumentException(StringTable.GetString(928593367) + destination.Length + StringTable.GetString(928593377) + length + StringTable.GetString(928708120));
         }
         // skip + length must not exceed count. Nothing is consumed.
         if (count - skip < length)

@@ -166,12 +166,9 @@ internal sealed class TextCipher
         string passPhrase,
         string salt)
     {
-        bool
-            encrypt =
-                true;
         byte[]
             bytes =
-                CreateCipher(encrypt,
+                CreateCipher(true,
                     passPhrase,
                     salt).
                     DoFinal
@@ -246,12 +243,10 @@ internal sealed class TextCipher
                                 FromBase64(salt));
             }
         }
-        ICipherParameters
-            param = key;
         cipher.
             Init
             (encrypt,
-                param);
+                key);
         return
             cipher;
     }

@@ -1,14 +1,13 @@
 internal sealed class EncodedSigner : SignerBase2 {
     protected readonly SigningKey Key;
-    private readonly byte[] tmp;
+    private readonly byte[] keyBytes;
     public EncodedSigner(byte[] data, SigningKey key) {
-        tmp = ArrayUtil.zge(data);
+        keyBytes = ArrayUtil.zge(data);
         Key = key;
     }
     [System.Runtime.CompilerServices.SpecialName]
     public object CreateEncoder() {
-        Identifier identifier = EncodingDefaults.aeka;
-        return new CacheStrategy(identifier, (BaseNode)Key);
+        return new CacheStrategy(EncodingDefaults.aeka, (BaseNode)Key);
     }
     /// <summary>
     /// Creates the stream from a value taken from the key, then initialises it with the stored
@@ -16,7 +15,7 @@ internal sealed class EncodedSigner : SignerBase2 {
     /// </summary>
     public OutputStream CreateSignatureStream() {
         IOutputStream stream = StreamFactory.abil(Key.__ndda0698f4eb5f9570b079327().__ne84a3ec1405b12a8c27c619d());
-        stream.__na8c8d388e0c7f835f345e6a4(new CipherParameters(tmp));
+        stream.__na8c8d388e0c7f835f345e6a4(new CipherParameters(keyBytes));
         return new SignatureStream(stream);
     }
 }

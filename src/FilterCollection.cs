@@ -13,20 +13,18 @@ internal sealed class FilterCollection : FilterBase
 	/// A null filter returns a copy of all items; otherwise only items the filter accepts, in their
 	/// original order.
 	/// </summary>
-	public ICollection Filter(FormatInfo pd)
+	public ICollection Filter(FormatInfo filter)
 	{
-		object obj = null;
-		if (pd == null)
+		if (filter == null)
 		{
 			return ListFactory.whm(items);
 		}
 		IList list = ListFactory.whm();
 		foreach (object item in items)
 		{
-			obj = item;
-			if (pd.__nc6102ae3b1ffd2944da537fe(obj))
+			if (filter.__nc6102ae3b1ffd2944da537fe(item))
 			{
-				list.Add(obj);
+				list.Add(item);
 			}
 		}
 		return list;

@@ -47,8 +47,7 @@ internal sealed class FixedKey32 : ServerAddress
 	{
 		byte[] publicKey = new byte[32];
 		Curve25519Ops.ComputePublicKey(key, 0, publicKey, 0);
-		apg result = new apg(publicKey, 0);
-		return result;
+		return new apg(publicKey, 0);
 	}
 
 	public void Verify(apg publicKey, byte[] secret, int secretOffset)

@@ -14,14 +14,13 @@ public sealed partial class BoolHasItemsMessageConverter : IMultiValueConverter 
         if(values.Length < 2){
             return string.Empty;
         }
-        bool flag;
+        bool isActive;
         if(values[0] is bool boolValue){
-            flag = boolValue;
+            isActive = boolValue;
         }else{
             // A missing or non-bool flag counts as false, so nothing is shown.
-            flag = false;
+            isActive = false;
         }
-        var isActive = flag;
         IEnumerable? items = values[1] as IEnumerable;
         // A null or non-enumerable second value counts as empty.
         var hasItems = false; if(items !=null){hasItems = items.GetEnumerator().MoveNext();}

@@ -35,8 +35,7 @@ public sealed partial class QrCodeConverter : IValueConverter
         var qrCode = new XamlQRCode(qrCodeData);
 
         // 输出像素图（20px 每个模块）
-        var dg = qrCode.GetGraphic(20);
-        return dg;
+        return qrCode.GetGraphic(20);
 
     }
 }
