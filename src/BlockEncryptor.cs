@@ -59,12 +59,12 @@ internal sealed class BlockEncryptor : EncryptorBase
                     Finish();
         }
         catch (CryptoException
-            execute)
+            ex)
         {
             throw
                 new
                     CryptoFailure((short)80,
-                        execute);
+                        ex);
         }
         return
             result;

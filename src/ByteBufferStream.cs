@@ -31,10 +31,10 @@ internal sealed class ByteBufferStream : Stream
 
     public override long Length => throw new NotSupportedException();
 
-    public int ReadAvailable(byte[] A_0)
+    public int ReadAvailable(byte[] destination)
     {
-        int num = Math.Min(buffer.GetCount(), A_0.Length);
-        buffer.CopyTo(A_0, 0, num, 0);
+        int num = Math.Min(buffer.GetCount(), destination.Length);
+        buffer.CopyTo(destination, 0, num, 0);
         return num;
     }
 
@@ -50,19 +50,19 @@ internal sealed class ByteBufferStream : Stream
         }
     }
 
-    public int FillBuffer(byte[] A_0)
+    public int FillBuffer(byte[] destination)
     {
-        return Read(A_0, 0, A_0.Length);
+        return Read(destination, 0, destination.Length);
     }
 
     /// <summary>
     /// Returns fewer bytes than requested when the buffer holds less, and 0 when it is empty, as
     /// the Stream contract allows.
     /// </summary>
-    public override int Read(byte[] A_0, int A_1, int A_2)
+    public override int Read(byte[] destination, int offset, int count)
     {
-        int num = Math.Min(buffer.GetCount(), A_2);
-        buffer.ReadInto(A_0, A_1, num, 0);
+        int num = Math.Min(buffer.GetCount(), count);
+        buffer.ReadInto(destination, offset, num, 0);
         return num;
     }
 
@@ -76,12 +76,12 @@ internal sealed class ByteBufferStream : Stream
         return buffer.ReadBytes(1, 0)[0] & 0xFF;
     }
 
-    public override long Seek(long A_0, SeekOrigin A_2)
+    public override long Seek(long offset, SeekOrigin origin)
     {
         throw new NotSupportedException();
     }
 
-    public override void SetLength(long A_0)
+    public override void SetLength(long value)
     {
         throw new NotSupportedException();
     }
@@ -89,25 +89,25 @@ internal sealed class ByteBufferStream : Stream
     /// <summary>
     /// Returns the number of bytes actually discarded, which is never more than were held.
     /// </summary>
-    public int Skip(int A_0)
+    public int Skip(int count)
     {
-        int num = Math.Min(buffer.GetCount(), A_0);
+        int num = Math.Min(buffer.GetCount(), count);
         buffer.Discard(num);
         return num;
     }
 
-    public void Append(byte[] A_0)
+    public void Append(byte[] data)
     {
-        buffer.Append(A_0, 0, A_0.Length);
+        buffer.Append(data, 0, data.Length);
     }
 
-    public override void Write(byte[] A_0, int A_1, int A_2)
+    public override void Write(byte[] source, int offset, int count)
     {
-        buffer.Append(A_0, A_1, A_2);
+        buffer.Append(source, offset, count);
     }
 
-    public override void WriteByte(byte A_0)
+    public override void WriteByte(byte value)
     {
-        buffer.Append(new byte[1] { A_0 }, 0, 1);
+        buffer.Append(new byte[1] { value }, 0, 1);
     }
 }

@@ -6,9 +6,9 @@ internal sealed class CipherBuilder
 
 	private byte[] iv;
 
-	public CipherBuilder(CipherEngine options, bool enabled)
+	public CipherBuilder(CipherEngine engine, bool enabled)
 	{
-		engine = options;
+		this.engine = engine;
 		streamCipher = new CipherStreamCore(engine, enabled);
 	}
 
@@ -18,9 +18,9 @@ internal sealed class CipherBuilder
 		streamCipher = cipher;
 	}
 
-	public CipherBuilder WithIv(byte[] a)
+	public CipherBuilder WithIv(byte[] iv)
 	{
-		iv = a;
+		this.iv = iv;
 		return this;
 	}
 

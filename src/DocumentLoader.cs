@@ -24,7 +24,7 @@ internal class DocumentLoader : ResourceBase
     {
         // The strategy is built before the engine is stored, so an override of CreateStrategy
         // never sees the engine passed to this call.
-        CacheStrategy includeCertificate = CreateStrategy();
+        CacheStrategy strategy = CreateStrategy();
         this._cipherEngine = engine;
         var signature = SerializeParameters(parameters);
         SourceReader cms;
@@ -34,7 +34,7 @@ internal class DocumentLoader : ResourceBase
             cms = new SourceReader(this._primarySource);
         else
             cms = new SourceReader(this._contentSource);
-        return new ResultWrapper(new ResponsePipeline(cms, includeCertificate, (ByteSource2)new MemoryByteSource(signature)));
+        return new ResultWrapper(new ResponsePipeline(cms, strategy, (ByteSource2)new MemoryByteSource(signature)));
     }
 
     /// <summary>

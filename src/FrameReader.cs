@@ -39,10 +39,10 @@ public sealed class FrameReader
 
         while (IsFrameAvailable(chunk.Span))
         {
-            var yield = chunk.Span;
-            var header = (FrameOpCode)(yield[0] & 0b_1111);
-            var fin = (yield[0] & 0b10000000) != 0;
-            var second = yield[1];
+            var data = chunk.Span;
+            var opCode = (FrameOpCode)(data[0] & 0b_1111);
+            var fin = (data[0] & 0b10000000) != 0;
+            var second = data[1];
 
             var length = (long)second & 0b111_1111;
             var isMasked = (second & 0b1000_0000) != 0;
@@ -52,24 +52,24 @@ public sealed class FrameReader
             {
                 if (length == 0b111_1110)
                 {
-                    length = (yield[2] << 8) + yield[3];
+                    length = (data[2] << 8) + data[3];
                     lengthSize = 4;
                 }
                 else
                 {
-                    length = ((long)yield[2] << 56) + ((long)yield[3] << 48) + ((long)yield[4] << 40) + ((long)yield[5] << 32) + ((long)yield[6] << 24) + (yield[7] << 16) + (yield[8] << 8) + yield[9];
+                    length = ((long)data[2] << 56) + ((long)data[3] << 48) + ((long)data[4] << 40) + ((long)data[5] << 32) + ((long)data[6] << 24) + (data[7] << 16) + (data[8] << 8) + data[9];
                     lengthSize = 10;
                 }
             }
 
-            if (length < 0 || length > yield.Length - lengthSize - (isMasked ? 4 : 0))
+            if (length < 0 || length > data.Length - lengthSize - (isMasked ? 4 : 0))
             {
                 break;
             }
 
             if (isMasked)
             {
-                var maskingKey = MemoryMarshal.Cast<byte, uint>(yield.Slice(lengthSize, (int)(length + 4)));
+                var maskingKey = MemoryMarshal.Cast<byte, uint>(data.Slice(lengthSize, (int)(length + 4)));
                 lengthSize += 4;
 
                 var mask = maskingKey[0];
@@ -90,16 +90,16 @@ public sealed class FrameReader
                 if (len > 0)
                 {
                     var i = (int)(lengthSize + length - len);
-                    yield[i] = (byte)(yield[i] ^ mask);
+                    data[i] = (byte)(data[i] ^ mask);
 
                     if (len > 1)
                     {
-                        yield[i + 1] = (byte)(yield[i + 1] ^ mask >> 8);
+                        data[i + 1] = (byte)(data[i + 1] ^ mask >> 8);
                     }
 
                     if (len > 2)
                     {
-                        yield[i + 2] = (byte)(yield[i + 2] ^ mask >> 16);
+                        data[i + 2] = (byte)(data[i + 2] ^ mask >> 16);
                     }
                 }
             }
@@ -110,7 +110,7 @@ public sealed class FrameReader
             {
                 IsFinal = fin,
                 Data = payload,
-                OpCode = header,
+                OpCode = opCode,
             };
 
             chunk = chunk.Slice((int)(lengthSize + length));

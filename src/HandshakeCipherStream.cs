@@ -17,12 +17,12 @@ internal sealed class HandshakeCipherStream : IBufferTransform
 				byte[] buffer = GetBuffer();
 				// The position counts the bytes written since the last reset, and only that prefix
 				// of the backing buffer is used.
-				int key_offset = (int)base.Position;
-				byte[] array = new byte[ReaderState.SecretSize];
-				state.Process(CryptoHelper.CipherMode.Encapsulate, initBuffer, buffer, 0, key_offset, array, 0);
+				int length = (int)base.Position;
+				byte[] secret = new byte[ReaderState.SecretSize];
+				state.Process(CryptoHelper.CipherMode.Encapsulate, initBuffer, buffer, 0, length, secret, 0);
 				// Wipes the collected bytes so the next handshake starts empty.
 				Reset();
-				return array;
+				return secret;
 			}
 		}
 
@@ -38,9 +38,9 @@ internal sealed class HandshakeCipherStream : IBufferTransform
 			lock (this)
 			{
 				byte[] buffer = GetBuffer();
-				int ciphertext_offset = (int)base.Position;
+				int length = (int)base.Position;
 				byte[] key = decryptor.GetEncoded();
-				bool result = CryptoHelper.Decapsulate(ciphertext, 0, key, 0, initBuffer, buffer, 0, ciphertext_offset);
+				bool result = CryptoHelper.Decapsulate(ciphertext, 0, key, 0, initBuffer, buffer, 0, length);
 				Reset();
 				return result;
 			}
