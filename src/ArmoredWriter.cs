@@ -4,7 +4,7 @@
 /// </summary>
 internal sealed class ArmoredWriter : BaseStream
 {
-    public static readonly string HashHeaderKey;
+    public static readonly string VersionHeaderKey;
     private static readonly byte[] encodingTable;
 
     private readonly System.IO.Stream output;
@@ -30,7 +30,7 @@ internal sealed class ArmoredWriter : BaseStream
         this.output = output;
         headers = ListFactory.CreateDictionary(1);
         // The version entry is seeded here. ResetHeaders keeps it and clears everything else.
-        SetHeader(HashHeaderKey, versionValue);
+        SetHeader(VersionHeaderKey, versionValue);
     }
 
     public ArmoredWriter(System.IO.Stream output, System.Collections.IDictionary headers)
@@ -119,12 +119,12 @@ internal sealed class ArmoredWriter : BaseStream
 
     public void ResetHeaders()
     {
-        System.Collections.IList versions = (System.Collections.IList)headers[HashHeaderKey];
+        System.Collections.IList versions = (System.Collections.IList)headers[VersionHeaderKey];
         headers.Clear();
 
         if (versions != null)
         {
-            headers[HashHeaderKey] = versions;
+            headers[VersionHeaderKey] = versions;
         }
     }
 
@@ -232,15 +232,15 @@ internal sealed class ArmoredWriter : BaseStream
             WriteText(headerStart + type + headerTail + lineSeparator);
             // The version entry is written first, and only its first value. The rest follow in
             // dictionary order, one line per value.
-            System.Collections.IList versions = (System.Collections.IList)headers[HashHeaderKey];
+            System.Collections.IList versions = (System.Collections.IList)headers[VersionHeaderKey];
             if (versions != null)
             {
-                WriteHeaderEntry(HashHeaderKey, versions[0].ToString());
+                WriteHeaderEntry(VersionHeaderKey, versions[0].ToString());
             }
             foreach (System.Collections.DictionaryEntry header in headers)
             {
                 string name = (string)header.Key;
-                if (name != HashHeaderKey)
+                if (name != VersionHeaderKey)
                 {
                     foreach (string headerValue in (System.Collections.IList)header.Value)
                     {

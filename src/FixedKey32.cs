@@ -43,14 +43,14 @@ internal sealed class FixedKey32 : ServerAddress
 		return ArrayUtil.zge(key);
 	}
 
-	public apg ToScalar()
+	public apg GeneratePublicKey()
 	{
 		byte[] publicKey = new byte[32];
 		Curve25519Ops.ComputePublicKey(key, 0, publicKey, 0);
 		return new apg(publicKey, 0);
 	}
 
-	public void Verify(apg publicKey, byte[] secret, int secretOffset)
+	public void GenerateSecret(apg publicKey, byte[] secret, int secretOffset)
 	{
 		byte[] array = new byte[32];
 		publicKey.pas(array, 0);

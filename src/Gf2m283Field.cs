@@ -58,7 +58,7 @@ internal sealed class Gf2m283Field
     /// Starting from z = x, each pass sets z = z^4 + x. After 141 passes, z = x + x^4 + x^16 + ...
     /// with 142 terms.
     /// </summary>
-    public static void SquareRoot(ulong[] x, ulong[] z)
+    public static void HalfTrace(ulong[] x, ulong[] z)
     {
         ulong[] tt = BigIntHelper.Create(9);
         WordArray320.Copy(x, z);
@@ -174,7 +174,7 @@ internal sealed class Gf2m283Field
     /// Unshuffling splits the even-indexed bits (142 of them) from the odd-indexed bits (141). The
     /// result is even + odd * RootFactor.
     /// </summary>
-    public static void Decode(ulong[] x, ulong[] z)
+    public static void SquareRoot(ulong[] x, ulong[] z)
     {
         ulong[] odd = WordArray320.Create();
 
@@ -241,7 +241,7 @@ internal sealed class Gf2m283Field
     /// Repacks ten 57-bit limbs into 64-bit words. The product spans 565 bits, so it fits in
     /// zz[0..8].
     /// </summary>
-    protected static void ReduceStep(ulong[] zz)
+    protected static void PackLimbs(ulong[] zz)
     {
         ulong z0 = zz[0], z1 = zz[1], z2 = zz[2], z3 = zz[3], z4 = zz[4];
         ulong z5 = zz[5], z6 = zz[6], z7 = zz[7], z8 = zz[8], z9 = zz[9];
@@ -363,7 +363,7 @@ internal sealed class Gf2m283Field
         ulong r6 = lower ^ h[0] ^ h[9] ^ h1314 ^ h[21] ^ h[23] ^ h[25];
         zz[6] = r6;
 
-        ReduceStep(zz);
+        PackLimbs(zz);
     }
 
     /// <summary>
