@@ -36,7 +36,7 @@ internal sealed class BinaryCurve193 : bgp
 
     private static readonly auu[] AffineZs = new auu[] { new crj(dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd.ajae) };
 
-    protected override bov __n0dcde5dd96f2a4738296563f()
+    protected override bov CloneCurve()
     {
         return new BinaryCurve193();
     }
@@ -330,7 +330,7 @@ internal sealed class KeyMaterialCodec : cov
 
     public override void __n16aae670438f4436e7cede3d(HandshakeMessage message)
     {
-        Key = HandshakeHelper.RequireBgbMessage(message);
+        Key = HandshakeHelper.RequireCertificateMessage(message);
     }
 
     public override void ReadParameters(CipherState state)
@@ -350,7 +350,7 @@ internal sealed class KeyMaterialCodec : cov
 
     public override void ReadPublicKey(HandshakeMessage message)
     {
-        Key = HandshakeHelper.RequireBgbMessage(message);
+        Key = HandshakeHelper.RequireCertificateMessage(message);
     }
 
     public override void WritePrivateKeyData(Stream output)

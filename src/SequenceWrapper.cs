@@ -43,7 +43,7 @@ internal sealed class SequenceWrapper : BaseNode
         return items;
     }
 
-    public override Asn1Object __ndd21b82c5cac8a20ca9cfab7()
+    public override Asn1Object ToAsn1Object()
     {
         return elements;
     }

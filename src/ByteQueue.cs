@@ -4,7 +4,7 @@ using System;
 /// A byte queue whose live data is buffer[offset, offset + count). The array constructor refuses
 /// appends, but reads still consume from it.
 /// </summary>
-internal sealed class ByteBuffer2
+internal sealed class ByteQueue
 {
     private byte[] buffer;
 
@@ -14,13 +14,13 @@ internal sealed class ByteBuffer2
 
     private bool readOnly;
 
-    public ByteBuffer2(int capacity)
+    public ByteQueue(int capacity)
     {
         // A capacity of 0 shares Serializer.zyk instead of allocating.
         buffer = ((capacity == 0) ? Serializer.zyk : new byte[capacity]);
     }
 
-    public ByteBuffer2(byte[] data, int dataOffset, int length)
+    public ByteQueue(byte[] data, int dataOffset, int length)
     {
         buffer = data;
         offset = dataOffset;
@@ -75,9 +75,7 @@ internal sealed class ByteBuffer2
 
     public int GetCount()
     {
-        ByteBuffer2 self = this;
-        int result = self.count;
-        return result;
+        return count;
     }
 
     /// <summary>
@@ -85,8 +83,7 @@ internal sealed class ByteBuffer2
     /// </summary>
     public void WriteTo(System.IO.Stream output, int length)
     {
-        int requested = length;
-        if (requested <= count)
+        if (length <= count)
         {
             output.Write(buffer, offset, length);
             return;
@@ -98,8 +95,7 @@ internal sealed class ByteBuffer2
     {
         if (destination.Length - destinationOffset < length)
         {
-            int destinationLength = destination.Length;
-            throw new System.ArgumentException(StringTable.GetString(928593367) + destinationLength + StringTable.GetString(928593377) + length + StringTable.GetString(928708120));
+            throw new System.ArgumentException(StringTable.GetString(928593367) + destination.Length + StringTable.GetString(928593377) + length + StringTable.GetString(928708120));
         }
         // skip + length must not exceed count. Nothing is consumed.
         if (count - skip < length)
