@@ -37,7 +37,7 @@ public abstract class BufferedContent {
 
     protected byte[]? Bytes { get; private set; }
 
-    internal string? CachedFileName { get; set; }
+    internal string? CachedContentEncoding { get; set; }
 
     internal bool IsCompleted() {
         return completed;
@@ -113,7 +113,7 @@ public abstract class BufferedContent {
         }
     }
 
-    public string? FileName {
+    public string? ContentEncodingValue {
         get {
             string? value = Headers().GetValue(ConfigKeys.Known20);
             return value?.Trim();
@@ -231,16 +231,16 @@ public abstract class BufferedContent {
             return null;
         }
         bool chunked = IsChunked();
-        // Both the chunked flag and the file name are read before HasContent and GetBytes run,
+        // Both the chunked flag and the content encoding are read before HasContent and GetBytes run,
         // since those calls may change the headers.
-        string? fileName = FileName;
+        string? contentEncoding = ContentEncodingValue;
         if (!HasContent()) {
             SetContentLength(0L);
             return null;
         }
         byte[]? data = GetBytes();
-        if (fileName != null && data != null) {
-            data = EncodeWith(ContentEncodingNames.Resolve(fileName), data);
+        if (contentEncoding != null && data != null) {
+            data = EncodeWith(ContentEncodingNames.Resolve(contentEncoding), data);
             // A chunked body keeps no length header, so only an unchunked one gets the encoded
             // size, for example 4096 bytes becoming 1200.
             if (!chunked) {
@@ -271,14 +271,14 @@ public abstract class BufferedContent {
         SetCompleted(HasContent());
         SetSizeHint(GetContentLength());
         SetEncoded(IsChunked());
-        CachedFileName = FileName;
+        CachedContentEncoding = ContentEncodingValue;
     }
 
     internal void CopyFrom(BufferedContent other) {
         SetCompleted(other.IsCompleted());
         SetSizeHint(other.GetSizeHint());
         SetEncoded(other.IsEncoded());
-        CachedFileName = other.CachedFileName;
+        CachedContentEncoding = other.CachedContentEncoding;
     }
 
     /// <summary>

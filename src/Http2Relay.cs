@@ -307,11 +307,11 @@ internal static class Http2Relay
                 {
                     MemoryStream dataBuffer = content.buffer;
                     byte[] buffers = dataBuffer.ToArray();
-                    if (content.FileName != null)
+                    if (content.ContentEncodingValue != null)
                     {
                         using (MemoryStream memoryStreamBuffer = new MemoryStream())
                         {
-                            using (Stream decompressionStream = BodyDecompressor.Create(ContentEncodingNames.Resolve(content.FileName), new MemoryStream(buffers), true))
+                            using (Stream decompressionStream = BodyDecompressor.Create(ContentEncodingNames.Resolve(content.ContentEncodingValue), new MemoryStream(buffers), true))
                             {
                                 decompressionStream.CopyTo(memoryStreamBuffer);
                             }

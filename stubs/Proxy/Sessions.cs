@@ -245,10 +245,10 @@ public sealed class SessionEventArgs : SessionEventArgsBase
                 throw new InvalidOperationException("The response body has already been sent on.");
             }
             byte[] body = await GetExchange().GetConnection().GetStream().ReadBodyAsync(response, false, this, cancellationToken);
-            if (response.FileName != null)
+            if (response.ContentEncodingValue != null)
             {
                 using MemoryStream output = new MemoryStream();
-                using (Stream decoder = BodyDecompressor.OpenDecompressor(ContentEncodingNames.Resolve(response.FileName), new MemoryStream(body), false))
+                using (Stream decoder = BodyDecompressor.OpenDecompressor(ContentEncodingNames.Resolve(response.ContentEncodingValue), new MemoryStream(body), false))
                 {
                     await decoder.CopyToAsync(output, cancellationToken);
                 }
