@@ -173,12 +173,12 @@ sealed class P192Group : CurveSpecBase {
 	}
 	public override FieldElement CreateRandomElement(CipherEngine engine) {
 		uint[] words = BigIntCore.qjg();
-		FieldArithmetic2.RandomizeScalar(engine, words);
+		SecP192K1Field.RandomizeScalar(engine, words);
 		return new PrimeFieldElement(words);
 	}
 	public override FieldElement CreateRandomNonZeroElement(CipherEngine engine) {
 		uint[] words = BigIntCore.qjg();
-		FieldArithmetic2.RandomNonZero(engine, words);
+		SecP192K1Field.RandomNonZero(engine, words);
 		return new PrimeFieldElement(words);
 	}
 	sealed class P192PointTable : PointTableBase {

@@ -1,5 +1,5 @@
 
-internal sealed class FieldArithmetic2
+internal sealed class SecP192K1Field
 {
   internal static readonly uint[] Modulus;
   private static readonly uint[] ModulusWide;
@@ -7,30 +7,30 @@ internal sealed class FieldArithmetic2
 
   public static void AddModulus(uint[] x, uint[] y, uint[] z)
   {
-    if (BigIntCore.qja(x, y, z) != 0U || z[5] == uint.MaxValue && BigIntCore.qjo(z, FieldArithmetic2.Modulus))
+    if (BigIntCore.qja(x, y, z) != 0U || z[5] == uint.MaxValue && BigIntCore.qjo(z, SecP192K1Field.Modulus))
       BigIntHelper.nym(6, 4553U, z);
   }
 
   public static void AddWideModulus(uint[] xx, uint[] yy, uint[] zz)
   {
-    if (BigIntHelper.nyk(12, xx, yy, zz) != 0U || zz[11] == uint.MaxValue && BigIntHelper.nzk(12, zz, FieldArithmetic2.ModulusWide))
+    if (BigIntHelper.nyk(12, xx, yy, zz) != 0U || zz[11] == uint.MaxValue && BigIntHelper.nzk(12, zz, SecP192K1Field.ModulusWide))
     {
-      if (BigIntHelper.nyq(FieldArithmetic2.ModulusWideComplement.Length, FieldArithmetic2.ModulusWideComplement, zz) != 0U)
-        BigIntHelper.nzm(12, zz, FieldArithmetic2.ModulusWideComplement.Length);
+      if (BigIntHelper.nyq(SecP192K1Field.ModulusWideComplement.Length, SecP192K1Field.ModulusWideComplement, zz) != 0U)
+        BigIntHelper.nzm(12, zz, SecP192K1Field.ModulusWideComplement.Length);
     }
   }
 
   public static void ReduceOnce(uint[] x, uint[] z)
   {
-    if (BigIntHelper.nzl(6, x, z) != 0U || z[5] == uint.MaxValue && BigIntCore.qjo(z, FieldArithmetic2.Modulus))
+    if (BigIntHelper.nzl(6, x, z) != 0U || z[5] == uint.MaxValue && BigIntCore.qjo(z, SecP192K1Field.Modulus))
       BigIntHelper.nym(6, 4553U, z);
   }
 
   public static uint[] DecodeScalar(dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd value)
   {
     uint[] numArray = BigIntHelper.nzh(192, value);
-    if (numArray[5] == uint.MaxValue && BigIntCore.qjo(numArray, FieldArithmetic2.Modulus))
-      BigIntCore.qke(FieldArithmetic2.Modulus, numArray);
+    if (numArray[5] == uint.MaxValue && BigIntCore.qjo(numArray, SecP192K1Field.Modulus))
+      BigIntCore.qke(SecP192K1Field.Modulus, numArray);
     return numArray;
   }
 
@@ -42,12 +42,12 @@ internal sealed class FieldArithmetic2
     }
     else
     {
-      uint num = BigIntCore.qja(a, FieldArithmetic2.Modulus, z);
+      uint num = BigIntCore.qja(a, SecP192K1Field.Modulus, z);
       BigIntHelper.nzw(6, z, num);
     }
   }
 
-  public static void Negate(uint[] x, uint[] z) => ModularMultiplier.pec(FieldArithmetic2.Modulus, x, z);
+  public static void Negate(uint[] x, uint[] z) => ModularMultiplier.pec(SecP192K1Field.Modulus, x, z);
 
   public static int IsZero(uint[] x)
   {
@@ -68,24 +68,24 @@ internal sealed class FieldArithmetic2
     // offsets 0 and 6.
     uint[] zz = BigIntCore.qji();
     BigIntCore.qjt(w, x, zz);
-    FieldArithmetic2.ReduceProduct(zz, z);
+    SecP192K1Field.ReduceProduct(zz, z);
   }
 
   public static void MultiplyWide(uint[] xx, uint[] yy, uint[] zz)
   {
-    if (BigIntCore.qju(xx, yy, zz) != 0U || zz[11] == uint.MaxValue && BigIntHelper.nzk(12, zz, FieldArithmetic2.ModulusWide))
+    if (BigIntCore.qju(xx, yy, zz) != 0U || zz[11] == uint.MaxValue && BigIntHelper.nzk(12, zz, SecP192K1Field.ModulusWide))
     {
-      if (BigIntHelper.nyq(FieldArithmetic2.ModulusWideComplement.Length, FieldArithmetic2.ModulusWideComplement, zz) != 0U)
-        BigIntHelper.nzm(12, zz, FieldArithmetic2.ModulusWideComplement.Length);
+      if (BigIntHelper.nyq(SecP192K1Field.ModulusWideComplement.Length, SecP192K1Field.ModulusWideComplement, zz) != 0U)
+        BigIntHelper.nzm(12, zz, SecP192K1Field.ModulusWideComplement.Length);
     }
   }
 
   public static void NegateOrZero(uint[] x, uint[] z)
   {
-    if (FieldArithmetic2.IsZero(x) != 0)
-      BigIntCore.qkc(FieldArithmetic2.Modulus, FieldArithmetic2.Modulus, z);
+    if (SecP192K1Field.IsZero(x) != 0)
+      BigIntCore.qkc(SecP192K1Field.Modulus, SecP192K1Field.Modulus, z);
     else
-      BigIntCore.qkc(FieldArithmetic2.Modulus, x, z);
+      BigIntCore.qkc(SecP192K1Field.Modulus, x, z);
   }
 
   public static void RandomizeScalar(CipherEngine random, uint[] z)
@@ -98,7 +98,7 @@ internal sealed class FieldArithmetic2
       random.NextBytes(numArray);
       ByteOrder.nml(numArray, 0, z, 0, 6);
     }
-    while (BigIntHelper.nzp(6, z, FieldArithmetic2.Modulus) == 0);
+    while (BigIntHelper.nzp(6, z, SecP192K1Field.Modulus) == 0);
   }
 
   public static void RandomNonZero(CipherEngine random, uint[] x)
@@ -106,21 +106,21 @@ internal sealed class FieldArithmetic2
     // Repeats whole draws until the value is non-zero, so zero is never returned.
     do
     {
-      FieldArithmetic2.RandomizeScalar(random, x);
+      SecP192K1Field.RandomizeScalar(random, x);
     }
-    while (FieldArithmetic2.IsZero(x) != 0);
+    while (SecP192K1Field.IsZero(x) != 0);
   }
 
   public static void ReduceProduct(uint[] xx, uint[] z)
   {
     ulong num = BigIntCore.qjv(4553U, xx, 6, xx, 0, z, 0);
-    if (BigIntCore.qjx(4553U, num, z, 0) != 0U || z[5] == uint.MaxValue && BigIntCore.qjo(z, FieldArithmetic2.Modulus))
+    if (BigIntCore.qjx(4553U, num, z, 0) != 0U || z[5] == uint.MaxValue && BigIntCore.qjo(z, SecP192K1Field.Modulus))
       BigIntHelper.nym(6, 4553U, z);
   }
 
   public static void SetFromUInt(uint x, uint[] z)
   {
-    if (x != 0U && BigIntCore.qjy(4553U, x, z, 0) != 0U || z[5] == uint.MaxValue && BigIntCore.qjo(z, FieldArithmetic2.Modulus))
+    if (x != 0U && BigIntCore.qjy(4553U, x, z, 0) != 0U || z[5] == uint.MaxValue && BigIntCore.qjo(z, SecP192K1Field.Modulus))
       BigIntHelper.nym(6, 4553U, z);
   }
 
@@ -128,7 +128,7 @@ internal sealed class FieldArithmetic2
   {
     uint[] zz = BigIntCore.qji();
     BigIntCore.qkb(x, zz);
-    FieldArithmetic2.ReduceProduct(zz, z);
+    SecP192K1Field.ReduceProduct(zz, z);
   }
 
   public static void SquareRepeated(uint[] x, int count, uint[] z)
@@ -137,7 +137,7 @@ internal sealed class FieldArithmetic2
     BigIntCore.qkb(x, numArray);
     // The first squaring runs before the count test, so count = 3 yields x^8 and any count below 1
     // still squares once.
-    for (FieldArithmetic2.ReduceProduct(numArray, z); --count > 0; FieldArithmetic2.ReduceProduct(numArray, z))
+    for (SecP192K1Field.ReduceProduct(numArray, z); --count > 0; SecP192K1Field.ReduceProduct(numArray, z))
       BigIntCore.qkb(z, numArray);
   }
 
@@ -151,14 +151,14 @@ internal sealed class FieldArithmetic2
   {
     if (BigIntHelper.oag(12, xx, yy, zz) != 0)
     {
-      if (BigIntHelper.oam(FieldArithmetic2.ModulusWideComplement.Length, FieldArithmetic2.ModulusWideComplement, zz) != 0)
-        BigIntHelper.nzd(12, zz, FieldArithmetic2.ModulusWideComplement.Length);
+      if (BigIntHelper.oam(SecP192K1Field.ModulusWideComplement.Length, SecP192K1Field.ModulusWideComplement, zz) != 0)
+        BigIntHelper.nzd(12, zz, SecP192K1Field.ModulusWideComplement.Length);
     }
   }
 
   public static void ClearAndNormalize(uint[] x, uint[] z)
   {
-    if (BigIntHelper.nzz(6, x, 0U, z) != 0U || z[5] == uint.MaxValue && BigIntCore.qjo(z, FieldArithmetic2.Modulus))
+    if (BigIntHelper.nzz(6, x, 0U, z) != 0U || z[5] == uint.MaxValue && BigIntCore.qjo(z, SecP192K1Field.Modulus))
       BigIntHelper.nym(6, 4553U, z);
   }
 }
