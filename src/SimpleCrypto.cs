@@ -29,16 +29,14 @@ internal sealed class AlternativeValue : BaseNode, IChoiceValue
     /// </summary>
     public static AlternativeValue GetInstance(object value)
     {
-        bool num = value is AlternativeValue;
         AlternativeValue result;
-        if (num)
+        if (value is AlternativeValue)
         {
             result = (AlternativeValue)value;
         }
         else
         {
-            bool num2 = value is WireReader;
-            if (num2)
+            if (value is WireReader)
             {
                 result = new AlternativeValue((WireReader)value);
             }
@@ -192,8 +190,7 @@ internal sealed class ProtocolHeader : BaseNode
         // The label is written only when present and its fkp check passes.
         if (label != null)
         {
-            bool num = label.fkp();
-            if (num)
+            if (label.fkp())
             {
                 builder.xiw(label);
             }
@@ -276,8 +273,7 @@ internal sealed class FieldDescriptorList : ReadOnlyCollection<PlatformAdapter>
             {
                 foreach (PlatformAdapter existing in Items)
                 {
-                    bool num = item.Name == existing.Name;
-                    if (num)
+                    if (item.Name == existing.Name)
                     {
                         // Copies the fresh values into the existing adapter instead of replacing
                         // it.
@@ -288,50 +284,48 @@ internal sealed class FieldDescriptorList : ReadOnlyCollection<PlatformAdapter>
                 }
             }
 
-            foreach (PlatformAdapter item2 in list)
+            foreach (PlatformAdapter item in list)
             {
-                bool flag = false;
-                foreach (PlatformAdapter item3 in Items)
+                bool found = false;
+                foreach (PlatformAdapter existing in Items)
                 {
-                    bool num2 = item3.Name == item2.Name;
-                    if (num2)
+                    if (existing.Name == item.Name)
                     {
-                        flag = true;
+                        found = true;
                         break;
                     }
                 }
 
-                if (!flag)
+                if (!found)
                 {
-                    Items.Add(item2);
+                    Items.Add(item);
                 }
             }
 
             // Collected first and removed afterwards because Items cannot be changed while it is
             // being enumerated.
-            List<PlatformAdapter> list2 = new List<PlatformAdapter>();
-            foreach (PlatformAdapter item4 in Items)
+            List<PlatformAdapter> stale = new List<PlatformAdapter>();
+            foreach (PlatformAdapter existing in Items)
             {
-                bool flag2 = false;
-                foreach (PlatformAdapter item5 in list)
+                bool found = false;
+                foreach (PlatformAdapter item in list)
                 {
-                    bool num3 = item4.Name == item5.Name;
-                    if (num3)
+                    if (existing.Name == item.Name)
                     {
-                        flag2 = true;
+                        found = true;
                         break;
                     }
                 }
 
-                if (!flag2)
+                if (!found)
                 {
-                    list2.Add(item4);
+                    stale.Add(existing);
                 }
             }
 
-            foreach (PlatformAdapter item6 in list2)
+            foreach (PlatformAdapter existing in stale)
             {
-                Items.Remove(item6);
+                Items.Remove(existing);
             }
         }
     }
@@ -346,8 +340,7 @@ internal sealed class FieldDescriptorList : ReadOnlyCollection<PlatformAdapter>
                 // Name matches take precedence over description matches; a missing entry throws
                 // rather than returning null.
                 PlatformAdapter item = list.Find((PlatformAdapter entry) => entry.Name == name) ?? list.Find((PlatformAdapter entry) => entry.Description == name);
-                bool num = item == null;
-                if (num)
+                if (item == null)
                 {
                     throw new IndexOutOfRangeException();
                 }
