@@ -50,53 +50,53 @@ internal sealed class RangeBuffer
             return;
         }
 
-        var integer = position + count;
+        var fillEnd = position + count;
 
-        for (int on = 0; on < holes.Count; on++)
+        for (int index = 0; index < holes.Count; index++)
         {
-            var hole = (ByteRange)holes[on];
+            var hole = (ByteRange)holes[index];
             var rangeStart = hole.GetStart();                
-            if (rangeStart >= integer)//后面的range都在填充区域之后，结束遍历。
+            if (rangeStart >= fillEnd)//后面的range都在填充区域之后，结束遍历。
             {
                 break;
             }
 
             if (hole.GetEnd() > position)//未收到的范围与当前填充的数据有重叠。
             {
-                var num2 = Math.Max(hole.GetStart(), position);
-                var num3 = Math.Min(hole.GetEnd(), integer);
-                //num2和num3是重叠部分的起点和终点
-                var num4 = num3 - num2;
+                var overlapStart = Math.Max(hole.GetStart(), position);
+                var overlapEnd = Math.Min(hole.GetEnd(), fillEnd);
+                //overlapStart和overlapEnd是重叠部分的起点和终点
+                var overlapLength = overlapEnd - overlapStart;
                 // Source index is offset plus the overlap's distance from position, so only the
                 // overlapping bytes are copied and bytes already filled are left alone.
-                Array.Copy(buffer, offset + num2 - position, data, num2, num4);//这里就是复制数据
+                Array.Copy(buffer, offset + overlapStart - position, data, overlapStart, overlapLength);//这里就是复制数据
 
-                if (num2 == hole.GetStart())//重叠部分从这个range的起点开始
+                if (overlapStart == hole.GetStart())//重叠部分从这个range的起点开始
                 {
-                    if (num3 == hole.GetEnd())
+                    if (overlapEnd == hole.GetEnd())
                     {
-                        // Post-decrement keeps on pointing at the next hole after the loop's
+                        // Post-decrement keeps index pointing at the next hole after the loop's
                         // increment, since removal shifts later holes down by one.
-                        holes.RemoveAt(on--);//发现是完全匹配，删除，on--是后面的on++抵消
+                        holes.RemoveAt(index--);//发现是完全匹配，删除，index--是后面的index++抵消
                     }
                     else
                     {
-                        hole.SetStart(num3);//剩余部分的起始值
+                        hole.SetStart(overlapEnd);//剩余部分的起始值
                     }
                 }
                 else//重叠部分从range中间开始
                 {
-                    if (num3 != hole.GetEnd())
+                    if (overlapEnd != hole.GetEnd())
                     {
-                        var hole2 = new ByteRange(num3, hole.GetEnd());
+                        var remainder = new ByteRange(overlapEnd, hole.GetEnd());
                         
-                        // The new hole is placed right after the current one and on is advanced
+                        // The new hole is placed right after the current one and index is advanced
                         // past it, so the loop never revisits the piece that lies wholly beyond
                         // the fill.
-                        holes.Insert(on = on + 1, hole2);
+                        holes.Insert(index = index + 1, remainder);
                     }
 
-                    hole.SetEnd(num2);
+                    hole.SetEnd(overlapStart);
                 }
             }
         }
