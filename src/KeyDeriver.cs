@@ -360,8 +360,8 @@ internal sealed class KeyDeriver : KeyDerivationBase
         byte[]
             output;
         int
-            outOff,
-            xor;
+            labelLength,
+            labelOffset;
         int
             d1Blk =
             d1.
@@ -375,8 +375,8 @@ internal sealed class KeyDeriver : KeyDerivationBase
         output =
             new
                 byte[dataLen];
-        outOff = 1;
-        xor = 0;
+        labelLength = 1;
+        labelOffset = 0;
         {
             for (
                 int outStart =
@@ -387,10 +387,10 @@ internal sealed class KeyDeriver : KeyDerivationBase
             {
                 d1.
                     Update(LabelBytes,
-                        xor,
-                        outOff);
-                xor +=
-                        outOff++;
+                        labelOffset,
+                        labelLength);
+                labelOffset +=
+                        labelLength++;
                 d1.
                     Update(Secret,
                         0,

@@ -42,7 +42,7 @@ internal sealed partial class NativeLibraryLoader : IDisposable
 			{
 				return loaded;
 			}
-			string text;
+			string path;
 			using (Stream stream = typeof(NativeLibraryLoader).Assembly.GetManifestResourceStream(StringTable.las(928716430)))
 			{
 				if (stream == null)
@@ -51,8 +51,8 @@ internal sealed partial class NativeLibraryLoader : IDisposable
 				}
 				// A random temp file name with CreateNew means an existing file is never
 				// overwritten.
-				text = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-				using (Stream destination = new FileStream(text, FileMode.CreateNew, FileAccess.ReadWrite, FileShare.Read | FileShare.Write | FileShare.Delete))
+				path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+				using (Stream destination = new FileStream(path, FileMode.CreateNew, FileAccess.ReadWrite, FileShare.Read | FileShare.Write | FileShare.Delete))
 				{
 					stream.CopyTo(destination);
 				}
@@ -60,7 +60,7 @@ internal sealed partial class NativeLibraryLoader : IDisposable
 			libraryInfo = new NativeInterop.NativeLibraryInfo
 			{
 				dje_z79DUU3BR_ejd = Marshal.SizeOf(typeof(NativeInterop.NativeLibraryInfo)),
-				dje_zZ36HS8SD_ejd = text
+				dje_zZ36HS8SD_ejd = path
 			};
 			library = NativeInterop.dje_zUQAYF8AAT5YRSLA_ejd(ref libraryInfo);
 			// The temp copy is deleted right after loading; a failed delete is ignored and does
@@ -68,7 +68,7 @@ internal sealed partial class NativeLibraryLoader : IDisposable
 			loaded = !library.IsInvalid;
 			try
 			{
-				File.Delete(text);
+				File.Delete(path);
 			}
 			catch (Exception) { }
 			return loaded;

@@ -3,10 +3,10 @@
 /// given at construction. ByteCache is passed on to every nested reader this class creates.
 /// </summary>
 internal class StreamReaderBase : StreamBase2 {
-    private readonly int length;
+    private readonly int limit;
     internal readonly byte[][] ByteCache;
     internal StreamReaderBase(System.IO.Stream input, int limit, byte[][] byteCache) : base(input) {
-        length = limit;
+        this.limit = limit;
         ByteCache = byteCache;
     }
     /// <summary>
@@ -31,7 +31,7 @@ internal class StreamReaderBase : StreamBase2 {
     /// </summary>
     private Asn1Object BuildObject(int tagHeader, int tagNumber, int contentLength) {
         bool constructed = (tagHeader & 32) != 0;
-        LimitedStream content = new LimitedStream(this, contentLength, length);
+        LimitedStream content = new LimitedStream(this, contentLength, limit);
         if ((tagHeader & 192) != 0) {
             // When bit 64 is set, the raw content bytes are wrapped without being parsed.
             if ((tagHeader & 64) != 0) {
@@ -108,7 +108,7 @@ internal class StreamReaderBase : StreamBase2 {
         Asn1InputStream input;
         // -1 here means indefinite length. Any other value has already been checked against the
         // limit.
-        int contentLength = ReadDefiniteLength(this, length, false);
+        int contentLength = ReadDefiniteLength(this, limit, false);
         Asn1Object result;
         if (contentLength >= 0) {
             try {
@@ -124,7 +124,7 @@ internal class StreamReaderBase : StreamBase2 {
             }
             // The body runs until its end-of-contents marker, so the nested stream takes the outer
             // limit rather than a length.
-            input = new Asn1InputStream(new DefiniteLengthStream(this, length), length, ByteCache);
+            input = new Asn1InputStream(new DefiniteLengthStream(this, limit), limit, ByteCache);
             if ((tagHeader & 192) != 0) {
                 if ((tagHeader & 64) != 0) {
                     return new IndefiniteSequenceParser(tagNumber, input).ToAsn1Object();
@@ -176,7 +176,7 @@ internal class StreamReaderBase : StreamBase2 {
         return new AttributeSequence(result);
     }
     internal virtual int GetLimit() {
-        return length;
+        return limit;
     }
     /// <summary>
     /// The low five bits hold the tag number unless they are all ones (31). In that case the number

@@ -16,16 +16,16 @@ internal sealed class TaggedEntry : KeyRing
 	{
 		kind = reader.ReadByte();
 		// The payload length comes from one byte.
-		int num = reader.ReadByte();
-		payload = new byte[num];
-		for (int i = 0; i != num; i++)
+		int length = reader.ReadByte();
+		payload = new byte[length];
+		for (int i = 0; i != length; i++)
 		{
-			int num2 = reader.ReadByte();
-			if (num2 < 0)
+			int value = reader.ReadByte();
+			if (value < 0)
 			{
 				throw new IOException(StringTable.GetString(928657381));
 			}
-			payload[i] = (byte)num2;
+			payload[i] = (byte)value;
 		}
 		// The four bytes are read big-endian and cast to uint, so a high top byte stays positive,
 		// then multiplied by 1000. For example, 00 00 0E 10 gives 3600 and so 3,600,000.
