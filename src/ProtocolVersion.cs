@@ -11,9 +11,9 @@ internal sealed class ProtocolVersion
 
     public static readonly global::ProtocolVersion Code2056 = FromCode(2056);
 
-    public static readonly global::ProtocolVersion Pair8x64 = Create((short)8, (short)64);
+    public static readonly global::ProtocolVersion Pair8x64 = Create(8, 64);
 
-    public static readonly global::ProtocolVersion Pair8x65 = Create((short)8, (short)65);
+    public static readonly global::ProtocolVersion Pair8x65 = Create(8, 65);
 
     public static readonly global::ProtocolVersion Code2052 = FromCode(2052);
 
@@ -104,7 +104,7 @@ internal sealed class ProtocolVersion
 
         default:
             return Create(
-                (short)8,
+                8,
                 minor);
         }
     }
