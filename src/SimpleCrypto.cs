@@ -98,12 +98,12 @@ internal sealed class ProtocolHeader : BaseNode
     /// </summary>
     private ProtocolHeader(ArrayValue values)
     {
-        int num = values.__nd65f186a27e95efe31bf52f7();
-        int num2 = 0;
-        version = IntegerValue.plk(values[num2++]);
-        owner = SignerInfo.mlz(values[num2++]);
+        int count = values.__nd65f186a27e95efe31bf52f7();
+        int index = 0;
+        version = IntegerValue.plk(values[index++]);
+        owner = SignerInfo.mlz(values[index++]);
         int i;
-        for (i = num2; i < num; i++)
+        for (i = index; i < count; i++)
         {
             if (values[i] is Identifier)
             {
