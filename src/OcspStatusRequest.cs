@@ -1,12 +1,12 @@
 using System.Collections;
 using System.IO;
 
-internal sealed class Envelope2
+internal sealed class OcspStatusRequest
 {
     private readonly IList items;
     private readonly CacheOptions trailer;
 
-    public Envelope2(IList items, CacheOptions trailer)
+    public OcspStatusRequest(IList items, CacheOptions trailer)
     {
         this.items = items;
         this.trailer = trailer;
@@ -60,7 +60,7 @@ internal sealed class Envelope2
     /// An empty first block gives an empty list, never null, so a null list written out reads back
     /// as empty.
     /// </summary>
-    public static Envelope2 Read(Stream input)
+    public static OcspStatusRequest Read(Stream input)
     {
         IList items = ListFactory.whm();
         byte[] data = HandshakeHelper.aeub(input);
@@ -83,6 +83,6 @@ internal sealed class Envelope2
             // A zero-length trailer block leaves the trailer null.
             trailer = CacheOptions.abyq(HandshakeHelper.aeui(extra));
         }
-        return new Envelope2(items, trailer);
+        return new OcspStatusRequest(items, trailer);
     }
 }
