@@ -10,48 +10,48 @@ internal sealed class Sect233Field
     /// In characteristic 2, addition and subtraction are both XOR, so no carries cross between
     /// words.
     /// </summary>
-    public static void Add(ulong[] A_0, ulong[] A_1, ulong[] A_2)
+    public static void Add(ulong[] x, ulong[] y, ulong[] z)
     {
-        A_2[0] = A_0[0] ^ A_1[0];
-        A_2[1] = A_0[1] ^ A_1[1];
-        A_2[2] = A_0[2] ^ A_1[2];
-        A_2[3] = A_0[3] ^ A_1[3];
+        z[0] = x[0] ^ y[0];
+        z[1] = x[1] ^ y[1];
+        z[2] = x[2] ^ y[2];
+        z[3] = x[3] ^ y[3];
     }
 
     /// <summary>
     /// Same XOR addition over the eight-word double-width form, used to accumulate products before
     /// reduction.
     /// </summary>
-    public static void AddWide(ulong[] A_0, ulong[] A_1, ulong[] A_2)
+    public static void AddWide(ulong[] xx, ulong[] yy, ulong[] zz)
     {
-        A_2[0] = A_0[0] ^ A_1[0];
-        A_2[1] = A_0[1] ^ A_1[1];
-        A_2[2] = A_0[2] ^ A_1[2];
-        A_2[3] = A_0[3] ^ A_1[3];
-        A_2[4] = A_0[4] ^ A_1[4];
-        A_2[5] = A_0[5] ^ A_1[5];
-        A_2[6] = A_0[6] ^ A_1[6];
-        A_2[7] = A_0[7] ^ A_1[7];
+        zz[0] = xx[0] ^ yy[0];
+        zz[1] = xx[1] ^ yy[1];
+        zz[2] = xx[2] ^ yy[2];
+        zz[3] = xx[3] ^ yy[3];
+        zz[4] = xx[4] ^ yy[4];
+        zz[5] = xx[5] ^ yy[5];
+        zz[6] = xx[6] ^ yy[6];
+        zz[7] = xx[7] ^ yy[7];
     }
 
     /// <summary>
     /// Adding one only flips bit 0. The other words are copied so the output can be a separate
     /// array.
     /// </summary>
-    public static void AddOne(ulong[] A_0, ulong[] A_1)
+    public static void AddOne(ulong[] x, ulong[] z)
     {
-        A_1[0] = A_0[0] ^ 1ul;
-        A_1[1] = A_0[1];
-        A_1[2] = A_0[2];
-        A_1[3] = A_0[3];
+        z[0] = x[0] ^ 1ul;
+        z[1] = x[1];
+        z[2] = x[2];
+        z[3] = x[3];
     }
 
-    private static void AddTo(ulong[] A_0, ulong[] A_1)
+    private static void AddTo(ulong[] x, ulong[] z)
     {
-        A_1[0] ^= A_0[0];
-        A_1[1] ^= A_0[1];
-        A_1[2] ^= A_0[2];
-        A_1[3] ^= A_0[3];
+        z[0] ^= x[0];
+        z[1] ^= x[1];
+        z[2] ^= x[2];
+        z[3] ^= x[3];
     }
 
     public static ulong[] FromBigInteger(dje_zGTBUR68AGEY6VZA652VGZZZUT65XCKZQP929XB2B_ejd value)
@@ -59,18 +59,18 @@ internal sealed class Sect233Field
         return BigIntHelper.nzi(233, value);
     }
 
-    public static void SquareRoot(ulong[] A_0, ulong[] A_1)
+    public static void HalfTrace(ulong[] x, ulong[] z)
     {
-        ulong[] array = FieldOps.qhh();
-        FieldOps.qhd(A_0, A_1);
+        ulong[] tt = FieldOps.qhh();
+        FieldOps.qhd(x, z);
         // The loop variable is only a counter. The body runs 116 times (i = 1, 3, ..., 231).
         for (int i = 1; i < 233; i += 2)
         {
-            Copy(A_1, array);
-            Reduce(array, A_1);
-            Copy(A_1, array);
-            Reduce(array, A_1);
-            AddTo(A_0, A_1);
+            ToWide(z, tt);
+            Reduce(tt, z);
+            ToWide(z, tt);
+            Reduce(tt, z);
+            AddTo(x, z);
         }
     }
 
@@ -78,53 +78,53 @@ internal sealed class Sect233Field
     /// A chain of squarings and multiplications. The run lengths double (3, 7, 14, 29, 58, 116), so
     /// only about a dozen multiplications are needed.
     /// </summary>
-    public static void Invert(ulong[] A_0, ulong[] A_1)
+    public static void Invert(ulong[] x, ulong[] z)
     {
-        if (FieldOps.qhq(A_0))
+        if (FieldOps.qhq(x))
         {
             throw new InvalidOperationException();
         }
-        ulong[] array = FieldOps.qhf();
-        ulong[] array2 = FieldOps.qhf();
-        Square(A_0, array);
-        Multiply(array, A_0, array);
-        Square(array, array);
-        Multiply(array, A_0, array);
-        SquareRepeatedly(array, 3, array2);
-        Multiply(array2, array, array2);
-        Square(array2, array2);
-        Multiply(array2, A_0, array2);
-        SquareRepeatedly(array2, 7, array);
-        Multiply(array, array2, array);
-        SquareRepeatedly(array, 14, array2);
-        Multiply(array2, array, array2);
-        Square(array2, array2);
-        Multiply(array2, A_0, array2);
-        SquareRepeatedly(array2, 29, array);
-        Multiply(array, array2, array);
-        SquareRepeatedly(array, 58, array2);
-        Multiply(array2, array, array2);
-        SquareRepeatedly(array2, 116, array);
-        Multiply(array, array2, array);
-        Square(array, A_1);
+        ulong[] t0 = FieldOps.qhf();
+        ulong[] t1 = FieldOps.qhf();
+        Square(x, t0);
+        Multiply(t0, x, t0);
+        Square(t0, t0);
+        Multiply(t0, x, t0);
+        SquareRepeated(t0, 3, t1);
+        Multiply(t1, t0, t1);
+        Square(t1, t1);
+        Multiply(t1, x, t1);
+        SquareRepeated(t1, 7, t0);
+        Multiply(t0, t1, t0);
+        SquareRepeated(t0, 14, t1);
+        Multiply(t1, t0, t1);
+        Square(t1, t1);
+        Multiply(t1, x, t1);
+        SquareRepeated(t1, 29, t0);
+        Multiply(t0, t1, t0);
+        SquareRepeated(t0, 58, t1);
+        Multiply(t1, t0, t1);
+        SquareRepeated(t1, 116, t0);
+        Multiply(t0, t1, t0);
+        Square(t0, z);
     }
 
-    public static void Multiply(ulong[] A_0, ulong[] A_1, ulong[] A_2)
+    public static void Multiply(ulong[] x, ulong[] y, ulong[] z)
     {
-        ulong[] array = FieldOps.qhh();
-        MultiplyKaratsuba(A_0, A_1, array);
-        Reduce(array, A_2);
+        ulong[] tt = FieldOps.qhh();
+        MultiplyKaratsuba(x, y, tt);
+        Reduce(tt, z);
     }
 
     /// <summary>
     /// Leaves the result unreduced in the eight-word accumulator. The caller must reduce it once
     /// all terms are summed.
     /// </summary>
-    public static void MultiplyAdd(ulong[] A_0, ulong[] A_1, ulong[] A_2)
+    public static void MultiplyAdd(ulong[] x, ulong[] y, ulong[] zz)
     {
-        ulong[] array = FieldOps.qhh();
-        MultiplyKaratsuba(A_0, A_1, array);
-        AddWide(A_2, array, A_2);
+        ulong[] tt = FieldOps.qhh();
+        MultiplyKaratsuba(x, y, tt);
+        AddWide(zz, tt, zz);
     }
 
     /// <summary>
@@ -163,85 +163,85 @@ internal sealed class Sect233Field
     }
 
     /// <summary>
-    /// Does the same final fold in place on the four words starting at A_1. Only bits above 41 in
-    /// word A_1+3 move.
+    /// Does the same final fold in place on the four words starting at offset. Only bits above 41 in
+    /// word offset+3 move.
     /// </summary>
-    public static void ReduceAt(ulong[] A_0, int A_1)
+    public static void FoldTop(ulong[] z, int offset)
     {
-        ulong num = A_0[A_1 + 3];
+        ulong num = z[offset + 3];
         ulong num2 = num >> 41;
-        A_0[A_1] ^= num2;
-        A_0[A_1 + 1] ^= num2 << 10;
-        A_0[A_1 + 3] = num & 0x1FFFFFFFFFF;
+        z[offset] ^= num2;
+        z[offset + 1] ^= num2 << 10;
+        z[offset + 3] = num & 0x1FFFFFFFFFF;
     }
 
-    public static void ReduceFromBytes(ulong[] A_0, ulong[] A_1)
+    public static void SquareRoot(ulong[] x, ulong[] z)
     {
-        ulong num = BitOps2.fyc(A_0[0]);
-        ulong num2 = BitOps2.fyc(A_0[1]);
+        ulong num = BitOps2.fyc(x[0]);
+        ulong num2 = BitOps2.fyc(x[1]);
         ulong num3 = (num & 0xFFFFFFFFu) | (num2 << 32);
         ulong num4 = (num >> 32) | (num2 & 0xFFFFFFFF00000000uL);
-        ulong num5 = BitOps2.fyc(A_0[2]);
-        ulong num6 = BitOps2.fyc(A_0[3]);
+        ulong num5 = BitOps2.fyc(x[2]);
+        ulong num6 = BitOps2.fyc(x[3]);
         ulong num7 = (num5 & 0xFFFFFFFFu) | (num6 << 32);
         ulong num8 = (num5 >> 32) | (num6 & 0xFFFFFFFF00000000uL);
         ulong num9 = num8 >> 27;
         num8 ^= (num4 >> 27) | (num8 << 37);
         num4 ^= num4 << 37;
-        ulong[] array = FieldOps.qhh();
+        ulong[] tt = FieldOps.qhh();
         // Offsets 32, 117 and 191 give word/shift pairs 0/32, 1/53 and 2/63. No shift is 0, which
         // matters because ">> -0" would not clear the term. The word index reaches at most 5.
-        int[] array2 = new int[3] { 32, 117, 191 };
-        for (int i = 0; i < array2.Length; i++)
+        int[] shifts = new int[3] { 32, 117, 191 };
+        for (int i = 0; i < shifts.Length; i++)
         {
-            int num10 = array2[i] >> 6;
-            int num11 = array2[i] & 0x3F;
-            array[num10] ^= num4 << num11;
-            array[num10 + 1] ^= (num8 << num11) | (num4 >> -num11);
-            array[num10 + 2] ^= (num9 << num11) | (num8 >> -num11);
-            array[num10 + 3] ^= num9 >> -num11;
+            int num10 = shifts[i] >> 6;
+            int num11 = shifts[i] & 0x3F;
+            tt[num10] ^= num4 << num11;
+            tt[num10 + 1] ^= (num8 << num11) | (num4 >> -num11);
+            tt[num10 + 2] ^= (num9 << num11) | (num8 >> -num11);
+            tt[num10 + 3] ^= num9 >> -num11;
         }
 
-        Reduce(array, A_1);
-        A_1[0] ^= num3;
-        A_1[1] ^= num7;
+        Reduce(tt, z);
+        z[0] ^= num3;
+        z[1] ^= num7;
     }
 
-    public static void Square(ulong[] A_0, ulong[] A_1)
+    public static void Square(ulong[] x, ulong[] z)
     {
-        ulong[] array = FieldOps.qhh();
-        Copy(A_0, array);
-        Reduce(array, A_1);
+        ulong[] tt = FieldOps.qhh();
+        ToWide(x, tt);
+        Reduce(tt, z);
     }
 
-    public static void SquareMultiply(ulong[] A_0, ulong[] A_1)
+    public static void SquareAdd(ulong[] x, ulong[] zz)
     {
-        ulong[] array = FieldOps.qhh();
-        Copy(A_0, array);
-        AddWide(A_1, array, A_1);
+        ulong[] tt = FieldOps.qhh();
+        ToWide(x, tt);
+        AddWide(zz, tt, zz);
     }
 
-    public static void SquareRepeatedly(ulong[] A_0, int A_1, ulong[] A_2)
+    public static void SquareRepeated(ulong[] x, int count, ulong[] z)
     {
-        ulong[] array = FieldOps.qhh();
-        Copy(A_0, array);
-        Reduce(array, A_2);
+        ulong[] tt = FieldOps.qhh();
+        ToWide(x, tt);
+        Reduce(tt, z);
         // Pre-decrement: a count of 1 squares once, and zero or a negative count still squares
         // once.
-        while (--A_1 > 0)
+        while (--count > 0)
         {
-            Copy(A_2, array);
-            Reduce(array, A_2);
+            ToWide(z, tt);
+            Reduce(tt, z);
         }
     }
 
-    public static uint GetLowBit(ulong[] A_0)
+    public static uint Trace(ulong[] x)
     {
         // Combines bit 0 with bit 159 (word 2, bit 31), giving a single 0/1 result.
-        return (uint)((int)(A_0[0] ^ (A_0[2] >> 31)) & 1);
+        return (uint)((int)(x[0] ^ (x[2] >> 31)) & 1);
     }
 
-    protected static void ReduceWide(ulong[] A_0)
+    protected static void PackLimbs(ulong[] A_0)
     {
         ulong num = A_0[0];
         ulong num2 = A_0[1];
@@ -267,7 +267,7 @@ internal sealed class Sect233Field
     /// Splits the 233 bits into limbs of 59 bits (0x07FF... is 59 ones). The last limb holds the
     /// remaining 56.
     /// </summary>
-    protected static void Normalize(ulong[] A_0, ulong[] A_1)
+    protected static void Unpack(ulong[] A_0, ulong[] A_1)
     {
         ulong num = A_0[0];
         ulong num2 = A_0[1];
@@ -287,8 +287,8 @@ internal sealed class Sect233Field
     {
         ulong[] array = new ulong[4];
         ulong[] array2 = new ulong[4];
-        Normalize(A_0, array);
-        Normalize(A_1, array2);
+        Unpack(A_0, array);
+        Unpack(A_1, array2);
         // Slot 0 of this table is never written and must stay zero, because a zero digit looks it
         // up.
         ulong[] array3 = new ulong[8];
@@ -321,7 +321,7 @@ internal sealed class Sect233Field
         A_2[3] ^= num5 ^ num6;
         A_2[4] ^= num7 ^ num6;
         A_2[5] ^= num7;
-        ReduceWide(A_2);
+        PackLimbs(A_2);
     }
 
     /// <summary>
@@ -357,8 +357,8 @@ internal sealed class Sect233Field
         A_3[A_4 + 1] ^= (num3 >> 59) ^ (num2 << 5);
     }
 
-    protected static void Copy(ulong[] A_0, ulong[] A_1)
+    protected static void ToWide(ulong[] x, ulong[] zz)
     {
-        BitOps2.fxy(A_0, 0, 4, A_1, 0);
+        BitOps2.fxy(x, 0, 4, zz, 0);
     }
 }
