@@ -163,11 +163,11 @@ internal sealed class SecP192K1Field
   }
 }
 
-internal sealed class ResponseReader2 : ReaderBase, IStreamReader
+internal sealed class BerOctetStringParser : ReaderBase, IStreamReader
 {
   private readonly Asn1InputStream source;
 
-  internal ResponseReader2(Asn1InputStream source) => this.source = source;
+  internal BerOctetStringParser(Asn1InputStream source) => this.source = source;
 
   public Stream OpenStream() => new ResponseStream(this.source);
 
@@ -175,7 +175,7 @@ internal sealed class ResponseReader2 : ReaderBase, IStreamReader
   {
     try
     {
-      return ResponseReader2.ParseSource(this.source);
+      return BerOctetStringParser.ParseSource(this.source);
     }
     catch (IOException ex)
     {

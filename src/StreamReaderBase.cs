@@ -133,7 +133,7 @@ internal class StreamReaderBase : StreamBase2 {
             }
             switch (tagNumber) {
             case 4:
-                return ResponseReader2.ParseSource(input);
+                return BerOctetStringParser.ParseSource(input);
             case 16:
                 return BmpStringParser.ygj(input);
             case 17:
