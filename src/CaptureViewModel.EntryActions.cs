@@ -6,7 +6,6 @@ using Microsoft.Win32;
 using QRCoder;
 using Serilog;
 using System.Collections;
-using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.IO;
 using System.Text;

@@ -1,29 +1,15 @@
-using AutoUpdaterDotNET;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ClosedXML.Excel;
-using Microsoft.Extensions.Hosting;
-using Microsoft.Extensions.DependencyInjection;
 using Serilog;
 using System;
-using System.Collections;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
-using System.Net.Sockets;
-using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Data;
-using QRCoder;
-using System.Net.NetworkInformation;
-using System.Net.Http;
-using System.Reflection.Metadata.Ecma335;
-using System.Windows.Media.Media3D;
-using System.Windows.Threading;
 
 /// <summary>
 /// The main view model class that manages the application's user interface and network capture functionality.

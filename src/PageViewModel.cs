@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using System.Windows;
 
 /// <summary>
 /// Plain holder for a page's name and address. It raises no change notifications, so edits after

@@ -1,12 +1,9 @@
 using App.Shell;
 using AutoUpdaterDotNET;
-using Microsoft.Extensions.Hosting;
 using Serilog;
 using System;
-using System.Globalization;
 using System.Net;
 using System.Reflection;
-using System.Resources;
 using System.Windows;
 
 internal static class Launcher {
