@@ -159,31 +159,31 @@ public sealed partial class CaptureViewModel : ObservableObject
     public IRelayCommand<NetworkData> OpenInBrowserCommand => openInBrowserCommand ??= new RelayCommand<NetworkData>(OpenInBrowser);
 
     [RelayCommand]
-    private void OpenInPlayer(NetworkData visitedItem) => PlayEntry(visitedItem);
+    private void OpenInPlayer(NetworkData entry) => PlayEntry(entry);
 
     [RelayCommand]
-    private void GenerateQRCode(NetworkData visitedItem) => ShowQrCode(visitedItem);
+    private void GenerateQRCode(NetworkData entry) => ShowQrCode(entry);
 
     [RelayCommand]
-    private void URLDetails(NetworkData visitedItem) => OnEntrySelected(visitedItem);
+    private void URLDetails(NetworkData entry) => OnEntrySelected(entry);
 
     [RelayCommand]
     private void OpenAdvancedFilter() => OpenSettingsWindow();
 
     [RelayCommand]
-    private void ExcludeCurrentHost(NetworkData visitedItem) => RemoveHostFilter(visitedItem);
+    private void ExcludeCurrentHost(NetworkData entry) => RemoveHostFilter(entry);
 
     [RelayCommand]
-    private void OnlyIncludCurrentHost(NetworkData visitedItem) => SetHostFilter(visitedItem);
+    private void OnlyIncludCurrentHost(NetworkData entry) => SetHostFilter(entry);
 
     [RelayCommand]
-    private void AppendCurrentHost(NetworkData visitedItem) => AddHostFilter(visitedItem);
+    private void AppendCurrentHost(NetworkData entry) => AddHostFilter(entry);
 
     [RelayCommand]
-    private void OnlyludCurrentOnlyFullUrl(NetworkData visitedItem) => AddUrlFilter(visitedItem);
+    private void OnlyludCurrentOnlyFullUrl(NetworkData entry) => AddUrlFilter(entry);
 
     [RelayCommand]
-    private async Task InvokeDownloaderCurrentFullUrl(NetworkData visitedItem) => await DownloadEntryAsync(visitedItem);
+    private async Task InvokeDownloaderCurrentFullUrl(NetworkData entry) => await DownloadEntryAsync(entry);
 
     [RelayCommand]
     private void OpenPcapFile() => OpenCaptureFile();
@@ -199,7 +199,7 @@ public sealed partial class CaptureViewModel : ObservableObject
 
 
     [RelayCommand]
-    private void StreamlinkToFacebookFullUrl(NetworkData visitedItem) => OpenPlayerLink(visitedItem);
+    private void StreamlinkToFacebookFullUrl(NetworkData entry) => OpenPlayerLink(entry);
 
     #endregion
 }

@@ -183,13 +183,13 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// <summary>
     /// Copies selected rows from the data grid to the clipboard.
     /// </summary>
-    /// <param name="obj">The currently selected items, typically from SelectedItems in the grid.</param>
+    /// <param name="selectedItems">The currently selected items, typically from SelectedItems in the grid.</param>
     [RelayCommand]
-    public async Task CopyReportAsync(IList obj)
+    public async Task CopyReportAsync(IList selectedItems)
     {
         // Cast is lazy and throws once BuildReport meets an element that is not a NetworkData. A
         // null list throws here.
-        var items = obj.Cast<NetworkData>();
+        var items = selectedItems.Cast<NetworkData>();
         string stringToSave = BuildReport(items);
         // The clipboard is replaced with the whole report, including the begin and end marker
         // lines, even when no rows are selected.
@@ -199,10 +199,10 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// <summary>
     /// Opens the item's URL in the default browser, if the license is valid.
     /// </summary>
-    /// <param name="obj">The NetworkData being opened.</param>
-    public void OpenInBrowser(NetworkData obj)
+    /// <param name="entry">The NetworkData being opened.</param>
+    public void OpenInBrowser(NetworkData entry)
     {
-        if (obj == null)
+        if (entry == null)
             return;
 
         if (licenseManager.LicenseStatus != LicenseStatus.Valid)
@@ -216,7 +216,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         {
             // Only RequestRecord and FullUrlItem are handled. Any other NetworkData subtype falls
             // through and nothing happens.
-            if (obj is RequestRecord record)
+            if (entry is RequestRecord record)
             {
                 ProcessStartInfo psi = new ProcessStartInfo(record.Url)
                 {
@@ -226,7 +226,7 @@ public sealed partial class CaptureViewModel : ObservableObject
                 // it defaults to false, and starting a URL as an executable would fail.
                 Process.Start(psi);
             }
-            else if (obj is FullUrlItem urlItem)
+            else if (entry is FullUrlItem urlItem)
             {
                 ProcessStartInfo psi = new ProcessStartInfo(urlItem.Url)
                 {
@@ -247,9 +247,9 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// Plays the selected item either in an external player or
     /// in the default browser, based on SwitchPlayerOption.
     /// </summary>
-    /// <param name="parameter">The NetworkData whose URL we want to play.</param>
+    /// <param name="entry">The NetworkData whose URL we want to play.</param>
     [RelayCommand]
-    public void PlayEntry(NetworkData parameter)
+    public void PlayEntry(NetworkData entry)
     {
         // Here the licence is checked before the null argument. A null item from an unlicensed
         // user therefore still shows the licence warning.
@@ -260,16 +260,16 @@ public sealed partial class CaptureViewModel : ObservableObject
             return;
         }
 
-        if (parameter == null)
+        if (entry == null)
             return;
 
         try
         {
-            if (parameter is RequestRecord record)
+            if (entry is RequestRecord record)
             {
                 LaunchPlayer(record);
             }
-            else if (parameter is FullUrlItem urlItem)
+            else if (entry is FullUrlItem urlItem)
             {
                 LaunchPlayer(urlItem);
             }
@@ -280,14 +280,14 @@ public sealed partial class CaptureViewModel : ObservableObject
         }
     }
 
-    private void LaunchPlayer(NetworkData parameter)
+    private void LaunchPlayer(NetworkData entry)
     {
 
         // Option 0 opens the item in the browser and option 1 opens it in the configured player.
         // Any other value does nothing.
         if (SwitchPlayerOption == 0)
         {
-            PlayerLauncher.OpenInBrowser(parameter);
+            PlayerLauncher.OpenInBrowser(entry);
             return;
         }
 
@@ -300,7 +300,7 @@ public sealed partial class CaptureViewModel : ObservableObject
             }
             else
             {
-                PlayerLauncher.ExecuteMediaPlayer(appSettings.PlayerPath, parameter.Url);
+                PlayerLauncher.ExecuteMediaPlayer(appSettings.PlayerPath, entry.Url);
             }
         }
     }
@@ -308,9 +308,9 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// <summary>
     /// Shows a QR code for the item's URL. Requires valid license.
     /// </summary>
-    /// <param name="obj">The NetworkData whose URL will be encoded into a QR code.</param>
+    /// <param name="entry">The NetworkData whose URL will be encoded into a QR code.</param>
     [RelayCommand]
-    public void ShowQrCode(NetworkData obj)
+    public void ShowQrCode(NetworkData entry)
     {
         if (licenseManager.LicenseStatus != LicenseStatus.Valid)
         {
@@ -319,7 +319,7 @@ public sealed partial class CaptureViewModel : ObservableObject
             return;
         }
 
-        if (obj == null)
+        if (entry == null)
             return;
 
         try
@@ -328,7 +328,7 @@ public sealed partial class CaptureViewModel : ObservableObject
             // Error-correction level Q lets the code be read with roughly a quarter of its modules
             // damaged, at the cost of a larger symbol. A URL longer than it holds (1663 bytes)
             // throws, and the message is shown below.
-            using QRCodeData qrCodeData = qrGenerator.CreateQrCode(obj.Url, QRCodeGenerator.ECCLevel.Q);
+            using QRCodeData qrCodeData = qrGenerator.CreateQrCode(entry.Url, QRCodeGenerator.ECCLevel.Q);
             using QRCode qrCode = new QRCode(qrCodeData);
             // The first argument is the pixel size of each module. A 25-module code therefore renders
             // at 425 pixels per side, plus the quiet zone.
@@ -347,7 +347,7 @@ public sealed partial class CaptureViewModel : ObservableObject
     }
 
     [RelayCommand]
-    private void OnEntrySelected(NetworkData obj)
+    private void OnEntrySelected(NetworkData entry)
     {
 
     }
@@ -364,14 +364,14 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// <summary>
     /// Removes entries from the host list in AdvFilterExpression, if needed.
     /// </summary>
-    /// <param name="obj">The NetworkData containing a potential host in its .Host property.</param>
+    /// <param name="entry">The NetworkData containing a potential host in its .Host property.</param>
     [RelayCommand]
-    private void RemoveHostFilter(NetworkData obj)
+    private void RemoveHostFilter(NetworkData entry)
     {
-        if (obj == null)
+        if (entry == null)
             return;
 
-        if (string.IsNullOrEmpty(obj.Host))
+        if (string.IsNullOrEmpty(entry.Host))
             return;
 
         try
@@ -379,7 +379,7 @@ public sealed partial class CaptureViewModel : ObservableObject
             if (appSettings != null && appSettings.AdvFilterExpression != null)
             {
                 // This removes every occurrence of the host, not just the first one.
-                appSettings.AdvFilterExpression.Host.RemoveAll(a => a == obj.Host);
+                appSettings.AdvFilterExpression.Host.RemoveAll(host => host == entry.Host);
                 if (appSettings.AdvFilterExpression.Host.Count == 0)
                 {
                     // An empty host list is never saved. The Filterer.empty placeholder takes the
@@ -398,14 +398,14 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// <summary>
     /// Substitutes the host list in AdvFilterExpression with the item's host exclusively.
     /// </summary>
-    /// <param name="obj">The NetworkData containing a potential host in its .Host property.</param>
+    /// <param name="entry">The NetworkData containing a potential host in its .Host property.</param>
     [RelayCommand]
-    private void SetHostFilter(NetworkData obj)
+    private void SetHostFilter(NetworkData entry)
     {
-        if (obj == null)
+        if (entry == null)
             return;
 
-        if (string.IsNullOrEmpty(obj.Host))
+        if (string.IsNullOrEmpty(entry.Host))
             return;
 
         try
@@ -415,7 +415,7 @@ public sealed partial class CaptureViewModel : ObservableObject
                 // The whole host list is replaced by this one host. Unlike add and remove, the new
                 // settings are also applied at once through ApplySettings.
                 appSettings.AdvFilterExpression.Host.Clear();
-                appSettings.AdvFilterExpression.Host.Add(obj.Host);
+                appSettings.AdvFilterExpression.Host.Add(entry.Host);
                 SettingsProvider.Save(appSettings);
                 ApplySettings(appSettings);
             }
@@ -430,14 +430,14 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// <summary>
     /// Appends the item's host to the AdvFilterExpression host list if it's not already present.
     /// </summary>
-    /// <param name="obj">The NetworkData containing a host in its .Host property.</param>
+    /// <param name="entry">The NetworkData containing a host in its .Host property.</param>
     [RelayCommand]
-    private void AddHostFilter(NetworkData obj)
+    private void AddHostFilter(NetworkData entry)
     {
-        if (obj == null)
+        if (entry == null)
             return;
 
-        if (string.IsNullOrEmpty(obj.Host))
+        if (string.IsNullOrEmpty(entry.Host))
             return;
 
         try
@@ -446,9 +446,9 @@ public sealed partial class CaptureViewModel : ObservableObject
             {
                 // The configuration is written only when the host is new, so repeated clicks add
                 // no duplicates and cause no extra writes.
-                if (!appSettings.AdvFilterExpression.Host.Contains(obj.Host))
+                if (!appSettings.AdvFilterExpression.Host.Contains(entry.Host))
                 {
-                    appSettings.AdvFilterExpression.Host.Add(obj.Host);
+                    appSettings.AdvFilterExpression.Host.Add(entry.Host);
                     SettingsProvider.Save(appSettings);
                 }
             }
@@ -463,14 +463,14 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// <summary>
     /// Appends the item's full URL to the AdvFilterExpression URL list.
     /// </summary>
-    /// <param name="obj">The NetworkData containing a URL in its .Url property.</param>
+    /// <param name="entry">The NetworkData containing a URL in its .Url property.</param>
     [RelayCommand]
-    private void AddUrlFilter(NetworkData obj)
+    private void AddUrlFilter(NetworkData entry)
     {
-        if (obj == null)
+        if (entry == null)
             return;
 
-        if (string.IsNullOrEmpty(obj.Url))
+        if (string.IsNullOrEmpty(entry.Url))
             return;
 
         try
@@ -478,7 +478,7 @@ public sealed partial class CaptureViewModel : ObservableObject
             if (appSettings != null && appSettings.AdvFilterExpression != null)
             {
                 // The URL list has no duplicate check. Adding the same URL twice stores it twice.
-                appSettings.AdvFilterExpression.FullURL.Add(obj.Url);
+                appSettings.AdvFilterExpression.FullURL.Add(entry.Url);
                 SettingsProvider.Save(appSettings);
             }
         }
@@ -492,8 +492,8 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// <summary>
     /// Executes a play, open or asynchronous action, depending on DoubleClickOption.
     /// </summary>
-    /// <param name="obj">The record for which the action is performed.</param>
-    public void HandleDoubleClick(NetworkData obj)
+    /// <param name="entry">The record for which the action is performed.</param>
+    public void HandleDoubleClick(NetworkData entry)
     {
         // The licence is checked here and again inside PlayEntry and OpenInBrowser, so an
         // unlicensed user sees the warning once and the inner calls are not reached.
@@ -504,7 +504,7 @@ public sealed partial class CaptureViewModel : ObservableObject
             return;
         }
 
-        if (obj == null)
+        if (entry == null)
             return;
 
         try
@@ -512,19 +512,19 @@ public sealed partial class CaptureViewModel : ObservableObject
             // If DoubleClickOption == 0, open with player
             if (appSettings.DoubleClickOption == 0)
             {
-                PlayEntry(obj);
+                PlayEntry(entry);
             }
             // If DoubleClickOption == 1, open in browser
             else if (appSettings.DoubleClickOption == 1)
             {
-                OpenInBrowser(obj);
+                OpenInBrowser(entry);
             }
             // If DoubleClickOption == 2
             else if (appSettings.DoubleClickOption == 2)
             {
                 // The returned value is not awaited, so failures after its first await do not
                 // reach the catch below.
-                DownloadEntryAsync(obj);
+                DownloadEntryAsync(entry);
             }
         }
         catch (Exception ex)
@@ -709,9 +709,9 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// <summary>
     /// Opens a request record's link in the player launcher when its URL matches a known pattern.
     /// </summary>
-    /// <param name="obj">The NetworkData whose link is opened.</param>
+    /// <param name="entry">The NetworkData whose link is opened.</param>
     [RelayCommand]
-    public void OpenPlayerLink(NetworkData obj)
+    public void OpenPlayerLink(NetworkData entry)
     {
         if (licenseManager.LicenseStatus != LicenseStatus.Valid)
         {
@@ -720,12 +720,12 @@ public sealed partial class CaptureViewModel : ObservableObject
             return;
         }
 
-        if (obj == null)
+        if (entry == null)
             return;
 
         try
         {
-            if (obj is RequestRecord record)
+            if (entry is RequestRecord record)
             {
                 // Only URLs containing one of the two table strings are opened. Other records are
                 // silently ignored, and a null Url throws here and is logged.
