@@ -30,8 +30,8 @@ public sealed partial class CaptureViewModel : ObservableObject
     [ObservableProperty] public NetworkMonitorViewModel networkMonitor;
     private readonly NavigationService navigationService;
     private LicenseViewModel licenseManager;
-    private ProcessRunner configurationSettings;
-    private RtmpServer configurationReader;
+    private ProcessRunner processRunner;
+    private RtmpServer rtmpServer;
     [ObservableProperty] private StreamManagerViewModel streamManager;
     [ObservableProperty] private int pendingCount = 0;
     private bool isProxyRunning = false;
@@ -128,7 +128,7 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// Prepares the application for UI rendering and proxy server operation.
     /// </summary>
     public CaptureViewModel(
-        LicenseViewModel licenseViewModel, ProxyServiceHost host, NetworkMonitorViewModel networkMonitorViewModel, NavigationService navigation, RtmpServer reader, ProcessRunner settings, StreamManagerViewModel streamManagerViewModel, 
+        LicenseViewModel licenseViewModel, ProxyServiceHost host, NetworkMonitorViewModel networkMonitorViewModel, NavigationService navigation, RtmpServer rtmpServer, ProcessRunner processRunner, StreamManagerViewModel streamManagerViewModel, 
         AndroidProxy androidProxy)
     {
         NetworkDatas = new ObservableCollection<NetworkData>();
@@ -151,8 +151,8 @@ public sealed partial class CaptureViewModel : ObservableObject
         NetworkDatas.CollectionChanged += OnNetworkDataChanged;
 
         licenseManager = licenseViewModel;
-        configurationSettings = settings;
-        configurationReader = reader;
+        this.processRunner = processRunner;
+        this.rtmpServer = rtmpServer;
         streamManager = streamManagerViewModel;
 
         appSettings = SettingsProvider.Load();

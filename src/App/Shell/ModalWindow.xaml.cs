@@ -9,7 +9,7 @@ namespace App.Shell;
 /// </summary>
 public sealed partial class ModalWindow : Window
 {
-    public ModalWindow(RtmpServer configurationReader, ProcessRunner settings)
+    public ModalWindow(RtmpServer rtmpServer, ProcessRunner processRunner)
     {
         InitializeComponent();
         DataContext = HostedApplication.GetServiceProvider().GetRequiredService<StreamManagerViewModel>();
