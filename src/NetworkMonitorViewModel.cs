@@ -179,11 +179,11 @@ public sealed partial class NetworkMonitorViewModel : ObservableObject
         this.startedHandlers -= handler;
     }
 
-    public void SendNetworkDatas(ObservableCollection<NetworkData> networkDatas, object hinttext)
+    public void SendNetworkDatas(ObservableCollection<NetworkData> networkDatas, object collectionLock)
     {
         // A null collection is ignored and leaves the current binding unchanged.
         if (networkDatas == null) return;
-        this.CaptureService.BindRecords(networkDatas, hinttext);
+        this.CaptureService.BindRecords(networkDatas, collectionLock);
     }
 
     public void ApplyPacketFilter(Func<string, bool> predicate, Action<string> packetProcessing)

@@ -410,9 +410,9 @@ public sealed partial class ProxySetupViewModel : ObservableObject
                 SelectedNetworkInterface = NetworkInterfaces[0];
             }
         }
-        catch (Exception exp)
+        catch (Exception ex)
         {
-            Log.Error(exp, "Error loading interfaces");
+            Log.Error(ex, "Error loading interfaces");
             InstallStatus = MyLanguage.QrErrorLoadingNetworkInterfaces;
             InstallStatusBrush = Brushes.Red;
         }

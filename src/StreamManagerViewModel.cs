@@ -40,7 +40,7 @@ public sealed partial class StreamManagerViewModel : ObservableObject
         set => _streamModels = value;
     }
         
-    private void OnStreamStateChanged(object? sender, StreamStateEventArgs stream)
+    private void OnStreamStateChanged(object? sender, StreamStateEventArgs e)
     { 
         // Stream events can arrive off the UI thread; the bound collection and StatusText are
         // touched only through the dispatcher. Invoke blocks the raising thread until the update
@@ -48,11 +48,11 @@ public sealed partial class StreamManagerViewModel : ObservableObject
         Application.Current.Dispatcher.Invoke(() =>
         {
             // Matches by process id; an event for a pid not in the list is ignored.
-            var streamModel = StreamModels.FirstOrDefault(s => s.Pid == stream.GetProcessId());
+            var streamModel = StreamModels.FirstOrDefault(s => s.Pid == e.GetProcessId());
 
             if (streamModel != null)
             {
-                streamModel.StatusText = stream.IsRunning() ? LanguageService.GetString("Running") : LanguageService.GetString("Stopped");
+                streamModel.StatusText = e.IsRunning() ? LanguageService.GetString("Running") : LanguageService.GetString("Stopped");
             }
         });
     }

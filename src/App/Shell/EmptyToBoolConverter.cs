@@ -11,8 +11,7 @@ namespace App.Shell
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var strVal = value as string;
-            return !string.IsNullOrEmpty(strVal);
+            return !string.IsNullOrEmpty(value as string);
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace App.Shell
         {
             // The binding must supply the rule field first and the case flag second; with fewer
             // values or a non-RuleField first value the label is empty.
-            if (values.Length < 2 || !(values[0] is RuleField currentRedirectionMatchRuleType))
+            if (values.Length < 2 || !(values[0] is RuleField ruleField))
             {
                 return string.Empty;
             }
@@ -22,7 +22,7 @@ namespace App.Shell
             {
                 isIgnoreCase = ignore;
             }
-            switch (currentRedirectionMatchRuleType)
+            switch (ruleField)
             {
                 case RuleField.Host:
                     return isIgnoreCase
