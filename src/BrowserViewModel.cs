@@ -59,11 +59,11 @@ public sealed partial class BrowserViewModel : ObservableObject
 
     public StreamManagerViewModel StreamManager;
 
-    private AppSettings BrowserOptionsBaseOnJson;
+    private AppSettings _settings;
 
     /// <summary>
     /// Bookmarks are loaded before the options, and the options before InitProperty. The license
-    /// and sniffer fields are assigned last, so the command handlers must not run during
+    /// and stream manager fields are assigned last, so the command handlers must not run during
     /// construction.
     /// </summary>
     public BrowserViewModel(LicenseViewModel licenseViewModel,
@@ -82,7 +82,7 @@ public sealed partial class BrowserViewModel : ObservableObject
         BookmarksView = CollectionViewSource.GetDefaultView(Bookmarks);
         LoadBookmarks();
 
-        BrowserOptionsBaseOnJson = SettingsProvider.Load();
+        _settings = SettingsProvider.Load();
 
         InitProperty();
 
@@ -121,11 +121,10 @@ public sealed partial class BrowserViewModel : ObservableObject
     {
         if (e.IsSuccess)
         {
-            var filter = "*";
             // The "*" filter with the All context makes every request from every resource kind
             // raise WebResourceRequested, which the capture depends on. This runs only after a
             // successful initialization, because CoreWebView2 is not available before that.
-            WebView.CoreWebView2.AddWebResourceRequestedFilter(filter, CoreWebView2WebResourceContext.All);
+            WebView.CoreWebView2.AddWebResourceRequestedFilter("*", CoreWebView2WebResourceContext.All);
             WebView.CoreWebView2.WebResourceRequested += WebView_CoreWebView2_WebResourceRequested;
             WebView.CoreWebView2.WebResourceResponseReceived += WebView_CoreWebView2_WebResourceResponseReceived;
         }
@@ -195,7 +194,6 @@ public sealed partial class BrowserViewModel : ObservableObject
     private void WebView_CoreWebView2_WebResourceRequested(object? sender, CoreWebView2WebResourceRequestedEventArgs e)
     {
         var request = e.Request;
-        var response = e.Response;
         string url = request.Uri;
         {
             try
@@ -399,18 +397,18 @@ public sealed partial class BrowserViewModel : ObservableObject
     [RelayCommand]
     private void EditBookmark(PageItem? bookmark)
     {
-        var dataContextViewModel = default(BookmarkEditContext);
+        var editContext = default(BookmarkEditContext);
         if (bookmark is not null)
         {
             EditPageWindow bookMarkEditWindow =
                 new EditPageWindow(bookmark);
             if (bookMarkEditWindow.ShowDialog() is true)
             {
-                dataContextViewModel = bookMarkEditWindow.DataContext as BookmarkEditContext;
-                if (dataContextViewModel is not null)
+                editContext = bookMarkEditWindow.DataContext as BookmarkEditContext;
+                if (editContext is not null)
                 {
-                    bookmark.Name = dataContextViewModel.Bookmark.Name;
-                    bookmark.Url = dataContextViewModel.Bookmark.Url;
+                    bookmark.Name = editContext.Bookmark.Name;
+                    bookmark.Url = editContext.Bookmark.Url;
                 }
 
                 // The file is written even when the dialog's data context is not a
@@ -444,8 +442,7 @@ public sealed partial class BrowserViewModel : ObservableObject
         }
         catch (Exception ex)
         {
-            var message = "导致异常的函数:EmvBillData!";
-            Log.Error(ex, message);
+            Log.Error(ex, "导致异常的函数:EmvBillData!");
         }
     }
 
@@ -491,14 +488,12 @@ public sealed partial class BrowserViewModel : ObservableObject
     {
         try
         {
-            SwitchDoubleClickOption = BrowserOptionsBaseOnJson.DoubleClickOption;
-            SwitchPlayerOption = BrowserOptionsBaseOnJson.SwitchPlayerOption;
+            SwitchDoubleClickOption = _settings.DoubleClickOption;
+            SwitchPlayerOption = _settings.SwitchPlayerOption;
         }
         catch (Exception ex)
         {
-            var message = ex.Message;
-            var ss = "导致异常的函数:InitProperty！";
-            Log.Error(message, ss);
+            Log.Error(ex.Message, "导致异常的函数:InitProperty！");
         }
     }
 
@@ -506,9 +501,9 @@ public sealed partial class BrowserViewModel : ObservableObject
     /// Replaces the options object that later option changes are written into, then reloads the
     /// bound values from it.
     /// </summary>
-    public void SetSettings(AppSettings browserOptionsBaseOnJson)
+    public void SetSettings(AppSettings settings)
     {
-        this.BrowserOptionsBaseOnJson = browserOptionsBaseOnJson;
+        _settings = settings;
         InitProperty();
     }
 
@@ -669,19 +664,19 @@ public sealed partial class BrowserViewModel : ObservableObject
     {
         // Every change writes the whole settings object back through SettingsProvider, including
         // the change made by InitProperty when it loads the stored value.
-        if (BrowserOptionsBaseOnJson != null)
+        if (_settings != null)
         {
-            BrowserOptionsBaseOnJson.DoubleClickOption = value;
-            SettingsProvider.Save(BrowserOptionsBaseOnJson);
+            _settings.DoubleClickOption = value;
+            SettingsProvider.Save(_settings);
         }
     }
 
     partial void OnSwitchPlayerOptionChanged(int value)
     {
-        if (BrowserOptionsBaseOnJson != null)
+        if (_settings != null)
         {
-            BrowserOptionsBaseOnJson.SwitchPlayerOption = value;
-            SettingsProvider.Save(BrowserOptionsBaseOnJson);
+            _settings.SwitchPlayerOption = value;
+            SettingsProvider.Save(_settings);
         }
     }
 
@@ -808,8 +803,7 @@ public sealed partial class BrowserViewModel : ObservableObject
         }
         catch (Exception ex)
         {
-            var ss = "导致异常的函数:OpenInBrowser!";
-            Log.Error(ex, ss);
+            Log.Error(ex, "导致异常的函数:OpenInBrowser!");
         }
     }
 
@@ -838,13 +832,13 @@ public sealed partial class BrowserViewModel : ObservableObject
                 {
                     // The external player needs a configured path; without one, the user is asked
                     // to choose a player and nothing is launched.
-                    if (string.IsNullOrEmpty(BrowserOptionsBaseOnJson.PlayerPath))
+                    if (string.IsNullOrEmpty(_settings.PlayerPath))
                     {
                         MessageBox.Show("请选择播放器!", "提示", MessageBoxButton.OK, MessageBoxImage.Warning);
                         return;
                     }
 
-                    PlayerLauncher.ExecuteMediaPlayer(BrowserOptionsBaseOnJson.PlayerPath, record.Url);
+                    PlayerLauncher.ExecuteMediaPlayer(_settings.PlayerPath, record.Url);
                 }
             }
         }
@@ -907,15 +901,15 @@ public sealed partial class BrowserViewModel : ObservableObject
         {
             // This reads the stored option rather than the bound property; the two stay equal
             // because each change handler writes to the stored option.
-            if (BrowserOptionsBaseOnJson.DoubleClickOption == 0)
+            if (_settings.DoubleClickOption == 0)
             {
                 OpenInPlayer(browserItem);
             }
-            else if (BrowserOptionsBaseOnJson.DoubleClickOption == 1)
+            else if (_settings.DoubleClickOption == 1)
             {
                 OpenInBrowser(browserItem);
             }
-            else if (BrowserOptionsBaseOnJson.DoubleClickOption == 2)
+            else if (_settings.DoubleClickOption == 2)
             {
                 // The download runs without being awaited, so its snackbar and error handling
                 // happen after this method returns.
