@@ -113,12 +113,10 @@ public sealed partial class CaptureViewModel
             
             if (shouldProcessAsImage)
             {
-                var bodyString = finalBody;
-                
                 try
                 {
                     // Detect image type and dimensions
-                    var (imageDetected, imageFormat, width, height) = MediaInspector.DetectImage(bodyString);
+                    var (imageDetected, imageFormat, width, height) = MediaInspector.DetectImage(finalBody);
                     
                     if (imageDetected)
                     {
@@ -126,11 +124,9 @@ public sealed partial class CaptureViewModel
                         session.NetworkData.Response.ImageWidth = width;
                         session.NetworkData.Response.ImageHeight = height;
                         
-                        double fileSizeKB = actualFileSize;
-                        
                         // Debug log the file size
                         Log.Debug(StringTable.Get(92298355), 
-                            fileSizeKB, fileSizeDisplay, e.HttpClient.Response.Body?.AsString?.Length ?? 0, e.HttpClient.Request.Url);
+                            actualFileSize, fileSizeDisplay, e.HttpClient.Response.Body?.AsString?.Length ?? 0, e.HttpClient.Request.Url);
                         
                         // Store actual file size in information field
                         session.NetworkData.Information = $"Image size: {fileSizeDisplay} kB, {imageFormat}, {width} x {height}";
