@@ -22,10 +22,10 @@ namespace App.Shell
         /// </summary>
         private void NumaricUpDown_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            string s = e.Text;
+            string input = e.Text;
 
             // An empty e.Text (e.g. during input-method composition) has no character to check.
-            if (s.Length > 0 && char.IsDigit(s, s.Length - 1) == false)
+            if (input.Length > 0 && char.IsDigit(input, input.Length - 1) == false)
             {
                 e.Handled = true;
             }
