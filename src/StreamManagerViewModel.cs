@@ -11,8 +11,8 @@ using Serilog;
 
 public sealed partial class StreamManagerViewModel : ObservableObject
 {
-    private readonly RtmpServer _serverManager;
-    private readonly ProcessRunner _streamManager;
+    private readonly RtmpServer _rtmpServer;
+    private readonly ProcessRunner _processRunner;
     
     /// <summary>
     /// Starts at 100 so the progress bar shows full until a download reports progress.
@@ -26,12 +26,12 @@ public sealed partial class StreamManagerViewModel : ObservableObject
     /// </summary>
     private ObservableCollection<StreamModel> _streamModels = new ObservableCollection<StreamModel>();
     
-    public StreamManagerViewModel(RtmpServer serverManager, ProcessRunner streamManager)
+    public StreamManagerViewModel(RtmpServer rtmpServer, ProcessRunner processRunner)
     {
-        _serverManager = serverManager;
-        _streamManager = streamManager;
+        _rtmpServer = rtmpServer;
+        _processRunner = processRunner;
         
-        _streamManager.AddCompletedHandler(OnStreamStateChanged);
+        _processRunner.AddCompletedHandler(OnStreamStateChanged);
     }
     
     public ObservableCollection<StreamModel> StreamModels
@@ -62,7 +62,7 @@ public sealed partial class StreamManagerViewModel : ObservableObject
     {
         try
         {
-            _serverManager.StartNginx();
+            _rtmpServer.StartNginx();
         }
         catch (Exception nginxEx)
         {
@@ -75,7 +75,7 @@ public sealed partial class StreamManagerViewModel : ObservableObject
     {
         try
         {
-            _serverManager.StopNginx();
+            _rtmpServer.StopNginx();
         }
         catch (Exception nginxEx)
         {
@@ -184,7 +184,7 @@ public sealed partial class StreamManagerViewModel : ObservableObject
             // A missing ffmpeg.exe that was just downloaded still falls through here, so the
             // stream starts in the same call once the download succeeds.
             var pushStreamUrl = BuildPushStreamUrl(pullStreamUrl);
-            var pid = await _streamManager.StartPushRtmpStream(pullStreamUrl, pushStreamUrl);
+            var pid = await _processRunner.StartPushRtmpStream(pullStreamUrl, pushStreamUrl);
             
             StreamModels.Add(new StreamModel
             {
@@ -209,7 +209,7 @@ public sealed partial class StreamManagerViewModel : ObservableObject
         // ignored.
         if (int.TryParse(pid, out var processId))
         {
-            _streamManager.KillProcess(processId);
+            _processRunner.KillProcess(processId);
 
             StreamModels.FirstOrDefault(x => x.Pid == processId);
         }
@@ -217,8 +217,8 @@ public sealed partial class StreamManagerViewModel : ObservableObject
 
     private string BuildPushStreamUrl(string pullStreamUrl)
     {
-        var port = _serverManager.GetRtmpPort();
-        // A port of -1 from the reader falls back to 1935.
+        var port = _rtmpServer.GetRtmpPort();
+        // A port of -1 from the RTMP server (no Nginx:RtmpPort setting) falls back to 1935.
         if (port == -1)
         {
             port = 1935;
