@@ -149,10 +149,10 @@ internal sealed class FileOpenDialog : FileDialogBase
 		// must match the ones GetResult compares against.
 		if (showReadOnly)
 		{
-			IFileDialogCustomize writer = (IFileDialogCustomize)dialog;
-			writer.EnableOpenDropDown(16386);
-			writer.AddControlItem(16386, 16387, ComDlgResources.LoadString(ComDlgResources.ComDlgResourceId.OpenButton));
-			writer.AddControlItem(16386, 16388, ComDlgResources.LoadString(ComDlgResources.ComDlgResourceId.ReadOnly));
+			IFileDialogCustomize customize = (IFileDialogCustomize)dialog;
+			customize.EnableOpenDropDown(16386);
+			customize.AddControlItem(16386, 16387, ComDlgResources.LoadString(ComDlgResources.ComDlgResourceId.OpenButton));
+			customize.AddControlItem(16386, 16388, ComDlgResources.LoadString(ComDlgResources.ComDlgResourceId.ReadOnly));
 		}
 	}
 
@@ -162,9 +162,9 @@ internal sealed class FileOpenDialog : FileDialogBase
 		// Otherwise null is passed to SetFileNames.
 		if (AllowMultiselect)
 		{
-			IFileOpenDialog accessor = (IFileOpenDialog)dialog;
+			IFileOpenDialog openDialog = (IFileOpenDialog)dialog;
 			IShellItemArray results;
-			accessor.GetResults(out results);
+			openDialog.GetResults(out results);
 			uint itemCount;
 			results.GetCount(out itemCount);
 			string[] fileNames = new string[itemCount];
