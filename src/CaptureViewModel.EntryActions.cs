@@ -190,10 +190,9 @@ public sealed partial class CaptureViewModel : ObservableObject
         // Cast is lazy and throws once BuildReport meets an element that is not a NetworkData. A
         // null list throws here.
         var items = selectedItems.Cast<NetworkData>();
-        string stringToSave = BuildReport(items);
         // The clipboard is replaced with the whole report, including the begin and end marker
         // lines, even when no rows are selected.
-        System.Windows.Clipboard.SetText(stringToSave);
+        System.Windows.Clipboard.SetText(BuildReport(items));
     }
 
     /// <summary>

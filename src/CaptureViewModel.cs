@@ -496,10 +496,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         }
         catch (Exception ex)
         {
-            string message = StringTable.Get(928546841);
-            
-                Log.Error(ex, message);
-            
+            Log.Error(ex, StringTable.Get(928546841));
             return;
         }
     }
@@ -525,8 +522,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         }
         catch (Exception ex)
         {
-            string message = StringTable.Get(928546874) + ex;
-            Log.Error(message);
+            Log.Error(StringTable.Get(928546874) + ex);
             return string.Empty;
         }
 
