@@ -100,7 +100,7 @@ public sealed partial class CaptureViewModel : ObservableObject
 
     private Task OnRequestReceivedAsync(object sender, SessionEventArgs e) => ExportCertificateAsync(e);
 
-    private async Task ExportCertificateAsync(SessionEventArgs request)
+    private async Task ExportCertificateAsync(SessionEventArgs session)
     {
         try
         {
@@ -109,7 +109,7 @@ public sealed partial class CaptureViewModel : ObservableObject
             await Task.Yield();
             // Only requests whose path ends with this suffix get the certificate; all others pass
             // through with no response sent here.
-            if (request.GetExchange().GetRequest().GetUri().AbsolutePath.EndsWith(StringTable.Get(928555268)))
+            if (session.GetExchange().GetRequest().GetUri().AbsolutePath.EndsWith(StringTable.Get(928555268)))
             {
                 var certBytes = GetServiceHost()?.GetProxy()?.GetCertificateManager()?.RootCertificate?.Export(X509ContentType.Cert);
 
@@ -127,7 +127,7 @@ public sealed partial class CaptureViewModel : ObservableObject
                 extraHeaders.Add(new HttpHeader("Connection", "close"));
                 extraHeaders.Add(new HttpHeader("Content-Length", certBytes.Length.ToString()));
 
-                request.SendResponse(certBytes, extraHeaders, false);
+                session.SendResponse(certBytes, extraHeaders, false);
             }
         }
         catch (Exception ex)
