@@ -37,7 +37,7 @@ public sealed partial class DeviceViewModel : ObservableObject
 
     public void OpenDevice()
     {
-        // Opens the device in promiscuous mode with a 1000 value, the same call
+        // Opens the device in promiscuous mode with a 1000 ms read timeout, the same call
         // CheckPromiscuousSupport uses as its probe.
         CaptureDeviceExtensions.Open(Device, DeviceModes.Promiscuous, 1000);
     }
