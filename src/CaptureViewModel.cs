@@ -1,29 +1,15 @@
-using AutoUpdaterDotNET;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ClosedXML.Excel;
-using Microsoft.Extensions.Hosting;
-using Microsoft.Extensions.DependencyInjection;
 using Serilog;
 using System;
-using System.Collections;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
-using System.Net.Sockets;
-using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Data;
-using QRCoder;
-using System.Net.NetworkInformation;
-using System.Net.Http;
-using System.Reflection.Metadata.Ecma335;
-using System.Windows.Media.Media3D;
-using System.Windows.Threading;
 
 /// <summary>
 /// The main view model class that manages the application's user interface and network capture functionality.
@@ -44,8 +30,8 @@ public sealed partial class CaptureViewModel : ObservableObject
     [ObservableProperty] public NetworkMonitorViewModel networkMonitor;
     private readonly NavigationService navigationService;
     private LicenseViewModel licenseManager;
-    private ProcessRunner configurationSettings;
-    private RtmpServer configurationReader;
+    private ProcessRunner processRunner;
+    private RtmpServer rtmpServer;
     [ObservableProperty] private StreamManagerViewModel streamManager;
     [ObservableProperty] private int pendingCount = 0;
     private bool isProxyRunning = false;
@@ -142,7 +128,7 @@ public sealed partial class CaptureViewModel : ObservableObject
     /// Prepares the application for UI rendering and proxy server operation.
     /// </summary>
     public CaptureViewModel(
-        LicenseViewModel licenseViewModel, ProxyServiceHost host, NetworkMonitorViewModel networkMonitorViewModel, NavigationService navigation, RtmpServer reader, ProcessRunner settings, StreamManagerViewModel streamManagerViewModel, 
+        LicenseViewModel licenseViewModel, ProxyServiceHost host, NetworkMonitorViewModel networkMonitorViewModel, NavigationService navigation, RtmpServer rtmpServer, ProcessRunner processRunner, StreamManagerViewModel streamManagerViewModel, 
         AndroidProxy androidProxy)
     {
         NetworkDatas = new ObservableCollection<NetworkData>();
@@ -165,8 +151,8 @@ public sealed partial class CaptureViewModel : ObservableObject
         NetworkDatas.CollectionChanged += OnNetworkDataChanged;
 
         licenseManager = licenseViewModel;
-        configurationSettings = settings;
-        configurationReader = reader;
+        this.processRunner = processRunner;
+        this.rtmpServer = rtmpServer;
         streamManager = streamManagerViewModel;
 
         appSettings = SettingsProvider.Load();
@@ -510,10 +496,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         }
         catch (Exception ex)
         {
-            string message = StringTable.Get(928546841);
-            
-                Log.Error(ex, message);
-            
+            Log.Error(ex, StringTable.Get(928546841));
             return;
         }
     }
@@ -539,8 +522,7 @@ public sealed partial class CaptureViewModel : ObservableObject
         }
         catch (Exception ex)
         {
-            string message = StringTable.Get(928546874) + ex;
-            Log.Error(message);
+            Log.Error(StringTable.Get(928546874) + ex);
             return string.Empty;
         }
 

@@ -7,9 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using CrazyURL.Helpers;
 using System.Windows.Media;
-using System.Net.NetworkInformation;
-using System.Net.Sockets;
-using System.Windows.Threading;
 using System.Linq;
 using System.IO;
 using QRCoder;
@@ -413,9 +410,9 @@ public sealed partial class ProxySetupViewModel : ObservableObject
                 SelectedNetworkInterface = NetworkInterfaces[0];
             }
         }
-        catch (Exception exp)
+        catch (Exception ex)
         {
-            Log.Error(exp, "Error loading interfaces");
+            Log.Error(ex, "Error loading interfaces");
             InstallStatus = MyLanguage.QrErrorLoadingNetworkInterfaces;
             InstallStatusBrush = Brushes.Red;
         }

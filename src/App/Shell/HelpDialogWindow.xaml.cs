@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Navigation;
 
@@ -23,10 +22,10 @@ namespace App.Shell
         /// </summary>
         private void NumaricUpDown_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            string s = e.Text;
+            string input = e.Text;
 
             // An empty e.Text (e.g. during input-method composition) has no character to check.
-            if (s.Length > 0 && char.IsDigit(s, s.Length - 1) == false)
+            if (input.Length > 0 && char.IsDigit(input, input.Length - 1) == false)
             {
                 e.Handled = true;
             }
