@@ -62,9 +62,8 @@ public sealed class NamedItemCollection : IEnumerable<HttpHeader>
     /// </summary>
     public List<HttpHeader>? GetAllNamed(string name)
     {
-        bool num = singleItems.ContainsKey(name);
         List<HttpHeader>? result;
-        if (num)
+        if (singleItems.ContainsKey(name))
         {
             result = new List<HttpHeader>
             {
@@ -73,8 +72,7 @@ public sealed class NamedItemCollection : IEnumerable<HttpHeader>
         }
         else
         {
-            bool num2 = multiItems.ContainsKey(name);
-            if (num2)
+            if (multiItems.ContainsKey(name))
             {
                 result = new List<HttpHeader>(multiItems[name]);
             }
@@ -89,16 +87,14 @@ public sealed class NamedItemCollection : IEnumerable<HttpHeader>
 
     public HttpHeader? FindFirst(string name)
     {
-        bool num = singleItems.TryGetValue(name, out var value);
         HttpHeader? result;
-        if (num)
+        if (singleItems.TryGetValue(name, out var value))
         {
             result = value;
         }
         else
         {
-            bool num2 = multiItems.TryGetValue(name, out var value2);
-            if (num2)
+            if (multiItems.TryGetValue(name, out var value2))
             {
                 // A group can become empty after Remove(HttpHeader) deletes all its matches, so this
                 // may yield null even though the name is still a key.
@@ -115,16 +111,14 @@ public sealed class NamedItemCollection : IEnumerable<HttpHeader>
 
     internal HttpHeader? FindFirst(HeaderName name)
     {
-        bool num = singleItems.TryGetValue(name.Value, out var value);
         HttpHeader? result;
-        if (num)
+        if (singleItems.TryGetValue(name.Value, out var value))
         {
             result = value;
         }
         else
         {
-            bool num2 = multiItems.TryGetValue(name.Value, out var value2);
-            if (num2)
+            if (multiItems.TryGetValue(name.Value, out var value2))
             {
                 result = Enumerable.FirstOrDefault(value2);
             }
@@ -164,15 +158,13 @@ public sealed class NamedItemCollection : IEnumerable<HttpHeader>
     {
         // An existing group takes precedence: once a name has two entries it stays in the multi
         // map, so single and multi never hold the same name.
-        bool num = multiItems.TryGetValue(item.Name, out var value);
-        if (num)
+        if (multiItems.TryGetValue(item.Name, out var value))
         {
             value.Add(item);
         }
         else
         {
-            bool num2 = singleItems.TryGetValue(item.Name, out var value2);
-            if (num2)
+            if (singleItems.TryGetValue(item.Name, out var value2))
             {
                 // Promotes a single entry to a group on the second add, keeping the earlier item
                 // first so FindFirst still returns it.
@@ -192,8 +184,7 @@ public sealed class NamedItemCollection : IEnumerable<HttpHeader>
 
     public void AddRange(IEnumerable<HttpHeader>? items)
     {
-        bool num = items == null;
-        if (!num)
+        if (items != null)
         {
             foreach (HttpHeader item in items!)
             {
@@ -204,8 +195,7 @@ public sealed class NamedItemCollection : IEnumerable<HttpHeader>
 
     public void AddRange(IEnumerable<KeyValuePair<string, string>> items)
     {
-        bool num = items == null;
-        if (!num)
+        if (items != null)
         {
             foreach (KeyValuePair<string, string> keyValuePair in items!)
             {
@@ -216,8 +206,7 @@ public sealed class NamedItemCollection : IEnumerable<HttpHeader>
 
     public void AddRange(IEnumerable<KeyValuePair<string, HttpHeader>>? items)
     {
-        bool num = items == null;
-        if (!num)
+        if (items != null)
         {
             foreach (KeyValuePair<string, HttpHeader> keyValuePair in items!)
             {
@@ -235,28 +224,26 @@ public sealed class NamedItemCollection : IEnumerable<HttpHeader>
 
     public bool Remove(string name)
     {
-        bool num = singleItems.Remove(name);
+        bool removed = singleItems.Remove(name);
         // Both maps are cleared for the name; the non-short-circuit form ensures the multi map is
         // checked even when the single map matched.
-        bool flag = multiItems.Remove(name);
-        if (flag)
+        if (multiItems.Remove(name))
         {
-            num = true;
+            removed = true;
         }
 
-        return num;
+        return removed;
     }
 
     public bool Remove(HeaderName name)
     {
-        bool num = singleItems.Remove(name.Value);
-        bool flag = multiItems.Remove(name.Value);
-        if (flag)
+        bool removed = singleItems.Remove(name.Value);
+        if (multiItems.Remove(name.Value))
         {
-            num = true;
+            removed = true;
         }
 
-        return num;
+        return removed;
     }
 
     /// <summary>
@@ -265,11 +252,9 @@ public sealed class NamedItemCollection : IEnumerable<HttpHeader>
     /// </summary>
     public bool Remove(HttpHeader item)
     {
-        bool num = singleItems.ContainsKey(item.Name);
-        if (num)
+        if (singleItems.ContainsKey(item.Name))
         {
-            bool num2 = singleItems[item.Name].Equals(item);
-            if (num2)
+            if (singleItems[item.Name].Equals(item))
             {
                 singleItems.Remove(item.Name);
                 return true;
@@ -277,12 +262,10 @@ public sealed class NamedItemCollection : IEnumerable<HttpHeader>
         }
         else
         {
-            bool num3 = multiItems.ContainsKey(item.Name);
-            if (num3)
+            if (multiItems.ContainsKey(item.Name))
             {
                 // Removes every equal entry in the group, not just the first.
-                bool num4 = multiItems[item.Name].RemoveAll((HttpHeader entry) => entry.Equals(item)) > 0;
-                if (num4)
+                if (multiItems[item.Name].RemoveAll((HttpHeader entry) => entry.Equals(item)) > 0)
                 {
                     return true;
                 }
@@ -303,9 +286,8 @@ public sealed class NamedItemCollection : IEnumerable<HttpHeader>
     /// </summary>
     internal string? GetValue(HeaderName name)
     {
-        bool num = singleItems.TryGetValue(name.Value, out var value);
         string? result;
-        if (num)
+        if (singleItems.TryGetValue(name.Value, out var value))
         {
             result = value!.Value;
         }
@@ -322,15 +304,13 @@ public sealed class NamedItemCollection : IEnumerable<HttpHeader>
     /// </summary>
     internal void SetValue(HeaderName name, string? value)
     {
-        bool num = value == null;
-        if (num)
+        if (value == null)
         {
             Remove(name);
         }
         else
         {
-            bool num2 = singleItems.TryGetValue(name.Value, out var existing);
-            if (num2)
+            if (singleItems.TryGetValue(name.Value, out var existing))
             {
                 existing!.Value = value;
             }
@@ -345,8 +325,7 @@ public sealed class NamedItemCollection : IEnumerable<HttpHeader>
 
     internal void SetValue(HeaderName name, HeaderName value)
     {
-        bool num = singleItems.TryGetValue(name.Value, out var existing);
-        if (num)
+        if (singleItems.TryGetValue(name.Value, out var existing))
         {
             existing!.Value = value.Value;
         }
@@ -363,12 +342,11 @@ public sealed class NamedItemCollection : IEnumerable<HttpHeader>
     /// </summary>
     internal void MoveValue()
     {
-        string? text = GetValue(ConfigKeys.Known18);
+        string? value = GetValue(ConfigKeys.Known18);
         Remove(ConfigKeys.Known18);
-        bool flag = text != null;
-        if (flag)
+        if (value != null)
         {
-            SetValue(ConfigKeys.Known01, text);
+            SetValue(ConfigKeys.Known01, value);
         }
     }
 }
