@@ -10,10 +10,10 @@ internal sealed class BufferedRecordReader
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 	private int _position;
 
-	public BufferedRecordReader(ByteSource base_stream, int start_index = 0)
+	public BufferedRecordReader(ByteSource source, int startIndex = 0)
 	{
-		_source = base_stream;
-		SetPosition(start_index);
+		_source = source;
+		SetPosition(startIndex);
 	}
 
 	public int GetPosition()
@@ -36,48 +36,47 @@ internal sealed class BufferedRecordReader
 
 	public byte ReadByte()
 	{
-		ByteSource stream = _source;
-		int pos = GetPosition();
-		SetPosition(pos + 1);
-		return stream.ByteAt(pos);
+		int position = GetPosition();
+		SetPosition(position + 1);
+		return _source.ByteAt(position);
 	}
 
 	public int ReadUInt16()
 	{
-		int num = ReadByte();
-		int num2 = ReadByte();
+		int high = ReadByte();
+		int low = ReadByte();
 		// Big-endian: bytes 0x01 0x02 give 258.
-		return (num << 8) + num2;
+		return (high << 8) + low;
 	}
 
 	public int ReadUInt24()
 	{
-		int num = ReadByte();
-		int num2 = ReadByte();
-		int num3 = ReadByte();
+		int high = ReadByte();
+		int middle = ReadByte();
+		int low = ReadByte();
 		// Big-endian 24-bit value: bytes 0x01 0x00 0x02 give 65538.
-		return (num << 16) + (num2 << 8) + num3;
+		return (high << 16) + (middle << 8) + low;
 	}
 
 	public byte[] ReadBytes(int n)
 	{
 		byte[] array = new byte[n];
-		int num = 0;
-		while (num < array.Length)
+		int i = 0;
+		while (i < array.Length)
 		{
-			array[num] = ReadByte();
-			num += 1;
+			array[i] = ReadByte();
+			i += 1;
 		}
 		return array;
 	}
 
 	public void ReadInto(Span<byte> dest)
 	{
-		int num = 0;
-		while (num < dest.Length)
+		int i = 0;
+		while (i < dest.Length)
 		{
-			dest[num] = ReadByte();
-			num++;
+			dest[i] = ReadByte();
+			i++;
 		}
 	}
 }

@@ -75,10 +75,10 @@ internal sealed class ChunkedStream : Stream
 			return;
 		}
 		// Everything from the separator on is dropped, so only the hex size reaches TryParse.
-		int num = text.IndexOf(StringTable.GetString(928635460), StringComparison.Ordinal);
-		if (num >= 0)
+		int separatorIndex = text.IndexOf(StringTable.GetString(928635460), StringComparison.Ordinal);
+		if (separatorIndex >= 0)
 		{
-			text = text.Substring(0, num);
+			text = text.Substring(0, separatorIndex);
 		}
 		if (!int.TryParse(text, NumberStyles.HexNumber, null, out var result))
 		{
@@ -116,10 +116,10 @@ internal sealed class ChunkedStream : Stream
 			remaining = -1L;
 			return;
 		}
-		int num = text.IndexOf(StringTable.GetString(928635460), StringComparison.Ordinal);
-		if (num >= 0)
+		int separatorIndex = text.IndexOf(StringTable.GetString(928635460), StringComparison.Ordinal);
+		if (separatorIndex >= 0)
 		{
-			text = text.Substring(0, num);
+			text = text.Substring(0, separatorIndex);
 		}
 		if (!int.TryParse(text, NumberStyles.HexNumber, null, out var result))
 		{
@@ -171,16 +171,16 @@ internal sealed class ChunkedStream : Stream
 		}
 		// Capped at remaining so a read never crosses into the next chunk header. The int cast
 		// holds because the result is at most count.
-		int num = (int)Math.Min(count, remaining);
-		int num2 = reader.Read(buffer, offset, num);
-		remaining -= num2;
+		int maxRead = (int)Math.Min(count, remaining);
+		int bytesRead = reader.Read(buffer, offset, maxRead);
+		remaining -= bytesRead;
 		// Zero bytes means the reader ran dry, so the body is ended even if more bytes were
 		// expected.
-		if (num2 == 0)
+		if (bytesRead == 0)
 		{
 			remaining = -1L;
 		}
-		return num2;
+		return bytesRead;
 	}
 
 	public override async Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken cancellationToken)
@@ -204,14 +204,14 @@ internal sealed class ChunkedStream : Stream
 		{
 			return 0;
 		}
-		int num = (int)Math.Min(count, remaining);
-		int num2 = await reader.ReadAsync(buffer, offset, num, cancellationToken);
-		remaining -= num2;
-		if (num2 == 0)
+		int maxRead = (int)Math.Min(count, remaining);
+		int bytesRead = await reader.ReadAsync(buffer, offset, maxRead, cancellationToken);
+		remaining -= bytesRead;
+		if (bytesRead == 0)
 		{
 			remaining = -1L;
 		}
-		return num2;
+		return bytesRead;
 	}
 
 	/// <remarks>

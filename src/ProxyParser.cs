@@ -4,14 +4,14 @@ using Serilog;
 
 public sealed class ProxyParser
 {
-	public static RequestRecord ParseEndpoint(RequestRecord oEntity)
+	public static RequestRecord ParseEndpoint(RequestRecord entity)
 	{
 		RequestRecord record = new RequestRecord();
 		string text;
-		int num;
+		int lastSlash;
 		string host;
 		string path;
-		string responseBody = oEntity.ResponseBody;
+		string responseBody = entity.ResponseBody;
 		text = string.Empty;
 		try
 		{
@@ -22,23 +22,23 @@ public sealed class ProxyParser
 			rootElement = rootElement.GetProperty("url");
 			rootElement = rootElement.GetProperty("HLS");
 			rootElement = rootElement.GetProperty("url");
-			string? @string = rootElement.GetString();
+			string? url = rootElement.GetString();
 			// The HLS url value is itself a JSON document, so it is parsed a second time to reach
 			// cdn.cg.
-			using JsonDocument jsonDocument2 = JsonDocument.Parse(@string!, default(JsonDocumentOptions));
-			rootElement = jsonDocument2.RootElement;
+			using JsonDocument urlDocument = JsonDocument.Parse(url!, default(JsonDocumentOptions));
+			rootElement = urlDocument.RootElement;
 			rootElement = rootElement.GetProperty("cdn");
 			rootElement = rootElement.GetProperty("cg");
-			@string = rootElement.GetString();
-			text = @string!;
-			num = text.LastIndexOf('/');
-			if (num == -1)
+			url = rootElement.GetString();
+			text = url!;
+			lastSlash = text.LastIndexOf('/');
+			if (lastSlash == -1)
 			{
 				// No slash means the record is returned with no fields set.
 				return record;
 			}
-			host = text.Substring(0, num + 1);
-			path = text.Substring(num + 1);
+			host = text.Substring(0, lastSlash + 1);
+			path = text.Substring(lastSlash + 1);
 			record.Host = host;
 			record.Url = text;
 			record.ContentType = "application/x-mpegurl";
