@@ -17,15 +17,15 @@ public abstract class BufferedContent {
     internal TaskCompletionSource<bool>? readCompletion;
     internal TaskCompletionSource<bool>? writeCompletion;
 
-    private bool completed;
-    private long sizeHint;
-    private bool encoded;
+    private bool cachedHasContent;
+    private long cachedContentLength;
+    private bool cachedIsChunked;
     private bool cached;
     private bool bodyRead;
     private bool transferred;
-    private bool cloned;
-    private bool synced;
-    private Version formatVersion = HttpHeader.GetUnknownVersion();
+    private bool bodyReceived;
+    private bool bodySent;
+    private Version httpVersion = HttpHeader.GetUnknownVersion();
     private readonly NamedItemCollection headers = new NamedItemCollection();
 
     public abstract string Describe();
@@ -39,28 +39,28 @@ public abstract class BufferedContent {
 
     internal string? CachedContentEncoding { get; set; }
 
-    internal bool IsCompleted() {
-        return completed;
+    internal bool GetCachedHasContent() {
+        return cachedHasContent;
     }
 
-    internal void SetCompleted(bool value) {
-        completed = value;
+    internal void SetCachedHasContent(bool value) {
+        cachedHasContent = value;
     }
 
-    internal long GetSizeHint() {
-        return sizeHint;
+    internal long GetCachedContentLength() {
+        return cachedContentLength;
     }
 
-    internal void SetSizeHint(long value) {
-        sizeHint = value;
+    internal void SetCachedContentLength(long value) {
+        cachedContentLength = value;
     }
 
-    internal bool IsEncoded() {
-        return encoded;
+    internal bool GetCachedIsChunked() {
+        return cachedIsChunked;
     }
 
-    internal void SetEncoded(bool value) {
-        encoded = value;
+    internal void SetCachedIsChunked(bool value) {
+        cachedIsChunked = value;
     }
 
     public bool IsCached() {
@@ -71,12 +71,12 @@ public abstract class BufferedContent {
         cached = value;
     }
 
-    public Version GetFormatVersion() {
-        return formatVersion;
+    public Version GetHttpVersion() {
+        return httpVersion;
     }
 
-    public void SetFormatVersion(Version value) {
-        formatVersion = value;
+    public void SetHttpVersion(Version value) {
+        httpVersion = value;
     }
 
     public NamedItemCollection Headers() {
@@ -100,12 +100,12 @@ public abstract class BufferedContent {
 
     /// <summary>
     /// A negative length removes the header under both keys. A non-negative length is written under ConfigKeys.Known05
-    /// once the format version reaches HttpHeader.GetLegacyVersion(), otherwise under ConfigKeys.Known04, and then
+    /// once the HTTP version reaches HttpHeader.GetVersion20(), otherwise under ConfigKeys.Known04, and then
     /// clears the chunked flag.
     /// </summary>
     public void SetContentLength(long length) {
         if (length >= 0L) {
-            Headers().SetValue(GetFormatVersion() >= HttpHeader.GetLegacyVersion() ? ConfigKeys.Known05 : ConfigKeys.Known04, length.ToString());
+            Headers().SetValue(GetHttpVersion() >= HttpHeader.GetVersion20() ? ConfigKeys.Known05 : ConfigKeys.Known04, length.ToString());
             SetChunked(false);
         } else {
             Headers().Remove(ConfigKeys.Known04);
@@ -195,20 +195,20 @@ public abstract class BufferedContent {
         return Bytes != null;
     }
 
-    internal bool IsCloned() {
-        return cloned;
+    internal bool IsBodyReceived() {
+        return bodyReceived;
     }
 
-    internal void SetCloned(bool value) {
-        cloned = value;
+    internal void SetBodyReceived(bool value) {
+        bodyReceived = value;
     }
 
-    internal bool IsSynced() {
-        return synced;
+    internal bool IsBodySent() {
+        return bodySent;
     }
 
-    internal void SetSynced(bool value) {
-        synced = value;
+    internal void SetBodySent(bool value) {
+        bodySent = value;
     }
 
     internal byte[] EncodeWith(ContentEncoding encoding, byte[] data) {
@@ -267,17 +267,17 @@ public abstract class BufferedContent {
     /// Snapshots the header-derived state into fields so CopyFrom can pass it on without reading
     /// headers.
     /// </summary>
-    internal void Refresh() {
-        SetCompleted(HasContent());
-        SetSizeHint(GetContentLength());
-        SetEncoded(IsChunked());
+    internal void CacheHeaderState() {
+        SetCachedHasContent(HasContent());
+        SetCachedContentLength(GetContentLength());
+        SetCachedIsChunked(IsChunked());
         CachedContentEncoding = ContentEncodingValue;
     }
 
     internal void CopyFrom(BufferedContent other) {
-        SetCompleted(other.IsCompleted());
-        SetSizeHint(other.GetSizeHint());
-        SetEncoded(other.IsEncoded());
+        SetCachedHasContent(other.GetCachedHasContent());
+        SetCachedContentLength(other.GetCachedContentLength());
+        SetCachedIsChunked(other.GetCachedIsChunked());
         CachedContentEncoding = other.CachedContentEncoding;
     }
 

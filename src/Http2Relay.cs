@@ -220,7 +220,7 @@ internal static class Http2Relay
                         if (method.GetLength() == 0 || path.GetLength() == 0)
                             throw new Exception(StringTable.Decode(928527501));
 
-                        httpRequest.SetFormatVersion(HttpVersion.Version20);
+                        httpRequest.SetHttpVersion(HttpVersion.Version20);
                         httpRequest.SetMethod(HeaderEncoding.ToText(method));
                         httpRequest.SetSecure(pseudoHeaders.GetProtocolName() == ProxyServer.HttpsScheme);
                         httpRequest.SetAuthority(pseudoHeaders.GetAuthorityValue());
@@ -229,7 +229,7 @@ internal static class Http2Relay
                     else
                     {
                         HttpResponse httpResponse = (HttpResponse)content;
-                        httpResponse.SetFormatVersion(HttpVersion.Version20);
+                        httpResponse.SetHttpVersion(HttpVersion.Version20);
 
                         string statusCodeString = HttpHeader.GetEncoding().GetString(pseudoHeaders.GetStatusValue().GetSpan());
                         int.TryParse(statusCodeString, out int statusCode);
@@ -324,7 +324,7 @@ internal static class Http2Relay
                 }
 
                 content.SetBodyRead(true);
-                content.SetCloned(true);
+                content.SetBodyReceived(true);
 
                 TaskCompletionSource<bool> writeCompletion = content.writeCompletion;
                 content.writeCompletion = null;

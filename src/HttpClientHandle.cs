@@ -138,7 +138,7 @@ public sealed partial class HttpClientHandle
       target = StringTable.GetString(928655926);
     }
     RecordWriter writer = new RecordWriter();
-    writer.WriteHeader(this.GetRequest().GetMethod(), target, this.GetRequest().GetFormatVersion());
+    writer.WriteHeader(this.GetRequest().GetMethod(), target, this.GetRequest().GetHttpVersion());
     writer.WriteEntries(this.GetRequest().Headers(), !isTransparent, userName, password);
     await serverStream.WriteHeadersAsync(writer, cancellationToken);
     // After a 100 reply, SetExpectationSucceeded is called; any other status calls SetExpectationFailed. The reply read here stays in
@@ -163,11 +163,11 @@ public sealed partial class HttpClientHandle
     // from the stream.
     if (this.GetResponse().StatusCode != 0)
       return;
-    this.GetResponse().SetDetail(this.GetRequest().GetMethod());
+    this.GetResponse().SetRequestMethod(this.GetRequest().GetMethod());
     StatusInfo status = await this.GetConnection().GetStream().ReadResponseStatusAsync(cancellationToken);
-    this.GetResponse().SetFormatVersion(status.Version);
+    this.GetResponse().SetHttpVersion(status.Version);
     this.GetResponse().StatusCode = status.StatusCode;
-    this.GetResponse().SetMessage(status.Description);
+    this.GetResponse().SetStatusDescription(status.Description);
     await HeaderParser.ReadHeadersAsync(this.GetConnection().GetStream(), this.GetResponse().Headers(), cancellationToken);
   }
 

@@ -32,7 +32,7 @@ sealed class HttpClientStream : PayloadReader {
 		RecordWriter writer = new RecordWriter();
 		// The first line goes into the writer before WriteMessageAsync writes the rest of the response through
 		// it.
-		writer.WriteVersion(response.GetFormatVersion(), response.StatusCode, response.GetMessage());
+		writer.WriteVersion(response.GetHttpVersion(), response.StatusCode, response.GetStatusDescription());
 		await this.WriteMessageAsync(response, writer, cancellationToken);
 	}
 }

@@ -5,8 +5,8 @@ using System.Globalization;
 [TypeConverter(typeof(ExpandableObjectConverter))]
 public class HttpResponse : BufferedContent
 {
-    private string detail;
-    private string message = string.Empty;
+    private string requestMethod;
+    private string statusDescription = string.Empty;
 
     public HttpResponse()
     {
@@ -19,24 +19,24 @@ public class HttpResponse : BufferedContent
 
     public int StatusCode { get; set; }
 
-    public string GetMessage()
+    public string GetStatusDescription()
     {
-        return message;
+        return statusDescription;
     }
 
-    public void SetMessage(string value)
+    public void SetStatusDescription(string value)
     {
-        message = value;
+        statusDescription = value;
     }
 
-    internal string GetDetail()
+    internal string GetRequestMethod()
     {
-        return detail;
+        return requestMethod;
     }
 
-    internal void SetDetail(string value)
+    internal void SetRequestMethod(string value)
     {
-        detail = value;
+        requestMethod = value;
     }
 
     /// <summary>
@@ -45,7 +45,7 @@ public class HttpResponse : BufferedContent
     /// </summary>
     public override bool HasContent()
     {
-        if (GetDetail() == StringTable.GetString(928632638))
+        if (GetRequestMethod() == StringTable.GetString(928632638))
             return false;
 
         long length = GetContentLength();
@@ -57,10 +57,10 @@ public class HttpResponse : BufferedContent
 
         // Reaching here means the length is negative (unknown), the message is not chunked and
         // it is transient.
-        if (GetContentLength() == -1L && GetFormatVersion() == HttpHeader.GetLegacyVersion())
+        if (GetContentLength() == -1L && GetHttpVersion() == HttpHeader.GetVersion20())
             return true;
 
-        return IsTransient() && GetFormatVersion() == HttpHeader.GetCurrentVersion();
+        return IsTransient() && GetHttpVersion() == HttpHeader.GetVersion10();
     }
 
     public bool IsTransient()
@@ -75,7 +75,7 @@ public class HttpResponse : BufferedContent
     {
         RecordWriter writer = new RecordWriter();
         // Writes the status line before the headers.
-        writer.WriteVersion(GetFormatVersion(), StatusCode, GetMessage());
+        writer.WriteVersion(GetHttpVersion(), StatusCode, GetStatusDescription());
         writer.WriteEntries(Headers(), true, null, null);
         return writer.GetText(HttpHeader.GetEncoding());
     }
@@ -109,9 +109,9 @@ public class HttpResponse : BufferedContent
         ReadOnlySpan<char> prefix = line.AsSpan(0, first);
         // Any prefix other than the one string-table value (compared ignoring case) keeps the
         // default version.
-        version = HttpHeader.GetDefaultVersion();
+        version = HttpHeader.GetVersion11();
         if (ByteFormatter.EqualsIgnoreCase(prefix, StringTable.GetString(928632621).AsSpan()))
-            version = HttpHeader.GetCurrentVersion();
+            version = HttpHeader.GetVersion10();
 
         int second = line.IndexOf(' ', first + 1);
         if (second != -1)

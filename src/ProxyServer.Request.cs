@@ -96,30 +96,30 @@ public sealed partial class ProxyServer : IDisposable
         private async Task SendAsync()
         {
             CancellationToken token = Session.cancellationSource.Token;
-            HttpRequest content = Session.GetExchange().GetRequest();
+            HttpRequest request = Session.GetExchange().GetRequest();
             // The body is built before SendRequestAsync runs, so it reflects the content as it stood before
             // that call.
-            byte[] body = content.BuildBody();
+            byte[] body = request.BuildBody();
             await Session.GetExchange().SendRequestAsync(Server.IsContinueEnabled(), Session.IsTransparent(), token);
             // The status line and headers are written only when IsExpectationSucceeded() holds, and always before any
             // body bytes.
-            if (content.IsExpectationSucceeded())
+            if (request.IsExpectationSucceeded())
             {
-                HttpClientStream credentials = Session.GetClientStream();
-                HttpResponse header = Session.GetExchange().GetResponse();
+                HttpClientStream clientStream = Session.GetClientStream();
+                HttpResponse response = Session.GetExchange().GetResponse();
                 RecordWriter writer = new RecordWriter();
-                writer.WriteVersion(header.GetFormatVersion(), header.StatusCode, header.GetMessage());
-                writer.WriteEntries(header.Headers(), true, null, null);
-                await credentials.WriteHeadersAsync(writer, token);
+                writer.WriteVersion(response.GetHttpVersion(), response.StatusCode, response.GetStatusDescription());
+                writer.WriteEntries(response.Headers(), true, null, null);
+                await clientStream.WriteHeadersAsync(writer, token);
                 await Session.ClearResponseAsync(token);
             }
-            if (content.HasContent())
+            if (request.HasContent())
             {
-                if (content.IsBodyRead())
+                if (request.IsBodyRead())
                 {
-                    await Session.GetExchange().GetConnection().GetStream().WriteBodyAsync(body, content.IsChunked(), token);
+                    await Session.GetExchange().GetConnection().GetStream().WriteBodyAsync(body, request.IsChunked(), token);
                 }
-                else if (!content.IsExpectationFailed())
+                else if (!request.IsExpectationFailed())
                 {
                     await Session.CopyRequestBodyAsync(Session.GetExchange().GetConnection().GetStream(), default(ReconnectMode), token);
                 }

@@ -10,96 +10,96 @@ public sealed partial class ProxyServer : IDisposable
     /// Finishes one exchange: reads the response head, then either hands the exchange to the
     /// request's own follow-up path or writes the response back to the client.
     /// </summary>
-    private async Task HandleResponseAsync(SessionEventArgs request)
+    private async Task HandleResponseAsync(SessionEventArgs session)
     {
-        CancellationToken cancellationToken = request.cancellationSource.Token;
-        await request.GetExchange().ReceiveResponseAsync(cancellationToken);
+        CancellationToken cancellationToken = session.cancellationSource.Token;
+        await session.GetExchange().ReceiveResponseAsync(cancellationToken);
         // A 100 status is only an interim reply, so the request is sent on and the next head read
         // in its place; only one such reply is skipped.
-        if (request.GetExchange().GetResponse().StatusCode == 100)
+        if (session.GetExchange().GetResponse().StatusCode == 100)
         {
-            await request.ClearResponseAsync(cancellationToken);
-            await request.GetExchange().ReceiveResponseAsync(cancellationToken);
+            await session.ClearResponseAsync(cancellationToken);
+            await session.GetExchange().ReceiveResponseAsync(cancellationToken);
         }
 
         // This timestamp is set after any interim reply is passed, so it marks the arrival of the
         // final response.
-        request.GetTimeLine()[StringTable.las(928523656)] = DateTime.UtcNow;
-        HttpResponse headers = request.GetExchange().GetResponse();
-        request.SetReRequest(false);
-        if (request.IsWinAuthEnabled())
+        session.GetTimeLine()[StringTable.las(928523656)] = DateTime.UtcNow;
+        HttpResponse response = session.GetExchange().GetResponse();
+        session.SetReRequest(false);
+        if (session.IsWinAuthEnabled())
         {
-            if (headers.StatusCode == 401)
+            if (response.StatusCode == 401)
             {
-                await HandleUnauthorizedAsync(request);
+                await HandleUnauthorizedAsync(session);
             }
             else
             {
-                WindowsAuthenticator.Invalidate(request.GetExchange().GetEntries());
+                WindowsAuthenticator.Invalidate(session.GetExchange().GetEntries());
             }
         }
 
-        headers.Refresh();
-        if (!headers.IsTransferred())
+        response.CacheHeaderState();
+        if (!response.IsTransferred())
         {
-            await RaiseBeforeResponseAsync(request);
+            await RaiseBeforeResponseAsync(session);
         }
 
-        // The headers are read again because the calls above can replace the response.
-        headers = request.GetExchange().GetResponse();
-        HttpClientStream credentials = request.GetClientStream();
-        if (headers.IsTransferred())
+        // The response is read again because the calls above can replace it.
+        response = session.GetExchange().GetResponse();
+        HttpClientStream clientStream = session.GetClientStream();
+        if (response.IsTransferred())
         {
-            await credentials.WriteResponseAsync(headers, cancellationToken);
-            if (request.GetExchange().HasConnection() && !request.GetExchange().CloseServerConnection)
+            await clientStream.WriteResponseAsync(response, cancellationToken);
+            if (session.GetExchange().HasConnection() && !session.GetExchange().CloseServerConnection)
             {
-                await request.SyphonOutBodyAsync(false, cancellationToken);
+                await session.SyphonOutBodyAsync(false, cancellationToken);
             }
 
             // This path ends here, so the completion timestamp at the end is never written for it.
             return;
         }
 
-        if (request.IsReRequest())
+        if (session.IsReRequest())
         {
-            if (request.GetExchange().HasConnection())
+            if (session.GetExchange().HasConnection())
             {
-                await GetConnectionFactory().ReleaseAsync(request.GetExchange().GetConnection(), false);
+                await GetConnectionFactory().ReleaseAsync(session.GetExchange().GetConnection(), false);
             }
 
-            await request.ClearResponseAsync(cancellationToken);
-            RetryResult result = await HandleSessionRequestAsync(request, null, request.GetClientConnection().GetNegotiatedProtocol(), cancellationToken, request.cancellationSource);
+            await session.ClearResponseAsync(cancellationToken);
+            RetryResult result = await HandleSessionRequestAsync(session, null, session.GetClientConnection().GetNegotiatedProtocol(), cancellationToken, session.cancellationSource);
             if (result.GetLatestConnection() != null)
             {
-                request.GetExchange().SetConnection(result.GetLatestConnection());
+                session.GetExchange().SetConnection(result.GetLatestConnection());
             }
 
             return;
         }
 
-        headers.SetTransferred(true);
-        if (!request.IsTransparent() && !request.IsSocks())
+        response.SetTransferred(true);
+        if (!session.IsTransparent() && !session.IsSocks())
         {
-            headers.Headers().MoveValue();
+            response.Headers().MoveValue();
         }
 
-        await credentials.WriteResponseAsync(headers, cancellationToken);
-        if (headers.IsCompleted())
+        await clientStream.WriteResponseAsync(response, cancellationToken);
+        if (response.GetCachedHasContent())
         {
-            if (headers.IsSynced())
+            if (response.IsBodySent())
             {
-                await request.SyphonOutBodyAsync(false, cancellationToken);
+                await session.SyphonOutBodyAsync(false, cancellationToken);
             }
             else
             {
-                HttpServerStream handler = request.GetExchange().GetConnection().GetStream();
-                await handler.CopyBodyAsync(headers, false, credentials, ReconnectMode.None, false, request, cancellationToken);
+                HttpServerStream serverStream = session.GetExchange().GetConnection().GetStream();
+                await serverStream.CopyBodyAsync(response, false, clientStream, ReconnectMode.None, false, session, cancellationToken);
             }
 
-            headers.SetCloned(true);
+            response.SetBodyReceived(true);
         }
 
         // Written last, after the body has been forwarded or reconnect handling is done.
-        request.GetTimeLine()[StringTable.las(928523664)] = DateTime.UtcNow;
+        session.GetTimeLine()[StringTable.las(928523664)] = DateTime.UtcNow;
     }
 }

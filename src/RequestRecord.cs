@@ -89,7 +89,7 @@ public sealed class RequestRecord : NetworkData
 			base.Host = url.GetUri().Host;
 			base.Url = url.Url;
 			// HTTP/2 connections get a fixed protocol label instead of the URL scheme.
-			base.Protocol = ((url.GetFormatVersion().Major == 2) ? StringTable.las(928560817) : url.GetUri().Scheme);
+			base.Protocol = ((url.GetHttpVersion().Major == 2) ? StringTable.las(928560817) : url.GetUri().Scheme);
 			// Repeated header names are merged into one entry, their values joined by a separator,
 			// so the dictionary never sees duplicate keys.
 			base.RequestHeaders = url.Headers().ToLookup((HttpHeader a) => a.Name, (HttpHeader a) => a.Value).ToDictionary((IGrouping<string, string> a) => a.Key, (IGrouping<string, string> a) => string.Join(StringTable.las(928722562), a));
@@ -98,7 +98,7 @@ public sealed class RequestRecord : NetworkData
 			long size = -1L;
 			if (response != null)
 			{
-				base.StatusCode = ((statusCode != 0) ? (statusCode + StringTable.las(928700857) + response.GetMessage()) : StringTable.las(928654135));
+				base.StatusCode = ((statusCode != 0) ? (statusCode + StringTable.las(928700857) + response.GetStatusDescription()) : StringTable.las(928654135));
 				base.ResponseHeaders = response.Headers().ToLookup((HttpHeader a) => a.Name, (HttpHeader a) => a.Value).ToDictionary((IGrouping<string, string> a) => a.Key, (IGrouping<string, string> a) => string.Join(StringTable.las(928722562), a));
 				base.ContentType = response.ContentType ?? string.Empty;
 				// A declared length wins; the buffered body length is used only when no length is
@@ -111,7 +111,7 @@ public sealed class RequestRecord : NetworkData
 				{
 					size = response.GetBytes().Length;
 				}
-				base.HttpVersion = response.GetFormatVersion().ToString();
+				base.HttpVersion = response.GetHttpVersion().ToString();
 			}
 			base.Size = size;
 			base.Path = url.GetUri().PathAndQuery;

@@ -9,7 +9,7 @@ internal sealed class StatusCodeResponse : HttpResponse
 	{
 		StatusCode = (int)httpStatusCode;
 		// Codes without a table entry yield null, so the message falls back to empty.
-		SetMessage(GetReasonPhrase(StatusCode) ?? string.Empty);
+		SetStatusDescription(GetReasonPhrase(StatusCode) ?? string.Empty);
 	}
 
 	/// <summary>
@@ -19,7 +19,7 @@ internal sealed class StatusCodeResponse : HttpResponse
 	public StatusCodeResponse(int statusCode, string reasonPhrase)
 	{
 		StatusCode = statusCode;
-		SetMessage(reasonPhrase);
+		SetStatusDescription(reasonPhrase);
 	}
 
 	/// <summary>

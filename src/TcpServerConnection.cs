@@ -34,7 +34,7 @@ internal sealed class TcpServerConnection : IDisposable
     /// <summary>
     /// Replaced by the constructor argument.
     /// </summary>
-    private Version protocolVersion = HttpHeader.GetDefaultVersion();
+    private Version protocolVersion = HttpHeader.GetVersion11();
 
     internal TcpServerConnection(ProxyServer server, Socket socket, HttpServerStream stream, string host, int port, bool secure, SslApplicationProtocol alpnProtocol, Version protocolVersion, IExternalProxy? upstreamProxy, IPEndPoint? remoteEndPoint, string name)
     {

@@ -51,15 +51,14 @@ public sealed class HttpHeader
 
     public static Encoding GetEncoding() => DefaultEncoding;
 
-    // The version helpers are named as their callers use them: "current" is 1.0, "default" 1.1 and
-    // "legacy" 2.0 (BufferedContent writes the HTTP/2 length header from 2.0 on).
+    // BufferedContent writes the HTTP/2 length header from version 2.0 on.
     public static Version GetUnknownVersion() => new Version(0, 0);
 
-    public static Version GetCurrentVersion() => new Version(1, 0);
+    public static Version GetVersion10() => new Version(1, 0);
 
-    public static Version GetDefaultVersion() => new Version(1, 1);
+    public static Version GetVersion11() => new Version(1, 1);
 
-    public static Version GetLegacyVersion() => new Version(2, 0);
+    public static Version GetVersion20() => new Version(2, 0);
 
     public override bool Equals(object? obj) => obj is HttpHeader other && string.Equals(Name, other.Name, StringComparison.OrdinalIgnoreCase) && Value == other.Value;
 
@@ -323,7 +322,7 @@ public class HttpRequest : BufferedContent
     public override string Describe()
     {
         RecordWriter writer = new RecordWriter();
-        writer.WriteHeader(GetMethod(), GetPathText(), GetFormatVersion());
+        writer.WriteHeader(GetMethod(), GetPathText(), GetHttpVersion());
         writer.WriteEntries(Headers(), true, null, null);
         return writer.GetText(HttpHeader.GetEncoding());
     }
@@ -354,7 +353,7 @@ public class HttpRequest : BufferedContent
         }
         method = parts[0];
         uri = HeaderEncoding.FromText(parts[1]);
-        version = HttpHeader.GetCurrentVersion();
+        version = HttpHeader.GetVersion10();
         if (parts.Length == 3)
         {
             if (!parts[2].StartsWith("HTTP/", StringComparison.OrdinalIgnoreCase) || !Version.TryParse(parts[2].Substring(5), out Version? parsed))

@@ -248,7 +248,7 @@ internal class PayloadReader : Stream, IAsyncPacketReader, IAsyncByteSink, ByteS
         if (body != null)
         {
             await WriteBodyAsync(body, message.IsChunked(), cancellationToken);
-            message.SetSynced(true);
+            message.SetBodySent(true);
         }
     }
 

@@ -223,14 +223,14 @@ public sealed partial class ProxyServer
             ConnectRequest connect = new ConnectRequest();
             connect.SetMethod(line.GetMethod()!);
             connect.SetPath(line.GetRequestUri());
-            connect.SetFormatVersion(line.Version);
+            connect.SetHttpVersion(line.Version);
             await HeaderParser.ReadHeadersAsync(clientStream, connect.Headers(), token);
             connectArgs = new TunnelConnectSessionEventArgs(this, endPoint, connect, clientStream, cancellationSource);
             await endPoint.RaiseBeforeTunnelConnectRequestAsync(this, connectArgs, ErrorHandler);
 
             HttpResponse established = new HttpResponse { StatusCode = 200 };
-            established.SetMessage("Connection established");
-            established.SetFormatVersion(line.Version);
+            established.SetStatusDescription("Connection established");
+            established.SetHttpVersion(line.Version);
             await clientStream.WriteResponseAsync(established, token);
 
             authority = connect.GetPathText();
@@ -295,7 +295,7 @@ public sealed partial class ProxyServer
             HttpRequest request = new HttpRequest();
             request.SetMethod(line.GetMethod()!);
             request.SetPath(line.GetRequestUri());
-            request.SetFormatVersion(line.Version);
+            request.SetHttpVersion(line.Version);
             request.SetSecure(isHttps);
             await HeaderParser.ReadHeadersAsync(clientStream, request.Headers(), token);
             request.SetAuthority(connect != null ? defaultAuthority : request.Headers().FindFirst("Host")?.Value ?? defaultAuthority);
@@ -355,12 +355,12 @@ public sealed partial class ProxyServer
 
         response = session.GetExchange().GetResponse();
         long length = BodyFraming.GetResponseLength(response, request.GetMethod());
-        if (!response.IsCloned() && !response.IsBodyRead())
+        if (!response.IsBodyReceived() && !response.IsBodyRead())
         {
             // HandleResponseAsync relays a body only when the response says it has one, which it
             // reads from hidden header names; here the body is relayed as the protocol delimits it.
             await session.GetExchange().GetConnection().GetStream().CopyBodyAsync(response, false, clientStream, ReconnectMode.None, false, session, token);
-            response.SetCloned(true);
+            response.SetBodyReceived(true);
         }
         await RaiseAfterResponseAsync(session);
         return length != BodyFraming.UntilClose && !response.IsBodyRead() && !BodyFraming.AsksToClose(request) && !BodyFraming.AsksToClose(response);
@@ -490,7 +490,7 @@ internal sealed class ServerConnectionFactory
                 stream = sslStream;
             }
             HttpServerStream handler = new HttpServerStream(server, stream, server.GetBufferPool(), token);
-            return new TcpServerConnection(server, socket, handler, uri.DnsSafeHost, uri.Port, secure, negotiated, request.GetFormatVersion(), null, socket.RemoteEndPoint as IPEndPoint, uri.Authority);
+            return new TcpServerConnection(server, socket, handler, uri.DnsSafeHost, uri.Port, secure, negotiated, request.GetHttpVersion(), null, socket.RemoteEndPoint as IPEndPoint, uri.Authority);
         }
         catch
         {

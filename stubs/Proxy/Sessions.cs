@@ -193,31 +193,31 @@ public sealed class SessionEventArgs : SessionEventArgsBase
     {
         HttpClientHandle exchange = GetExchange();
         BufferedContent message = isRequest ? exchange.GetRequest() : exchange.GetResponse();
-        if (message.IsBodyRead() || message.IsCloned() || (!isRequest && !exchange.HasConnection()))
+        if (message.IsBodyRead() || message.IsBodyReceived() || (!isRequest && !exchange.HasConnection()))
         {
             return;
         }
         PayloadReader reader = isRequest ? GetClientStream() : exchange.GetConnection().GetStream();
         await reader.CopyBodyAsync(message, false, new PayloadReader.BodySink(Stream.Null), ReconnectMode.None, isRequest, this, cancellationToken);
-        message.SetCloned(true);
+        message.SetBodyReceived(true);
     }
 
     internal async Task CopyRequestBodyAsync(IAsyncByteSink writer, ReconnectMode mode, CancellationToken cancellationToken)
     {
         HttpRequest request = GetExchange().GetRequest();
         await GetClientStream().CopyBodyAsync(request, false, writer, mode, true, this, cancellationToken);
-        request.SetCloned(true);
+        request.SetBodyReceived(true);
     }
 
     public async Task<byte[]> GetRequestBody(CancellationToken cancellationToken = default)
     {
         HttpRequest request = GetExchange().GetRequest();
         // A body already relayed unread (a response handler asking for it) gives what was kept of it.
-        if (!request.IsBodyRead() && !request.IsCloned())
+        if (!request.IsBodyRead() && !request.IsBodyReceived())
         {
             request.SetBytes(await GetClientStream().ReadBodyAsync(request, true, this, cancellationToken));
             request.SetBodyRead(true);
-            request.SetCloned(true);
+            request.SetBodyReceived(true);
         }
         return request.GetBytes() ?? Array.Empty<byte>();
     }
@@ -240,7 +240,7 @@ public sealed class SessionEventArgs : SessionEventArgsBase
         HttpResponse response = GetExchange().GetResponse();
         if (!response.IsBodyRead())
         {
-            if (response.IsCloned())
+            if (response.IsBodyReceived())
             {
                 throw new InvalidOperationException("The response body has already been sent on.");
             }
@@ -256,7 +256,7 @@ public sealed class SessionEventArgs : SessionEventArgsBase
             }
             response.SetBytes(body);
             response.SetBodyRead(true);
-            response.SetCloned(true);
+            response.SetBodyReceived(true);
         }
         return response.GetBytes() ?? Array.Empty<byte>();
     }
@@ -274,7 +274,7 @@ public sealed class SessionEventArgs : SessionEventArgsBase
     internal void SendResponse(HttpStatusCode statusCode, byte[] body, NamedItemCollection headers, bool closeServerConnection)
     {
         HttpResponse response = new StatusCodeResponse(statusCode);
-        response.SetFormatVersion(GetExchange().GetRequest().GetFormatVersion());
+        response.SetHttpVersion(GetExchange().GetRequest().GetHttpVersion());
         response.Headers().AddRange(headers);
         response.SetBytes(body);
         response.SetBodyRead(true);

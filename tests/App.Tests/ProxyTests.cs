@@ -195,7 +195,7 @@ public sealed class ProxyTests : IDisposable
     public void Http2BodyLengthIsReadBackAndDroppedWhenTheBodyTurnsChunked()
     {
         HttpResponse response = new HttpResponse();
-        response.SetFormatVersion(HttpVersion.Version20);
+        response.SetHttpVersion(HttpVersion.Version20);
         response.SetContentLength(5);
         Assert.Equal(5, response.GetContentLength());
         response.SetChunked(true);
