@@ -5,12 +5,12 @@ using System.Threading.Tasks;
 
 internal sealed class BufferedRecordReader
 {
-	private readonly ByteSource _source;
+	private readonly IPeekStream _source;
 
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 	private int _position;
 
-	public BufferedRecordReader(ByteSource source, int startIndex = 0)
+	public BufferedRecordReader(IPeekStream source, int startIndex = 0)
 	{
 		_source = source;
 		SetPosition(startIndex);

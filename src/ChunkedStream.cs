@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 /// <remarks> /// Store a chunked message stream as a <see cref="Stream" />. /// </remarks>
 internal sealed class ChunkedStream : Stream
 {
-	private readonly IAsyncPacketReader reader;
+	private readonly IHttpStreamReader reader;
 
 	private readonly IBufferPool bufferPool;
 
@@ -23,7 +23,7 @@ internal sealed class ChunkedStream : Stream
 
 	private bool chunkStarted;
 
-	internal ChunkedStream(IAsyncPacketReader reader, IBufferPool bufferPool, bool isChunked, long contentLength)
+	internal ChunkedStream(IHttpStreamReader reader, IBufferPool bufferPool, bool isChunked, long contentLength)
 	{
 		this.reader = reader;
 		this.bufferPool = bufferPool;

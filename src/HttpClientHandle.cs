@@ -138,8 +138,8 @@ public sealed partial class HttpClientHandle
       target = StringTable.GetString(928655926);
     }
     RecordWriter writer = new RecordWriter();
-    writer.WriteHeader(this.GetRequest().GetMethod(), target, this.GetRequest().GetHttpVersion());
-    writer.WriteEntries(this.GetRequest().Headers(), !isTransparent, userName, password);
+    writer.WriteRequestLine(this.GetRequest().GetMethod(), target, this.GetRequest().GetHttpVersion());
+    writer.WriteHeaders(this.GetRequest().Headers(), !isTransparent, userName, password);
     await serverStream.WriteHeadersAsync(writer, cancellationToken);
     // After a 100 reply, SetExpectationSucceeded is called; any other status calls SetExpectationFailed. The reply read here stays in
     // GetResponse().

@@ -3,7 +3,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 
-sealed class HttpClientStream : PayloadReader {
+sealed class HttpClientStream : HttpStream {
 	readonly TcpClientConnection connectionState;
 	internal HttpClientStream(ProxyServer session, TcpClientConnection connectionState, Stream output, IBufferPool buffer, CancellationToken cancellationToken) :
 		base(session, output, buffer, cancellationToken, false) {
@@ -32,7 +32,7 @@ sealed class HttpClientStream : PayloadReader {
 		RecordWriter writer = new RecordWriter();
 		// The first line goes into the writer before WriteMessageAsync writes the rest of the response through
 		// it.
-		writer.WriteVersion(response.GetHttpVersion(), response.StatusCode, response.GetStatusDescription());
+		writer.WriteStatusLine(response.GetHttpVersion(), response.StatusCode, response.GetStatusDescription());
 		await this.WriteMessageAsync(response, writer, cancellationToken);
 	}
 }

@@ -123,58 +123,58 @@ internal static class HttpParsingHelpers
                 return str;
             }
 
-            var slashIndex = str.IndexOf(FileNameConstants.DotChar);
-            var ipPart = str.Substring(0, slashIndex);
+            var dotIndex = str.IndexOf(FileNameConstants.DotChar);
+            var firstLabel = str.Substring(0, dotIndex);
 
-            if (ipPart.Contains(':'))
+            if (firstLabel.Contains(':'))
             {
                 return str;
             }
 
-            var subnetPart = str.Substring(slashIndex + 1);
+            var rest = str.Substring(dotIndex + 1);
 
-            return $"*.{subnetPart}";
+            return $"*.{rest}";
         }
 
         return str;
     }
 
     /// <summary>
-    /// buffer must hold at least 20 bytes, and only that many are inspected. Succeeds once a space
+    /// bufferPool's buffers must hold at least 20 bytes, and only that many are inspected. Succeeds once a space
     /// follows three or more letters or '-'. End of stream, a disallowed byte, or no space within
     /// 20 bytes gives Invalid.
     /// </summary>
-    public static async ValueTask<Connection> ReadMethodAsync(ByteSource source, IBufferPool buffer, CancellationToken cancellationToken)
+    public static async ValueTask<KnownMethod> ReadMethodAsync(IPeekStream source, IBufferPool bufferPool, CancellationToken cancellationToken)
     {
-        if (buffer.GetLength() < 20)
+        if (bufferPool.GetLength() < 20)
         {
             throw new Exception($"Cannot test contents of binary - stream is too small. Length = {20}");
         }
 
-        var block = buffer.GetBytes(buffer.GetLength());
+        var buffer = bufferPool.GetBytes(bufferPool.GetLength());
         try
         {
             var index = 0;
             while (index < 20)
             {
-                var bytesRead = await source.PeekBytesAsync(block, index, index, 20 - index, cancellationToken);
+                var bytesRead = await source.PeekBytesAsync(buffer, index, index, 20 - index, cancellationToken);
                 if (bytesRead <= 0)
                 {
-                    return Connection.Invalid;
+                    return KnownMethod.Invalid;
                 }
 
-                // bytesRead now marks the end of valid data in block, so the inner loop resumes
+                // bytesRead now marks the end of valid data in buffer, so the inner loop resumes
                 // where the previous peek stopped.
                 bytesRead += index;
 
                 while (index < bytesRead)
                 {
-                    int value = block[index];
+                    int value = buffer[index];
                     // index > 2 guarantees ParseMethod at least three bytes. An earlier space
                     // falls through to the character test and yields Invalid.
                     if (value == ' ' && index > 2)
                     {
-                        return ParseMethod(block.AsSpan(0, index));
+                        return ParseMethod(buffer.AsSpan(0, index));
                     }
 
                     var ch = (char)value;
@@ -182,19 +182,19 @@ internal static class HttpParsingHelpers
                     // 'Z' and 'a'.
                     if ((ch < 'A' || ch > 'z' || (ch > 'Z' && ch < 'a')) && ch != '-')
                     {
-                        return Connection.Invalid;
+                        return KnownMethod.Invalid;
                     }
 
                     index++;
                 }
             }
 
-            return Connection.Invalid;
+            return KnownMethod.Invalid;
         }
         finally
         {
-            // Hands block back to buffer on every path, including early returns and exceptions.
-            buffer.SetBytes(block);
+            // Hands buffer back to bufferPool on every path, including early returns and exceptions.
+            bufferPool.SetBytes(buffer);
         }
     }
 
@@ -202,7 +202,7 @@ internal static class HttpParsingHelpers
     /// Matching is case-sensitive and upper-case only. Any other length, including tokens over
     /// seven bytes, gives Unknown. PRI is how the HTTP/2 connection preface begins.
     /// </summary>
-    private static Connection ParseMethod(ReadOnlySpan<byte> method)
+    private static KnownMethod ParseMethod(ReadOnlySpan<byte> method)
     {
         var first = method[0];
         var second = method[1];
@@ -213,19 +213,19 @@ internal static class HttpParsingHelpers
             case 3:
                 if (first == 'G')
                 {
-                    return second == 'E' && third == 'T' ? Connection.Get : Connection.Unknown;
+                    return second == 'E' && third == 'T' ? KnownMethod.Get : KnownMethod.Unknown;
                 }
 
                 if (first == 'P')
                 {
                     if (second == 'U')
                     {
-                        return third == 'T' ? Connection.Put : Connection.Unknown;
+                        return third == 'T' ? KnownMethod.Put : KnownMethod.Unknown;
                     }
 
                     if (second == 'R')
                     {
-                        return third == 'I' ? Connection.Pri : Connection.Unknown;
+                        return third == 'I' ? KnownMethod.Pri : KnownMethod.Unknown;
                     }
                 }
 
@@ -233,44 +233,44 @@ internal static class HttpParsingHelpers
             case 4:
                 if (first == 'H')
                 {
-                    return second == 'E' && third == 'A' && method[3] == 'D' ? Connection.Head : Connection.Unknown;
+                    return second == 'E' && third == 'A' && method[3] == 'D' ? KnownMethod.Head : KnownMethod.Unknown;
                 }
 
                 if (first == 'P')
                 {
-                    return second == 'O' && third == 'S' && method[3] == 'T' ? Connection.Post : Connection.Unknown;
+                    return second == 'O' && third == 'S' && method[3] == 'T' ? KnownMethod.Post : KnownMethod.Unknown;
                 }
 
                 break;
             case 5:
                 if (first == 'T')
                 {
-                    return second == 'R' && third == 'A' && method[3] == 'C' && method[4] == 'E' ? Connection.Trace : Connection.Unknown;
+                    return second == 'R' && third == 'A' && method[3] == 'C' && method[4] == 'E' ? KnownMethod.Trace : KnownMethod.Unknown;
                 }
 
                 break;
             case 6:
                 if (first == 'D')
                 {
-                    return second == 'E' && third == 'L' && method[3] == 'E' && method[4] == 'T' && method[5] == 'E' ? Connection.Delete : Connection.Unknown;
+                    return second == 'E' && third == 'L' && method[3] == 'E' && method[4] == 'T' && method[5] == 'E' ? KnownMethod.Delete : KnownMethod.Unknown;
                 }
 
                 break;
             case 7:
                 if (first == 'C')
                 {
-                    return second == 'O' && third == 'N' && method[3] == 'N' && method[4] == 'E' && method[5] == 'C' && method[6] == 'T' ? Connection.Connect : Connection.Unknown;
+                    return second == 'O' && third == 'N' && method[3] == 'N' && method[4] == 'E' && method[5] == 'C' && method[6] == 'T' ? KnownMethod.Connect : KnownMethod.Unknown;
                 }
 
                 if (first == 'O')
                 {
-                    return second == 'P' && third == 'T' && method[3] == 'I' && method[4] == 'O' && method[5] == 'N' && method[6] == 'S' ? Connection.Options : Connection.Unknown;
+                    return second == 'P' && third == 'T' && method[3] == 'I' && method[4] == 'O' && method[5] == 'N' && method[6] == 'S' ? KnownMethod.Options : KnownMethod.Unknown;
                 }
 
                 break;
         }
 
-        return Connection.Unknown;
+        return KnownMethod.Unknown;
     }
 
     /// <summary>

@@ -75,8 +75,8 @@ public class HttpResponse : BufferedContent
     {
         RecordWriter writer = new RecordWriter();
         // Writes the status line before the headers.
-        writer.WriteVersion(GetHttpVersion(), StatusCode, GetStatusDescription());
-        writer.WriteEntries(Headers(), true, null, null);
+        writer.WriteStatusLine(GetHttpVersion(), StatusCode, GetStatusDescription());
+        writer.WriteHeaders(Headers(), true, null, null);
         return writer.GetText(HttpHeader.GetEncoding());
     }
 

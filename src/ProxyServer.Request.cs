@@ -108,8 +108,8 @@ public sealed partial class ProxyServer : IDisposable
                 HttpClientStream clientStream = Session.GetClientStream();
                 HttpResponse response = Session.GetExchange().GetResponse();
                 RecordWriter writer = new RecordWriter();
-                writer.WriteVersion(response.GetHttpVersion(), response.StatusCode, response.GetStatusDescription());
-                writer.WriteEntries(response.Headers(), true, null, null);
+                writer.WriteStatusLine(response.GetHttpVersion(), response.StatusCode, response.GetStatusDescription());
+                writer.WriteHeaders(response.Headers(), true, null, null);
                 await clientStream.WriteHeadersAsync(writer, token);
                 await Session.ClearResponseAsync(token);
             }

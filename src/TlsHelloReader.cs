@@ -12,7 +12,7 @@ internal sealed class TlsHelloReader
     /// <summary>
     /// 读取客户端Hello，无法识别时返回null
     /// </summary>
-    public static async Task<ClientHelloInfo?> ReadClientHelloAsync(ByteSource source, IBufferPool bufferPool, CancellationToken token)
+    public static async Task<ClientHelloInfo?> ReadClientHelloAsync(IPeekStream source, IBufferPool bufferPool, CancellationToken token)
     {
         int recordType = await source.PeekByteAsync(0, token);
         if (recordType == -1)
@@ -124,7 +124,7 @@ internal sealed class TlsHelloReader
             // For example, a record length of 200 ends at position 205.
             if (extensionsStartPosition < recordLength + 5)
             {
-                extensions = await ReadEntriesAsync(majorVersion, minorVersion, reader, token);
+                extensions = await ReadExtensionsAsync(majorVersion, minorVersion, reader, token);
             }
 
             var result = new ClientHelloInfo(3, majorVersion, minorVersion, random, sessionId, ciphers, reader.GetPosition());
@@ -140,7 +140,7 @@ internal sealed class TlsHelloReader
     /// <summary>
     /// 是否能读取到服务端Hello
     /// </summary>
-    public static async Task<bool> IsServerHelloAsync(ByteSource source, IBufferPool bufferPool, CancellationToken token)
+    public static async Task<bool> IsServerHelloAsync(IPeekStream source, IBufferPool bufferPool, CancellationToken token)
     {
         return await ReadServerHelloAsync(source, bufferPool, token) != null;
     }
@@ -148,7 +148,7 @@ internal sealed class TlsHelloReader
     /// <summary>
     /// 读取服务端Hello，无法识别时返回null
     /// </summary>
-    public static async Task<ServerHelloInfo?> ReadServerHelloAsync(ByteSource source, IBufferPool bufferPool, CancellationToken token)
+    public static async Task<ServerHelloInfo?> ReadServerHelloAsync(IPeekStream source, IBufferPool bufferPool, CancellationToken token)
     {
         int recordType = await source.PeekByteAsync(0, token);
         if (recordType == -1)
@@ -216,7 +216,7 @@ internal sealed class TlsHelloReader
             Dictionary<string, TlsExtension>? extensions = null;
             if (extensionsStartPosition < recordLength + 5)
             {
-                extensions = await ReadEntriesAsync(majorVersion, minorVersion, reader, token);
+                extensions = await ReadExtensionsAsync(majorVersion, minorVersion, reader, token);
             }
 
             var result = new ServerHelloInfo(3, majorVersion, minorVersion, random, sessionId, cipherSuite, reader.GetPosition());
@@ -232,13 +232,13 @@ internal sealed class TlsHelloReader
     /// <summary>
     /// 读取扩展列表（TLS 1.0及以上）
     /// </summary>
-    private static async Task<Dictionary<string, TlsExtension>?> ReadEntriesAsync(int columnCount, int rowCount, BufferedRecordReader reader, CancellationToken token)
+    private static async Task<Dictionary<string, TlsExtension>?> ReadExtensionsAsync(int majorVersion, int minorVersion, BufferedRecordReader reader, CancellationToken token)
     {
         Dictionary<string, TlsExtension>? extensions = null;
 
         // Extensions are read only for protocol version 3.1 and above, so lower versions return
         // null.
-        if (columnCount > 3 || (columnCount == 3 && rowCount >= 1))
+        if (majorVersion > 3 || (majorVersion == 3 && minorVersion >= 1))
         {
             if (await reader.ReadAsync(2, token))
             {

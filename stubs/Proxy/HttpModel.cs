@@ -113,7 +113,7 @@ internal static class FileNameConstants
 }
 
 /// <summary>Request methods as HttpParsingHelpers.ReadMethodAsync tells them apart.</summary>
-public enum Connection
+public enum KnownMethod
 {
     Invalid,
     Unknown,
@@ -195,12 +195,12 @@ internal sealed class RecordWriter
 
     private static string FormatVersion(Version version) => "HTTP/" + version.Major + "." + version.Minor;
 
-    internal void WriteHeader(string method, string target, Version version)
+    internal void WriteRequestLine(string method, string target, Version version)
     {
         WriteLine(method + " " + target + " " + FormatVersion(version));
     }
 
-    internal void WriteVersion(Version version, int statusCode, string message)
+    internal void WriteStatusLine(Version version, int statusCode, string message)
     {
         WriteLine(FormatVersion(version) + " " + statusCode.ToString(CultureInfo.InvariantCulture) + " " + message);
     }
@@ -209,7 +209,7 @@ internal sealed class RecordWriter
     /// Writes every header, then the blank line. Without sendProxyAuthorization the client's
     /// proxy credentials are left out; a user name adds credentials of its own.
     /// </summary>
-    internal void WriteEntries(NamedItemCollection headers, bool sendProxyAuthorization, string? userName, string? password)
+    internal void WriteHeaders(NamedItemCollection headers, bool sendProxyAuthorization, string? userName, string? password)
     {
         foreach (HttpHeader header in headers)
         {
@@ -235,7 +235,7 @@ internal sealed class RecordWriter
 internal static class HeaderParser
 {
     /// <summary>Reads header lines up to the blank line that ends the head.</summary>
-    internal static async Task ReadHeadersAsync(IPacketReader reader, NamedItemCollection headers, CancellationToken cancellationToken)
+    internal static async Task ReadHeadersAsync(ILineReader reader, NamedItemCollection headers, CancellationToken cancellationToken)
     {
         string? line;
         while (!string.IsNullOrEmpty(line = await reader.ReadLineAsync(cancellationToken)))
@@ -322,8 +322,8 @@ public class HttpRequest : BufferedContent
     public override string Describe()
     {
         RecordWriter writer = new RecordWriter();
-        writer.WriteHeader(GetMethod(), GetPathText(), GetHttpVersion());
-        writer.WriteEntries(Headers(), true, null, null);
+        writer.WriteRequestLine(GetMethod(), GetPathText(), GetHttpVersion());
+        writer.WriteHeaders(Headers(), true, null, null);
         return writer.GetText(HttpHeader.GetEncoding());
     }
 

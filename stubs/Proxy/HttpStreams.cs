@@ -9,14 +9,14 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 
-internal interface IPacketReader
+internal interface ILineReader
 {
     /// <summary>One line without its line break; null at the end of the stream.</summary>
     ValueTask<string?> ReadLineAsync(CancellationToken cancellationToken = default);
 }
 
 /// <summary>Looks ahead into a stream without consuming what it reads.</summary>
-internal interface ByteSource
+internal interface IPeekStream
 {
     ValueTask<int> PeekByteAsync(int index, CancellationToken cancellationToken);
 
@@ -49,7 +49,7 @@ internal sealed class DefaultBufferPool : IBufferPool
 /// A stream over a connection with a read buffer in front, so lines can be read and bytes peeked
 /// before the rest is handed on (to SslStream, for example).
 /// </summary>
-internal class PayloadReader : Stream, IAsyncPacketReader, IAsyncByteSink, ByteSource
+internal class HttpStream : Stream, IHttpStreamReader, IAsyncByteSink, IPeekStream
 {
     private readonly Stream stream;
     private readonly IBufferPool bufferPool;
@@ -59,7 +59,7 @@ internal class PayloadReader : Stream, IAsyncPacketReader, IAsyncByteSink, ByteS
     private int end;
     private bool closed;
 
-    internal PayloadReader(ProxyServer server, Stream stream, IBufferPool bufferPool, CancellationToken cancellationToken, bool leaveOpen)
+    internal HttpStream(ProxyServer server, Stream stream, IBufferPool bufferPool, CancellationToken cancellationToken, bool leaveOpen)
     {
         this.stream = stream;
         this.bufferPool = bufferPool;
@@ -243,7 +243,7 @@ internal class PayloadReader : Stream, IAsyncPacketReader, IAsyncByteSink, ByteS
     internal async Task WriteMessageAsync(BufferedContent message, RecordWriter writer, CancellationToken cancellationToken)
     {
         byte[]? body = message.BuildBody();
-        writer.WriteEntries(message.Headers(), true, null, null);
+        writer.WriteHeaders(message.Headers(), true, null, null);
         await WriteHeadersAsync(writer, cancellationToken);
         if (body != null)
         {
@@ -347,7 +347,7 @@ internal class PayloadReader : Stream, IAsyncPacketReader, IAsyncByteSink, ByteS
 }
 
 /// <summary>The stream to a server: status line, headers and bodies of its responses.</summary>
-internal sealed class HttpServerStream : PayloadReader
+internal sealed class HttpServerStream : HttpStream
 {
     internal HttpServerStream(ProxyServer server, Stream stream, IBufferPool bufferPool, CancellationToken cancellationToken) : base(server, stream, bufferPool, cancellationToken, false)
     {

@@ -217,7 +217,7 @@ public sealed partial class ProxyServer
         TunnelConnectSessionEventArgs? connectArgs = null;
         string? authority = null;
         bool isHttps = false;
-        if (await HttpParsingHelpers.ReadMethodAsync(clientStream, bufferPool, token) == Connection.Connect)
+        if (await HttpParsingHelpers.ReadMethodAsync(clientStream, bufferPool, token) == KnownMethod.Connect)
         {
             RequestLine line = await clientStream.ReadRequestLineAsync(token);
             ConnectRequest connect = new ConnectRequest();

@@ -197,8 +197,8 @@ public sealed class SessionEventArgs : SessionEventArgsBase
         {
             return;
         }
-        PayloadReader reader = isRequest ? GetClientStream() : exchange.GetConnection().GetStream();
-        await reader.CopyBodyAsync(message, false, new PayloadReader.BodySink(Stream.Null), ReconnectMode.None, isRequest, this, cancellationToken);
+        HttpStream reader = isRequest ? GetClientStream() : exchange.GetConnection().GetStream();
+        await reader.CopyBodyAsync(message, false, new HttpStream.BodySink(Stream.Null), ReconnectMode.None, isRequest, this, cancellationToken);
         message.SetBodyReceived(true);
     }
 
