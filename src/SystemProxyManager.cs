@@ -1,6 +1,6 @@
 /// <summary>
 /// Changes the current user's proxy settings. The values seen before the first change are kept in
-/// savedConfig so that SaveCachedEntry can write them back.
+/// savedConfig so that RestoreOriginalSettings can write them back.
 /// </summary>
 internal sealed class SystemProxyManager
 {
@@ -12,7 +12,7 @@ internal sealed class SystemProxyManager
         System.AppDomain.CurrentDomain.ProcessExit += OnExit;
     }
     internal void
-    ApplyRule(string
+    SetProxy(string
         serverAddress,
         int
         serverPort,
@@ -114,9 +114,9 @@ internal sealed class SystemProxyManager
     }
     internal
     void
-    UpdateFlags(ProxyProtocolType protocol,
+    RemoveProxy(ProxyProtocolType protocol,
         bool
-        appendMode)
+        saveOriginalSettings)
     {
         System.Collections.Generic.
             List<HttpSystemProxyValue>
@@ -132,9 +132,9 @@ internal sealed class SystemProxyManager
             {
                 return;
             }
-            // appendMode only decides whether the current state is cached. The removal below runs
+            // saveOriginalSettings only decides whether the current state is cached. The removal below runs
             // either way.
-            if (appendMode)
+            if (saveOriginalSettings)
             {
                 CacheOriginal(rk);
             }
@@ -213,7 +213,7 @@ internal sealed class SystemProxyManager
     }
     internal
     void
-    DisableEntry()
+    DisableAllProxies()
     {
         using (Microsoft.Win32.
                 RegistryKey
@@ -244,8 +244,8 @@ internal sealed class SystemProxyManager
     }
     internal
     void
-    SetLabel(string
-        host)
+    SetAutoConfigUrl(string
+        url)
     {
         using (Microsoft.Win32.
                 RegistryKey
@@ -259,18 +259,18 @@ internal sealed class SystemProxyManager
             }
             CacheOriginal
                 (rk);
-            // Writes into the value that LoadEntry and SaveCachedEntry treat as the PAC URL.
+            // Writes into the value that LoadEntry and RestoreOriginalSettings treat as the PAC URL.
             rk.
                 SetValue
                 (StringTable.
                     GetString(928629863),
-                    host);
+                    url);
             NotifySettingsChanged();
         }
     }
     internal
     void
-    SetAlternate(string
+    SetBypassList(string
         domain)
     {
         using (Microsoft.Win32.
@@ -285,7 +285,7 @@ internal sealed class SystemProxyManager
             }
             CacheOriginal
                 (rk);
-            // Writes into the value that LoadEntry and SaveCachedEntry treat as the bypass list.
+            // Writes into the value that LoadEntry and RestoreOriginalSettings treat as the bypass list.
             rk.
                 SetValue
                 (StringTable.
@@ -300,7 +300,7 @@ internal sealed class SystemProxyManager
     /// </summary>
     internal
     void
-    SaveCachedEntry()
+    RestoreOriginalSettings()
     {
         if (savedConfig ==
             null)
@@ -349,7 +349,7 @@ internal sealed class SystemProxyManager
                 System.Nullable<int>
                     enable =
                         config.
-                            GetDefaultPort();
+                            GetProxyEnabled();
                 if (enable.
                         HasValue)
                 {
@@ -358,7 +358,7 @@ internal sealed class SystemProxyManager
                         (StringTable.
                             GetString(928629875),
                             config.
-                                GetDefaultPort().
+                                GetProxyEnabled().
                                 Value);
                 }
                 else
@@ -520,7 +520,7 @@ internal sealed class SystemProxyManager
                     0);
         }
         // The server list is cleared when it is missing, or when the flag is present and exactly
-        // 0. ApplyRule therefore never merges into entries left over from a disabled setting. A
+        // 0. SetProxy therefore never merges into entries left over from a disabled setting. A
         // flag stored as a non-integer type leaves the list as it is.
         bool
             clearServer;
@@ -605,7 +605,7 @@ internal sealed class SystemProxyManager
         System.EventArgs
         e)
     {
-        SaveCachedEntry();
+        RestoreOriginalSettings();
     }
     /// <summary>
     /// Restores only for value 2, and returns false in every case.
@@ -613,15 +613,15 @@ internal sealed class SystemProxyManager
     private
     bool
     HandleConsoleEvent(int
-        proxyFlags)
+        eventType)
     {
-        if (proxyFlags !=
+        if (eventType !=
             2)
         {
             return
                 false;
         }
-        SaveCachedEntry
+        RestoreOriginalSettings
             ();
         return
             false;

@@ -23,7 +23,7 @@ public sealed partial class ProxyServer
     private readonly ServerConnectionFactory connectionFactory = new ServerConnectionFactory();
     private readonly CertificateManager certificateManager = new CertificateManager(new FileCertificateStore());
     // The system proxy settings it writes exist on Windows only.
-    private readonly SystemProxyManager? registryStore = PlatformDetector.IsWindows() ? new SystemProxyManager() : null;
+    private readonly SystemProxyManager? systemProxyManager = PlatformDetector.IsWindows() ? new SystemProxyManager() : null;
     // Nothing in the program sets a request queue.
     private readonly object? requestQueue = null;
     private CancellationTokenSource? stopSource;
@@ -119,9 +119,9 @@ public sealed partial class ProxyServer
             endPoint.Listener = null;
         }
         List<ExplicitEndPoint> systemProxies = endPoints.OfType<ExplicitEndPoint>().Where(e => e.IsSystemHttpProxy() || e.IsSystemHttpsProxy()).ToList();
-        if (registryStore != null && systemProxies.Count > 0)
+        if (systemProxyManager != null && systemProxies.Count > 0)
         {
-            registryStore.SaveCachedEntry();
+            systemProxyManager.RestoreOriginalSettings();
         }
         foreach (ExplicitEndPoint endPoint in systemProxies)
         {
@@ -138,12 +138,12 @@ public sealed partial class ProxyServer
     /// <summary>Points the Windows system proxy at the endpoint for the given protocols.</summary>
     public void SetAsSystemProxy(ExplicitEndPoint endPoint, ProxyProtocolType protocol)
     {
-        if (registryStore == null)
+        if (systemProxyManager == null)
         {
             return;
         }
         IPAddress address = endPoint.IpAddress.Equals(IPAddress.Any) || endPoint.IpAddress.Equals(IPAddress.IPv6Any) ? IPAddress.Loopback : endPoint.IpAddress;
-        registryStore.ApplyRule(address.ToString(), endPoint.Port, protocol);
+        systemProxyManager.SetProxy(address.ToString(), endPoint.Port, protocol);
         if ((protocol & ProxyProtocolType.Http) != 0)
         {
             endPoint.SetSystemHttpProxy(true);

@@ -62,7 +62,7 @@ internal sealed class ProxyConfig
     internal string? GetPacUrl() => pacUrl;
 
     /// <summary>The proxy-enabled flag as stored.</summary>
-    internal int? GetDefaultPort() => enabled;
+    internal int? GetProxyEnabled() => enabled;
 
     internal string? GetProxyServers() => proxyServers;
 
