@@ -34,15 +34,15 @@ public sealed partial class HttpClientHandle
   private bool running;
   private readonly HttpRequest request;
   private HttpResponse response = null!;
-  private Lazy<int> lazyCounter = null!;
+  private Lazy<int> processId = null!;
   private readonly EntryList entries = new EntryList();
 
-  internal HttpClientHandle(ConnectRequest? target, HttpRequest request, Lazy<int> counter)
+  internal HttpClientHandle(ConnectRequest? connectRequest, HttpRequest request, Lazy<int> processId)
   {
-    this.ConnectRequest = target;
+    this.ConnectRequest = connectRequest;
     this.request = request;
     this.SetResponse(new HttpResponse());
-    this.SetLazyCounter(counter);
+    this.SetProcessId(processId);
   }
 
   internal TcpServerConnection GetConnection()
@@ -72,9 +72,9 @@ public sealed partial class HttpClientHandle
 
   internal void SetResponse(HttpResponse value) => this.response = value;
 
-  public Lazy<int> GetLazyCounter() => this.lazyCounter;
+  public Lazy<int> GetProcessId() => this.processId;
 
-  internal void SetLazyCounter(Lazy<int> value) => this.lazyCounter = value;
+  internal void SetProcessId(Lazy<int> value) => this.processId = value;
 
   public bool IsHttps() => this.GetRequest().IsSecure();
 

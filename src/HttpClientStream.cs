@@ -4,13 +4,13 @@ using System.Threading;
 using System.Threading.Tasks;
 
 sealed class HttpClientStream : HttpStream {
-	readonly TcpClientConnection connectionState;
-	internal HttpClientStream(ProxyServer session, TcpClientConnection connectionState, Stream output, IBufferPool buffer, CancellationToken cancellationToken) :
-		base(session, output, buffer, cancellationToken, false) {
-		this.connectionState = connectionState;
+	readonly TcpClientConnection connection;
+	internal HttpClientStream(ProxyServer server, TcpClientConnection connection, Stream stream, IBufferPool bufferPool, CancellationToken cancellationToken) :
+		base(server, stream, bufferPool, cancellationToken, false) {
+		this.connection = connection;
 	}
 	public TcpClientConnection GetConnectionInfo() {
-		return connectionState;
+		return connection;
 	}
 	/// <summary>
 	/// A null or empty read returns a default outcome. Callers must treat that as no request
@@ -21,12 +21,12 @@ sealed class HttpClientStream : HttpStream {
 		if (string.IsNullOrEmpty(text)) {
 			return default;
 		}
-		HttpRequest.ParseRequestLine(text, out string name, out HeaderField field, out Version version);
-		RequestLine outcome = default;
-		outcome.SetMethod(name);
-		outcome.SetRequestUri(field);
-		outcome.Version = version;
-		return outcome;
+		HttpRequest.ParseRequestLine(text, out string method, out HeaderField requestUri, out Version version);
+		RequestLine line = default;
+		line.SetMethod(method);
+		line.SetRequestUri(requestUri);
+		line.Version = version;
+		return line;
 	}
 	internal async ValueTask WriteResponseAsync(HttpResponse response, CancellationToken cancellationToken) {
 		RecordWriter writer = new RecordWriter();

@@ -32,10 +32,10 @@ public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
         private readonly HttpClientHandle exchange;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private IExternalProxy? configuration;
+        private IExternalProxy? customUpstreamProxy;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private IExternalProxy? credentials;
+        private IExternalProxy? upstreamProxyUsed;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private readonly ProxyEndPoint endPoint;
@@ -75,15 +75,15 @@ public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
         return clientStream;
     }
 
-    public Guid GetPeerId()
+    public Guid GetClientConnectionId()
     {
         return GetClientConnection().Id;
     }
 
-    public Guid GetSessionId()
+    public Guid GetServerConnectionId()
     {
-        // When the context reports no session, Guid.Empty is returned rather than reading session
-        // info.
+        // When the exchange has no server connection, Guid.Empty is returned rather than reading
+        // one.
         if (GetExchange().HasConnection())
         {
             return GetServerConnection().Id;
@@ -160,29 +160,29 @@ public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
         return GetExchange();
     }
 
-    public IExternalProxy? Configuration
+    public IExternalProxy? CustomUpstreamProxy
     {
         get
         {
-            return configuration;
+            return customUpstreamProxy;
         }
 
         set
         {
-            configuration = value;
+            customUpstreamProxy = value;
         }
     }
 
-    public IExternalProxy? Credentials
+    public IExternalProxy? UpstreamProxyUsed
     {
         get
         {
-            return credentials;
+            return upstreamProxyUsed;
         }
 
         internal set
         {
-            credentials = value;
+            upstreamProxyUsed = value;
         }
     }
 
@@ -242,11 +242,11 @@ public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
             return;
         }
 
-        // Credentials and the context are touched only on the explicit Dispose path, not from a
+        // The upstream proxy used and the exchange are touched only on the explicit Dispose path, not from a
         // finalizer.
         if (disposing)
         {
-            Credentials = null;
+            UpstreamProxyUsed = null;
             GetExchange().Reset();
         }
 
