@@ -80,19 +80,19 @@ public sealed class RequestRecord : NetworkData
 	{
 		try
 		{
-			HttpRequest url = session.GetExchange().GetRequest();
+			HttpRequest request = session.GetExchange().GetRequest();
 			HttpResponse response = session.GetExchange().GetResponse();
 			// A missing response yields status code zero, which keeps the status text on its
 			// fallback value.
 			int statusCode = ((response != null) ? response.StatusCode : 0);
-			base.Port = url.GetUri().Port;
-			base.Host = url.GetUri().Host;
-			base.Url = url.Url;
+			base.Port = request.GetUri().Port;
+			base.Host = request.GetUri().Host;
+			base.Url = request.Url;
 			// HTTP/2 connections get a fixed protocol label instead of the URL scheme.
-			base.Protocol = ((url.GetHttpVersion().Major == 2) ? StringTable.las(928560817) : url.GetUri().Scheme);
+			base.Protocol = ((request.GetHttpVersion().Major == 2) ? StringTable.las(928560817) : request.GetUri().Scheme);
 			// Repeated header names are merged into one entry, their values joined by a separator,
 			// so the dictionary never sees duplicate keys.
-			base.RequestHeaders = url.Headers().ToLookup((HttpHeader a) => a.Name, (HttpHeader a) => a.Value).ToDictionary((IGrouping<string, string> a) => a.Key, (IGrouping<string, string> a) => string.Join(StringTable.las(928722562), a));
+			base.RequestHeaders = request.Headers().ToLookup((HttpHeader a) => a.Name, (HttpHeader a) => a.Value).ToDictionary((IGrouping<string, string> a) => a.Key, (IGrouping<string, string> a) => string.Join(StringTable.las(928722562), a));
 			// Size stays -1 when no length is known: no response, no declared length, or no
 			// buffered body.
 			long size = -1L;
@@ -114,12 +114,12 @@ public sealed class RequestRecord : NetworkData
 				base.HttpVersion = response.GetHttpVersion().ToString();
 			}
 			base.Size = size;
-			base.Path = url.GetUri().PathAndQuery;
+			base.Path = request.GetUri().PathAndQuery;
 			HttpClient = session.GetExchange();
 			// The body is fetched only for a matching request content type and when the response
 			// reports the extra condition; both awaits must finish before the request bytes are
 			// handed back.
-			if (url.ContentType != null && url.ContentType.Contains(StringTable.las(928560453)) && response != null && response.HasContent())
+			if (request.ContentType != null && request.ContentType.Contains(StringTable.las(928560453)) && response != null && response.HasContent())
 			{
 				byte[] compressedRequest = await session.GetRequestBody(default(CancellationToken));
 				string decompressedResponse = await session.GetResponseBodyAsString(default(CancellationToken));

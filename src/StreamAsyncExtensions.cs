@@ -9,12 +9,12 @@ using Serilog;
 
 internal static class StreamAsyncExtensions
 {
-    internal static Task CopyToAsync(this Stream source, Stream destination, Action<byte[], int, int> chunkCallback, IBufferPool options)
+    internal static Task CopyToAsync(this Stream source, Stream destination, Action<byte[], int, int> chunkCallback, IBufferPool bufferPool)
     {
-        return CopyToAsync(source, destination, chunkCallback, options, CancellationToken.None);
+        return CopyToAsync(source, destination, chunkCallback, bufferPool, CancellationToken.None);
     }
 
-    internal static async Task CopyToAsync(this Stream source, Stream destination, Action<byte[], int, int> chunkCallback, IBufferPool options, CancellationToken token)
+    internal static async Task CopyToAsync(this Stream source, Stream destination, Action<byte[], int, int> chunkCallback, IBufferPool bufferPool, CancellationToken token)
     {
         // 32768 bytes per chunk.
         byte[] buffer = new byte[32768];

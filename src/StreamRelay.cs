@@ -15,13 +15,13 @@ internal sealed class StreamRelay
     private static async Task CopyBothWaysAsync(
               Stream streamA,
               Stream streamB,
-              IBufferPool buffer,
+              IBufferPool bufferPool,
               Action<byte[], int, int>? progressAtoB,
               Action<byte[], int, int>? progressBtoA,
               CancellationTokenSource cancellation)
     {
-        Task forward = StreamAsyncExtensions.CopyToAsync(streamA, streamB, progressAtoB, buffer, cancellation.Token);
-        Task backward = StreamAsyncExtensions.CopyToAsync(streamB, streamA, progressBtoA, buffer, cancellation.Token);
+        Task forward = StreamAsyncExtensions.CopyToAsync(streamA, streamB, progressAtoB, bufferPool, cancellation.Token);
+        Task backward = StreamAsyncExtensions.CopyToAsync(streamB, streamA, progressBtoA, bufferPool, cancellation.Token);
         // Both directions share one token, so whichever finishes or faults first ends the relay;
         // Cancel then stops the other.
         await Task.WhenAny(forward, backward);
@@ -34,12 +34,12 @@ internal sealed class StreamRelay
     internal static Task CopyStreamsAsync(
               Stream streamA,
               Stream streamB,
-              IBufferPool buffer,
+              IBufferPool bufferPool,
               Action<byte[], int, int>? progressAtoB,
               Action<byte[], int, int>? progressBtoA,
               CancellationTokenSource cancellation,
               ErrorCallback? onError)
     {
-        return CopyBothWaysAsync(streamA, streamB, buffer, progressAtoB, progressBtoA, cancellation);
+        return CopyBothWaysAsync(streamA, streamB, bufferPool, progressAtoB, progressBtoA, cancellation);
     }
 }
