@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
 
-internal sealed class FileCertificateStore : CertificateStoreBase
+internal sealed class FileCertificateStore : ICertificateStore
 {
     /// <summary>
     /// This is best effort, and any failure is swallowed. Passing false avoids creating the folder

@@ -5,7 +5,7 @@ using System.Net.Security;
 using System.Text;
 
 /// <summary>
-/// TLS 握手扩展：扩展类型编号、扩展数据及长度，并提供可读的格式化结果。
+/// TLS 握手扩展：扩展类型编号、扩展数据及位置，并提供可读的格式化结果。
 /// </summary>
 public sealed class TlsExtension
 {
@@ -22,16 +22,15 @@ public sealed class TlsExtension
     private ReadOnlyMemory<byte> content;
 
     /// <summary>创建 TLS 扩展</summary>
-    public TlsExtension(int number, ReadOnlyMemory<byte> content, int length)
+    public TlsExtension(int number, ReadOnlyMemory<byte> content, int position)
     {
         this.number = number;
         this.content = content;
         // The name is resolved once, when the object is constructed; number is read-only, so it
         // cannot go stale.
-        name = LoopupRegistryName(number);
-        // The length is stored as given and is not checked against content.Length, so the two can
-        // differ.
-        this.length = length;
+        name = LookupRegistryName(number);
+        // The position is the extension's index in the list it was read from.
+        this.position = position;
     }
 
     /// <summary>获取扩展类型编号</summary>
@@ -57,9 +56,9 @@ public sealed class TlsExtension
     {
         return ParseVersions(content.Span);
     }
-    /// <summary>获取扩展长度</summary>
-    public int GetLength() { return length; }
-    private readonly int length;
+    /// <summary>获取扩展位置</summary>
+    public int GetPosition() { return position; }
+    private readonly int position;
 
     /// <summary>
     /// 按扩展类型格式化扩展数据
@@ -428,7 +427,7 @@ public sealed class TlsExtension
     /// <summary>
     /// 查找扩展类型名称
     /// </summary>
-    static string LoopupRegistryName(int number)
+    static string LookupRegistryName(int number)
     {
         // The sixteen values whose two bytes are equal and end in 0x0a share one name; any number
         // not listed gets a prefix followed by the formatted number, so the result is never null.

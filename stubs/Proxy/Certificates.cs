@@ -12,7 +12,7 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
-internal interface CertificateStoreBase
+internal interface ICertificateStore
 {
     X509Certificate2? LoadNamedCertificate(string certificateFileName, X509KeyStorageFlags storeFlags);
 
@@ -28,12 +28,12 @@ public sealed class CertificateManager
     private const string RootSubject = "CN=Capture Proxy Root CA";
     private const X509KeyStorageFlags StorageFlags = X509KeyStorageFlags.Exportable;
 
-    private readonly CertificateStoreBase store;
+    private readonly ICertificateStore store;
     private readonly ConcurrentDictionary<string, X509Certificate2> certificates = new ConcurrentDictionary<string, X509Certificate2>(StringComparer.OrdinalIgnoreCase);
     private readonly object rootLock = new object();
     private X509Certificate2? rootCertificate;
 
-    internal CertificateManager(CertificateStoreBase store)
+    internal CertificateManager(ICertificateStore store)
     {
         this.store = store;
     }
