@@ -76,52 +76,52 @@ public sealed partial class ProxyServer
                 {
                     received = await stream.ReadAsync(buffer, 0, buffer.Length, cancelToken);
                     if (received < 3 || buffer[0] != 1) return;
-                    int hostLength = buffer[1];
-                    if (received < 3 + hostLength) return;
-                    string? host = System.Text.Encoding.ASCII.GetString(buffer, 2, hostLength);
-                    int portLength = buffer[2 + hostLength];
-                    if (received < 3 + hostLength + portLength) return;
-                    string? portText = System.Text.Encoding.ASCII.GetString(buffer, 3 + hostLength, portLength);
+                    int userNameLength = buffer[1];
+                    if (received < 3 + userNameLength) return;
+                    string? userName = System.Text.Encoding.ASCII.GetString(buffer, 2, userNameLength);
+                    int passwordLength = buffer[2 + userNameLength];
+                    if (received < 3 + userNameLength + passwordLength) return;
+                    string? password = System.Text.Encoding.ASCII.GetString(buffer, 3 + userNameLength, passwordLength);
                     bool authorized = true;
                     if (this.CredentialCheck != null)
                     {
-                        authorized = await this.CredentialCheck(null, host, portText);
+                        authorized = await this.CredentialCheck(null, userName, password);
                     }
                     buffer[1] = authorized ? (byte)0 : (byte)1;
                     await stream.WriteAsync(buffer, 0, 2, cancelToken);
                     if (!authorized) return;
-                    host = null;
-                    portText = null;
+                    userName = null;
+                    password = null;
                 }
                 received = await stream.ReadAsync(buffer, 0, buffer.Length, cancelToken);
                 if (received < 10 || buffer[1] != 1) return;
-                int addressLength;
+                int portOffset;
                 byte addressType = buffer[3];
                 switch (addressType)
                 {
                     case 1:
                         // For IPv4 the 4-byte header plus 4 address bytes puts the port at offset
-                        // 8, so this value is the port's offset rather than the address size.
-                        addressLength = 8;
+                        // 8.
+                        portOffset = 8;
                         break;
                     case 3:
                         // For a domain the header, length byte and name come first, so a 11-byte
                         // name puts the port at offset 16.
-                        addressLength = buffer[4] + 5;
+                        portOffset = buffer[4] + 5;
                         var address = new HeaderField(buffer.AsMemory(5, buffer[4]));
                         var domain = HeaderEncoding.ToText(address);
                         break;
                     case 4:
                         // For IPv6 the 4-byte header plus 16 address bytes puts the port at offset
                         // 20.
-                        addressLength = 20;
+                        portOffset = 20;
                         break;
                     default:
                         return;
                 }
-                if (received < addressLength + 2) return;
+                if (received < portOffset + 2) return;
                 // The port is big-endian right after the address; bytes 0x1F 0x90 give 8080.
-                port = (buffer[addressLength] << 8) + buffer[addressLength + 1];
+                port = (buffer[portOffset] << 8) + buffer[portOffset + 1];
                 buffer[1] = 0;
                 // The reply echoes the whole request with byte 1 set to 0 for success, so address
                 // and port go back unchanged.
