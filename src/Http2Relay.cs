@@ -215,8 +215,8 @@ internal static class Http2Relay
                     HttpRequest httpRequest = content as HttpRequest;
                     if (httpRequest != null)
                     {
-                        HeaderField method = pseudoHeaders.GetMethodValue();
-                        HeaderField path = pseudoHeaders.GetPathValue();
+                        ByteString method = pseudoHeaders.GetMethodValue();
+                        ByteString path = pseudoHeaders.GetPathValue();
                         if (method.GetLength() == 0 || path.GetLength() == 0)
                             throw new Exception(StringTable.Decode(928527501));
 
@@ -459,34 +459,34 @@ internal static class Http2Relay
 
     private sealed class PseudoHeaders : DecoderBase
     {
-        private readonly Action<HeaderField, HeaderField> onHeader;
-        private HeaderField methodValue;
-        private HeaderField statusValue;
-        private HeaderField authorityValue;
-        private HeaderField schemeValue;
-        private HeaderField pathValue;
+        private readonly Action<ByteString, ByteString> onHeader;
+        private ByteString methodValue;
+        private ByteString statusValue;
+        private ByteString authorityValue;
+        private ByteString schemeValue;
+        private ByteString pathValue;
 
-        public PseudoHeaders(Action<HeaderField, HeaderField> onHeader)
+        public PseudoHeaders(Action<ByteString, ByteString> onHeader)
         {
             this.onHeader = onHeader;
         }
 
-        public HeaderField GetMethodValue()
+        public ByteString GetMethodValue()
         {
             return methodValue;
         }
 
-        public HeaderField GetStatusValue()
+        public ByteString GetStatusValue()
         {
             return statusValue;
         }
 
-        public HeaderField GetAuthorityValue()
+        public ByteString GetAuthorityValue()
         {
             return authorityValue;
         }
 
-        public HeaderField GetPathValue()
+        public ByteString GetPathValue()
         {
             return pathValue;
         }
@@ -500,7 +500,7 @@ internal static class Http2Relay
             return string.Empty;
         }
 
-        public void OnHeader(HeaderField name, HeaderField value, bool sensitive)
+        public void OnHeader(ByteString name, ByteString value, bool sensitive)
         {
             if (name.GetSpan()[0] == (byte)':')
             {
@@ -539,7 +539,7 @@ internal static class Http2Relay
         {
             if (GetAuthorityValue().GetLength() == 0)
             {
-                authorityValue = (HeaderField)HttpHeader.GetEncoding().GetBytes(StringTable.Decode(928527243));
+                authorityValue = (ByteString)HttpHeader.GetEncoding().GetBytes(StringTable.Decode(928527243));
             }
 
             byte[] uriBytes = new byte[schemeValue.GetLength() + 3 + GetAuthorityValue().GetLength() + GetPathValue().GetLength()];

@@ -21,7 +21,7 @@ sealed class HttpClientStream : HttpStream {
 		if (string.IsNullOrEmpty(text)) {
 			return default;
 		}
-		HttpRequest.ParseRequestLine(text, out string method, out HeaderField requestUri, out Version version);
+		HttpRequest.ParseRequestLine(text, out string method, out ByteString requestUri, out Version version);
 		RequestLine line = default;
 		line.SetMethod(method);
 		line.SetRequestUri(requestUri);

@@ -108,7 +108,7 @@ public sealed partial class ProxyServer
                         // For a domain the header, length byte and name come first, so a 11-byte
                         // name puts the port at offset 16.
                         portOffset = buffer[4] + 5;
-                        var address = new HeaderField(buffer.AsMemory(5, buffer[4]));
+                        var address = new ByteString(buffer.AsMemory(5, buffer[4]));
                         var domain = HeaderEncoding.ToText(address);
                         break;
                     case 4:

@@ -24,10 +24,10 @@ internal static class UriHelpers
         return uri.IsWellFormedOriginalString() ? uri.PathAndQuery : uri.GetComponents(System.UriComponents.PathAndQuery, System.UriFormat.Unescaped);
     }
 
-    public static HeaderField ExtractSchemeAuthority(HeaderField url)
+    public static ByteString ExtractSchemeAuthority(ByteString url)
     {
         if (url.GetLength() < 3)
-            return HeaderField.Empty;
+            return ByteString.Empty;
 
         int pos = 0;
         // The scan accepts only ASCII letters before the colon and stops three characters short of
@@ -39,17 +39,17 @@ internal static class UriHelpers
             if (ch == ':')
                 break;
             if (((ch < 'A') || (ch > 'z')))
-                return HeaderField.Empty;
+                return ByteString.Empty;
             if((ch > 'Z') && (ch < 'a'))
-                return HeaderField.Empty;
+                return ByteString.Empty;
             pos++;
         }
         if (url[pos++] != ':')
-            return HeaderField.Empty;
+            return ByteString.Empty;
         if (url[pos++] != '/')
-            return HeaderField.Empty;
+            return ByteString.Empty;
         if (url[pos] != '/')
-            return HeaderField.Empty;
-        return new HeaderField(url.GetData().Slice(0, pos - 2));
+            return ByteString.Empty;
+        return new ByteString(url.GetData().Slice(0, pos - 2));
     }
 }

@@ -67,13 +67,13 @@ public sealed class HttpHeader
     public override string ToString() => Name + ": " + Value;
 }
 
-public readonly struct HeaderField
+public readonly struct ByteString
 {
     private readonly ReadOnlyMemory<byte> data;
 
-    public static readonly HeaderField Empty = default;
+    public static readonly ByteString Empty = default;
 
-    public HeaderField(ReadOnlyMemory<byte> data)
+    public ByteString(ReadOnlyMemory<byte> data)
     {
         this.data = data;
     }
@@ -91,9 +91,9 @@ public readonly struct HeaderField
 
 internal static class HeaderEncoding
 {
-    internal static string ToText(HeaderField field) => HttpHeader.GetEncoding().GetString(field.GetSpan());
+    internal static string ToText(ByteString field) => HttpHeader.GetEncoding().GetString(field.GetSpan());
 
-    internal static HeaderField FromText(string text) => new HeaderField(HttpHeader.GetEncoding().GetBytes(text));
+    internal static ByteString FromText(string text) => new ByteString(HttpHeader.GetEncoding().GetBytes(text));
 }
 
 internal static class ByteFormatter
@@ -159,7 +159,7 @@ internal sealed class MessageFormatException : Exception
 internal struct RequestLine
 {
     private string? method;
-    private HeaderField requestUri;
+    private ByteString requestUri;
 
     public Version Version;
 
@@ -167,9 +167,9 @@ internal struct RequestLine
 
     internal string? GetMethod() => method;
 
-    internal void SetRequestUri(HeaderField value) => requestUri = value;
+    internal void SetRequestUri(ByteString value) => requestUri = value;
 
-    internal HeaderField GetRequestUri() => requestUri;
+    internal ByteString GetRequestUri() => requestUri;
 }
 
 /// <summary>A status line as the server sent it.</summary>
@@ -257,7 +257,7 @@ internal static class HeaderParser
 public class HttpRequest : BufferedContent
 {
     private string method = string.Empty;
-    private HeaderField path;
+    private ByteString path;
     private bool secure;
     private string? authority;
     private bool expectationSucceeded;
@@ -271,9 +271,9 @@ public class HttpRequest : BufferedContent
 
     public void SetSecure(bool value) => secure = value;
 
-    internal HeaderField GetPath() => path;
+    internal ByteString GetPath() => path;
 
-    internal void SetPath(HeaderField value) => path = value;
+    internal void SetPath(ByteString value) => path = value;
 
     public string GetPathText() => HeaderEncoding.ToText(path);
 
@@ -344,7 +344,7 @@ public class HttpRequest : BufferedContent
     }
 
     /// <summary>Splits "METHOD target HTTP/x.y"; a missing version counts as HTTP/1.0.</summary>
-    internal static void ParseRequestLine(string line, out string method, out HeaderField uri, out Version version)
+    internal static void ParseRequestLine(string line, out string method, out ByteString uri, out Version version)
     {
         string[] parts = line.Split(' ');
         if (parts.Length < 2 || parts.Length > 3)
