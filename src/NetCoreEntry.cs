@@ -1,3 +1,6 @@
+using System.IO;
+using System.Net.Http;
+
 internal static class ConfigKeys
 {
 
@@ -86,40 +89,40 @@ internal static class ConfigKeys
 public sealed class FfmpegDownloader
 {
 
-    private static readonly global::System.Net.Http.HttpClient Client = new global::System.Net.Http.HttpClient();
+    private static readonly HttpClient Client = new HttpClient();
 
-    public static async global::System.Threading.Tasks.Task DownloadAndExtract(
-        global::System.String url,
-        global::System.String destinationDirectory,
-        global::System.IProgress<global::System.Double> progress)
+    public static async Task DownloadAndExtract(
+        string url,
+        string destinationDirectory,
+        IProgress<double> progress)
     {
-        global::System.String tempPath = global::System.IO.Path.Combine(
-            global::System.IO.Path.GetTempPath(),
-            global::System.IO.Path.GetRandomFileName());
-        global::System.Int32 attempts = 0;
+        string tempPath = Path.Combine(
+            Path.GetTempPath(),
+            Path.GetRandomFileName());
+        int attempts = 0;
         while (attempts < 3)
         {
             try
             {
-                using (global::System.IO.FileStream file = new global::System.IO.FileStream(
+                using (FileStream file = new FileStream(
                     tempPath,
-                    global::System.IO.FileMode.Create,
-                    global::System.IO.FileAccess.Write,
-                    global::System.IO.FileShare.None))
+                    FileMode.Create,
+                    FileAccess.Write,
+                    FileShare.None))
                 {
-                    global::System.Net.Http.HttpResponseMessage response = await Client.GetAsync(
+                    HttpResponseMessage response = await Client.GetAsync(
                         url,
-                        global::System.Net.Http.HttpCompletionOption.ResponseHeadersRead);
+                        HttpCompletionOption.ResponseHeadersRead);
                     response.EnsureSuccessStatusCode();
-                    global::System.Nullable<global::System.Int64> total = response.Content.Headers.ContentLength;
-                    using (global::System.IO.Stream stream = await response.Content.ReadAsStreamAsync())
+                    long? total = response.Content.Headers.ContentLength;
+                    using (Stream stream = await response.Content.ReadAsStreamAsync())
                     {
-                        global::System.Int64 received = 0L;
-                        global::System.Byte[] buffer = new global::System.Byte[32768];
-                        global::System.Boolean reading = true;
+                        long received = 0L;
+                        byte[] buffer = new byte[32768];
+                        bool reading = true;
                         while (reading)
                         {
-                            global::System.Int32 read = await stream.ReadAsync(
+                            int read = await stream.ReadAsync(
                                 buffer,
                                 0,
                                 buffer.Length);
@@ -135,26 +138,26 @@ public sealed class FfmpegDownloader
                             received += read;
                             if (total.HasValue)
                             {
-                                global::System.Double percent = received * 100D / total.Value;
+                                double percent = received * 100D / total.Value;
                                 progress.Report(
                                     percent);
                             }
                         }
                         if (total.HasValue && received < total.Value)
                         {
-                            throw new global::System.IO.IOException(
-                                global::StringTable.GetString(
+                            throw new IOException(
+                                StringTable.GetString(
                                     928557015));
                         }
                     }
                 }
-                global::System.IO.Compression.ZipFile.ExtractToDirectory(
+                System.IO.Compression.ZipFile.ExtractToDirectory(
                     tempPath,
                     destinationDirectory,
                     true);
                 return;
             }
-            catch (global::System.Exception)
+            catch (Exception)
             {
                 attempts++;
                 if (attempts >= 3)
@@ -164,10 +167,10 @@ public sealed class FfmpegDownloader
             }
             finally
             {
-                if (global::System.IO.File.Exists(
+                if (File.Exists(
                     tempPath))
                 {
-                    global::System.IO.File.Delete(
+                    File.Delete(
                         tempPath);
                 }
             }
