@@ -112,7 +112,7 @@ internal static class HttpParsingHelpers
             return str;
         }
 
-        var parts = str.Split(FileNameConstants.DotChar, StringSplitOptions.None);
+        var parts = str.Split(HostNameConstants.DotChar, StringSplitOptions.None);
 
         if (parts.Length > 2)
         {
@@ -123,7 +123,7 @@ internal static class HttpParsingHelpers
                 return str;
             }
 
-            var dotIndex = str.IndexOf(FileNameConstants.DotChar);
+            var dotIndex = str.IndexOf(HostNameConstants.DotChar);
             var firstLabel = str.Substring(0, dotIndex);
 
             if (firstLabel.Contains(':'))

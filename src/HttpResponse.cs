@@ -99,7 +99,7 @@ public class HttpResponse : BufferedContent
     /// Splits on the first two spaces: "V 404 Not Found" gives 404 and "Not Found", with further
     /// spaces kept in the message.
     /// </summary>
-    internal static void ParseHeader(string line, out Version version, out int statusCode, out string message)
+    internal static void ParseStatusLine(string line, out Version version, out int statusCode, out string message)
     {
         int first = line.IndexOf(' ');
         // A line with no space at all is rejected, and the line is appended to the exception text.

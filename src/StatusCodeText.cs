@@ -1,9 +1,9 @@
 internal abstract class StatusCodeText
 {
-    public static string GetStatusName(short sign)
+    public static string GetStatusName(short code)
     {
         // Codes other than 1 and 2, including zero and negatives, share one default name.
-        switch (sign)
+        switch (code)
         {
             case 1:
                 return StringTable.las(928579763);
@@ -17,7 +17,6 @@ internal abstract class StatusCodeText
     public static string FormatStatus(short code)
     {
         // The name is followed by the numeric code between two fixed text pieces.
-        var access = GetStatusName(code) + StringTable.las(928724057) + code + StringTable.las(928724049);
-        return access;
+        return GetStatusName(code) + StringTable.las(928724057) + code + StringTable.las(928724049);
     }
 }

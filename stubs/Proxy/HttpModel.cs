@@ -107,7 +107,7 @@ internal static class ByteFormatter
     internal static string ToHexString(ReadOnlySpan<byte> data) => Convert.ToHexString(data);
 }
 
-internal static class FileNameConstants
+internal static class HostNameConstants
 {
     internal static readonly char[] DotChar = { '.' };
 }

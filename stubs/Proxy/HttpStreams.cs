@@ -360,7 +360,7 @@ internal sealed class HttpServerStream : HttpStream
         {
             throw new IOException("The server closed the connection without a response.");
         }
-        HttpResponse.ParseHeader(line, out Version version, out int statusCode, out string message);
+        HttpResponse.ParseStatusLine(line, out Version version, out int statusCode, out string message);
         return new StatusInfo { Version = version, StatusCode = statusCode, Description = message };
     }
 
