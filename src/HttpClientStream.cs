@@ -9,7 +9,7 @@ sealed class HttpClientStream : HttpStream {
 		base(server, stream, bufferPool, cancellationToken, false) {
 		this.connection = connection;
 	}
-	public TcpClientConnection GetConnectionInfo() {
+	public TcpClientConnection GetConnection() {
 		return connection;
 	}
 	/// <summary>

@@ -43,7 +43,7 @@ public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private Exception? lastError;
 
-    private protected SessionEventArgsBase(ProxyServer server, ProxyEndPoint endPoint, HttpClientStream clientStream, ConnectRequest? target, HttpRequest request, CancellationTokenSource cancellationSource) : base(server, clientStream.GetConnectionInfo())
+    private protected SessionEventArgsBase(ProxyServer server, ProxyEndPoint endPoint, HttpClientStream clientStream, ConnectRequest? connectRequest, HttpRequest request, CancellationTokenSource cancellationSource) : base(server, clientStream.GetConnection())
     {
         bufferPool = server.GetBufferPool();
         errorCallback = server.ErrorHandler;
@@ -51,7 +51,7 @@ public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
         this.clientStream = clientStream;
         timeLine = new Dictionary<string, DateTime>();
         // Nothing reads the client's process id, so it is not looked up.
-        exchange = new HttpClientHandle(target, request, new Lazy<int>(() => -1));
+        exchange = new HttpClientHandle(connectRequest, request, new Lazy<int>(() => -1));
         this.endPoint = endPoint;
     }
 
@@ -67,7 +67,7 @@ public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
 
     internal TcpClientConnection GetClientConnection()
     {
-        return GetClientStream().GetConnectionInfo();
+        return GetClientStream().GetConnection();
     }
 
     internal HttpClientStream GetClientStream()
