@@ -34,15 +34,15 @@ public sealed partial class HttpClientHandle
   private bool running;
   private readonly HttpRequest request;
   private HttpResponse response = null!;
-  private Lazy<int> lazyCounter = null!;
+  private Lazy<int> processId = null!;
   private readonly EntryList entries = new EntryList();
 
-  internal HttpClientHandle(ConnectRequest? target, HttpRequest request, Lazy<int> counter)
+  internal HttpClientHandle(ConnectRequest? connectRequest, HttpRequest request, Lazy<int> processId)
   {
-    this.ConnectRequest = target;
+    this.ConnectRequest = connectRequest;
     this.request = request;
     this.SetResponse(new HttpResponse());
-    this.SetLazyCounter(counter);
+    this.SetProcessId(processId);
   }
 
   internal TcpServerConnection GetConnection()
@@ -72,9 +72,9 @@ public sealed partial class HttpClientHandle
 
   internal void SetResponse(HttpResponse value) => this.response = value;
 
-  public Lazy<int> GetLazyCounter() => this.lazyCounter;
+  public Lazy<int> GetProcessId() => this.processId;
 
-  internal void SetLazyCounter(Lazy<int> value) => this.lazyCounter = value;
+  internal void SetProcessId(Lazy<int> value) => this.processId = value;
 
   public bool IsHttps() => this.GetRequest().IsSecure();
 
@@ -138,8 +138,8 @@ public sealed partial class HttpClientHandle
       target = StringTable.GetString(928655926);
     }
     RecordWriter writer = new RecordWriter();
-    writer.WriteHeader(this.GetRequest().GetMethod(), target, this.GetRequest().GetFormatVersion());
-    writer.WriteEntries(this.GetRequest().Headers(), !isTransparent, userName, password);
+    writer.WriteRequestLine(this.GetRequest().GetMethod(), target, this.GetRequest().GetHttpVersion());
+    writer.WriteHeaders(this.GetRequest().Headers(), !isTransparent, userName, password);
     await serverStream.WriteHeadersAsync(writer, cancellationToken);
     // After a 100 reply, SetExpectationSucceeded is called; any other status calls SetExpectationFailed. The reply read here stays in
     // GetResponse().
@@ -163,11 +163,11 @@ public sealed partial class HttpClientHandle
     // from the stream.
     if (this.GetResponse().StatusCode != 0)
       return;
-    this.GetResponse().SetDetail(this.GetRequest().GetMethod());
+    this.GetResponse().SetRequestMethod(this.GetRequest().GetMethod());
     StatusInfo status = await this.GetConnection().GetStream().ReadResponseStatusAsync(cancellationToken);
-    this.GetResponse().SetFormatVersion(status.Version);
+    this.GetResponse().SetHttpVersion(status.Version);
     this.GetResponse().StatusCode = status.StatusCode;
-    this.GetResponse().SetMessage(status.Description);
+    this.GetResponse().SetStatusDescription(status.Description);
     await HeaderParser.ReadHeadersAsync(this.GetConnection().GetStream(), this.GetResponse().Headers(), cancellationToken);
   }
 

@@ -3,14 +3,14 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 
-sealed class HttpClientStream : PayloadReader {
-	readonly TcpClientConnection connectionState;
-	internal HttpClientStream(ProxyServer session, TcpClientConnection connectionState, Stream output, IBufferPool buffer, CancellationToken cancellationToken) :
-		base(session, output, buffer, cancellationToken, false) {
-		this.connectionState = connectionState;
+sealed class HttpClientStream : HttpStream {
+	readonly TcpClientConnection connection;
+	internal HttpClientStream(ProxyServer server, TcpClientConnection connection, Stream stream, IBufferPool bufferPool, CancellationToken cancellationToken) :
+		base(server, stream, bufferPool, cancellationToken, false) {
+		this.connection = connection;
 	}
-	public TcpClientConnection GetConnectionInfo() {
-		return connectionState;
+	public TcpClientConnection GetConnection() {
+		return connection;
 	}
 	/// <summary>
 	/// A null or empty read returns a default outcome. Callers must treat that as no request
@@ -21,18 +21,18 @@ sealed class HttpClientStream : PayloadReader {
 		if (string.IsNullOrEmpty(text)) {
 			return default;
 		}
-		HttpRequest.ParseRequestLine(text, out string name, out HeaderField field, out Version version);
-		RequestLine outcome = default;
-		outcome.SetMethod(name);
-		outcome.SetRequestUri(field);
-		outcome.Version = version;
-		return outcome;
+		HttpRequest.ParseRequestLine(text, out string method, out ByteString requestUri, out Version version);
+		RequestLine line = default;
+		line.SetMethod(method);
+		line.SetRequestUri(requestUri);
+		line.Version = version;
+		return line;
 	}
 	internal async ValueTask WriteResponseAsync(HttpResponse response, CancellationToken cancellationToken) {
 		RecordWriter writer = new RecordWriter();
 		// The first line goes into the writer before WriteMessageAsync writes the rest of the response through
 		// it.
-		writer.WriteVersion(response.GetFormatVersion(), response.StatusCode, response.GetMessage());
+		writer.WriteStatusLine(response.GetHttpVersion(), response.StatusCode, response.GetStatusDescription());
 		await this.WriteMessageAsync(response, writer, cancellationToken);
 	}
 }

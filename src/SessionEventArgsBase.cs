@@ -32,10 +32,10 @@ public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
         private readonly HttpClientHandle exchange;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private IExternalProxy? configuration;
+        private IExternalProxy? customUpstreamProxy;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private IExternalProxy? credentials;
+        private IExternalProxy? upstreamProxyUsed;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private readonly ProxyEndPoint endPoint;
@@ -43,7 +43,7 @@ public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private Exception? lastError;
 
-    private protected SessionEventArgsBase(ProxyServer server, ProxyEndPoint endPoint, HttpClientStream clientStream, ConnectRequest? target, HttpRequest request, CancellationTokenSource cancellationSource) : base(server, clientStream.GetConnectionInfo())
+    private protected SessionEventArgsBase(ProxyServer server, ProxyEndPoint endPoint, HttpClientStream clientStream, ConnectRequest? connectRequest, HttpRequest request, CancellationTokenSource cancellationSource) : base(server, clientStream.GetConnection())
     {
         bufferPool = server.GetBufferPool();
         errorCallback = server.ErrorHandler;
@@ -51,7 +51,7 @@ public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
         this.clientStream = clientStream;
         timeLine = new Dictionary<string, DateTime>();
         // Nothing reads the client's process id, so it is not looked up.
-        exchange = new HttpClientHandle(target, request, new Lazy<int>(() => -1));
+        exchange = new HttpClientHandle(connectRequest, request, new Lazy<int>(() => -1));
         this.endPoint = endPoint;
     }
 
@@ -67,7 +67,7 @@ public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
 
     internal TcpClientConnection GetClientConnection()
     {
-        return GetClientStream().GetConnectionInfo();
+        return GetClientStream().GetConnection();
     }
 
     internal HttpClientStream GetClientStream()
@@ -75,15 +75,15 @@ public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
         return clientStream;
     }
 
-    public Guid GetPeerId()
+    public Guid GetClientConnectionId()
     {
         return GetClientConnection().Id;
     }
 
-    public Guid GetSessionId()
+    public Guid GetServerConnectionId()
     {
-        // When the context reports no session, Guid.Empty is returned rather than reading session
-        // info.
+        // When the exchange has no server connection, Guid.Empty is returned rather than reading
+        // one.
         if (GetExchange().HasConnection())
         {
             return GetServerConnection().Id;
@@ -160,29 +160,29 @@ public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
         return GetExchange();
     }
 
-    public IExternalProxy? Configuration
+    public IExternalProxy? CustomUpstreamProxy
     {
         get
         {
-            return configuration;
+            return customUpstreamProxy;
         }
 
         set
         {
-            configuration = value;
+            customUpstreamProxy = value;
         }
     }
 
-    public IExternalProxy? Credentials
+    public IExternalProxy? UpstreamProxyUsed
     {
         get
         {
-            return credentials;
+            return upstreamProxyUsed;
         }
 
         internal set
         {
-            credentials = value;
+            upstreamProxyUsed = value;
         }
     }
 
@@ -242,11 +242,11 @@ public abstract class SessionEventArgsBase : ProxyEventArgsBase, IDisposable
             return;
         }
 
-        // Credentials and the context are touched only on the explicit Dispose path, not from a
+        // The upstream proxy used and the exchange are touched only on the explicit Dispose path, not from a
         // finalizer.
         if (disposing)
         {
-            Credentials = null;
+            UpstreamProxyUsed = null;
             GetExchange().Reset();
         }
 

@@ -51,15 +51,14 @@ public sealed class HttpHeader
 
     public static Encoding GetEncoding() => DefaultEncoding;
 
-    // The version helpers are named as their callers use them: "current" is 1.0, "default" 1.1 and
-    // "legacy" 2.0 (BufferedContent writes the HTTP/2 length header from 2.0 on).
+    // BufferedContent writes the HTTP/2 length header from version 2.0 on.
     public static Version GetUnknownVersion() => new Version(0, 0);
 
-    public static Version GetCurrentVersion() => new Version(1, 0);
+    public static Version GetVersion10() => new Version(1, 0);
 
-    public static Version GetDefaultVersion() => new Version(1, 1);
+    public static Version GetVersion11() => new Version(1, 1);
 
-    public static Version GetLegacyVersion() => new Version(2, 0);
+    public static Version GetVersion20() => new Version(2, 0);
 
     public override bool Equals(object? obj) => obj is HttpHeader other && string.Equals(Name, other.Name, StringComparison.OrdinalIgnoreCase) && Value == other.Value;
 
@@ -68,13 +67,13 @@ public sealed class HttpHeader
     public override string ToString() => Name + ": " + Value;
 }
 
-public readonly struct HeaderField
+public readonly struct ByteString
 {
     private readonly ReadOnlyMemory<byte> data;
 
-    public static readonly HeaderField Empty = default;
+    public static readonly ByteString Empty = default;
 
-    public HeaderField(ReadOnlyMemory<byte> data)
+    public ByteString(ReadOnlyMemory<byte> data)
     {
         this.data = data;
     }
@@ -92,9 +91,9 @@ public readonly struct HeaderField
 
 internal static class HeaderEncoding
 {
-    internal static string ToText(HeaderField field) => HttpHeader.GetEncoding().GetString(field.GetSpan());
+    internal static string ToText(ByteString field) => HttpHeader.GetEncoding().GetString(field.GetSpan());
 
-    internal static HeaderField FromText(string text) => new HeaderField(HttpHeader.GetEncoding().GetBytes(text));
+    internal static ByteString FromText(string text) => new ByteString(HttpHeader.GetEncoding().GetBytes(text));
 }
 
 internal static class ByteFormatter
@@ -108,13 +107,13 @@ internal static class ByteFormatter
     internal static string ToHexString(ReadOnlySpan<byte> data) => Convert.ToHexString(data);
 }
 
-internal static class FileNameConstants
+internal static class HostNameConstants
 {
     internal static readonly char[] DotChar = { '.' };
 }
 
 /// <summary>Request methods as HttpParsingHelpers.ReadMethodAsync tells them apart.</summary>
-public enum Connection
+public enum KnownMethod
 {
     Invalid,
     Unknown,
@@ -160,7 +159,7 @@ internal sealed class MessageFormatException : Exception
 internal struct RequestLine
 {
     private string? method;
-    private HeaderField requestUri;
+    private ByteString requestUri;
 
     public Version Version;
 
@@ -168,9 +167,9 @@ internal struct RequestLine
 
     internal string? GetMethod() => method;
 
-    internal void SetRequestUri(HeaderField value) => requestUri = value;
+    internal void SetRequestUri(ByteString value) => requestUri = value;
 
-    internal HeaderField GetRequestUri() => requestUri;
+    internal ByteString GetRequestUri() => requestUri;
 }
 
 /// <summary>A status line as the server sent it.</summary>
@@ -196,12 +195,12 @@ internal sealed class RecordWriter
 
     private static string FormatVersion(Version version) => "HTTP/" + version.Major + "." + version.Minor;
 
-    internal void WriteHeader(string method, string target, Version version)
+    internal void WriteRequestLine(string method, string target, Version version)
     {
         WriteLine(method + " " + target + " " + FormatVersion(version));
     }
 
-    internal void WriteVersion(Version version, int statusCode, string message)
+    internal void WriteStatusLine(Version version, int statusCode, string message)
     {
         WriteLine(FormatVersion(version) + " " + statusCode.ToString(CultureInfo.InvariantCulture) + " " + message);
     }
@@ -210,7 +209,7 @@ internal sealed class RecordWriter
     /// Writes every header, then the blank line. Without sendProxyAuthorization the client's
     /// proxy credentials are left out; a user name adds credentials of its own.
     /// </summary>
-    internal void WriteEntries(NamedItemCollection headers, bool sendProxyAuthorization, string? userName, string? password)
+    internal void WriteHeaders(NamedItemCollection headers, bool sendProxyAuthorization, string? userName, string? password)
     {
         foreach (HttpHeader header in headers)
         {
@@ -236,7 +235,7 @@ internal sealed class RecordWriter
 internal static class HeaderParser
 {
     /// <summary>Reads header lines up to the blank line that ends the head.</summary>
-    internal static async Task ReadHeadersAsync(IPacketReader reader, NamedItemCollection headers, CancellationToken cancellationToken)
+    internal static async Task ReadHeadersAsync(ILineReader reader, NamedItemCollection headers, CancellationToken cancellationToken)
     {
         string? line;
         while (!string.IsNullOrEmpty(line = await reader.ReadLineAsync(cancellationToken)))
@@ -258,7 +257,7 @@ internal static class HeaderParser
 public class HttpRequest : BufferedContent
 {
     private string method = string.Empty;
-    private HeaderField path;
+    private ByteString path;
     private bool secure;
     private string? authority;
     private bool expectationSucceeded;
@@ -272,9 +271,9 @@ public class HttpRequest : BufferedContent
 
     public void SetSecure(bool value) => secure = value;
 
-    internal HeaderField GetPath() => path;
+    internal ByteString GetPath() => path;
 
-    internal void SetPath(HeaderField value) => path = value;
+    internal void SetPath(ByteString value) => path = value;
 
     public string GetPathText() => HeaderEncoding.ToText(path);
 
@@ -323,8 +322,8 @@ public class HttpRequest : BufferedContent
     public override string Describe()
     {
         RecordWriter writer = new RecordWriter();
-        writer.WriteHeader(GetMethod(), GetPathText(), GetFormatVersion());
-        writer.WriteEntries(Headers(), true, null, null);
+        writer.WriteRequestLine(GetMethod(), GetPathText(), GetHttpVersion());
+        writer.WriteHeaders(Headers(), true, null, null);
         return writer.GetText(HttpHeader.GetEncoding());
     }
 
@@ -345,7 +344,7 @@ public class HttpRequest : BufferedContent
     }
 
     /// <summary>Splits "METHOD target HTTP/x.y"; a missing version counts as HTTP/1.0.</summary>
-    internal static void ParseRequestLine(string line, out string method, out HeaderField uri, out Version version)
+    internal static void ParseRequestLine(string line, out string method, out ByteString uri, out Version version)
     {
         string[] parts = line.Split(' ');
         if (parts.Length < 2 || parts.Length > 3)
@@ -354,7 +353,7 @@ public class HttpRequest : BufferedContent
         }
         method = parts[0];
         uri = HeaderEncoding.FromText(parts[1]);
-        version = HttpHeader.GetCurrentVersion();
+        version = HttpHeader.GetVersion10();
         if (parts.Length == 3)
         {
             if (!parts[2].StartsWith("HTTP/", StringComparison.OrdinalIgnoreCase) || !Version.TryParse(parts[2].Substring(5), out Version? parsed))
