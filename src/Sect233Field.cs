@@ -132,16 +132,16 @@ internal sealed class Sect233Field
     /// bit 74. For example, the top 23 bits of word 3 go to bit 0 and to bit 10 of word 1 (64+10 =
     /// 74).
     /// </summary>
-    public static void Reduce(ulong[] A_0, ulong[] A_1)
+    public static void Reduce(ulong[] xx, ulong[] z)
     {
-        ulong num = A_0[0];
-        ulong num2 = A_0[1];
-        ulong num3 = A_0[2];
-        ulong num4 = A_0[3];
-        ulong num5 = A_0[4];
-        ulong num6 = A_0[5];
-        ulong num7 = A_0[6];
-        ulong num8 = A_0[7];
+        ulong num = xx[0];
+        ulong num2 = xx[1];
+        ulong num3 = xx[2];
+        ulong num4 = xx[3];
+        ulong num5 = xx[4];
+        ulong num6 = xx[5];
+        ulong num7 = xx[6];
+        ulong num8 = xx[7];
         num4 ^= num8 << 23;
         num5 ^= num8 >> 41 ^ num8 << 33;
         num6 ^= num8 >> 31;
@@ -155,11 +155,11 @@ internal sealed class Sect233Field
         num2 ^= num5 >> 41 ^ num5 << 33;
         num3 ^= num5 >> 31;
         ulong num9 = num4 >> 41;
-        A_1[0] = num ^ num9;
-        A_1[1] = num2 ^ (num9 << 10);
-        A_1[2] = num3;
+        z[0] = num ^ num9;
+        z[1] = num2 ^ (num9 << 10);
+        z[2] = num3;
         // 0x1FFFFFFFFFF keeps 41 bits, so the result stays below 2^233.
-        A_1[3] = num4 & 0x1FFFFFFFFFF;
+        z[3] = num4 & 0x1FFFFFFFFFF;
     }
 
     /// <summary>
@@ -241,110 +241,110 @@ internal sealed class Sect233Field
         return (uint)((int)(x[0] ^ (x[2] >> 31)) & 1);
     }
 
-    protected static void PackLimbs(ulong[] A_0)
+    protected static void PackLimbs(ulong[] zz)
     {
-        ulong num = A_0[0];
-        ulong num2 = A_0[1];
-        ulong num3 = A_0[2];
-        ulong num4 = A_0[3];
-        ulong num5 = A_0[4];
-        ulong num6 = A_0[5];
-        ulong num7 = A_0[6];
-        ulong num8 = A_0[7];
+        ulong num = zz[0];
+        ulong num2 = zz[1];
+        ulong num3 = zz[2];
+        ulong num4 = zz[3];
+        ulong num5 = zz[4];
+        ulong num6 = zz[5];
+        ulong num7 = zz[6];
+        ulong num8 = zz[7];
         // Repacks eight 59-bit limbs into contiguous 64-bit words. Each shift grows by 5 because
         // 64-59 = 5.
-        A_0[0] = num ^ (num2 << 59);
-        A_0[1] = (num2 >> 5) ^ (num3 << 54);
-        A_0[2] = (num3 >> 10) ^ (num4 << 49);
-        A_0[3] = (num4 >> 15) ^ (num5 << 44);
-        A_0[4] = (num5 >> 20) ^ (num6 << 39);
-        A_0[5] = (num6 >> 25) ^ (num7 << 34);
-        A_0[6] = (num7 >> 30) ^ (num8 << 29);
-        A_0[7] = num8 >> 35;
+        zz[0] = num ^ (num2 << 59);
+        zz[1] = (num2 >> 5) ^ (num3 << 54);
+        zz[2] = (num3 >> 10) ^ (num4 << 49);
+        zz[3] = (num4 >> 15) ^ (num5 << 44);
+        zz[4] = (num5 >> 20) ^ (num6 << 39);
+        zz[5] = (num6 >> 25) ^ (num7 << 34);
+        zz[6] = (num7 >> 30) ^ (num8 << 29);
+        zz[7] = num8 >> 35;
     }
 
     /// <summary>
     /// Splits the 233 bits into limbs of 59 bits (0x07FF... is 59 ones). The last limb holds the
     /// remaining 56.
     /// </summary>
-    protected static void Unpack(ulong[] A_0, ulong[] A_1)
+    protected static void Unpack(ulong[] x, ulong[] z)
     {
-        ulong num = A_0[0];
-        ulong num2 = A_0[1];
-        ulong num3 = A_0[2];
-        ulong num4 = A_0[3];
-        A_1[0] = num & 0x07FFFFFFFFFFFFFFuL;
-        A_1[1] = ((num >> 59) ^ (num2 << 5)) & 0x07FFFFFFFFFFFFFFuL;
-        A_1[2] = ((num2 >> 54) ^ (num3 << 10)) & 0x07FFFFFFFFFFFFFFuL;
-        A_1[3] = (num3 >> 49) ^ (num4 << 15);
+        ulong num = x[0];
+        ulong num2 = x[1];
+        ulong num3 = x[2];
+        ulong num4 = x[3];
+        z[0] = num & 0x07FFFFFFFFFFFFFFuL;
+        z[1] = ((num >> 59) ^ (num2 << 5)) & 0x07FFFFFFFFFFFFFFuL;
+        z[2] = ((num2 >> 54) ^ (num3 << 10)) & 0x07FFFFFFFFFFFFFFuL;
+        z[3] = (num3 >> 49) ^ (num4 << 15);
     }
 
     /// <summary>
-    /// Karatsuba over four 59-bit limbs. Every partial product is XORed into A_2, so A_2 must start
+    /// Karatsuba over four 59-bit limbs. Every partial product is XORed into zz, so zz must start
     /// zeroed.
     /// </summary>
-    protected static void MultiplyKaratsuba(ulong[] A_0, ulong[] A_1, ulong[] A_2)
+    protected static void MultiplyKaratsuba(ulong[] x, ulong[] y, ulong[] zz)
     {
         ulong[] array = new ulong[4];
         ulong[] array2 = new ulong[4];
-        Unpack(A_0, array);
-        Unpack(A_1, array2);
+        Unpack(x, array);
+        Unpack(y, array2);
         // Slot 0 of this table is never written and must stay zero, because a zero digit looks it
         // up.
         ulong[] array3 = new ulong[8];
-        MultiplyWindow(array3, array[0], array2[0], A_2, 0);
-        MultiplyWindow(array3, array[1], array2[1], A_2, 1);
-        MultiplyWindow(array3, array[2], array2[2], A_2, 2);
-        MultiplyWindow(array3, array[3], array2[3], A_2, 3);
+        MultiplyWindow(array3, array[0], array2[0], zz, 0);
+        MultiplyWindow(array3, array[1], array2[1], zz, 1);
+        MultiplyWindow(array3, array[2], array2[2], zz, 2);
+        MultiplyWindow(array3, array[3], array2[3], zz, 3);
         for (int i = 5; i > 0; i--)
         {
-            A_2[i] ^= A_2[i - 1];
+            zz[i] ^= zz[i - 1];
         }
-        MultiplyWindow(array3, array[0] ^ array[1], array2[0] ^ array2[1], A_2, 1);
-        MultiplyWindow(array3, array[2] ^ array[3], array2[2] ^ array2[3], A_2, 3);
+        MultiplyWindow(array3, array[0] ^ array[1], array2[0] ^ array2[1], zz, 1);
+        MultiplyWindow(array3, array[2] ^ array[3], array2[2] ^ array2[3], zz, 3);
         for (int j = 7; j > 1; j--)
         {
-            A_2[j] ^= A_2[j - 2];
+            zz[j] ^= zz[j - 2];
         }
         ulong num = array[0] ^ array[2];
         ulong num2 = array[1] ^ array[3];
         ulong num3 = array2[0] ^ array2[2];
         ulong num4 = array2[1] ^ array2[3];
-        MultiplyWindow(array3, num ^ num2, num3 ^ num4, A_2, 3);
+        MultiplyWindow(array3, num ^ num2, num3 ^ num4, zz, 3);
         ulong[] array4 = new ulong[3];
         MultiplyWindow(array3, num, num3, array4, 0);
         MultiplyWindow(array3, num2, num4, array4, 1);
         ulong num5 = array4[0];
         ulong num6 = array4[1];
         ulong num7 = array4[2];
-        A_2[2] ^= num5;
-        A_2[3] ^= num5 ^ num6;
-        A_2[4] ^= num7 ^ num6;
-        A_2[5] ^= num7;
-        PackLimbs(A_2);
+        zz[2] ^= num5;
+        zz[3] ^= num5 ^ num6;
+        zz[4] ^= num7 ^ num6;
+        zz[5] ^= num7;
+        PackLimbs(zz);
     }
 
     /// <summary>
-    /// Carry-less multiply of two limbs, two 3-bit digits per step via a table of A_2 times 0..7.
-    /// The 118-bit result is split 59/59 across A_3[A_4] and A_3[A_4+1].
+    /// Carry-less multiply of two limbs, two 3-bit digits per step via a table of y times 0..7.
+    /// The 118-bit result is split 59/59 across z[zOff] and z[zOff+1].
     /// </summary>
-    protected static void MultiplyWindow(ulong[] A_0, ulong A_1, ulong A_2, ulong[] A_3, int A_4)
+    protected static void MultiplyWindow(ulong[] table, ulong x, ulong y, ulong[] z, int zOff)
     {
-        A_0[1] = A_2;
-        A_0[2] = A_0[1] << 1;
-        A_0[3] = A_0[2] ^ A_2;
-        A_0[4] = A_0[2] << 1;
-        A_0[5] = A_0[4] ^ A_2;
-        A_0[6] = A_0[3] << 1;
-        A_0[7] = A_0[6] ^ A_2;
-        uint num = (uint)A_1;
+        table[1] = y;
+        table[2] = table[1] << 1;
+        table[3] = table[2] ^ y;
+        table[4] = table[2] << 1;
+        table[5] = table[4] ^ y;
+        table[6] = table[3] << 1;
+        table[7] = table[6] ^ y;
+        uint num = (uint)x;
         ulong num2 = 0uL;
-        ulong num3 = A_0[(int)num & 7] ^ (A_0[(int)(num >> 3) & 7] << 3);
+        ulong num3 = table[(int)num & 7] ^ (table[(int)(num >> 3) & 7] << 3);
         int i = 54;
         do
         {
-            num = (uint)(A_1 >> i);
-            ulong num4 = A_0[(int)num & 7] ^ (A_0[(int)(num >> 3) & 7] << 3);
+            num = (uint)(x >> i);
+            ulong num4 = table[(int)num & 7] ^ (table[(int)(num >> 3) & 7] << 3);
             num3 ^= num4 << i;
             // C# masks shift counts to six bits, so ">> -i" means ">> (64-i)" and picks up the
             // bits that "<< i" dropped.
@@ -353,8 +353,8 @@ internal sealed class Sect233Field
         }
         while (i > 0);
 
-        A_3[A_4] ^= num3 & 0x07FFFFFFFFFFFFFFuL;
-        A_3[A_4 + 1] ^= (num3 >> 59) ^ (num2 << 5);
+        z[zOff] ^= num3 & 0x07FFFFFFFFFFFFFFuL;
+        z[zOff + 1] ^= (num3 >> 59) ^ (num2 << 5);
     }
 
     protected static void ToWide(ulong[] x, ulong[] zz)
