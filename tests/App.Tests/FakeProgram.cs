@@ -1,3 +1,7 @@
+// A script that one test writes can be busy (ETXTBSY) when another test starts a process at that moment, so the
+// tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace App.Tests;
 
 /// <summary>
