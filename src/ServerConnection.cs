@@ -25,7 +25,7 @@ internal sealed class ServerConnection : ProxyEventArgsBase
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private int m_port = 443;
 
-    internal ServerConnection(ProxyServer refresher, TcpClientConnection state, CancellationTokenSource cts, string address) : base(refresher, state)
+    internal ServerConnection(ProxyServer server, TcpClientConnection state, CancellationTokenSource cts, string address) : base(server, state)
     {
         m_cts = cts;
         // The constructor address is kept separately, so GetOriginalAddress still returns it after
