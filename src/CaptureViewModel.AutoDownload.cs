@@ -211,7 +211,7 @@ public sealed partial class CaptureViewModel : ObservableObject
     {
         try
         {
-            var filterWindow = new DetailWindow(this)
+            var filterWindow = new AutoDownloadWindow(this)
             {
                 Owner = System.Windows.Application.Current.MainWindow,
                 WindowStartupLocation = WindowStartupLocation.CenterOwner

@@ -52,11 +52,11 @@ public sealed partial class MainViewModel : ObservableObject
     }
 
     /// <summary>
-    /// The restream window (ModalWindow), which lists the RTMP push streams.
+    /// The restream window (RestreamWindow), which lists the RTMP push streams.
     /// </summary>
     [RelayCommand]
     private void OpenRestreams()
     {
-        services.GetRequiredService<ModalWindow>().Show();
+        services.GetRequiredService<RestreamWindow>().Show();
     }
 }

@@ -104,7 +104,7 @@ namespace App.Shell
                     services.AddSingleton<LicenseViewModel>();
                     services.AddTransient<DialogWindow>();
                     services.AddTransient<BrowserWindow>();
-                    services.AddTransient<ModalWindow>();
+                    services.AddTransient<RestreamWindow>();
                     services.AddSingleton<DeviceSettings, DeviceSettingsStore>();
                     services.AddSingleton<CaptureViewModel>();
                     services.AddSingleton<IRequestStore, RequestStore>();

@@ -109,7 +109,7 @@ namespace App.Shell
         {
             if (_viewModel != null && _viewModel.AndroidProxyService != null)
             {
-                new AboutWindow(_viewModel.AndroidProxyService, _viewModel.DataListViewModel) { Owner = this }.ShowDialog();
+                new AndroidProxyWindow(_viewModel.AndroidProxyService, _viewModel.DataListViewModel) { Owner = this }.ShowDialog();
                 return;
             }
             MessageBox.Show("Android proxy service is not available.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);

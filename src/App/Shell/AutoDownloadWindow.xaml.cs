@@ -2,12 +2,12 @@ using System.Windows;
 
 namespace App.Shell
 {
-    public sealed partial class DetailWindow : Window
+    public sealed partial class AutoDownloadWindow : Window
     {
         /// <summary>
         /// Binds a fresh AutoDownloadViewModel over the shared capture view model.
         /// </summary>
-        public DetailWindow(CaptureViewModel capture)
+        public AutoDownloadWindow(CaptureViewModel capture)
         {
             InitializeComponent();
             DataContext = new AutoDownloadViewModel(capture);

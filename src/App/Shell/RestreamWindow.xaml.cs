@@ -7,9 +7,9 @@ namespace App.Shell;
 /// The restream window: the RTMP push streams of the StreamManagerViewModel singleton and its
 /// commands.
 /// </summary>
-public sealed partial class ModalWindow : Window
+public sealed partial class RestreamWindow : Window
 {
-    public ModalWindow(RtmpServer rtmpServer, ProcessRunner processRunner)
+    public RestreamWindow(RtmpServer rtmpServer, ProcessRunner processRunner)
     {
         InitializeComponent();
         DataContext = HostedApplication.GetServiceProvider().GetRequiredService<StreamManagerViewModel>();

@@ -3,13 +3,13 @@ using System.Windows;
 
 namespace App.Shell
 {
-    public sealed partial class AboutWindow : Window
+    public sealed partial class AndroidProxyWindow : Window
     {
         /// <summary>
         /// The window's data context is a new ProxySetupViewModel built from the supplied proxy and
         /// capture instances.
         /// </summary>
-        public AboutWindow(AndroidProxy proxy, CaptureViewModel capture)
+        public AndroidProxyWindow(AndroidProxy proxy, CaptureViewModel capture)
         {
             InitializeComponent();
             DataContext = new ProxySetupViewModel(proxy, capture);
